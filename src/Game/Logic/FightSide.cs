@@ -1,0 +1,12 @@
+namespace Game.Logic
+{
+    //进攻方/防守方
+    public enum FightSide
+    {
+        /// <summary>
+        /// The values match BattleSide: Attack is 2 and Defence is 1.
+        /// </summary>
+        Attacker = 2,
+        Defender = 1,
+    }
+}

@@ -1,0 +1,167 @@
+using Game.Core;
+using Game.Data;
+using System.Linq;
+
+namespace Game.Logic
+{
+    public static class FightUnitLogic
+    {
+        /// <summary>
+        /// Sets Action, Direction and TargetUnit or TargetLocation for one unit's turn. Dead or
+        /// fled units are skipped.
+        /// </summary>
+        public static void PerformCommand(this FightUnit unit)
+        {
+            if (unit.Status == FightUnitStatus.Dead || unit.Status == FightUnitStatus.Flee)
+                return;
+            bool isAi = unit.Army.BattleArmy.Corps.IsAI;
+            bool inCastle = FightLogic.Current.InCastle;
+            bool forward = unit.Army.Side == FightSide.Attacker;
+            FightArmy enemyArmy = forward ? FightLogic.Current.Defender : FightLogic.Current.Attacker;
+            FightUnit enemy = enemyArmy.Leader;
+            FightArmy myArmy = forward ? FightLogic.Current.Attacker : FightLogic.Current.Defender;
+            FightUnit my = myArmy.Leader;
+            FightUnitDirection dir = FightArmyLogic.GetForwardDirection(unit.Army);
+            FightUnitDirection backDir = FightArmyLogic.GetBackwardDirection(unit.Army);
+            // The cavalry hold-back trick runs only above General difficulty and then by a roll
+            // against the general's intelligence.
+            bool enableTrick = GameDifficulty.HigherThanGeneral && GameMath.Rate(myArmy.BattleArmy.General.Intelligence, 100);
+            unit.Action = FightUnitAction.Idle;
+            bool swap;
+            // The skill hook runs before targeting; its swap output makes FindBestTarget search
+            // the unit's own army.
+            SkillLogic.ApplyFightPerformCommand(unit, out swap);
+            if (unit.Command == FightCommand.Forward ||
+                unit.Command == FightCommand.Wait ||
+                unit.Command == FightCommand.Surround ||
+                unit.Command == FightCommand.Defence)
+            {
+                // Surround excludes generals from the target search.
+                FightUnit enemy2 = FightFieldLogic.FindBestTarget(unit, unit.Command == FightCommand.Surround, 0, swap);
+                if (enemy2 != null)
+                {
+                    unit.Direction = FightFieldLogic.GetDirection(unit.Location, enemy2.Location);
+                    unit.Action = FightUnitAction.Attack;
+                    unit.TargetUnit = enemy2;
+                }
+            }
+            // An attack found above takes priority over movement.
+            if (unit.Action == FightUnitAction.Attack) return;
+            if (unit.Type == FightUnitType.General)
+            {
+                if (FightArmyLogic.HasStrategy(unit.Army, FightStrategy.Stop))
+                    return;
+            }
+            switch (unit.Command)
+            {
+                case FightCommand.Forward:
+                case FightCommand.Surround:
+                case FightCommand.Defence:
+                    // Defence moves back toward its own leader; Forward and Surround move toward
+                    // the enemy leader.
+                    Point where = unit.Command == FightCommand.Defence ? FightFieldLogic.FindTowardLocation(unit, my.Location, backDir) : FightFieldLogic.FindTowardLocation(unit, enemy.Location, dir);
+                    if (where != null)
+                    {                        
+                        bool move = true;
+                        var enemies = FightFieldLogic.GetUnitsByDistance(where, 1);
+                        if (!inCastle && isAi && enableTrick && unit.Type == FightUnitType.Cavary)
+                        {
+                            // AI cavalry on its first action holds position rather than step next
+                            // to an enemy, unless that enemy is an archer in the unit's current
+                            // row.
+                            if (unit.CurrentAction == 1 && enemies.Any(u => u.Army.Side != unit.Army.Side && !(u.Type == FightUnitType.Archer && u.Location.Y == unit.Location.Y)))
+                            {
+                                move = false;
+                            }
+                        }
+                        if (move)
+                        {
+                            unit.Direction = FightFieldLogic.GetDirection(unit.Location, where);
+                            unit.Action = FightUnitAction.Move;
+                            unit.TargetLocation = where;
+                        }
+                    }
+                    break;
+                case FightCommand.Flee:
+                    Point escape = unit.GetFleeLocation();
+                    // A fleeing unit leaves the field only once it stands on its escape column.
+                    if (unit.Location == escape)
+                    {
+                        unit.Status = FightUnitStatus.Flee;
+                    }
+                    else
+                    {
+                        Point fleePoint = FightFieldLogic.FindTowardLocation(unit, escape, backDir);
+                        if (fleePoint != null)
+                        {
+                            unit.Direction = FightFieldLogic.GetDirection(unit.Location, fleePoint);
+                            unit.Action = FightUnitAction.Move;
+                            unit.TargetLocation = fleePoint;
+                        }
+                    }
+                    break;
+            }
+        }
+        public static void Hurt(this FightUnit defender, int damage)
+        {
+            defender.Amount -= damage;
+            // Hurting is cleared when damage is zero or negative.
+            defender.Hurting = damage > 0;
+        }
+        public static void AttackTarget(this FightUnit attacker)
+        {
+            FightUnit defender = attacker.TargetUnit;
+            if (attacker.Type == FightUnitType.General && defender.Type == FightUnitType.General)
+            {
+                // General against general triggers a challenge strategy on the defending army
+                // rather than dealing damage.
+                FightArmyLogic.AddStrategy(defender.Army, FightUnitType.General, FightStrategy.Challenge, 1);
+            }
+            else
+            {
+                int hurt1 = 0;
+                int hurt2 = 0;
+                CoreMethod.Fight_GetDamage(attacker, defender, out hurt1, out hurt2);
+                defender.Hurt(hurt1);
+                // Both sides take damage from one exchange: hurt1 to the defender, hurt2 back to
+                // the attacker.
+                attacker.Hurt(hurt2);
+            }
+        }
+        public static void BombTarget(this FightUnit attacker)
+        {
+            FightUnitDirection dir = FightArmyLogic.GetForwardDirection(attacker.Army);
+            // The blast centres two cells ahead and covers its 3x3 block, clipped to the field.
+            Point center = attacker.Location + (dir == FightUnitDirection.Left ? Point.Left : Point.Right) * 2;
+            var squares = FightFieldLogic.GetSquarePoints(center);
+            foreach (var p in squares)
+            {
+                // Every unit found in the blast area is damaged, whichever army it belongs to.
+                FightUnit enemy = FightFieldLogic.GetUnitByLocation(p);
+                if (enemy != null)
+                {
+                    enemy.Hurt(CoreMethod.Fight_GetBombDamage(attacker, enemy));
+                }
+            }
+            attacker.Action = FightUnitAction.Idle;
+        }
+        public static Point GetFleeLocation(this FightUnit unit)
+        {
+            // AI armies escape toward column 19, player armies toward column 0, keeping the
+            // current row.
+            return new Point(unit.Army.BattleArmy.Corps.IsAI ? 19 : 0, unit.Location.Y);
+        }
+        public static bool SpendArrowGold(this FightUnit unit)
+        {
+            // Above General difficulty AI armies shoot without paying; others spend 1 gold per
+            // volley and cannot shoot when gold is below 1.
+            if (GameDifficulty.HigherThanGeneral && unit.Army.BattleArmy.Corps.IsAI) return true;
+            if (unit.Army.BattleArmy.Corps.Gold >= 1)
+            {
+                unit.Army.BattleArmy.Corps.Gold--;
+                return true;
+            }
+            return false;
+        }
+    }
+}
