@@ -44,7 +44,7 @@ namespace UIControls
             {
                 if (result.Success)
                 {
-                    MessageBox.Current.Show("欢迎你进入霸王的梦想", 1.5f);
+                    MessageBox.Current.Show("登录成功", 1.5f);
                     // The session comes as the device sign-in's does: Base64, then AES with DLK.
                     var json = Encoding.UTF8.GetString(SecurityHelper.AESDecrypt(Convert.FromBase64String(result.Content), SecurityHelper.DLK));
                     SecurityHelper.Session = JsonUtility.FromJson<GameSession>(json);
