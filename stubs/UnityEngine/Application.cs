@@ -1,0 +1,142 @@
+// Stand-in of the Unity engine, for running the game's scripts without Unity: Application, Debug, device, input, settings and JSON.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform { WindowsPlayer = 2, WindowsEditor = 7 }
+
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    /// <summary>The stand-in plays the game as the editor does.</summary>
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+
+        public static RuntimePlatform platform { get { return RuntimePlatform.WindowsEditor; } }
+        public static bool isEditor { get { return true; } }
+        public static bool isMobilePlatform { get { return false; } }
+        public static string version { get { return "1.0"; } }
+
+        public static string persistentDataPath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Game"); }
+        }
+
+        /// <summary>No browser here: the address is logged.</summary>
+        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
+
+        public static void Quit() { PlayerLoop.QuitRequested = true; }
+
+        internal static void Log(string condition, string stackTrace, LogType type)
+        {
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+    }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+
+        public static void Log(object message) { Write(message, LogType.Log); }
+        public static void LogWarning(object message) { Write(message, LogType.Warning); }
+        public static void LogError(object message) { Write(message, LogType.Error); }
+        public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
+        internal static void LogException(Exception exception) { Write(exception, LogType.Exception); }
+
+        static void Write(object message, LogType type)
+        {
+            string text = message?.ToString() ?? "Null";
+            (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? text : type + ": " + text);
+            Application.Log(text, type == LogType.Exception ? ((Exception)message).StackTrace ?? "" : Environment.StackTrace, type);
+        }
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceModel { get { return "PC"; } }
+        public static string deviceName { get { return Environment.MachineName; } }
+
+        /// <summary>Stable for this machine and user, as Unity's is for a device.</summary>
+        public static string deviceUniqueIdentifier
+        {
+            get { return Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant(); }
+        }
+    }
+
+    public static class Screen
+    {
+        public static int height { get { return 1080; } }
+        public static int sleepTimeout { get; set; }
+    }
+
+    public enum KeyCode { A = 97, D = 100, E = 101, L = 108, R = 114, S = 115, W = 119, Escape = 27, F1 = 282, F2 = 283, F11 = 292, F12 = 293 }
+
+    /// <summary>Nobody at the keys: no key or button is ever down.</summary>
+    public static class Input
+    {
+        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyUp(KeyCode key) { return false; }
+        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return false; }
+    }
+
+    /// <summary>Kept in a file under Application.persistentDataPath, so settings last between runs.</summary>
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, JsonElement> _values;
+
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+        static Dictionary<string, JsonElement> Values
+        {
+            get
+            {
+                if (_values == null)
+                    _values = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath)) : new Dictionary<string, JsonElement>();
+                return _values;
+            }
+        }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? (int)v.GetDouble() : defaultValue; }
+        public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? (float)v.GetDouble() : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue; }
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static void SetFloat(string key, float value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value); }
+
+        static void Set(string key, object value)
+        {
+            Values[key] = JsonSerializer.SerializeToElement(value);
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
+        }
+    }
+
+    /// <summary>Public fields to and from JSON.</summary>
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerOptions _options = new JsonSerializerOptions { IncludeFields = true };
+
+        public static string ToJson(object obj) { return JsonSerializer.Serialize(obj, obj.GetType(), _options); }
+        public static T FromJson<T>(string json) { return JsonSerializer.Deserialize<T>(json, _options); }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public RequireComponent(Type requiredComponent) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : Attribute { }
+}
