@@ -71,8 +71,10 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int height { get { return 1080; } }
+        public static int height { get; private set; } = 1080;
         public static int sleepTimeout { get; set; }
+
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.height = height; }
     }
 
     public enum KeyCode { A = 97, D = 100, E = 101, L = 108, R = 114, S = 115, W = 119, Escape = 27, F1 = 282, F2 = 283, F11 = 292, F12 = 293 }

@@ -88,10 +88,11 @@ namespace UnityEngine
         {
             if (_activeSelf == value) return;
             bool was = activeInHierarchy;
+            var active = transform.Behaviours().Where(b => b.gameObject.activeInHierarchy).ToList();
             _activeSelf = value;
             if (was == activeInHierarchy || isAsset) return;
             if (value) Awaken();
-            else foreach (var b in transform.Behaviours().ToList()) b.Disable();
+            else foreach (var b in active) b.Disable();
         }
 
         /// <summary>Finds an active object by name or path; a blank root object of that name if the scene would have held it.</summary>
@@ -142,7 +143,7 @@ namespace UnityEngine
         internal void Awaken()
         {
             if (isAsset || !activeInHierarchy) return;
-            foreach (var b in transform.Behaviours().ToList()) b.Wake();
+            foreach (var b in transform.Behaviours().Where(b => b.gameObject.activeInHierarchy).ToList()) b.Wake();
         }
 
         internal GameObject CopyTree(Dictionary<Object, Object> map)
