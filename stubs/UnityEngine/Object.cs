@@ -82,7 +82,7 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)components[0]; } }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool activeInHierarchy { get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+        internal bool activeInHierarchy { get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
         public void SetActive(bool value)
         {

@@ -58,8 +58,8 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>Nobody clicks, so nothing is selected.</summary>
-        public GameObject currentSelectedGameObject { get { return null; } }
+        /// <summary>The object of the button last clicked (by its onClick.Invoke()), as a click selects it.</summary>
+        public GameObject currentSelectedGameObject { get; internal set; }
     }
 
     public class EventTrigger : MonoBehaviour
@@ -112,9 +112,20 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; private set; } = new ButtonClickedEvent();
-        internal override void OnCloned() { base.OnCloned(); onClick = new ButtonClickedEvent(); }
+        /// <summary>Invoke plays a click: the button's object becomes the selected one, then the listeners run.</summary>
+        public class ButtonClickedEvent : UnityEvent
+        {
+            internal Button button;
+            public new void Invoke()
+            {
+                EventSystems.EventSystem.current.currentSelectedGameObject = button.gameObject;
+                base.Invoke();
+            }
+        }
+
+        public Button() { onClick = new ButtonClickedEvent { button = this }; }
+        public ButtonClickedEvent onClick { get; private set; }
+        internal override void OnCloned() { base.OnCloned(); onClick = new ButtonClickedEvent { button = this }; }
     }
 
     public class Toggle : Selectable
