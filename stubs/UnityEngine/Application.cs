@@ -53,7 +53,8 @@ namespace UnityEngine
         {
             string text = message?.ToString() ?? "Null";
             (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? text : type + ": " + text);
-            Application.Log(text, type == LogType.Exception ? ((Exception)message).StackTrace ?? "" : Environment.StackTrace, type);
+            string stackTrace = type == LogType.Exception ? ((Exception)message).StackTrace ?? "" : type == LogType.Error ? Environment.StackTrace : "";
+            Application.Log(text, stackTrace, type);
         }
     }
 

@@ -15,13 +15,10 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> listeners = new List<Delegate>();
         public void RemoveAllListeners() { listeners.Clear(); }
 
-        /// <summary>Runs each listener; an exception is logged and stops only that listener, as in Unity.</summary>
+        /// <summary>Runs each listener in order; an exception goes to the caller, as in Unity.</summary>
         internal void Run(Action<Delegate> call)
         {
-            foreach (var listener in listeners.ToList())
-            {
-                try { call(listener); } catch (Exception e) { Debug.LogException(e); }
-            }
+            foreach (var listener in listeners.ToList()) call(listener);
         }
     }
 
