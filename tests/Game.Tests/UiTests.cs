@@ -1,0 +1,45 @@
+using Game.Logic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Game.Tests;
+
+// The screens as the scripts open them through UIHelper, on the engine stand-in.
+public class UiTests
+{
+    [Fact]
+    public void AConfirmBoxRunsTheCallbackOfItsAnswer()
+    {
+        PlayerLoop.Reset();
+        var answers = new List<string>();
+        UIHelper.ShowConfirmBox("a", () => answers.Add("yes a"), () => answers.Add("no a"));
+        UIHelper.ShowConfirmBox("b", () => answers.Add("yes b"), () => answers.Add("no b"));
+        var boxes = GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>();
+
+        boxes[0].transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        boxes[1].transform.Find("No").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFrame();
+
+        Assert.Equal(new[] { "yes a", "no b" }, answers);
+        Assert.Empty(GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>());
+    }
+
+    // J3: Title.NewGame opens palScenario; a scenario button starts it at the chosen difficulty.
+    [Fact]
+    public void TheScenarioPanelStartsTheChosenScenarioAndGoesToSelect()
+    {
+        PlayerLoop.Reset();
+        SceneManager.Register("Select", typeof(Select));
+        var title = new GameObject("Title").AddComponent<Title>();
+
+        title.NewGame();
+        var panel = title.transform.Find("palScenario");
+        panel.Find("Difficulty/King").GetComponent<Toggle>().isOn = true;
+        panel.Find("Scenarios/Scenario1").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(1);
+
+        Assert.Equal("Select", SceneManager.GetActiveScene().name);
+        Assert.Equal((1, Difficulty.King), (GameData.CurrentPlay.ScenarioId, GameData.CurrentPlay.Difficulty));
+    }
+}
