@@ -9,20 +9,20 @@ public static partial class UIHelper
 {
     public static string Success(this object text)
     {
-        return Color(text, "lime");
+        return Paint(text, "lime");
     }
 
     public static string Warning(this object text)
     {
-        return Color(text, "orange");
+        return Paint(text, "orange");
     }
 
     public static string Danger(this object text)
     {
-        return Color(text, "red");
+        return Paint(text, "red");
     }
 
-    static string Color(object text, string color)
+    static string Paint(object text, string color)
     {
         return "<color=" + color + ">" + text + "</color>";
     }
@@ -70,7 +70,7 @@ public static partial class UIHelper
         {
             char c = text[i];
             if ((c == '*' || c == '#' || c == '$') && i + 1 < text.Length)
-                sb.Append(Color(text[++i], c == '*' ? "lime" : c == '#' ? "orange" : "red"));
+                sb.Append(Paint(text[++i], c == '*' ? "lime" : c == '#' ? "orange" : "red"));
             else
                 sb.Append(c == '|' ? '\n' : c);
         }
