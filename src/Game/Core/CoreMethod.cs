@@ -70,15 +70,18 @@ namespace Game.Core
         #region Battle
 
         /// <summary>
-        /// The corps' action points for a turn: half the activity of its active armies, and at
-        /// least the highest single activity, so the busiest army can use all of its own.
+        /// The corps' action points for a turn: 10 and 2 for each active army; an AI corps gets
+        /// AI_BATTLE_ACTIONPOINT_ADDRATE more for each difficulty step above Pawn.
         /// </summary>
         public static short Battle_ActionPoint(BattleCorps corps)
         {
-            var activities = corps.ActiveArmies.Select(a => a.General.Activity).ToArray();
-            if (activities.Length == 0)
+            int armies = corps.ActiveArmies.Length;
+            if (armies == 0)
                 return 0;
-            return (short)GameMath.Clamp(GameMath.Max(activities.Max(), activities.Sum() / 2), 0, short.MaxValue);
+            float point = 10 + 2 * armies;
+            if (corps.IsAI)
+                point *= 1 + GameParams.AI_BATTLE_ACTIONPOINT_ADDRATE * (GameDifficulty.RateSmallToBig - 1);
+            return (short)point;
         }
 
         /// <summary>
