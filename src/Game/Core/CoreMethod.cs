@@ -329,7 +329,7 @@ namespace Game.Core
 
         public static int City_Farm(this General general, int fee)
         {
-            return Develop(general, DevelopmentType.Farming, fee, fee * DevelopPower(general) / 300 + GameMath.Rand(1, 5));
+            return Develop(general, DevelopmentType.Farm, fee, fee * DevelopPower(general) / 300 + GameMath.Rand(1, 5));
         }
 
         public static int City_Commercial(this General general, int fee)
