@@ -99,6 +99,7 @@ namespace Game
         public const int GENERAL_CUSTOM_ID_MIN = 1000; //这个以上为玩家创建武将
         //武将随机事件临时参数
         public const int GENERAL_CHAO_ID = 999;
+        public const int GENERAL_EMPEROR_ID = 997; //天子
         /// <summary>
         /// sbyte bounds; a relationship value outside -10..10 is not expected.
         /// </summary>
@@ -136,6 +137,7 @@ namespace Game
         public const int BATTLE_ATTACK_COST = 2;
         public const float BATTLE_LOSE_RESOURCE_RATE = 0.5f;
         public const int BATTLE_HOSPITAL_FEE = 50;
+        public const float BATTLE_ARMY_FOOD_ESTIMATE_RATE = 0.5f; //估算一场战役所需军粮：月军粮的比例
         //野外战斗地图参数设定
         public const float FIGHT_UNIT_GAP_TIME_PLAYER = 0.5f;
         public const float FIGHT_UNIT_GAP_TIME_AI = 0.1f;

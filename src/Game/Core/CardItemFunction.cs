@@ -1,0 +1,13 @@
+namespace Game.Core
+{
+    /// <summary>
+    /// 技能状态的效果
+    /// </summary>
+    public static class CardItemFunction
+    {
+        /// <summary>
+        /// 伪报：the debuff of skill 64, under which the enemy army retreats.
+        /// </summary>
+        public const short BlockExchangeArmyForAllEnemy = (short)SkillRule.CannotLeave;
+    }
+}
