@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Game.Data;
 
 /// <summary>
 /// Summarises each side's result: win or loss, troops lost, generals dead and generals captured.

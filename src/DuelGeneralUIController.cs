@@ -95,7 +95,7 @@ public class DuelGeneralUIController : MonoBehaviour
         // The completion event is attached before ValueTo starts, so the damage value reaches
         // _endShowHurt when the tween ends.
         iTweenHelper.AttachiTweenCompleteEvent(this.gameObject, _endShowHurt, damage);
-        iTweenHelper.ValueTo(this.gameObject, _showStamina, old, current, 1.5f, easeType: iTween.EaseType.easeInOutExpo);
+        iTweenHelper.ValueTo(this.gameObject, _showStamina, old, current, 1.5f, easetype: iTween.EaseType.easeInOutExpo);
     }
 
     private void _showStamina(float amount)
@@ -107,7 +107,7 @@ public class DuelGeneralUIController : MonoBehaviour
     {
         // Zero or negative stamina shows "死" instead of a number.
         transform.Find("Stamina/Count").GetComponent<Text>().text = (count > 0 ? count.ToString() : "死");
-        iTweenHelper.ScaleFrom(transform.Find("Stamina/Count").gameObject, Vector3.one * 2, 0.6f, easeType: iTween.EaseType.easeInOutBounce);
+        iTweenHelper.ScaleFrom(transform.Find("Stamina/Count").gameObject, Vector3.one * 2, 0.6f, ease: iTween.EaseType.easeInOutBounce);
     }
 
     private void _endShowHurt(object damage)

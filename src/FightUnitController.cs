@@ -155,9 +155,9 @@ public class FightUnitController : MonoBehaviour
         _prevAction = CurrentFightUnit.Action;
         _animationCounter = 0;
         if (CurrentFightUnit.Action == FightUnitAction.Idle || CurrentFightUnit.Action == FightUnitAction.Move)
-            _currentSprites = _moveSprites.Skip((CurrentFightUnit.Direction - 1) * 4).Take(4).ToArray();
+            _currentSprites = _moveSprites.Skip(((int)CurrentFightUnit.Direction - 1) * 4).Take(4).ToArray();
         if (CurrentFightUnit.Action == FightUnitAction.Attack)
-            _currentSprites = _attackSprites.Skip((CurrentFightUnit.Direction - 1) * 4).Take(4).ToArray();
+            _currentSprites = _attackSprites.Skip(((int)CurrentFightUnit.Direction - 1) * 4).Take(4).ToArray();
         _unitImage.sprite = _currentSprites[0];
         // SetNativeSize runs because move and attack frames can differ in size.
         _unitImage.SetNativeSize();

@@ -187,7 +187,7 @@ public class Title: MonoBehaviour
             Debug.Log(result.Content);
             if (result.Success)
             {
-                MessageBox.Current.Show("欢迎你再次进入霸王的梦想", seconds: 1.5f);
+                MessageBox.Current.Show("欢迎你再次进入霸王的梦想", time: 1.5f);
                 var json = System.Text.Encoding.UTF8.GetString(SecurityHelper.AESDecrypt(System.Convert.FromBase64String(result.Content), SecurityHelper.DLK));
                 // The session reply is decrypted the same way as the public key: Base64, then AES
                 // with DLK.
@@ -196,7 +196,7 @@ public class Title: MonoBehaviour
             else
             {
                 MobileLogin.Current.Show();
-                MessageBox.Current.Show(result.Message + " 请用手机登录!", seconds: 1.5f);
+                MessageBox.Current.Show(result.Message + " 请用手机登录!", time: 1.5f);
             }
         }));
     }

@@ -89,7 +89,7 @@ namespace Game
         /// <param name="reload">可选参数，表示之前已读取的资料是否重新读取</param>
         public static void InitGameData(bool reload = false)
         {
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
 
             _gamePlay = null;
 
@@ -220,7 +220,7 @@ namespace Game
             }
 
             string funcString = (100 + _gamePlay.ScenarioId).ToString();
-            if ((int)_gamePlay.Difficulty >= (int)Difficulty.Overlord)
+            if ((int)_gamePlay.Difficulty >= (int)Difficulty.King)
             {
                 funcString += ","+(10 + (int)_gamePlay.Difficulty);
             }
@@ -734,7 +734,7 @@ namespace Game
         /// <returns></returns>
         public static Equipment[] GetEquipmentsByType(EquipmentGainMethod method, EquipmentType type = EquipmentType.All)
         {
-            return _gamePlay.Equipments.Values.Where(e => (e.Type == type || type == EquipmentType.None) && ((int)e.GainMethod & (int)method) > 0).ToArray();
+            return _gamePlay.Equipments.Values.Where(e => (e.Type == type || type == EquipmentType.All) && ((int)e.GainMethod & (int)method) > 0).ToArray();
         }
 
 

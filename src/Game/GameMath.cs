@@ -7,7 +7,7 @@ namespace Game
     /// <summary>
     /// 游戏数学计算方法
     /// </summary>
-    public class GameMath
+    public static class GameMath
     {
         /// <summary>
         /// 最大值
@@ -102,7 +102,7 @@ namespace Game
         /// <summary>
         /// 在指定列表中随机提取其中的一个项目
         /// </summary>
-        public static T RandomItem<T>(System.Collections.Generic.IEnumerable<T> list)
+        public static T RandomItem<T>(this System.Collections.Generic.IEnumerable<T> list)
         {
             // Count and ToArray each enumerate the source, so a lazy sequence is evaluated more
             // than once.
@@ -119,7 +119,7 @@ namespace Game
         /// items. Remove deletes the first equal element, so equal duplicates are still removed one
         /// at a time.
         /// </summary>
-        public static T[] RandomItems<T>(System.Collections.Generic.IEnumerable<T> list, int count)
+        public static T[] RandomItems<T>(this System.Collections.Generic.IEnumerable<T> list, int count)
         {
             System.Collections.Generic.List<T> lst = list.ToList();
             System.Collections.Generic.List<T> ret = new System.Collections.Generic.List<T>();

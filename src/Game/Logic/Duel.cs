@@ -1,5 +1,6 @@
 using System.Linq;
 using Game.Core;
+using Game.Data;
 
 namespace Game.Logic
 {
@@ -116,7 +117,7 @@ namespace Game.Logic
             {
                 // A God or Normal winner gains 1 Stamina and 1 Force or Intelligence for beating a
                 // Ghost, and 10 of each for a Boss.
-                if (winner.Form == GeneralForm.God || winner.Form == GeneralForm.Normal)
+                if (winner.Form == GeneralForm.God || winner.Form == GeneralForm.Human)
                 {
                     if (loser.Form == GeneralForm.Ghost)
                     {
@@ -131,7 +132,7 @@ namespace Game.Logic
                         }
                     }
                 }
-                if (winner.Form == GeneralForm.God || winner.Form == GeneralForm.Normal)
+                if (winner.Form == GeneralForm.God || winner.Form == GeneralForm.Human)
                 {
                     if (loser.Form == GeneralForm.Boss)
                     {

@@ -31,11 +31,11 @@ namespace Game.Logic
             int num = Point.Distance(LeftGeneral.Leader.Location, RightGeneral.Leader.Location);
             if ((LeftGeneral.Leader.Status == FightUnitStatus.Flee) && (num > 1))
             {
-                LeftGeneral.Leader.Status = FightUnitStatus.Idle;
+                LeftGeneral.Leader.Status = FightUnitStatus.Active;
             }
             if ((RightGeneral.Leader.Status == FightUnitStatus.Flee) && (num > 1))
             {
-                RightGeneral.Leader.Status = FightUnitStatus.Idle;
+                RightGeneral.Leader.Status = FightUnitStatus.Active;
             }
         }
 
@@ -110,8 +110,8 @@ namespace Game.Logic
         {
             FightArmy fightArmyBySide = GetFightArmyBySide(GetOpponentDuelSide(LoseSide));
             FightArmy army2 = GetFightArmyBySide(LoseSide);
-            General general = fightArmyBySide.BattleArmy.General;
-            General general2 = army2.BattleArmy.General;
+            General general = fightArmyBySide.BattleArmy.General.Data;
+            General general2 = army2.BattleArmy.General.Data;
             // A winner with exactly 1 stamina who beats a Boss becomes a Boss instead of gaining
             // stats.
             if ((general.Stamina == 1) && (general2.Form == GeneralForm.Boss))
@@ -122,7 +122,7 @@ namespace Game.Logic
             {
                 // Beating a Ghost gives +1 stamina and +1 to force for military generals or
                 // intelligence otherwise; beating a Boss gives +10 to each.
-                if (((general.Form == GeneralForm.Normal) || (general.Form == GeneralForm.God)) && (general2.Form == GeneralForm.Ghost))
+                if (((general.Form == GeneralForm.Human) || (general.Form == GeneralForm.God)) && (general2.Form == GeneralForm.Ghost))
                 {
                     general.Stamina++;
                     if (general.IsMilitary)
@@ -134,7 +134,7 @@ namespace Game.Logic
                         general.Intelligence++;
                     }
                 }
-                if (((general.Form == GeneralForm.Normal) || (general.Form == GeneralForm.God)) && (general2.Form == GeneralForm.Boss))
+                if (((general.Form == GeneralForm.Human) || (general.Form == GeneralForm.God)) && (general2.Form == GeneralForm.Boss))
                 {
                     general.Stamina += 10;
                     if (general.IsMilitary)

@@ -216,7 +216,7 @@ namespace Game.Logic
             FightUnit[] result = enemy.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee && (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();
             return result;
         }
-        public static Vector2 GetFightFieldPosition(Point fieldPoint)
+        public static Vector2 GetFightFieldPosition(this Point fieldPoint)
         {
             // Cell to UI position: 40-pixel cells, origin shifted by (-400, 180), +20 / -20
             // centres the point in the cell. Cell (0,0) maps to (-380, 160).
