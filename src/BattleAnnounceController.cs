@@ -27,7 +27,7 @@ public class BattleAnnounceController : MonoBehaviour {
     private void _showAnnounce()
     {
         GetComponent<AudioSource>().Play();
-        if (BattleLogic.Current.Stage == BattleStage.Init)
+        if (BattleLogic.Current.Stage == BattleStage.Deployment)
         {
             GetComponentInChildren<Text>().text = "开始部署阶段";
         }

@@ -31,7 +31,7 @@ public class FightCommandController : MonoBehaviour
         _currentCommands = new Dictionary<FightUnitType, FightCommand>();
         // Walks the unit types from General through Infanry by enum value, so they must stay
         // contiguous with General first.
-        for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infanry; type += 1)
+        for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infantry; type += 1)
         {
             // Every unit type starts on Wait, so the border highlight in LateUpdate has a key for
             // each type.
@@ -70,7 +70,7 @@ public class FightCommandController : MonoBehaviour
         Transform aiArmyInfo = transform.Find("ArmyInfoRight");
 
         Transform armyControl = transform.Find("ArmyControl");
-        for (var type = FightUnitType.General; type <= FightUnitType.Infanry; type += 1)
+        for (var type = FightUnitType.General; type <= FightUnitType.Infantry; type += 1)
         {
             int BattleArmyNum = FightArmyLogic.GetUnitAmountByType(FightLogic.Current.PlayerArmy, type, false);
 
@@ -93,7 +93,7 @@ public class FightCommandController : MonoBehaviour
 
         //战术点
         _strategy.Find("TotalPoint").GetComponent<Text>().text = "战术值 " + FightLogic.Current.PlayerArmy.StrategyPoint;
-        for (var stg = FightStrategy.Stop; stg <= FightStrategy.Look; stg += 1)
+        for (var stg = FightStrategy.Stop; stg <= FightStrategy.Bomb; stg += 1)
         {
             var strategyButton = _strategy.Find("Skill" + (int)stg);
             var cost = SkillLogic.ApplyFightStrategyCost(myArmy, stg);
@@ -136,7 +136,7 @@ public class FightCommandController : MonoBehaviour
     /// <param name="armyInfo">兵种状态一览父组件</param>
     private void RefreshArmyInfo(FightArmy army, Transform armyInfo)
     {
-        for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infanry; type += 1)
+        for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infantry; type += 1)
         {
             Transform info = armyInfo.GetChild((int)type - 1);
             //兵种人数
@@ -173,7 +173,7 @@ public class FightCommandController : MonoBehaviour
     /// </summary>
     void InitArmyInfo(Transform armyInfo)
     {
-        for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infanry; type += 1)
+        for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infantry; type += 1)
         {
             Transform info = armyInfo.GetChild((int)type - 1);
 
@@ -219,7 +219,7 @@ public class FightCommandController : MonoBehaviour
             if (isLeft)
             {
                 //看穿标签
-                _strategy.Find("Skill" + (int)FightStrategy.Look).gameObject.SetActive(army.General.Intelligence >= 93);
+                _strategy.Find("Skill" + (int)FightStrategy.Bomb).gameObject.SetActive(army.General.Intelligence >= 93);
             }
         }
     }

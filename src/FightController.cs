@@ -65,7 +65,7 @@ public class FightController : MonoBehaviour
         //特殊场合阵形选择
         if (FightLogic.Current.PlayerSide == FightSide.Defender && FightLogic.Current.InCastle)
         {
-            SelectFormat((int)FightFormat.Close);
+            SelectFormat((int)FightFormat.Castle);
         }
         else
         {
@@ -186,7 +186,7 @@ public class FightController : MonoBehaviour
             FightLogic.Current.Status = FightStatus.Fight;
             FightLogic.ActionNextUnit();
         }
-        else if (FightLogic.Current.Status == FightStatus.None)
+        else if (FightLogic.Current.Status == FightStatus.Prepare)
         {
             FightScene.HideFightInfo();
             FightLogic.Current.Status = FightStatus.Fight;

@@ -239,7 +239,7 @@ public class Main : MonoBehaviour
             // 简单模式 不查看 战略执行结果 和 各地事件发生结果
             if(GameInstance.EventDetailLevel == 0)
             {
-                var ignoreEvents = _events.Where(e => e.Type >= GameEventType.RandomEventStart && e.Type <= GameEventType.EnemyAttackCity
+                var ignoreEvents = _events.Where(e => e.Type >= GameEventType.GainGold && e.Type <= GameEventType.AttackPlayerCity
                 && !e.RelatedCities!.Any(c=>c.KingdomId == _gamePlay.PlayerKingdom.Id));
                 foreach(var item in ignoreEvents)
                 {

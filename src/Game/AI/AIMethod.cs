@@ -1830,7 +1830,7 @@ namespace Game.AI {
                 GeneralWrapper ai = fight.AIArmy.General;
                 int cavarys = CoreMethod.Fight_GetUnitCountByType(ai, false)[FightUnitType.Cavary];
                 if (GameMath.Rate(ai.Intelligence, 100)) {
-                    return cavarys < 4 ? FightFormat.WideAttack : FightFormat.Castle;
+                    return cavarys < 4 ? FightFormat.Goose : FightFormat.Castle;
                 }
                 // Random pick between the first two formats. Outside castles it is among the first
                 // four.

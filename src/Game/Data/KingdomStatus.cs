@@ -1,10 +1,11 @@
 namespace Game.Data
 {
     /// <summary>
-    /// Starts at 1, so a default of 0 matches no status.
+    /// Waiting (0) is the default, which Kingdom.Populate turns into Running.
     /// </summary>
     public enum KingdomStatus
     {
+        Waiting=0,
         Running=1,
         Exile=2,
         Extinct=3,

@@ -13,5 +13,6 @@ namespace Game.Data
         Battle=2,//战武器
         Fight=4,//战
         Duel=8,//突
+        Seventh=16,//加百列可习得的技能
     }
 }

@@ -44,7 +44,7 @@ namespace Game.Logic
             AdventureChoice choice = Current.FinalChoice;
             // An unchosen adventure or a missing met general applies nothing and does not count
             // toward AdventureCount.
-            if (choice != AdventureChoice.NotChoosed && currentGeneral != null)
+            if (choice != AdventureChoice.None && currentGeneral != null)
             {
                 switch (choice)
                 {
@@ -59,7 +59,7 @@ namespace Game.Logic
                     case AdventureChoice.RollArmyType:
                         // Excludes NotSet and the current type so the roll always changes the army
                         // type, provided at least one other type exists.
-                        ArmyType[] armyTypes = Enum.GetValues(typeof(ArmyType)).OfType<ArmyType>().Where(a => a != ArmyType.NotSet && a != currentGeneral.ArmyType).ToArray();
+                        ArmyType[] armyTypes = Enum.GetValues(typeof(ArmyType)).OfType<ArmyType>().Where(a => a != ArmyType.None && a != currentGeneral.ArmyType).ToArray();
                         currentGeneral.ArmyType = GameMath.RandomItem(armyTypes);
                         break;
                     case AdventureChoice.RecallDeadGeneral:

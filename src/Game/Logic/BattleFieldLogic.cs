@@ -268,7 +268,7 @@ namespace Game.Logic {
 		public static PathSpot[] FindPathForRange(BattleArmy battleArmy, bool useArmyActionPoint = true, FindPathOption option = FindPathOption.NeverIgnoreArmy) {
 			//先判定是否防止高级重来
 			//如果他本身没有这个技能，就要判断他周围
-			if (!SkillLogic.AdaptSkill(battleArmy.General.Data, (short) SkillType.Skip_Zoc)) {
+			if (!SkillLogic.AdaptSkill(battleArmy.General.Data, (short) SkillRule.Skip_Zoc)) {
 				// Without the Skip_Zoc skill, an adjacent enemy that is neither on castle terrain
 				// nor weak pins the army completely.
 				if (GetDistanceEnemyAmies(battleArmy, 1)

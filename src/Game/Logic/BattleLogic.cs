@@ -32,7 +32,7 @@ namespace Game.Logic
         public static BattleSide GetCurrentSide()
         {
             // Before either side has moved, the side that acts is the player's own side.
-            if (Current.Stage == BattleStage.BattleBegin)
+            if (Current.Stage == BattleStage.Starting)
                 return Current.PlayerSide;
             // Outside the opening stage, any stage other than AttackTurn counts as the defence
             // turn.
@@ -151,7 +151,7 @@ namespace Game.Logic
 
             // Battles resolved automatically, and battles restored from a save, skip placement and
             // start-of-battle skills. A reloaded battle already has its positions and effects.
-            if (Current.PlayerSide != BattleSide.Auto && !Current.Loaded)
+            if (Current.PlayerSide != BattleSide.None && !Current.Loaded)
             {
                 Current.PlaceArmies();
                 BattleStrategyLogic.Initialize();

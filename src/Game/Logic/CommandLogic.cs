@@ -424,7 +424,7 @@ namespace Game.Logic
                     command.Description = string.Format("是否委任我来执行{0}本月的内政管理?", UIHelper.Success(command.CurrentCity.Name));
                     break;
                 case 37://交换装备
-                    if (command.ExchangeEquipment == EquipmentType.None)
+                    if (command.ExchangeEquipment == EquipmentExchangeMode.None)
                     {
                         throw new GameException("没有发生任何装备交换");
                     }

@@ -18,7 +18,7 @@ namespace Game.Logic
             CommandDamageRate = new Dictionary<DuelCommand, DamageRate>();
             // Fills a rate for every command from Attack through Defend, relying on the enum
             // values being contiguous in that range.
-            for (DuelCommand command = DuelCommand.Attack; command <= DuelCommand.Defend; command++)
+            for (DuelCommand command = DuelCommand.Attack; command <= DuelCommand.Surround; command++)
             {
                 CommandDamageRate.Add(command, new DamageRate());
             }

@@ -82,7 +82,7 @@ namespace Game.Logic
                         break;
                     case FightStrategy.Raise:
                         // Covers every unit type whose enum value lies from Cavary to Warship.
-                        for (FightUnitType type = FightUnitType.Cavary; type <= FightUnitType.Warship; type++)
+                        for (FightUnitType type = FightUnitType.Cavary; type <= FightUnitType.Infantry; type++)
                         {
                             army.AddStrategy(type, strategy, turns);
                         }

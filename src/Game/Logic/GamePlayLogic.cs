@@ -98,11 +98,11 @@ namespace Game.Logic
         {
             foreach (var general in GameData.GetActiveGenerals())
             {
-                if (general.Status == GeneralStatus.None || general.Status == GeneralStatus.Started)
+                if (general.Status == GeneralStatus.NotStart || general.Status == GeneralStatus.Started)
                 {
                     if (play.Year >= general.StartYear)
                     {
-                        if (general.Status == GeneralStatus.None)
+                        if (general.Status == GeneralStatus.NotStart)
                         {
                             SpecialGeneralLogic.Initialize(general);
                         }
@@ -169,7 +169,7 @@ namespace Game.Logic
                                 }
                                 break;
                             case GeneralStartMethod.Special:
-                                if (general.Status == GeneralStatus.None)
+                                if (general.Status == GeneralStatus.NotStart)
                                 {
                                     var city = GameMath.RandomItem(GameData.GetAllCities());
                                     GeneralLogic.MoveToCity(general, city);
@@ -182,7 +182,7 @@ namespace Game.Logic
                                 }
                                 break;
                             case GeneralStartMethod.BattleField:
-                                if (general.Status == GeneralStatus.None)
+                                if (general.Status == GeneralStatus.NotStart)
                                 {
                                     general.Status = GeneralStatus.Started;
                                     var sexComment = (general.Sex.GetDescription() + "豪杰").Success();

@@ -192,7 +192,7 @@ namespace Game.Logic
             else
             {
                 general.Army = 0;
-                if (general.StartMothod == GeneralStartMethod.No)
+                if (general.StartMothod == GeneralStartMethod.Any)
                 {
                     general.Status = GeneralStatus.Dismissed;
                 }

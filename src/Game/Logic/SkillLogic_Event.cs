@@ -96,7 +96,7 @@ namespace Game.Logic
 				develop = develop * 2;
 			}
 			//特技：文治大师——农业开发翻三倍
-			if (type == DevelopmentType.Farming && general.AdaptSkill(5))
+			if (type == DevelopmentType.Farm && general.AdaptSkill(5))
 			{
 				develop = develop * 3;
 			}
@@ -112,7 +112,7 @@ namespace Game.Logic
 				develop = GameMath.UpdateByPercent(develop, 20);
 			}
 			//温厚
-			if (type == DevelopmentType.Farming && generals.AdaptSkill(9))
+			if (type == DevelopmentType.Farm && generals.AdaptSkill(9))
 			{
 				develop = develop * 3 / 2;
 			}
@@ -139,7 +139,7 @@ namespace Game.Logic
 			//修齐万福
 			if (general.AdaptSkill(313) && develop > 0)
 			{
-				if (type == DevelopmentType.Farming || type == DevelopmentType.Commerial)
+				if (type == DevelopmentType.Farm || type == DevelopmentType.Commerial)
 				{
 					// Adds 200 to 900 population when development is positive.
 					city.Population += GameMath.Rand(2, 9) * 100;
@@ -154,7 +154,7 @@ namespace Game.Logic
 			}
 
 			//经世之道
-			if (general.AdaptSkill(315) && type == DevelopmentType.Farming)
+			if (general.AdaptSkill(315) && type == DevelopmentType.Farm)
 			{
 				// Gives 1% per 200 troops plus reserve, capped at 50%. 4000 gives +20%.
 				var mulriple = GameMath.Clamp((generalsInCity.Sum((g) => { return g.Army; }) + city.Redif) / 200, 0, 50);

@@ -40,7 +40,7 @@ namespace Game.Logic
 			// The coalition, emperor rescue, resurrected army and heroine events only run in
 			// Normal mode or harder; the betrayal, custom-ruler trials and adventures above run in
 			// every mode.
-			if(GameInstance.Mode < GameMode.Normal)
+			if(GameInstance.Mode < GameMode.Fantics)
 			{
 				return;
 			}
@@ -256,7 +256,7 @@ namespace Game.Logic
 			{
 				// Status None means the emperor has not appeared yet; setting Started below keeps
 				// the rescue from being offered twice.
-				if(strategist != null && emperor.Status == GeneralStatus.None && emperorCityInvalid != null)
+				if(strategist != null && emperor.Status == GeneralStatus.NotStart && emperorCityInvalid != null)
 				{
 					emperor.Status = GeneralStatus.Started;
 					GeneralLogic.MoveToCity(emperor, emperorCityInvalid);

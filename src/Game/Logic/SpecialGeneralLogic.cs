@@ -29,14 +29,14 @@ namespace Game.Logic
 
 		public static void ApplyMonthly(GamePlay play, System.Collections.Generic.List<GameEvent> events)
 		{
-			if(GameInstance.Mode == GameMode.MainMenu)
+			if(GameInstance.Mode == GameMode.Classic)
 			{
 				return;
 			}
 			foreach(var general in GameData.GetEmployedGenerals())
 			{
 				// Only Normal or God forms may transform. Any other form is skipped.
-				if(general.Form != GeneralForm.Normal && general.Form != GeneralForm.God)
+				if(general.Form != GeneralForm.Human && general.Form != GeneralForm.God)
 				{
 					continue;
 				}
@@ -67,11 +67,11 @@ namespace Game.Logic
 
 		public static void ApplyAfterFight(General general, General opponent, bool win)
 		{
-			if (GameInstance.Mode == GameMode.MainMenu)
+			if (GameInstance.Mode == GameMode.Classic)
 			{
 				return;
 			}
-			if (general.Form != GeneralForm.Normal && general.Form != GeneralForm.God)
+			if (general.Form != GeneralForm.Human && general.Form != GeneralForm.God)
 			{
 				return;
 			}
@@ -109,11 +109,11 @@ namespace Game.Logic
 
 		public static void ApplyAfterDuel(General general, General opponent, bool win)
 		{
-			if (GameInstance.Mode == GameMode.MainMenu)
+			if (GameInstance.Mode == GameMode.Classic)
 			{
 				return;
 			}
-			if (general.Form != GeneralForm.Normal && general.Form != GeneralForm.God)
+			if (general.Form != GeneralForm.Human && general.Form != GeneralForm.God)
 			{
 				return;
 			}
@@ -151,7 +151,7 @@ namespace Game.Logic
 
 		public static void ApplyAfterBattleStrategy(General caster, General receiver, int killAmount)
 		{
-			if (GameInstance.Mode == GameMode.MainMenu)
+			if (GameInstance.Mode == GameMode.Classic)
 			{
 				return;
 			}
@@ -159,7 +159,7 @@ namespace Game.Logic
 			{
 				return;
 			}
-			if (caster.Form != GeneralForm.Normal && caster.Form != GeneralForm.God)
+			if (caster.Form != GeneralForm.Human && caster.Form != GeneralForm.God)
 			{
 				return;
 			}
