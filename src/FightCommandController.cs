@@ -29,7 +29,7 @@ public class FightCommandController : MonoBehaviour
         }
 
         _currentCommands = new Dictionary<FightUnitType, FightCommand>();
-        // Walks the unit types from General through Infanry by enum value, so they must stay
+        // Walks the unit types from General through Infantry by enum value, so they must stay
         // contiguous with General first.
         for (FightUnitType type = FightUnitType.General; type <= FightUnitType.Infantry; type += 1)
         {

@@ -6,7 +6,7 @@ namespace Game.Core
     public enum SkillRule : short
     {
         /// <summary>
-        /// 无视包围：moves away from adjacent enemies.
+        /// 无视包围：the army may move while an enemy stands next to it (BattleFieldLogic.FindPathForRange).
         /// </summary>
         Skip_Zoc = 47,
         /// <summary>

@@ -57,7 +57,7 @@ namespace Game.Logic
                         }
                         break;
                     case AdventureChoice.RollArmyType:
-                        // Excludes NotSet and the current type so the roll always changes the army
+                        // Excludes None and the current type so the roll always changes the army
                         // type, provided at least one other type exists.
                         ArmyType[] armyTypes = Enum.GetValues(typeof(ArmyType)).OfType<ArmyType>().Where(a => a != ArmyType.None && a != currentGeneral.ArmyType).ToArray();
                         currentGeneral.ArmyType = GameMath.RandomItem(armyTypes);

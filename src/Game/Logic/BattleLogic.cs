@@ -49,7 +49,7 @@ namespace Game.Logic
             var corps = Current.GetCorpsBySide(GetCurrentSide());
             SkillLogic.ApplyBattleTurnEnd(corps);
 
-            // The stage only alternates between the two turns. Calling this during BattleBegin
+            // The stage only alternates between the two turns. Calling this during Starting
             // also moves the stage to AttackTurn.
             Current.Stage = Current.Stage == BattleStage.AttackTurn ? BattleStage.DefenceTurn : BattleStage.AttackTurn;
         }

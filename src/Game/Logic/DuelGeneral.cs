@@ -16,7 +16,7 @@ namespace Game.Logic
             Status = FightUnitStatus.Active;
             ActionPoint = 0;
             CommandDamageRate = new Dictionary<DuelCommand, DamageRate>();
-            // Fills a rate for every command from Attack through Defend, relying on the enum
+            // Fills a rate for every command from Attack through Surround, relying on the enum
             // values being contiguous in that range.
             for (DuelCommand command = DuelCommand.Attack; command <= DuelCommand.Surround; command++)
             {

@@ -81,7 +81,7 @@ namespace Game.Logic
                         army.AddStrategy(FightUnitType.Archer, strategy, turns);
                         break;
                     case FightStrategy.Raise:
-                        // Covers every unit type whose enum value lies from Cavary to Warship.
+                        // Covers every unit type whose enum value lies from Cavary to Infantry.
                         for (FightUnitType type = FightUnitType.Cavary; type <= FightUnitType.Infantry; type++)
                         {
                             army.AddStrategy(type, strategy, turns);

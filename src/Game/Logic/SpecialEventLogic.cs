@@ -38,7 +38,7 @@ namespace Game.Logic
 			#endregion
 
 			// The coalition, emperor rescue, resurrected army and heroine events only run in
-			// Normal mode or harder; the betrayal, custom-ruler trials and adventures above run in
+			// Fantics mode or harder; the betrayal, custom-ruler trials and adventures above run in
 			// every mode.
 			if(GameInstance.Mode < GameMode.Fantics)
 			{
