@@ -81,8 +81,8 @@ namespace Game.Logic
                         army.AddStrategy(FightUnitType.Archer, strategy, turns);
                         break;
                     case FightStrategy.Raise:
-                        // Covers every unit type whose enum value lies from Cavary to Warship.
-                        for (FightUnitType type = FightUnitType.Cavary; type <= FightUnitType.Warship; type++)
+                        // Covers every unit type whose enum value lies from Cavary to Infantry.
+                        for (FightUnitType type = FightUnitType.Cavary; type <= FightUnitType.Infantry; type++)
                         {
                             army.AddStrategy(type, strategy, turns);
                         }
