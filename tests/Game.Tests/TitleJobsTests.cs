@@ -1,0 +1,94 @@
+using Game.Data;
+using Game.Logic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Game.Tests;
+
+// The title-side jobs (JOBS.md J3-J5, J7-J9, J12, J18, J19, tasks, winning and losing), run from
+// their controllers on the engine stand-in and the shipped data.
+public class TitleJobsTests : IDisposable
+{
+    readonly string _saves = Directory.CreateTempSubdirectory().FullName;
+
+    public TitleJobsTests()
+    {
+        PlayerLoop.Reset();
+        GameData.SAVE_PATH = _saves;
+        GameInstance.LoadSetting();
+        GameData.InitGameData(true);
+    }
+
+    public void Dispose()
+    {
+        SecurityHelper.Session = null;
+        PlayerLoop.Reset();
+        Directory.Delete(_saves, true);
+    }
+
+    static GamePlay Play(Difficulty difficulty = Difficulty.Pawn, short kingdom = 3)
+    {
+        GameData.StartGamePlay(GameData.GetScenarioById(1), difficulty);
+        GameData.CurrentPlay.NewGame(GameData.GetKingdomById(kingdom));
+        return GameData.CurrentPlay;
+    }
+
+    static T Under<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static Select SelectScene()
+    {
+        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        SceneManager.Register("Main");
+        var ui = new GameObject("UI");
+        ui.SetActive(false);
+        var select = Under<Select>(ui, "Select");
+        select.Difficulty = new Sprite[5];
+        Under<KingMakeController>(ui, "KingMake");
+        ui.SetActive(true);
+        PlayerLoop.RunFrame();
+        return select;
+    }
+
+    // J3: a kingdom row picked on Select starts the game with it and goes to Main.
+    [Fact]
+    public void NewGameWithAKingdomPickedOnSelect()
+    {
+        var select = SelectScene();
+        var west = select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom?.Id == 3);
+
+        west.SelectKingdom();
+        select.StartGame();
+        PlayerLoop.RunFor(1);
+
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        Assert.Equal(3, GameData.CurrentPlay.PlayerKingdom.Id);
+        Assert.Equal(60, GameData.CurrentPlay.PlayerKingdom.Ambitious);
+    }
+
+    // J4: the random row, then the custom ruler dialog, founds a kingdom of the named ruler.
+    [Fact]
+    public void NewGameWithACustomRuler()
+    {
+        var select = SelectScene();
+        select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom == null).SelectKingdom();
+        select.transform.Find("CustomKing").GetComponent<Button>().onClick.Invoke();
+        var make = select.transform.parent.Find("KingMake");
+        make.Find("Name/Input").GetComponent<InputField>().text = "曹孟德";
+        PlayerLoop.RunFrame();
+        var helpers = CustomKingdomLogic.AssitantGenerals;
+        var city = CustomKingdomLogic.MainCity;
+
+        make.Find("Confirm").GetComponent<Button>().onClick.Invoke();
+        select.StartGame();
+
+        var king = GameData.CurrentPlay.PlayerKingdom.GetKing();
+        Assert.Equal(("曹孟德", 1000, city.Id), (king.Name, (int)king.Id, king.CityId));
+        Assert.Equal(2, helpers.Count(g => g.Status == GeneralStatus.Employed && g.CityId == city.Id));
+    }
+}
