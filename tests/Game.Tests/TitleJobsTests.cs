@@ -41,6 +41,14 @@ public class TitleJobsTests : IDisposable
         return go.AddComponent<T>();
     }
 
+    static Title TitleScene()
+    {
+        var ui = new GameObject("UI");
+        Under<MessageBox>(ui, "MessageBox");
+        Under<AllProducts>(ui, "AllProducts");
+        return Under<Title>(ui, "Title");
+    }
+
     static Select SelectScene()
     {
         GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
@@ -90,5 +98,54 @@ public class TitleJobsTests : IDisposable
         var king = GameData.CurrentPlay.PlayerKingdom.GetKing();
         Assert.Equal(("曹孟德", 1000, city.Id), (king.Name, (int)king.Id, king.CityId));
         Assert.Equal(2, helpers.Count(g => g.Status == GeneralStatus.Employed && g.CityId == city.Id));
+    }
+
+    // J5: the title's load list deletes one save and loads another into Main.
+    [Fact]
+    public void LoadAndDeleteASaveFromTheTitle()
+    {
+        SecurityHelper.Session = new GameSession();
+        SceneManager.Register("Main");
+        Play();
+        GameData.SaveGamePlay(0);
+        GameData.CurrentPlay.Month = 7;
+        GameData.SaveGamePlay(1);
+        var title = TitleScene();
+        PlayerLoop.RunFrame();
+
+        title.LoadGame();
+        var list = GameObject.Find("UI").GetComponentInChildren<SaveSelectController>().transform;
+        list.Find("save0/Delete").GetComponent<Button>().onClick.Invoke();
+        MessageBox.Current.transform.parent.GetComponentInChildren<ConfirmBoxController>().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        list.Find("save1").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(1);
+
+        Assert.False(GameData.SaveExits(0));
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        Assert.Equal((7, 3, GamePlayStatus.LoadingGame), (GameData.CurrentPlay.Month, (int)GameData.CurrentPlay.PlayerKingdom.Id, GameData.CurrentPlay.Status));
+    }
+
+    // J7: what the settings panel shows is saved when it closes and read back by the next title.
+    [Fact]
+    public void SettingsAreKeptAcrossARestart()
+    {
+        var (music, volume) = (GameInstance.Music, GameInstance.Volumn);
+        new GameObject("UI");
+        UIHelper.ShowSetting("Title");
+        var setting = GameObject.Find("UI").GetComponentInChildren<SettingController>();
+        PlayerLoop.RunFrame();
+        setting.transform.Find("Options/Music").GetComponent<Toggle>().isOn = !music;
+        setting.transform.Find("Options/Volumn/Silder").GetComponent<SliderBar>().CurrentValue = 30;
+        PlayerLoop.RunFrame();
+        setting.Close();
+
+        (GameInstance.Music, GameInstance.Volumn) = (music, volume);
+        PlayerLoop.Reset();
+        TitleScene();
+        var kept = (GameInstance.Music, GameInstance.Volumn);
+        (GameInstance.Music, GameInstance.Volumn) = (music, volume);
+        GameInstance.SaveSetting();
+
+        Assert.Equal((!music, 0.3f), kept);
     }
 }
