@@ -148,4 +148,38 @@ public class TitleJobsTests : IDisposable
 
         Assert.Equal((!music, 0.3f), kept);
     }
+
+    // J8: no notice is stored, so its button stays off; device info shows the session; Exit quits.
+    [Fact]
+    public void NoticeDeviceInfoAndExitOnTheTitle()
+    {
+        SecurityHelper.Session = new GameSession { Mobile = "13800000000" };
+        var title = TitleScene();
+        PlayerLoop.RunFrame();
+
+        title.transform.Find("palBack/Device").GetComponent<Button>().onClick.Invoke();
+        title.ExitGame();
+
+        Assert.False(title.transform.Find("palBack/Notification").GetComponent<Button>().interactable);
+        var note = GameObject.Find("UI").GetComponentInChildren<NotificationController>().transform;
+        Assert.Contains("登录手机号:13800000000", note.Find("Content").GetComponent<Text>().text);
+        Assert.True(PlayerLoop.QuitRequested);
+    }
+
+    // J9: each cheat console command.
+    [Fact]
+    public void CheatCommandsGiveCityGeneralLevelSkillAndCareer()
+    {
+        var play = Play();
+        var hermit = GameData.GetGeneralById(8);
+
+        foreach (var command in new[] { "getcity 3", "getgeneral 8", "getlevel 8 6", "getskill 8 44", "getcareer 8  DW 5" })
+            CheatLogic.PerformCommand(command);
+
+        Assert.Equal(3, GameData.GetCityById(3).KingdomId);
+        Assert.Equal((GeneralStatus.Employed, play.PlayerKingdom.GetMainCity().Id), (hermit.Status, hermit.CityId));
+        Assert.Equal(6, hermit.Level);
+        Assert.Contains(hermit.Skills, s => s.Id == 44);
+        Assert.Equal(5, hermit.Career.DuelWin);
+    }
 }
