@@ -41,6 +41,11 @@ public class TitleJobsTests : IDisposable
         return go.AddComponent<T>();
     }
 
+    static string[] Rows(Transform list, string column)
+    {
+        return list.Cast<Transform>().Where(r => r.gameObject.activeSelf).Select(r => r.Find(column).GetComponent<Text>().text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
+    }
+
     static Title TitleScene()
     {
         var ui = new GameObject("UI");
@@ -181,5 +186,26 @@ public class TitleJobsTests : IDisposable
         Assert.Equal(6, hermit.Level);
         Assert.Contains(hermit.Skills, s => s.Id == 44);
         Assert.Equal(5, hermit.Career.DuelWin);
+    }
+
+    // J12: the map's browse panels list the generals, cities and tasks, and a city's generals.
+    [Fact]
+    public void BrowsePanelsListGeneralsCitiesTasksAndACitysGenerals()
+    {
+        var play = Play();
+        play.Tasks.Add(new GameTask("寻觅豪杰", TaskType.SearchGeneral, play.CurrentYearMonth) { EndTime = play.CurrentYearMonth + 3 });
+        var ui = new GameObject("UI");
+
+        UIHelper.ShowAllGenerals();
+        UIHelper.ShowAllCities();
+        UIHelper.ShowAllTasks();
+        var details = Under<GeneralDetailsController>(ui, "Details");
+        details.Show(GameData.GetCityById(5));
+
+        var generals = Rows(ui.GetComponentInChildren<AllGenerals>().transform.Find("List"), "Name");
+        Assert.Equal(GameData.GetAllGenerals().Count(g => !g.IsAdvanced), generals.Length);
+        Assert.Equal(5, Rows(ui.GetComponentInChildren<AllCities>().transform.Find("List"), "Kingdom").Length);
+        Assert.Equal(new[] { "寻觅豪杰" }, Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text"));
+        Assert.Equal(GameData.GetCityById(5).GetGenerals().Length, Rows(details.transform, "txtName").Length);
     }
 }
