@@ -46,6 +46,19 @@ public class TitleJobsTests : IDisposable
         return list.Cast<Transform>().Where(r => r.gameObject.activeSelf).Select(r => r.Find(column).GetComponent<Text>().text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
     }
 
+    static Main MainScene()
+    {
+        var main = new GameObject("Main");
+        main.SetActive(false);
+        main.AddComponent<GameBaseController>();
+        Under<DominationController>(main, "palDomination");
+        Under<ResultController>(main, "palResult");
+        Under<CitiesController>(main, "Cities");
+        var script = main.AddComponent<Main>();
+        main.SetActive(true);
+        return script;
+    }
+
     static Title TitleScene()
     {
         var ui = new GameObject("UI");
@@ -207,5 +220,48 @@ public class TitleJobsTests : IDisposable
         Assert.Equal(5, Rows(ui.GetComponentInChildren<AllCities>().transform.Find("List"), "Kingdom").Length);
         Assert.Equal(new[] { "寻觅豪杰" }, Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text"));
         Assert.Equal(GameData.GetCityById(5).GetGenerals().Length, Rows(details.transform, "txtName").Length);
+    }
+
+    static List<string> ScenesAfter(int count)
+    {
+        var scenes = new List<string>();
+        for (int i = 0; i < 3000 && scenes.Count < count; i++)
+        {
+            PlayerLoop.RunFrame();
+            if (SceneManager.GetActiveScene().name is var name && name != "" && scenes.LastOrDefault() != name)
+                scenes.Add(name);
+        }
+        return scenes;
+    }
+
+    // Winning (Main.StartTurn, J18): the last kingdom standing sees the ending, whose credits go to the title.
+    [Fact]
+    public void TheLastKingdomWinsAndTheCreditsGoToTheTitle()
+    {
+        SecurityHelper.Session = new GameSession();
+        SceneManager.Register("End", typeof(EndController));
+        SceneManager.Register("Title");
+        var play = Play();
+        GameData.GetKingdomById(1).ExtinctBy(play.PlayerKingdom);
+        MainScene();
+
+        Assert.Equal(new[] { "End", "Title" }, ScenesAfter(2));
+    }
+
+    // Losing (Main.StartTurn): a random ruler's fallen kingdom, beside two standing, goes back to the title.
+    [Fact]
+    public void AFallenPlayerKingdomGoesBackToTheTitle()
+    {
+        SecurityHelper.Session = new GameSession();
+        SceneManager.Register("End", typeof(EndController));
+        SceneManager.Register("Title");
+        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        CustomKingdomLogic.ClearAll();
+        CustomKingdomLogic.Generate();
+        GameData.CurrentPlay.NewGame(null);
+        GameData.CurrentPlay.PlayerKingdom.ExtinctBy(GameData.GetKingdomById(1));
+        MainScene();
+
+        Assert.Equal(new[] { "Title" }, ScenesAfter(2));
     }
 }
