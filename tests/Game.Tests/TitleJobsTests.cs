@@ -264,4 +264,25 @@ public class TitleJobsTests : IDisposable
 
         Assert.Equal(new[] { "Title" }, ScenesAfter(2));
     }
+
+    // Tasks: a battlefield hero's search task ends the month after its end, and the unfound hero
+    // comes back the next year.
+    [Fact]
+    public void AnUnfoundHerosSearchTaskEndsAndTheHeroComesBackNextYear()
+    {
+        var play = Play();
+        var hero = GameData.GetGeneralById(12);
+        hero.StartYear = (short)play.Year;
+
+        play.StartMonth();
+        var task = play.Tasks.Single();
+        for (int month = 0; month < 3; month++) { play.NextMonth(); play.StartMonth(); }
+        var open = play.Tasks.Contains(task);
+        play.NextMonth();
+        play.StartMonth();
+
+        Assert.Equal((TaskType.SearchGeneral, (short)12, true), (task.Type, task.RelatedGeneralId, open));
+        Assert.Empty(play.Tasks);
+        Assert.Equal((GeneralStatus.NotStart, play.Year + 1), (hero.Status, (int)hero.StartYear));
+    }
 }
