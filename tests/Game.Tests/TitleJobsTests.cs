@@ -285,4 +285,83 @@ public class TitleJobsTests : IDisposable
         Assert.Empty(play.Tasks);
         Assert.Equal((GeneralStatus.NotStart, play.Year + 1), (hero.Status, (int)hero.StartYear));
     }
+
+    // The save gate: without the save function a save deletes its slot; from King up the autosave
+    // slot is deleted instead of written.
+    [Fact]
+    public void SavingWithoutTheSaveFunctionOrAboveMarshalDeletesTheSlot()
+    {
+        SecurityHelper.Session = new GameSession();
+        Play();
+        GameData.AutoSaveGamePlay();
+        var auto = File.ReadAllText(GameData.GetSaveIndexFilePath(GameData.AUTO_SAVE_INDEX));
+        Play(Difficulty.King);
+        GameData.SaveGamePlay(0);
+        GameData.AutoSaveGamePlay();
+        SecurityHelper.Session = null;
+        GameData.SaveGamePlay(0);
+
+        Assert.EndsWith("自动存档", auto);
+        Assert.False(GameData.SaveExits(GameData.AUTO_SAVE_INDEX));
+        Assert.False(GameData.SaveExits(0));
+    }
+
+    // A save of a difficulty this build has no function for, or a broken file, is refused on load.
+    [Fact]
+    public void SavesThisBuildCannotOpenAreRefused()
+    {
+        SecurityHelper.Session = new GameSession();
+        SceneManager.Register("Main");
+        Play(Difficulty.God);
+        GameData.SaveGamePlay(0);
+        File.WriteAllText(GameData.GetSaveFilePath(1), "not a save");
+        File.WriteAllText(GameData.GetSaveIndexFilePath(1), "2.");
+        TitleScene().LoadGame();
+        var list = GameObject.Find("UI").GetComponentInChildren<SaveSelectController>().transform;
+
+        foreach (var slot in new[] { "save0", "save1" })
+        {
+            list.Find(slot).GetComponent<Button>().onClick.Invoke();
+            Assert.Null(GameData.CurrentPlay);
+            Assert.Equal("老存档不兼容或者尚未获取存档功能", MessageBox.Current.TextBox.text);
+        }
+        PlayerLoop.RunFor(1);
+        Assert.Equal("", SceneManager.GetActiveScene().name);
+    }
+
+    // The save list: only filled slots load, the autosave slot is never saved over nor deleted.
+    [Fact]
+    public void TheAutoSaveSlotLoadsButIsNeverSavedOverOrDeleted()
+    {
+        SecurityHelper.Session = new GameSession();
+        Play();
+        GameData.AutoSaveGamePlay();
+        var ui = new GameObject("UI");
+        UIHelper.ShowGameLoad();
+        var load = ui.GetComponentInChildren<SaveSelectController>().transform;
+        var save = Under<SaveSelectController>(ui, "Save");
+        save.Show(SaveSelectController.Usage.Save, i => { });
+
+        Assert.Equal((true, false, false), (load.Find("save8").GetComponent<Button>().interactable, load.Find("save8/Delete").gameObject.activeSelf, load.Find("save0").GetComponent<Button>().interactable));
+        Assert.Equal((false, true), (save.transform.Find("save8").GetComponent<Button>().interactable, save.transform.Find("save0").GetComponent<Button>().interactable));
+    }
+
+    // The custom ruler's name must be Chinese before it can be confirmed.
+    [Fact]
+    public void ACustomRulerNeedsAChineseName()
+    {
+        var select = SelectScene();
+        select.transform.Find("CustomKing").GetComponent<Button>().onClick.Invoke();
+        var make = select.transform.parent.Find("KingMake");
+        var confirm = make.Find("Confirm").GetComponent<Button>();
+
+        var allowed = new[] { "Cao Cao", " ", "曹操" }.Select(name =>
+        {
+            make.Find("Name/Input").GetComponent<InputField>().text = name;
+            PlayerLoop.RunFrame();
+            return confirm.interactable;
+        });
+
+        Assert.Equal(new[] { false, false, true }, allowed);
+    }
 }
