@@ -118,7 +118,7 @@ public class TitleJobsTests : IDisposable
         Assert.Equal(2, helpers.Count(g => g.Status == GeneralStatus.Employed && g.CityId == city.Id));
     }
 
-    // J5: the title's load list deletes one save and loads another into Main.
+    // J5: the title's load list deletes one save and loads another, whose player turn goes on in Main.
     [Fact]
     public void LoadAndDeleteASaveFromTheTitle()
     {
@@ -126,7 +126,7 @@ public class TitleJobsTests : IDisposable
         SceneManager.Register("Main");
         Play();
         GameData.SaveGamePlay(0);
-        GameData.CurrentPlay.Month = 7;
+        (GameData.CurrentPlay.Month, GameData.CurrentPlay.CommandCount) = (7, 2);
         GameData.SaveGamePlay(1);
         var title = TitleScene();
         PlayerLoop.RunFrame();
@@ -140,7 +140,11 @@ public class TitleJobsTests : IDisposable
 
         Assert.False(GameData.SaveExits(0));
         Assert.Equal("Main", SceneManager.GetActiveScene().name);
-        Assert.Equal((7, 3, GamePlayStatus.LoadingGame), (GameData.CurrentPlay.Month, (int)GameData.CurrentPlay.PlayerKingdom.Id, GameData.CurrentPlay.Status));
+        var main = MainScene();
+        PlayerLoop.RunFor(1);
+        var play = GameData.CurrentPlay;
+        Assert.Equal((7, 2, GamePlayStatus.Running, false), (play.Month, play.CommandCount, play.Status, main.DisableCities));
+        Assert.Same(play.PlayerKingdom, play.CurrentKingdom);
     }
 
     // J7: what the settings panel shows is saved when it closes and read back by the next title.
