@@ -173,11 +173,9 @@ public static class SecurityHelper
         CryptoStream csDecrypt = new CryptoStream(msDecrypt, aes.CreateDecryptor(), CryptoStreamMode.Read);
         try
         {
-            byte[] buffer = new byte[Data.Length + 32];
-            int length = csDecrypt.Read(buffer, 0, Data.Length + 32);
-            byte[] result = new byte[length];
-            System.Array.Copy(buffer, 0, result, 0, length);
-            return result;
+            MemoryStream result = new MemoryStream();
+            csDecrypt.CopyTo(result);
+            return result.ToArray();
         }
         finally
         {
