@@ -17,14 +17,14 @@ static class Program
 
     static void Main()
     {
-        using (SignInService.Start())
+        using (var service = SignInService.Start())
         {
             SceneManager.Register("Title", typeof(Title), typeof(MessageBox), typeof(AllProducts), typeof(MobileLogin));
-            SceneManager.Register("Select", typeof(SelectRoot));
-            SceneManager.Register("Main", typeof(Main), typeof(MessageBox), typeof(AllProducts));
-            SceneManager.Register("Battle", typeof(BattleRoot));
-            SceneManager.Register("Fight", typeof(FightRoot));
-            SceneManager.Register("Duel", typeof(UI), typeof(Generals));
+            SceneManager.Register("Select", typeof(SelectLayout));
+            SceneManager.Register("Main", typeof(MainLayout), typeof(MessageBox), typeof(AllProducts));
+            SceneManager.Register("Battle", typeof(BattleLayout));
+            SceneManager.Register("Fight", typeof(FightLayout));
+            SceneManager.Register("Duel", typeof(DuelLayout));
             SceneManager.Register("End", typeof(EndController));
             SceneManager.LoadScene("Title");
 
@@ -38,80 +38,109 @@ static class Program
                 int ahead = (int)(Time.time * 1000 - clock.ElapsedMilliseconds);
                 if (ahead > 0) Thread.Sleep(ahead);
             }
+            Console.WriteLine("Host: public key " + (SecurityHelper.PK == null ? "not fetched" : SecurityHelper.PK == service.PublicKey ? "fetched from the sign-in stand-in" : "fetched") + ", session " + (SecurityHelper.Session == null ? "none" : "open"));
         }
         Console.WriteLine("Host: ended after {0:0.#} s{1}", Time.time, PlayerLoop.QuitRequested ? ", the game quit" : "");
         Console.WriteLine("Host: scenarios loaded: " + string.Join(", ", GameData.GetAllScenarios().Select(s => s.StartYear + " " + s.LongName)));
-        Console.WriteLine("Host: public key " + (SecurityHelper.PK == null ? "not fetched" : "fetched") + ", session " + (SecurityHelper.Session == null ? "none" : "open"));
         if (MessageBox.Current != null && MessageBox.Current.gameObject.activeSelf)
             Console.WriteLine("Host: on screen: " + MessageBox.Current.TextBox.text);
     }
 }
 
 /// <summary>
-/// Root objects whose scripts sit on children, named as the scripts look them up: each builds its
-/// children, sets what the scene sets on them, and then lets them wake.
+/// Stands for a scene whose scripts sit on named children or need what the scene sets on them: it
+/// makes the scene's root objects inactive with their scripts, sets those values, wakes the roots in
+/// order, as Unity loads a scene, and then goes.
 /// </summary>
-static class SceneObjects
+abstract class SceneLayout : MonoBehaviour
 {
-    public static GameObject Child(Transform parent, string name, params Type[] scripts)
+    void Awake()
+    {
+        foreach (GameObject root in Build()) root.SetActive(true);
+        Destroy(gameObject);
+    }
+
+    protected abstract GameObject[] Build();
+
+    protected static GameObject Root(string name, params Type[] scripts)
+    {
+        var root = new GameObject(name);
+        root.SetActive(false);
+        foreach (Type script in scripts) root.AddComponent(script);
+        return root;
+    }
+
+    protected static GameObject Child(GameObject parent, string name, params Type[] scripts)
     {
         var child = new GameObject(name);
-        child.SetActive(false);
-        child.transform.SetParent(parent, false);
+        child.transform.SetParent(parent.transform, false);
         foreach (Type script in scripts) child.AddComponent(script);
         return child;
     }
 }
 
-/// <summary>Select scene: the kingdom selection and, hidden beside it, the custom ruler dialog.</summary>
-class SelectRoot : MonoBehaviour
+/// <summary>Select: the kingdom selection and, hidden beside it, the custom ruler dialog.</summary>
+class SelectLayout : SceneLayout
 {
-    void Awake()
+    protected override GameObject[] Build()
     {
-        var select = SceneObjects.Child(transform, "Select", typeof(Select));
-        select.GetComponent<Select>().Difficulty = new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite() };
-        SceneObjects.Child(transform, "KingMake", typeof(KingMakeController));
-        select.SetActive(true);
+        var ui = Root("UI");
+        Child(ui, "Select", typeof(Select)).GetComponent<Select>().Difficulty = new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite() };
+        Child(ui, "KingMake", typeof(KingMakeController)).SetActive(false);
+        return new[] { ui };
     }
 }
 
-/// <summary>Battle scene: BattleRoot/Battle.</summary>
-class BattleRoot : MonoBehaviour
+/// <summary>Main: the map with its panels for orders and results and the cities on it.</summary>
+class MainLayout : SceneLayout
 {
-    void Awake() { SceneObjects.Child(transform, "Battle", typeof(GameBaseController), typeof(BattleController)).SetActive(true); }
-}
-
-/// <summary>Fight scene: FightRoot/Fight.</summary>
-class FightRoot : MonoBehaviour
-{
-    void Awake() { SceneObjects.Child(transform, "Fight", typeof(GameBaseController), typeof(FightController)).SetActive(true); }
-}
-
-/// <summary>Duel scene: UI/Duel, with the duel camera.</summary>
-class UI : MonoBehaviour
-{
-    void Awake()
+    protected override GameObject[] Build()
     {
-        var duel = SceneObjects.Child(transform, "Duel", typeof(DuelController));
-        var camera = new GameObject("DuelCamera");
-        camera.AddComponent<Camera>();
-        duel.GetComponent<DuelController>().DuelCamera = camera;
-        duel.SetActive(true);
+        var main = Root("Main", typeof(Main), typeof(GameBaseController));
+        Child(main, "palDomination", typeof(DominationController));
+        Child(main, "palResult", typeof(ResultController));
+        Child(main, "Cities", typeof(CitiesController));
+        return new[] { main };
     }
 }
 
-/// <summary>Duel scene: the two generals, left and right.</summary>
-class Generals : MonoBehaviour
+/// <summary>Battle: BattleRoot/Battle.</summary>
+class BattleLayout : SceneLayout
 {
-    void Awake()
+    protected override GameObject[] Build()
     {
+        var root = Root("BattleRoot");
+        Child(root, "Battle", typeof(GameBaseController), typeof(BattleController));
+        return new[] { root };
+    }
+}
+
+/// <summary>Fight: FightRoot/Fight.</summary>
+class FightLayout : SceneLayout
+{
+    protected override GameObject[] Build()
+    {
+        var root = Root("FightRoot");
+        Child(root, "Fight", typeof(GameBaseController), typeof(FightController));
+        return new[] { root };
+    }
+}
+
+/// <summary>Duel: the two generals, left and right, the duel camera and UI/Duel.</summary>
+class DuelLayout : SceneLayout
+{
+    protected override GameObject[] Build()
+    {
+        var generals = Root("Generals");
         foreach (var side in new[] { Game.Logic.DuelSide.Left, Game.Logic.DuelSide.Right })
         {
-            var general = SceneObjects.Child(transform, side + "General", typeof(DuelGeneralController));
-            var controller = general.GetComponent<DuelGeneralController>();
-            controller.Side = side;
-            controller.CriticalEffect = SceneObjects.Child(general.transform, "CriticalEffect");
-            general.SetActive(true);
+            var general = Child(generals, side + "General", typeof(DuelGeneralController)).GetComponent<DuelGeneralController>();
+            general.Side = side;
+            general.CriticalEffect = Child(general.gameObject, "CriticalEffect");
         }
+        var camera = Root("DuelCamera", typeof(Camera));
+        var ui = Root("UI");
+        Child(ui, "Duel", typeof(DuelController)).GetComponent<DuelController>().DuelCamera = camera;
+        return new[] { generals, camera, ui };
     }
 }
