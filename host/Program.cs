@@ -17,6 +17,7 @@ static class Program
 
     static void Main()
     {
+        bool keyFromStandIn;
         using (var service = SignInService.Start())
         {
             SceneManager.Register("Title", typeof(Title), typeof(MessageBox), typeof(AllProducts), typeof(MobileLogin));
@@ -38,10 +39,11 @@ static class Program
                 int ahead = (int)(Time.time * 1000 - clock.ElapsedMilliseconds);
                 if (ahead > 0) Thread.Sleep(ahead);
             }
-            Console.WriteLine("Host: public key " + (SecurityHelper.PK == null ? "not fetched" : SecurityHelper.PK == service.PublicKey ? "fetched from the sign-in stand-in" : "fetched") + ", session " + (SecurityHelper.Session == null ? "none" : "open"));
+            keyFromStandIn = SecurityHelper.PK == service.PublicKey;
         }
         Console.WriteLine("Host: ended after {0:0.#} s{1}", Time.time, PlayerLoop.QuitRequested ? ", the game quit" : "");
         Console.WriteLine("Host: scenarios loaded: " + string.Join(", ", GameData.GetAllScenarios().Select(s => s.StartYear + " " + s.LongName)));
+        Console.WriteLine("Host: public key " + (keyFromStandIn ? "fetched from the sign-in stand-in" : SecurityHelper.PK == null ? "not fetched" : "fetched") + ", session " + (SecurityHelper.Session == null ? "none" : "open"));
         if (MessageBox.Current != null && MessageBox.Current.gameObject.activeSelf)
             Console.WriteLine("Host: on screen: " + MessageBox.Current.TextBox.text);
     }
