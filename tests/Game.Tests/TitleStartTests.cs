@@ -1,19 +1,28 @@
-using System.Text;
+using UIControls;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
-// The start against the sign-in stand-in. Until Title is in the build: the public key as the title
-// fetches and opens it, through the game's NetworkHelper and SecurityHelper.
+// The title's start as the host plays it, against the sign-in stand-in.
 public class TitleStartTests
 {
     [Fact]
-    public void PublicKeyFromTheServiceOpensUnderTheDeviceKey()
+    public void TitleFetchesThePublicKeyAndTheSignInStopsWithoutASession()
     {
         using var service = SignInService.Start();
-        GameResult result = null;
-        var request = NetworkHelper.HttpGet(NetworkHelper.GET_PUBLIC_KEY, r => result = r);
-        while (request.MoveNext()) { }
+        PlayerLoop.Reset();
+        SecurityHelper.Reset();
+        SceneManager.Register("Title", typeof(Title), typeof(MessageBox), typeof(AllProducts), typeof(MobileLogin));
+        SceneManager.LoadScene("Title");
 
-        Assert.True(result.Success);
-        Assert.Equal(service.PublicKey, Encoding.UTF8.GetString(SecurityHelper.AESDecrypt(System.Convert.FromBase64String(result.Content), SecurityHelper.DLK)));
+        for (int frame = 0; frame < 500 && SecurityHelper.PK == null; frame++)
+        {
+            PlayerLoop.RunFrame();
+            Thread.Sleep(10);
+        }
+        PlayerLoop.RunFor(2);
+
+        Assert.Equal(service.PublicKey, SecurityHelper.PK);
+        Assert.Equal("以本机登录游戏...", MessageBox.Current.TextBox.text);
+        Assert.Null(SecurityHelper.Session);
     }
 }
