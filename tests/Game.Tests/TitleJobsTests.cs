@@ -1,5 +1,6 @@
 using Game.Data;
 using Game.Logic;
+using UIControls;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -79,6 +80,54 @@ public class TitleJobsTests : IDisposable
         ui.SetActive(true);
         PlayerLoop.RunFrame();
         return select;
+    }
+
+    // J2: the phone sign-in that a refused device sign-in offers stops at the service's key, before
+    // the code is sent.
+    [Fact]
+    public void PhoneSignInStopsAtTheKeyBeforeTheCodeIsSent()
+    {
+        var ui = new GameObject("UI");
+        Under<MessageBox>(ui, "MessageBox");
+        Under<MobileLogin>(ui, "MobileLogin");
+
+        MobileLogin.Current.Show();
+        var box = ui.GetComponentInChildren<ConfirmBoxController>().transform;
+        box.Find("Input").GetComponent<InputField>().text = "13800000000";
+        PlayerLoop.RunFrame();
+
+        Assert.ThrowsAny<Exception>(() => box.Find("Yes").GetComponent<Button>().onClick.Invoke());
+        PlayerLoop.RunFor(1);
+        Assert.Empty(ui.transform.GetComponentsInChildren<ConfirmBoxController>());
+        Assert.Null(SecurityHelper.Session);
+    }
+
+    // J19: saving on the map without the save function shows the sign-in service's point-card products.
+    [Fact]
+    public void SavingWithoutTheFunctionListsThePointCardProducts()
+    {
+        using var service = SignInService.Start();
+        var saved = new List<int>();
+        Play();
+        var ui = new GameObject("UI");
+        Under<MessageBox>(ui, "MessageBox");
+        Under<AllProducts>(ui, "AllProducts");
+        var save = Under<SaveSelectController>(ui, "Save");
+        save.Show(SaveSelectController.Usage.Save, saved.Add);
+
+        save.transform.Find("save0").GetComponent<Button>().onClick.Invoke();
+        var message = MessageBox.Current.TextBox.text;
+        var list = AllProducts.Current.transform.Find("ListView/Viewport/Content");
+        for (int frame = 0; frame < 500 && Rows(list, "Name/Text").Length == 0; frame++)
+        {
+            PlayerLoop.RunFrame();
+            Thread.Sleep(10);
+        }
+
+        Assert.Equal("你尚未拥有该项功能,请兑换相关产品", message);
+        Assert.Equal(new[] { "Save games", "Save games of scenario 10" }, Rows(list, "Name/Text"));
+        Assert.Equal(new[] { "10", "5" }, Rows(list, "Point/Text"));
+        Assert.Empty(saved);
     }
 
     // J3: a kingdom row picked on Select starts the game with it and goes to Main.
