@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace Game.Tests;
 
-// The title-side jobs (JOBS.md J3-J5, J7-J9, J12, J18, J19, tasks, winning and losing), run from
+// The title-side jobs (JOBS.md J2-J5, J7-J9, J12, J18, J19, tasks, winning and losing), run from
 // their controllers on the engine stand-in and the shipped data.
 public class TitleJobsTests : IDisposable
 {
@@ -96,7 +96,7 @@ public class TitleJobsTests : IDisposable
         box.Find("Input").GetComponent<InputField>().text = "13800000000";
         PlayerLoop.RunFrame();
 
-        Assert.ThrowsAny<Exception>(() => box.Find("Yes").GetComponent<Button>().onClick.Invoke());
+        Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => box.Find("Yes").GetComponent<Button>().onClick.Invoke());
         PlayerLoop.RunFor(1);
         Assert.Empty(ui.transform.GetComponentsInChildren<ConfirmBoxController>());
         Assert.Null(SecurityHelper.Session);
@@ -416,5 +416,27 @@ public class TitleJobsTests : IDisposable
         });
 
         Assert.Equal(new[] { false, false, true }, allowed);
+    }
+
+    // A task's reward goes only to who may take it: a general only to a king, equipment only to an
+    // employed general.
+    [Fact]
+    public void ATaskRewardGoesOnlyToWhoMayTakeIt()
+    {
+        var play = Play();
+        var hero = GameData.GetGeneralById(12);
+        var (king, officer, hermit) = (GameData.GetGeneralById(3), GameData.GetGeneralById(6), GameData.GetGeneralById(8));
+        GameTask Task(TaskReward reward) => new GameTask("任务", TaskType.SearchGeneral, play.CurrentYearMonth) { Reward = reward };
+
+        var results = new[]
+        {
+            Task(TaskReward.GainGeneral).CompleteTask(officer, hero),
+            Task(TaskReward.GainEquipment).CompleteTask(hermit, GameData.GetEquipmentById(9)),
+            Task(TaskReward.GainGeneral).CompleteTask(king, hero),
+        };
+
+        Assert.Equal(new[] { false, false, true }, results);
+        Assert.Equal((GeneralStatus.Employed, king.CityId), (hero.Status, hero.CityId));
+        Assert.NotEqual(9, hermit.ArmorId);
     }
 }
