@@ -99,6 +99,11 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             string[] parts = name.Trim('/').Split('/');
+            // As in Unity, a path is looked for under every active root of that name.
+            GameObject held = PlayerLoop.Roots().Where(g => g.name == parts[0] && g.activeInHierarchy)
+                .Select(g => parts.Skip(1).Aggregate(g.transform, (t, p) => t?.FindLoaded(p, false)))
+                .FirstOrDefault(t => t != null)?.gameObject;
+            if (held != null) return held;
             GameObject root = PlayerLoop.Roots().FirstOrDefault(g => g.name == parts[0] && g.activeInHierarchy)
                 ?? PlayerLoop.Roots().Select(g => g.transform.FindLoaded(parts[0], true)).FirstOrDefault(t => t != null)?.gameObject
                 ?? new GameObject(parts[0]);
