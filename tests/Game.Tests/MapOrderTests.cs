@@ -1,0 +1,369 @@
+using Game.AI;
+using Game.Data;
+using Game.Logic;
+
+namespace Game.Tests;
+
+// J11: each order of the map as DominationController runs it (Init, the panels' fields, Prepare,
+// Perform), on the shipped scenario with the player as kingdom 3 (cities 4 and 5).
+public class MapOrderTests
+{
+    static GamePlay NewGame()
+    {
+        GameInstance.LoadSetting();
+        GameData.InitGameData(true);
+        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        var play = GameData.CurrentPlay;
+        play.NewGame(GameData.GetKingdomById(3));
+        play.CurrentKingdom = play.PlayerKingdom;
+        play.CommandCount = play.PlayerKingdom.GetCommandCount();
+        return play;
+    }
+
+    static City City(short id) => GameData.GetCityById(id);
+    static General General(short id) => GameData.GetGeneralById(id);
+
+    static Command Order(short cityId, short orderId, Action<Command> panels = null)
+    {
+        var c = new Command(City(cityId), GameData.GetOrderById(orderId));
+        c.Init();
+        panels?.Invoke(c);
+        c.Prepare();
+        c.Perform();
+        return c;
+    }
+
+    [Theory]
+    [InlineData(2, "Farm")]
+    [InlineData(3, "Commerce")]
+    [InlineData(4, "Population")]
+    [InlineData(5, "AntiDisaster")]
+    public void DevelopmentRaisesItsValueForItsFee(short orderId, string property)
+    {
+        var play = NewGame();
+        var city = City(4);
+        var value = typeof(City).GetProperty(property)!;
+        var (gold, before, books) = (city.Gold, Convert.ToInt32(value.GetValue(city)), play.CommandCount);
+
+        var c = Order(4, orderId);
+
+        Assert.True(Convert.ToInt32(value.GetValue(city)) > before);
+        Assert.Equal(gold - c.NeedGold, city.Gold);
+        Assert.Equal(books - 1, play.CommandCount);
+    }
+
+    [Fact]
+    public void SearchFindsTheHiddenGeneralAndRecruitsHim()
+    {
+        var play = NewGame();
+        foreach (var e in play.StartMonth())
+            e.Perform();
+        var hermit = General(8);
+        Command c = null;
+        for (var i = 0; i < 100 && c?.Result is not GeneralResource; i++)
+            c = Order(5, 6);
+        var books = play.CommandCount;
+
+        c.Perform();
+
+        Assert.Equal((GeneralStatus.Employed, (short)5), (hermit.Status, hermit.CityId));
+        Assert.Same(hermit, c.CurrentGeneral);
+        Assert.Equal(books, play.CommandCount);
+    }
+
+    [Fact]
+    public void AttackOnANeutralCityTakesIt()
+    {
+        NewGame();
+        var c = Order(5, 8, c =>
+        {
+            c.TargetGenerals = new[] { General(7) };
+            c.CurrentGeneral = General(7);
+            c.TargetCity = City(3);
+            c.NeedGold = 100;
+            c.NeedFood = 500;
+        });
+
+        BattleLogic.FinalizeBattle((Battle)c.Result);
+
+        Assert.Equal(3, City(3).KingdomId);
+        Assert.Equal((short)3, General(7).CityId);
+        Assert.Equal((short)7, City(3).LeaderId);
+    }
+
+    [Fact]
+    public void AttackOnAKingdomsCityStartsTheBattle()
+    {
+        NewGame();
+        Order(5, 8, c =>
+        {
+            c.TargetGenerals = new[] { General(4), General(7) };
+            c.CurrentGeneral = General(4);
+            c.TargetCity = City(2);
+            c.NeedGold = 100;
+            c.NeedFood = 500;
+        });
+
+        var battle = BattleLogic.Current;
+        Assert.Equal((BattleSide.Attack, City(2)), (battle.PlayerSide, battle.TargetCity));
+        Assert.Equal(new short[] { 4, 7 }, battle.AttackCorps.Generals.Select(g => g.Data.Id).OrderBy(i => i));
+        Assert.Contains((short)2, GameData.CurrentPlay.CurrentMonthAttackCityIDs);
+    }
+
+    [Fact]
+    public void RecruitAddsReserveForGold()
+    {
+        NewGame();
+        var city = City(5);
+        var (gold, redif) = (city.Gold, city.Redif);
+
+        Order(5, 9, c => c.NeedArmy = 500);
+
+        Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+    }
+
+    [Fact]
+    public void GovernorReplacesTheLeader()
+    {
+        NewGame();
+        Order(5, 11, c => c.CurrentGeneral = General(7));
+        Assert.Equal((short)7, City(5).LeaderId);
+    }
+
+    [Fact]
+    public void MoveGeneralsSendsThemToTheTargetCity()
+    {
+        NewGame();
+        Order(4, 12, c => { c.TargetGenerals = new[] { General(6) }; c.TargetCity = City(5); });
+        Assert.Equal((short)5, General(6).CityId);
+    }
+
+    [Fact]
+    public void TransportMovesTheGoods()
+    {
+        NewGame();
+        var (from, to) = (City(4), City(5));
+        var (gold, food, treasure) = (to.Gold, to.Food, to.Treasure);
+
+        Order(4, 14, c => { c.TargetCity = to; c.NeedGold = 100; c.NeedFood = 200; c.NeedTreasure = 1; });
+
+        Assert.Equal((gold + 100, food + 200, treasure + 1), (to.Gold, to.Food, to.Treasure));
+        Assert.Equal((1400, 2800, 1), (from.Gold, from.Food, from.Treasure));
+    }
+
+    [Fact]
+    public void ReliefRaisesTheRule()
+    {
+        NewGame();
+        var city = City(5);
+        var (gold, rule) = (city.Gold, city.Rule);
+
+        Order(5, 16, c => c.NeedGold = 300);
+
+        Assert.Equal(gold - 300, city.Gold);
+        Assert.True(city.Rule > rule);
+    }
+
+    [Fact]
+    public void StudyRaisesIntelligenceForItsFee()
+    {
+        NewGame();
+        var (city, student) = (City(4), General(6));
+        var (gold, intelligence) = (city.Gold, student.Intelligence);
+
+        var c = Order(4, 18, c => c.CurrentGeneral = student);
+
+        Assert.True(student.Intelligence > intelligence);
+        Assert.Equal(gold - c.NeedGold, city.Gold);
+    }
+
+    [Fact]
+    public void CureRestoresStaminaForItsFee()
+    {
+        NewGame();
+        var (city, patient) = (City(5), General(7));
+        patient.CurrentStamina = 10;
+        var gold = city.Gold;
+
+        var c = Order(5, 19, c => c.CurrentGeneral = patient);
+
+        Assert.Equal(patient.Stamina, patient.CurrentStamina);
+        Assert.Equal(gold - c.NeedGold, city.Gold);
+    }
+
+    [Fact]
+    public void AllianceIsSignedForTheTribute()
+    {
+        var play = NewGame();
+        var city = City(4);
+        Command c = null;
+        for (var i = 0; i < 100 && c?.Result == null; i++)
+            c = Order(4, 23, c => c.TargetKingdom = GameData.GetKingdomById(1));
+        var (gold, offer) = (city.Gold, (CityResource)c.Result);
+
+        c.Perform();
+
+        Assert.True(play.PlayerKingdom.IsAlliance(GameData.GetKingdomById(1)));
+        Assert.Equal(gold - offer.Gold, city.Gold);
+    }
+
+    [Fact]
+    public void SowDiscordLowersTheTargetsLoyalty()
+    {
+        NewGame();
+        var target = General(9);
+        var loyal = target.Loyal;
+        for (var i = 0; i < 100 && target.Loyal == loyal; i++)
+            Order(5, 24, c => { c.CurrentGeneral = General(4); c.TargetCity = City(2); c.TargetGeneral = target; });
+        Assert.True(target.Loyal < loyal);
+    }
+
+    [Fact]
+    public void LureBringsTheTargetOver()
+    {
+        NewGame();
+        var target = General(9);
+        Order(5, 25, c => { c.CurrentGeneral = General(4); c.TargetCity = City(2); c.TargetGeneral = target; });
+        Assert.Equal((short)5, target.CityId);
+        Assert.Equal(0, target.Army);
+    }
+
+    [Fact]
+    public void RecordSavesTheGameBehindTheSession()
+    {
+        var play = NewGame();
+        var path = GameData.SAVE_PATH;
+        GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
+        SecurityHelper.Session = new GameSession();
+        try
+        {
+            Order(4, 26);
+            GameData.SaveGamePlay(1);
+
+            GameData.LoadGamePlay(1);
+            Assert.NotSame(play, GameData.CurrentPlay);
+            Assert.Equal(play.PlayerKingdom.Id, GameData.CurrentPlay.PlayerKingdom.Id);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+            Directory.Delete(GameData.SAVE_PATH, true);
+            GameData.SAVE_PATH = path;
+        }
+    }
+
+    [Theory]
+    [InlineData(27, 100, 0)]
+    [InlineData(28, 0, 1)]
+    public void RewardRaisesLoyaltyForItsCost(short orderId, int gold, int treasure)
+    {
+        NewGame();
+        var (city, officer) = (City(4), General(6));
+        var (cityGold, cityTreasure, loyal) = (city.Gold, city.Treasure, officer.Loyal);
+
+        Order(4, orderId, c => { c.CurrentGeneral = officer; c.NeedGold = gold; c.NeedTreasure = treasure; });
+
+        Assert.True(officer.Loyal > loyal);
+        Assert.Equal((cityGold - gold, cityTreasure - treasure), (city.Gold, city.Treasure));
+    }
+
+    [Theory]
+    [InlineData(29, 0, 200, 0, 100, -200, 0)]
+    [InlineData(30, 100, 0, 0, -100, 150, 0)]
+    [InlineData(31, 0, 0, 1, 7878, 0, -1)]
+    public void MarketTradesAtTheCitysPrices(short orderId, int gold, int food, int treasure, int goldGain, int foodGain, int treasureGain)
+    {
+        NewGame();
+        var city = City(4);
+        var before = (city.Gold, city.Food, city.Treasure);
+
+        Order(4, orderId, c => { c.NeedGold = gold; c.NeedFood = food; c.NeedTreasure = treasure; });
+
+        Assert.Equal((before.Gold + goldGain, before.Food + foodGain, before.Treasure + treasureGain), (city.Gold, city.Food, city.Treasure));
+    }
+
+    [Theory]
+    [InlineData(32)]
+    [InlineData(33)]
+    [InlineData(34)]
+    [InlineData(35)]
+    public void ShopSellsEquipmentOfItsType(short orderId)
+    {
+        NewGame();
+        var (city, buyer) = (City(5), General(4));
+        var gold = city.Gold;
+        Equipment bought = null;
+
+        Order(5, orderId, c =>
+        {
+            c.CurrentGeneral = buyer;
+            bought = c.TargetEquipment = EquipmentLogic.GetAvailableEquipments(EquipmentGainMethod.CityShop, c.TargetEquipmentType, city, buyer).First();
+        });
+
+        Assert.Equal(orderId == 35 ? buyer.ArmorId : buyer.WeaponId, bought.Id);
+        Assert.Equal(gold - bought.PlayerPrice, city.Gold);
+    }
+
+    [Fact]
+    public void DelegateSpendsEveryBookOnTheSetDevelopment()
+    {
+        var play = NewGame();
+        var city = City(4);
+        var farm = city.Farm;
+        var attorney = play.Attornery;
+        attorney.TotalCommand = play.CommandCount;
+        attorney.CommerialCommand = 0;
+        attorney.FarmCommand = play.CommandCount;
+        attorney.OperatorId = 6;
+
+        Order(4, 36);
+
+        Assert.Equal(0, play.CommandCount);
+        Assert.True(city.Farm > farm);
+    }
+
+    [Fact]
+    public void ExchangeSwapsTheWeapons()
+    {
+        NewGame();
+        var (king, officer) = (General(3), General(6));
+        var (kingWeapon, officerWeapon) = (king.WeaponId, officer.WeaponId);
+
+        Order(4, 37, c => { c.CurrentGeneral = king; c.TargetGeneral = officer; c.ExchangeEquipment = EquipmentExchangeMode.Weapon; });
+
+        Assert.Equal((officerWeapon, kingWeapon), (king.WeaponId, officer.WeaponId));
+    }
+
+    [Theory]
+    [InlineData(39, GeneralStatus.Dismissed)]
+    [InlineData(40, GeneralStatus.Dead)]
+    public void ExileAndExecuteRemoveTheGeneral(short orderId, GeneralStatus status)
+    {
+        NewGame();
+        var officer = General(7);
+
+        Order(5, orderId, c => c.TargetGeneral = officer);
+
+        Assert.Equal(status, officer.Status);
+        Assert.DoesNotContain(officer, City(5).GetGenerals());
+    }
+
+    // J13: an AI kingdom's attack on a player city; the player's picks defend with the leader.
+    [Fact]
+    public void DefenceStartsWithTheLeaderAndThePickedGenerals()
+    {
+        var play = NewGame();
+        play.Year += 2;
+        General(9).Army = 5000;
+        Battle battle = null;
+        for (var i = 0; i < 100 && battle?.PlayerSide != BattleSide.Defence; i++)
+            battle = AIMethod.Kingdom_AttackOtherKingdomCity(GameData.GetKingdomById(1));
+        var city = battle.TargetCity;
+        var picks = city.GetGenerals().Where(g => !g.IsLeader).Take(1).ToArray();
+
+        BattleLogic.StartMyDefenceBattle(battle, city.GetLeader(), picks);
+
+        Assert.Same(battle, BattleLogic.Current);
+        Assert.Equal(new[] { city.LeaderId }.Concat(picks.Select(g => g.Id)), battle.DefendCorps.Generals.Select(g => g.Data.Id));
+    }
+}
