@@ -366,4 +366,52 @@ public class MapOrderTests
         Assert.Same(battle, BattleLogic.Current);
         Assert.Equal(new[] { city.LeaderId }.Concat(picks.Select(g => g.Id)), battle.DefendCorps.Generals.Select(g => g.Data.Id));
     }
+
+    // Init refuses what the city cannot do; DominationController.StartOrder shows the message.
+    [Theory]
+    [InlineData(2, 4, 25)]
+    [InlineData(11, 4, -1)]
+    [InlineData(19, 5, -1)]
+    [InlineData(27, 4, 0)]
+    public void InitRefusesAnOrderTheCityCannotCarryOut(short orderId, short cityId, int gold)
+    {
+        NewGame();
+        if (gold >= 0)
+            City(cityId).Gold = gold;
+        var c = new Command(City(cityId), GameData.GetOrderById(orderId));
+        Assert.Throws<GameException>(c.Init);
+    }
+
+    [Fact]
+    public void ShopRefusesEquipmentTheCityCannotPay()
+    {
+        NewGame();
+        City(5).Gold = 299;
+        var c = new Command(City(5), GameData.GetOrderById(32));
+        c.Init();
+        c.CurrentGeneral = General(4);
+        c.TargetEquipment = GameData.GetEquipmentById(5);
+        Assert.Throws<GameException>(c.Prepare);
+    }
+
+    // Search and alliance ask twice; the second pass checks again that the city can pay.
+    [Theory]
+    [InlineData(6, 5)]
+    [InlineData(23, 4)]
+    public void TheSecondPassRefusesWhenTheCityCanNoLongerPay(short orderId, short cityId)
+    {
+        var play = NewGame();
+        foreach (var e in play.StartMonth())
+            e.Perform();
+        Command c = null;
+        for (var i = 0; i < 100 && (orderId == 6 ? c?.Result is not GeneralResource : c?.Result == null); i++)
+            c = Order(cityId, orderId, c => c.TargetKingdom = GameData.GetKingdomById(1));
+        City(cityId).Gold = 0;
+        var books = play.CommandCount;
+
+        Assert.Throws<GameException>(c.Perform);
+        Assert.Equal(books, play.CommandCount);
+        Assert.False(play.PlayerKingdom.IsAlliance(GameData.GetKingdomById(1)));
+        Assert.NotEqual(GeneralStatus.Employed, General(8).Status);
+    }
 }
