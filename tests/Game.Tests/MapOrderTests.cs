@@ -1,6 +1,8 @@
 using Game.AI;
 using Game.Data;
 using Game.Logic;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace Game.Tests;
 
@@ -348,6 +350,89 @@ public class MapOrderTests
         Assert.DoesNotContain(officer, City(5).GetGenerals());
     }
 
+    // The Main scene's map part (as the host lays it out), at the player's turn, with the city
+    // picked; Main's Awake needs a session, which only the test's own call sets.
+    static Transform MainScene(short cityId)
+    {
+        PlayerLoop.Reset();
+        SecurityHelper.Session = new GameSession();
+        var root = new GameObject("Main");
+        root.SetActive(false);
+        var main = root.AddComponent<Main>();
+        foreach (var (name, script) in new[] { ("palDomination", typeof(DominationController)), ("palResult", typeof(ResultController)), ("Cities", typeof(CitiesController)) })
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(root.transform, false);
+            child.AddComponent(script);
+        }
+        root.SetActive(true);
+        PlayerLoop.RunFrame();
+        main.StartMyTurn();
+        main.SelectCity(City(cityId));
+        return root.transform;
+    }
+
+    static void Click(Transform root, params string[] paths)
+    {
+        foreach (var path in paths)
+        {
+            root.Find(path).GetComponent<Button>().onClick.Invoke();
+            PlayerLoop.RunFrame();
+        }
+    }
+
+    // Scout (order 10) lives in CitiesController: its last step opens the map on the other
+    // kingdoms' cities, a pick shows the city, and the help line leaves.
+    [Fact]
+    public void ScoutChargesABookAndShowsTheOtherKingdomsCities()
+    {
+        var play = NewGame();
+        try
+        {
+            var main = MainScene(4);
+            var cities = main.Find("Cities").GetComponent<CitiesController>();
+            var books = play.CommandCount;
+
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order10", "palResult/btnOK", "palResult/btnOK");
+            var enemy = cities.GetCityControllerByData(City(2));
+            Assert.True(enemy.IsSelectable);
+            Assert.False(cities.GetCityControllerByData(City(3)).IsSelectable);
+            enemy.GetComponent<Button>().onClick.Invoke();
+            Click(main, "imgHelp", "imgHelp");
+
+            Assert.Equal(books - 1, play.CommandCount);
+            Assert.False(enemy.IsSelectable);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
+    // DominationController shows Prepare's refusal and steps back, so the shop stays open for
+    // another pick.
+    [Fact]
+    public void ShopRefusesEquipmentTheCityCannotPay()
+    {
+        var play = NewGame();
+        City(5).Gold = 299;
+        try
+        {
+            var main = MainScene(5);
+            Click(main, "palDomination/imgOrder/order17", "palDomination/imgOrder/order21", "palDomination/imgOrder/order32",
+                "imgGeneralSelect/general4", "palDomination/imgEquipmentSelect/equipment5");
+
+            var command = main.Find("palDomination").GetComponent<DominationController>().TargetCommand;
+            Assert.Equal(CommandStep.SelectEquipment, command.CurrentStep);
+            Assert.Contains("该城市无法支付购置费用", main.Find("imgHelp/txtHelp").GetComponent<Text>().text);
+            Assert.Equal((299, (short)3), (City(5).Gold, General(4).WeaponId));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
     // J13: an AI kingdom's attack on a player city; the player's picks defend with the leader.
     [Fact]
     public void DefenceStartsWithTheLeaderAndThePickedGenerals()
@@ -380,18 +465,6 @@ public class MapOrderTests
             City(cityId).Gold = gold;
         var c = new Command(City(cityId), GameData.GetOrderById(orderId));
         Assert.Throws<GameException>(c.Init);
-    }
-
-    [Fact]
-    public void ShopRefusesEquipmentTheCityCannotPay()
-    {
-        NewGame();
-        City(5).Gold = 299;
-        var c = new Command(City(5), GameData.GetOrderById(32));
-        c.Init();
-        c.CurrentGeneral = General(4);
-        c.TargetEquipment = GameData.GetEquipmentById(5);
-        Assert.Throws<GameException>(c.Prepare);
     }
 
     // Search and alliance ask twice; the second pass checks again that the city can pay.
