@@ -77,6 +77,8 @@ public class MapOrderTests
     public void AttackOnANeutralCityTakesIt()
     {
         NewGame();
+        var (source, target) = (City(5), City(3));
+        var before = (source.Gold, source.Food, target.Gold, target.Food);
         var c = Order(5, 8, c =>
         {
             c.TargetGenerals = new[] { General(7) };
@@ -88,9 +90,9 @@ public class MapOrderTests
 
         BattleLogic.FinalizeBattle((Battle)c.Result);
 
-        Assert.Equal(3, City(3).KingdomId);
+        Assert.Equal((3, (short)7), (target.KingdomId, target.LeaderId));
         Assert.Equal((short)3, General(7).CityId);
-        Assert.Equal((short)7, City(3).LeaderId);
+        Assert.Equal((before.Item1 - 100, before.Item2 - 500, before.Item3 + 100, before.Item4 + 500), (source.Gold, source.Food, target.Gold, target.Food));
     }
 
     [Fact]
