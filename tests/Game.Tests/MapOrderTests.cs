@@ -435,6 +435,26 @@ public class MapOrderTests
         }
     }
 
+    // One attack a month on a city: the target step no longer offers a city attacked this month.
+    [Fact]
+    public void AttackOffersNoCityAlreadyAttackedThisMonth()
+    {
+        var play = NewGame();
+        play.CurrentMonthAttackCityIDs.Add(2);
+        try
+        {
+            var main = MainScene(5);
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order8", "imgGeneralSelect/general7", "imgGeneralSelect/Confirm");
+
+            var cities = main.Find("Cities").GetComponent<CitiesController>();
+            Assert.Equal((false, true), (cities.GetCityControllerByData(City(2)).IsSelectable, cities.GetCityControllerByData(City(3)).IsSelectable));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
     // J13: an AI kingdom's attack on a player city; the player's picks defend with the leader.
     [Fact]
     public void DefenceStartsWithTheLeaderAndThePickedGenerals()
