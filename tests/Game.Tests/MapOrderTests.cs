@@ -1,4 +1,3 @@
-using Game.AI;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;
@@ -352,9 +351,9 @@ public class MapOrderTests
         Assert.DoesNotContain(officer, City(5).GetGenerals());
     }
 
-    // The Main scene's map part (as the host lays it out), at the player's turn, with the city
-    // picked; Main's Awake needs a session, which only the test's own call sets.
-    static Transform MainScene(short cityId)
+    // The Main scene's map part, as the host lays it out; Main's Awake needs a session, which only
+    // the test's own call sets. With a city, it is the player's turn with that city picked.
+    static Transform MainScene(short cityId = 0)
     {
         PlayerLoop.Reset();
         SecurityHelper.Session = new GameSession();
@@ -368,9 +367,12 @@ public class MapOrderTests
             child.AddComponent(script);
         }
         root.SetActive(true);
-        PlayerLoop.RunFrame();
-        main.StartMyTurn();
-        main.SelectCity(City(cityId));
+        if (cityId > 0)
+        {
+            PlayerLoop.RunFrame();
+            main.StartMyTurn();
+            main.SelectCity(City(cityId));
+        }
         return root.transform;
     }
 
@@ -455,23 +457,40 @@ public class MapOrderTests
         }
     }
 
-    // J13: an AI kingdom's attack on a player city; the player's picks defend with the leader.
+    // J10 and J13 through Main: the player's last book ends the turn with an autosave, the month
+    // turns with its events, the AI kingdom attacks the player's city, and the picked general
+    // defends it with its leader.
     [Fact]
-    public void DefenceStartsWithTheLeaderAndThePickedGenerals()
+    public void TheMonthTurnsAndThePickedGeneralsDefendAgainstTheAIsAttack()
     {
         var play = NewGame();
-        play.Year += 2;
+        play.Year += 200; // so many years on, the AI's attack roll always passes
         General(9).Army = 5000;
-        Battle battle = null;
-        for (var i = 0; i < 100 && battle?.PlayerSide != BattleSide.Defence; i++)
-            battle = AIMethod.Kingdom_AttackOtherKingdomCity(GameData.GetKingdomById(1));
-        var city = battle.TargetCity;
-        var picks = city.GetGenerals().Where(g => !g.IsLeader).Take(1).ToArray();
+        (play.Status, play.CurrentKingdomQueue, play.CurrentKingdomIndex) = (GamePlayStatus.LoadingGame, new short[] { 1, 3 }, 1);
+        var path = GameData.SAVE_PATH;
+        GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            var main = MainScene();
+            PlayerLoop.RunFor(1);
+            play.CommandCount = 0;
+            main.GetComponent<Main>().PlayMyTurn();
+            for (var i = 0; i < 3600 && !main.Find("imgGeneralSelect").gameObject.activeSelf; i++)
+                PlayerLoop.RunFrame();
+            Click(main, "imgGeneralSelect/general7", "imgGeneralSelect/Confirm");
 
-        BattleLogic.StartMyDefenceBattle(battle, city.GetLeader(), picks);
-
-        Assert.Same(battle, BattleLogic.Current);
-        Assert.Equal(new[] { city.LeaderId }.Concat(picks.Select(g => g.Id)), battle.DefendCorps.Generals.Select(g => g.Data.Id));
+            Assert.Equal(2, play.Month);
+            Assert.True(GameData.SaveExits(8));
+            var battle = BattleLogic.Current;
+            Assert.Equal((BattleSide.Defence, City(5)), (battle.PlayerSide, battle.TargetCity));
+            Assert.Equal(new short[] { 4, 7 }, battle.DefendCorps.Generals.Select(g => g.Data.Id));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+            Directory.Delete(GameData.SAVE_PATH, true);
+            GameData.SAVE_PATH = path;
+        }
     }
 
     // Init refuses what the city cannot do; DominationController.StartOrder shows the message.
