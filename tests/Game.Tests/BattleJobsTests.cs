@@ -3,6 +3,9 @@ using Game.AI;
 using Game.Core;
 using Game.Data;
 using Game.Logic;
+using UnityEngine;
+using UnityEngine.UI;
+using Point = Game.Data.Point;
 
 namespace Game.Tests;
 
@@ -55,6 +58,38 @@ public class BattleJobsTests : IDisposable
         b.Stage = BattleStage.Starting;
         AIMethod.Battle_InitAICommand();
         b.Stage = BattleStage.DefenceTurn;
+    }
+
+    /// <summary>The Battle scene (BattleRoot/Battle, as the host builds it) on the engine stand-in; its scripts need a session.</summary>
+    static Transform OpenBattleScene()
+    {
+        SecurityHelper.Session = new GameSession();
+        var battle = new GameObject("Battle");
+        battle.SetActive(false);
+        battle.transform.SetParent(new GameObject("BattleRoot").transform, false);
+        battle.AddComponent<GameBaseController>();
+        battle.AddComponent<BattleController>();
+        battle.SetActive(true);
+        PlayerLoop.RunFor(1);
+        return battle.transform.Find("BattleCommand");
+    }
+
+    static void Click(Transform commands, string button, float seconds = 1)
+    {
+        commands.Find(button).GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(seconds);
+    }
+
+    /// <summary>A siege on screen, deployed, on the player's first turn with the army selected.</summary>
+    static Transform MyTurn(out Battle b, int select = 2)
+    {
+        PlayerLoop.Reset();
+        b = StartAttack();
+        var commands = OpenBattleScene();
+        Click(commands, "btnDeployment", 30);
+        Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        BattleInstance.SelectBattleArmy(Army(select));
+        return commands;
     }
 
     static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
@@ -123,5 +158,60 @@ public class BattleJobsTests : IDisposable
         Assert.Equal(new[] { 2 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
         Assert.Equal(b.BattleField.CastleLocation, Army(2).Location);
         Assert.All(b.AttackCorps.AllArmies, a => Assert.NotNull(a.Location));
+    }
+
+    [Fact]
+    public void DeployedBattleGivesTheAIDefenderItsTurnThenMine()
+    {
+        PlayerLoop.Reset();
+        var b = StartAttack();
+        var commands = OpenBattleScene();
+        var from = Army(7).Location;
+
+        Click(commands, "btnDeployment", 30);
+
+        Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        Assert.NotEqual(from, Army(7).Location);
+        Assert.Equal(b.AttackCorps.ActionPoint, Army(2).ActionPoint);
+    }
+
+    [Fact]
+    public void MoveWalksToTheTileAndSpendsItsCost()
+    {
+        var commands = MyTurn(out var b);
+        var ap = Army(2).ActionPoint;
+
+        Click(commands, "btnMove");
+        // The tiles are named by their index in the path list (BattleFieldController.ShowPathForCurrentArmy).
+        var spots = BattleFieldLogic.FindPathForRange(Army(2));
+        var spot = spots.OrderByDescending(s => s.Cost).First();
+        BattleInstance.BattleField.Find("BattleFieldTile" + Array.IndexOf(spots, spot)).GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(spot.SpotPoint, Army(2).Location);
+        Assert.Equal(ap - spot.Cost, Army(2).ActionPoint);
+    }
+
+    [Fact]
+    public void MoveCostFollowsTheTerrainAndStopsAtEnemies()
+    {
+        var b = StartAttack();
+        Begin(b);
+        BattleLogic.EndTurn();
+        BattleLogic.StartTurn(BattleSide.Attack);
+        var me = Army(9);
+        // 东将丙 (800 soldiers, more than half of the most) by the river column x=11 and the forest at (6..9,6..8).
+        me.Location = new Point(12, 7);
+        var cost = BattleFieldLogic.FindPathForRange(me).ToDictionary(s => s.SpotPoint, s => s.Cost);
+        Assert.Equal(1, cost[new Point(13, 7)]);
+        Assert.Equal(4, cost[new Point(11, 7)]);
+        Assert.Equal(4 + 1 + 3, cost[new Point(9, 7)]);
+        Assert.All(cost.Values, c => Assert.InRange(c, 1, me.ActionPoint));
+
+        // An enemy next to it pins it; a friend's tile is never a destination.
+        Army(2).Location = new Point(12, 6);
+        Assert.DoesNotContain(new Point(12, 6), BattleFieldLogic.FindPathForRange(me).Select(s => s.SpotPoint));
+        Army(7).Location = new Point(12, 8);
+        Assert.Empty(BattleFieldLogic.FindPathForRange(me));
     }
 }
