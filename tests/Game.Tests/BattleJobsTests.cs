@@ -92,6 +92,20 @@ public class BattleJobsTests : IDisposable
         return commands;
     }
 
+    /// <summary>A strategy picked in the menu (BattleStrategyController), its target clicked, confirmed; true when the target lost soldiers.</summary>
+    static bool Cast(Transform commands, BattleArmy caster, BattleArmy target, BattleStrategy strategy)
+    {
+        BattleInstance.SelectBattleArmy(caster);
+        Click(commands, "btnStrategy");
+        BattleStrategyLogic.CurrentStrategy = strategy;
+        BattleInstance.ShowStrategyRangeSelection();
+        Assert.True(target.Marked);
+        BattleInstance.ShowCommandConfirm(target);
+        var army = target.General.Army;
+        Click(commands, "btnConfirm", 5);
+        return target.General.Army < army;
+    }
+
     static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
 
     /// <summary>The AI side's turn: BattleController.PlayBattleTurn/NextAIBattleArmy, and the moves BattleFieldController makes.</summary>
@@ -213,5 +227,129 @@ public class BattleJobsTests : IDisposable
         Assert.DoesNotContain(new Point(12, 6), BattleFieldLogic.FindPathForRange(me).Select(s => s.SpotPoint));
         Army(7).Location = new Point(12, 8);
         Assert.Empty(BattleFieldLogic.FindPathForRange(me));
+    }
+
+    [Fact]
+    public void WaitEndsMyTurnAndTheAIPlaysItsOwn()
+    {
+        var commands = MyTurn(out var b);
+        var turn = b.Turn;
+
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        Assert.Equal(turn + 2, b.Turn);
+    }
+
+    [Fact]
+    public void AttackStartsAFightAndItsEndCostsTheAttackerTwoPoints()
+    {
+        var commands = MyTurn(out var b);
+        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        BattleInstance.SelectBattleArmy(Army(2));
+        var ap = Army(2).ActionPoint;
+
+        Click(commands, "btnAttack");
+        Click(commands, "btnConfirm", 5);
+
+        var fight = FightLogic.Current;
+        Assert.Equal((Army(2), Army(7)), (fight.Attacker.BattleArmy, fight.Defender.BattleArmy));
+        BattleInstance.EndFight(fight);
+        Assert.Equal(ap - 2, Army(2).ActionPoint);
+
+        // The enemy leader taken in a fight ends the battle.
+        Army(4).Capture();
+        BattleInstance.EndFight(new Fight(Army(2), Army(4)));
+        Assert.Equal((BattleSide.Attack, BattleStage.Finalize), (b.WinSide, b.Stage));
+    }
+
+    [Fact]
+    public void StrategyHurtsOnSuccessAndCostsItsPointsEitherWay()
+    {
+        var commands = MyTurn(out var b);
+        var (caster, target) = (Army(9), Army(7));
+        caster.Location = new Point(target.Location.X + 3, target.Location.Y);
+        var cost = CoreMethod.Battle_GetStrategyCost(caster, BattleStrategy.Fire);
+
+        caster.General.Data.Intelligence = 200;
+        var ap = caster.ActionPoint;
+        Assert.True(Cast(commands, caster, target, BattleStrategy.Fire));
+        Assert.Equal(ap - cost, caster.ActionPoint);
+
+        // At the lowest odds (5%) a cast fails, and then only its points are spent.
+        caster.General.Data.Intelligence = 1;
+        target.General.Data.Intelligence = 255;
+        var hit = true;
+        for (int i = 0; i < 30 && hit; i++)
+        {
+            caster.Corps.ResetActionPoint();
+            ap = caster.ActionPoint;
+            hit = Cast(commands, caster, target, BattleStrategy.Fire);
+        }
+        Assert.False(hit);
+        Assert.Equal(ap - cost, caster.ActionPoint);
+    }
+
+    [Fact]
+    public void StrategyNeedsItsTerrainAndRange()
+    {
+        var b = StartAttack();
+        Begin(b);
+        var (caster, target) = (Army(9), Army(7));
+        caster.Location = new Point(13, 7);
+        var range = CoreMethod.Battle_GetStrategyCastRange(caster);
+
+        target.Location = new Point(12, 7);     // plain
+        Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Fire));
+        Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Water));
+        target.Location = new Point(11, 7);     // river
+        Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Fire));
+        Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Water));
+        target.Location = new Point(8, 7);      // forest
+        Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Trap));
+        Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, Army(4), BattleStrategy.TurnKill));
+
+        Assert.Contains(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
+        target.Location = new Point(13 - range - 1, 7);
+        Assert.DoesNotContain(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
+    }
+
+    [Fact]
+    public void DelayedStrategiesStopTheTargetForTheirTurnsAndAmbushWaitsInTheForest()
+    {
+        var b = StartAttack();
+        Begin(b);
+        var (caster, target) = (Army(9), Army(7));
+        caster.General.Data.Intelligence = 99;
+        target.Location = new Point(8, 7);
+
+        BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, target, BattleStrategy.False), BattleStrategy.False);
+        var stop = target.GetDelayStrategy(BattleDelayStrategyType.Debuff);
+        Assert.True(stop.Stop);
+        var turns = stop.Turn;
+        for (int i = 0; i <= turns; i++)
+        {
+            Assert.Same(stop, target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
+            b.Turn++;
+            BattleStrategyLogic.CalculateDelayStrategy(stop, target);
+            BattleStrategyLogic.FinalizeDelayStrategy(target, stop);
+        }
+        Assert.Null(target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
+
+        // Ambush: laid on the caster's forest, it springs on an enemy stepping there.
+        caster.Location = new Point(6, 6);
+        var army = caster.General.Army;
+        BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, caster, BattleStrategy.Ambush), BattleStrategy.Ambush);
+        Assert.Equal(army - 100, caster.General.Army);
+        var traps = caster.GetDelayStrategies(BattleDelayStrategyType.Trigger);
+        Assert.Equal(12, traps.Length);
+        var trap = b.AttackCorps.GetDelayStrateges(BattleDelayStrategyType.Trigger).First(s => s.Location.Equals(target.Location));
+        army = target.General.Army;
+        b.Turn++;
+        BattleStrategyLogic.CalculateDelayStrategy(trap, target);
+        BattleStrategyLogic.FinalizeDelayStrategy(target, trap);
+        Assert.True(target.General.Army < army);
+        Assert.Empty(caster.GetDelayStrategies(BattleDelayStrategyType.Trigger));
     }
 }
