@@ -106,6 +106,28 @@ public class BattleJobsTests : IDisposable
         return target.General.Army < army;
     }
 
+    /// <summary>Flee pressed, a city picked in the flee-city panel, confirmed.</summary>
+    static void Flee(Transform commands, BattleArmy army, City city)
+    {
+        BattleInstance.SelectBattleArmy(army);
+        Click(commands, "btnFlee");
+        var panel = BattleInstance.BattleField.parent.parent.parent.Find("BattleFleeCitySelect");
+        Enumerable.Range(1, panel.childCount - 1).Select(panel.GetChild)
+            .First(c => c.gameObject.activeSelf && c.Find("Name").GetComponent<Text>().text.Contains(city.Name))
+            .GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+    }
+
+    /// <summary>The player's leader 东将甲 on a field tile of the given kind, selected.</summary>
+    static Transform OnTile(out Battle b, TerrainType terrain)
+    {
+        var commands = MyTurn(out b);
+        var field = b.BattleField;
+        Army(2).Location = BattleFieldLogic.GetAllPoints().First(p => field.GetTerrainByPoint(p) == terrain);
+        BattleInstance.SelectBattleArmy(Army(2));
+        return commands;
+    }
+
     static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
 
     /// <summary>The AI side's turn: BattleController.PlayBattleTurn/NextAIBattleArmy, and the moves BattleFieldController makes.</summary>
@@ -351,5 +373,62 @@ public class BattleJobsTests : IDisposable
         BattleStrategyLogic.FinalizeDelayStrategy(target, trap);
         Assert.True(target.General.Army < army);
         Assert.Empty(caster.GetDelayStrategies(BattleDelayStrategyType.Trigger));
+    }
+
+    [Fact]
+    public void FleeingGeneralLeavesAndAFleeingLeaderLosesTheBattle()
+    {
+        var commands = MyTurn(out var b);
+        var food = b.AttackCorps.Food;
+
+        Flee(commands, Army(9), C(3));
+        Assert.Equal((BattleArmyStatus.Flee, BattleStage.AttackTurn), (Army(9).Status, b.Stage));
+
+        Flee(commands, Army(2), C(2));
+        Assert.Equal(BattleSide.Defence, b.WinSide);
+        Assert.Equal(BattleStage.End, b.Stage);
+        Assert.Equal(C(3), G(9).GetCity());
+        Assert.Equal(C(2), G(2).GetCity());
+        Assert.Equal(1000 + food, C(2).Food);
+        Assert.Equal(3, C(5).KingdomId);
+    }
+
+    [Fact]
+    public void FieldShopSellsItsEquipmentForTheCorpsGold()
+    {
+        var commands = OnTile(out var b, TerrainType.Weapon);
+        var copper = GameData.GetEquipmentById(9);
+
+        Click(commands, "btnShop");
+        BattleInstance.BattleField.parent.parent.parent.Find("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(300 - copper.PlayerPrice, b.AttackCorps.Gold);
+        Assert.Equal(copper, G(2).GetArmor());
+    }
+
+    [Fact]
+    public void FieldHospitalCuresForFiftyGold()
+    {
+        var commands = OnTile(out var b, TerrainType.Hopital);
+        G(2).CurrentStamina = 10;
+
+        Click(commands, "btnHospital");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(300 - 50, b.AttackCorps.Gold);
+        Assert.Equal(G(2).Stamina, G(2).CurrentStamina);
+    }
+
+    [Fact]
+    public void FieldSchoolRaisesIntelligence()
+    {
+        var commands = OnTile(out var b, TerrainType.School);
+        var intelligence = G(2).Intelligence;
+
+        Click(commands, "btnSchool");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.InRange(G(2).Intelligence, intelligence + 1, intelligence + 3);
     }
 }
