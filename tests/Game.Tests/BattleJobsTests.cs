@@ -431,4 +431,84 @@ public class BattleJobsTests : IDisposable
 
         Assert.InRange(G(2).Intelligence, intelligence + 1, intelligence + 3);
     }
+
+    [Fact]
+    public void SideOutOfFoodRetreatsAtItsTurn()
+    {
+        var commands = MyTurn(out var b);
+        b.AttackCorps.Food = 10;
+
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal(0, b.AttackCorps.Food);
+        Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
+        Assert.All(b.AttackCorps.AllArmies, a => Assert.Equal(BattleArmyStatus.Flee, a.Status));
+    }
+
+    [Fact]
+    public void AttackerRetreatsAfterThirtyDays()
+    {
+        var commands = MyTurn(out var b);
+        b.Turn = 60;
+
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal(31, b.Date);
+        Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
+    }
+
+    [Fact]
+    public void DailyFoodIsPaidByTroopsOutsideTheCastle()
+    {
+        var b = StartAttack();
+        Begin(b);
+        b.Turn = 2;
+        var (attack, defence) = (b.AttackCorps.Food, b.DefendCorps.Food);
+
+        BattleLogic.StartTurn(BattleSide.Attack);
+        Assert.Equal(attack - CoreMethod.Battle_DailyArmyFood(700 + 800), b.AttackCorps.Food);
+
+        // 西将乙 (600) holds the castle and eats nothing; 西将丙 (400) out in the field does.
+        Army(7).Location = new Point(20, 8);
+        BattleLogic.StartTurn(BattleSide.Defence);
+        Assert.Equal(defence - CoreMethod.Battle_DailyArmyFood(400), b.DefendCorps.Food);
+
+        b.AttackCorps.Food = 3;
+        BattleLogic.StartTurn(BattleSide.Attack);
+        Assert.Equal(0, b.AttackCorps.Food);
+    }
+
+    [Fact]
+    public void SavedBattleResumesWhereItStopped()
+    {
+        GameData.SAVE_PATH = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
+        var b = StartAttack();
+        Begin(b);
+        BattleLogic.EndTurn();
+        BattleLogic.StartTurn(BattleSide.Attack);
+        Army(9).Location = new Point(20, 3);
+        Army(9).SpendActionPoint(3);
+
+        // Without a session the battle is not saved (SettingController.SaveBattle's gate).
+        GameData.SaveCurrentBattle(b.Data);
+        Assert.False(GameData.HasBattleSave());
+
+        SecurityHelper.Session = new GameSession();
+        GameData.SaveCurrentBattle(b.Data);
+        var (food, cityFood, ap) = (b.AttackCorps.Food, C(2).Food, Army(9).ActionPoint);
+
+        // Title.LoadBattle, in a fresh start.
+        GameData.InitGameData(true);
+        var resumed = new Battle(GameData.LoadCurrentBattle(), true);
+        BattleLogic.StartBattle(resumed);
+
+        Assert.Equal((BattleStage.AttackTurn, (short)1), (resumed.Stage, resumed.Turn));
+        Assert.Equal(new Point(20, 3), Army(9).Location);
+        Assert.Equal((food, ap), (resumed.AttackCorps.Food, Army(9).ActionPoint));
+        Assert.Equal(cityFood, C(2).Food);
+        Assert.Equal(C(5), resumed.TargetCity);
+        Directory.Delete(GameData.SAVE_PATH, true);
+    }
 }
