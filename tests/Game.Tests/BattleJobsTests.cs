@@ -28,12 +28,13 @@ public class BattleJobsTests : IDisposable
     static City C(int id) => GameData.GetCityById((short)id);
 
     /// <summary>Order 8 from 东乡 on 西乡 with 东将甲 (2) leading 东将丙 (9), as DominationController performs it.</summary>
-    internal static Battle StartAttack()
+    internal static Battle StartAttack(int leader = 2)
     {
         NewGame();
+        G(leader).CityId = 2;
         new Command(C(2), GameData.GetOrderById(8))
         {
-            TargetCity = C(5), TargetGenerals = new[] { G(9) }, NeedFood = 1000, NeedGold = 300,
+            CurrentGeneral = G(leader), TargetCity = C(5), TargetGenerals = new[] { G(9) }, NeedFood = 1000, NeedGold = 300,
         }.Perform();
         return BattleLogic.Current;
     }
@@ -81,14 +82,14 @@ public class BattleJobsTests : IDisposable
     }
 
     /// <summary>A siege on screen, deployed, on the player's first turn with the army selected.</summary>
-    static Transform MyTurn(out Battle b, int select = 2)
+    static Transform MyTurn(out Battle b, int leader = 2)
     {
         PlayerLoop.Reset();
-        b = StartAttack();
+        b = StartAttack(leader);
         var commands = OpenBattleScene();
         Click(commands, "btnDeployment", 30);
         Assert.Equal(BattleStage.AttackTurn, b.Stage);
-        BattleInstance.SelectBattleArmy(Army(select));
+        BattleInstance.SelectBattleArmy(Army(leader));
         return commands;
     }
 
@@ -510,5 +511,44 @@ public class BattleJobsTests : IDisposable
         Assert.Equal(cityFood, C(2).Food);
         Assert.Equal(C(5), resumed.TargetCity);
         Directory.Delete(GameData.SAVE_PATH, true);
+    }
+
+    [Fact]
+    public void WonSiegeTakesTheCityItsCapturedGeneralsAndTheKing()
+    {
+        NewGame();
+        G(3).CityId = 5;    // West's king visits 西乡 and defends it
+        new Command(C(2), GameData.GetOrderById(8)) { TargetCity = C(5), TargetGenerals = new[] { G(9) }, NeedFood = 1000, NeedGold = 300 }.Perform();
+        var b = BattleLogic.Current;
+        Begin(b);
+        Army(3).Capture();
+        Army(4).Capture();
+        b.DefendCorps.Flee();
+
+        BattleLogic.FinalizeBattle(b);
+
+        var west = GameData.GetKingdomById(3);
+        Assert.Equal((1, 2), ((int)C(5).KingdomId, (int)C(5).LeaderId));
+        Assert.Equal(new[] { 2, 3, 4, 9 }, C(5).GetGenerals().Select(g => (int)g.Id).OrderBy(i => i));
+        Assert.Equal(C(4), G(7).GetCity());
+        Assert.Equal(G(6), west.GetKing());
+        Assert.Equal(KingdomStatus.Running, west.Status);
+        Assert.Equal(1, G(9).Career.BattleWin);
+    }
+
+    [Fact]
+    public void MyFallenKingIsSucceededByTheGeneralIChoose()
+    {
+        var commands = MyTurn(out var b, leader: 1);
+
+        Army(1).Capture();
+        BattleInstance.EndFight(new Fight(Army(1), Army(7)));
+        BattleInstance.BattleField.parent.parent.parent.Find("GeneralSelect/general5").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(5);
+
+        var east = GameData.GetKingdomById(1);
+        Assert.Equal(G(5), east.GetKing());
+        Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
+        Assert.Equal(3, G(1).GetKingdom().Id);
     }
 }
