@@ -28,9 +28,9 @@ public class BattleJobsTests : IDisposable
     static City C(int id) => GameData.GetCityById((short)id);
 
     /// <summary>Order 8 from 东乡 on 西乡 with 东将甲 (2) leading 东将丙 (9), as DominationController performs it.</summary>
-    internal static Battle StartAttack(int leader = 2)
+    internal static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
     {
-        NewGame();
+        before?.Invoke(NewGame());
         G(leader).CityId = 2;
         new Command(C(2), GameData.GetOrderById(8))
         {
@@ -82,10 +82,10 @@ public class BattleJobsTests : IDisposable
     }
 
     /// <summary>A siege on screen, deployed, on the player's first turn with the army selected.</summary>
-    static Transform MyTurn(out Battle b, int leader = 2)
+    static Transform MyTurn(out Battle b, int leader = 2, Action<GamePlay> before = null)
     {
         PlayerLoop.Reset();
-        b = StartAttack(leader);
+        b = StartAttack(leader, before);
         var commands = OpenBattleScene();
         Click(commands, "btnDeployment", 30);
         Assert.Equal(BattleStage.AttackTurn, b.Stage);
@@ -550,5 +550,42 @@ public class BattleJobsTests : IDisposable
         Assert.Equal(G(5), east.GetKing());
         Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
         Assert.Equal(3, G(1).GetKingdom().Id);
+    }
+
+    [Fact]
+    public void SearchOnTheHiddenGeneralsTileWinsHimForTheKing()
+    {
+        // A search task for the hermit 隐士 (8) on this field, as the special events post them.
+        var commands = MyTurn(out var b, 1, play => play.Tasks.Add(new GameTask("寻找隐士", TaskType.SearchGeneral, play.CurrentYearMonth)
+        {
+            RelatedCityId = 5, RelatedGeneralId = 8, Reward = TaskReward.GainGeneral,
+            StartComment = "", SuccessComment = "", FailComment = "",
+        }));
+        var hermit = b.TaskArmy;
+        Assert.Equal(BattleArmyStatus.Hidden, hermit.Status);
+
+        Army(1).Location = hermit.Location;
+        BattleInstance.SelectBattleArmy(Army(1));
+        Click(commands, "btnSearch");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(Game.Data.TaskStatus.Success, b.BattleTask.Status);
+        Assert.Equal((GeneralStatus.Employed, C(2)), (G(8).Status, G(8).GetCity()));
+        Assert.Equal(BattleArmyStatus.Active, hermit.Status);
+        Assert.Equal(1, Point.Distance(hermit.Location, Army(1).Location));
+    }
+
+    [Fact]
+    public void AIDefenderIsReinforcedFromItsCityNextToTheCastle()
+    {
+        var b = StartAttack();
+        Begin(b);
+        G(6).CityId = 5;    // 西将甲 arrives in 西乡 during the siege
+
+        var joined = BattleLogic.ReinforceFromCity();
+
+        Assert.Equal(new[] { G(6) }, joined.Select(a => a.General.Data));
+        Assert.Equal(1, Point.Range(joined[0].Location, b.BattleField.CastleLocation));
+        Assert.Empty(BattleLogic.ReinforceFromCity());
     }
 }
