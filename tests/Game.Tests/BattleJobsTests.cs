@@ -30,7 +30,8 @@ public class BattleJobsTests : IDisposable
     /// <summary>Order 8 from 东乡 on 西乡 with 东将甲 (2) leading 东将丙 (9), as DominationController performs it.</summary>
     internal static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
     {
-        before?.Invoke(NewGame());
+        var play = NewGame();
+        before?.Invoke(play);
         G(leader).CityId = 2;
         new Command(C(2), GameData.GetOrderById(8))
         {
@@ -587,5 +588,53 @@ public class BattleJobsTests : IDisposable
         Assert.Equal(new[] { G(6) }, joined.Select(a => a.General.Data));
         Assert.Equal(1, Point.Range(joined[0].Location, b.BattleField.CastleLocation));
         Assert.Empty(BattleLogic.ReinforceFromCity());
+    }
+
+    [Fact]
+    public void FieldServicesRefuseWhatTheCorpsCannotPayOrNeed()
+    {
+        var commands = OnTile(out var b, TerrainType.Hopital);
+        Click(commands, "btnHospital");
+        Click(commands, "btnConfirm", 5);       // not hurt: nothing spent
+        Assert.Equal(300, b.AttackCorps.Gold);
+
+        b.AttackCorps.Gold = 49;
+        G(2).CurrentStamina = 10;
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnHospital");
+        Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
+        Assert.Equal(10, G(2).CurrentStamina);
+
+        Army(2).Location = BattleFieldLogic.GetAllPoints().First(p => b.BattleField.GetTerrainByPoint(p) == TerrainType.Weapon);
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnShop");
+        BattleInstance.BattleField.parent.parent.parent.Find("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+        Assert.Equal(49, b.AttackCorps.Gold);
+        Assert.NotEqual(9, G(2).GetArmor().Id);
+    }
+
+    [Fact]
+    public void AttackAndStrategyNeedPointsAndATargetInReach()
+    {
+        var commands = MyTurn(out var b);
+        Click(commands, "btnAttack");           // no enemy alongside
+        Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
+
+        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        Army(2).ActionPoint = 1;
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnAttack");           // one point is not enough
+        Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
+
+        BattleStrategyLogic.CurrentStrategy = BattleStrategy.Fire;
+        BattleInstance.ShowStrategyRangeSelection();
+        Assert.False(Army(7).Marked);
+
+        var caster = Army(9);
+        caster.Location = new Point(Army(7).Location.X + CoreMethod.Battle_GetStrategyCastRange(caster) + 1, Army(7).Location.Y);
+        BattleInstance.SelectBattleArmy(caster);
+        BattleInstance.ShowStrategyRangeSelection();
+        Assert.False(Army(7).Marked);
     }
 }
