@@ -76,6 +76,9 @@ public class BattleJobsTests : IDisposable
         return battle.transform.Find("BattleCommand");
     }
 
+    /// <summary>A panel of BattleRoot/Battle (BattleInstance.BattleField is its Map/Viewport/BattleField).</summary>
+    static Transform Panel(string path) => BattleInstance.BattleField.parent.parent.parent.Find(path);
+
     static void Click(Transform commands, string button, float seconds = 1)
     {
         commands.Find(button).GetComponent<Button>().onClick.Invoke();
@@ -113,7 +116,7 @@ public class BattleJobsTests : IDisposable
     {
         BattleInstance.SelectBattleArmy(army);
         Click(commands, "btnFlee");
-        var panel = BattleInstance.BattleField.parent.parent.parent.Find("BattleFleeCitySelect");
+        var panel = Panel("BattleFleeCitySelect");
         Enumerable.Range(1, panel.childCount - 1).Select(panel.GetChild)
             .First(c => c.gameObject.activeSelf && c.Find("Name").GetComponent<Text>().text.Contains(city.Name))
             .GetComponent<Button>().onClick.Invoke();
@@ -393,6 +396,9 @@ public class BattleJobsTests : IDisposable
         Assert.Equal(C(2), G(2).GetCity());
         Assert.Equal(1000 + food, C(2).Food);
         Assert.Equal(3, C(5).KingdomId);
+
+        Panel("BattleResult/Close").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(GamePlayStatus.BattleToMain, GameData.CurrentPlay.Status);
     }
 
     [Fact]
@@ -402,7 +408,7 @@ public class BattleJobsTests : IDisposable
         var copper = GameData.GetEquipmentById(9);
 
         Click(commands, "btnShop");
-        BattleInstance.BattleField.parent.parent.parent.Find("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
+        Panel("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
         Click(commands, "btnConfirm", 5);
 
         Assert.Equal(300 - copper.PlayerPrice, b.AttackCorps.Gold);
@@ -544,7 +550,7 @@ public class BattleJobsTests : IDisposable
 
         Army(1).Capture();
         BattleInstance.EndFight(new Fight(Army(1), Army(7)));
-        BattleInstance.BattleField.parent.parent.parent.Find("GeneralSelect/general5").GetComponent<Button>().onClick.Invoke();
+        Panel("GeneralSelect/general5").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.RunFor(5);
 
         var east = GameData.GetKingdomById(1);
@@ -608,7 +614,7 @@ public class BattleJobsTests : IDisposable
         Army(2).Location = BattleFieldLogic.GetAllPoints().First(p => b.BattleField.GetTerrainByPoint(p) == TerrainType.Weapon);
         BattleInstance.SelectBattleArmy(Army(2));
         Click(commands, "btnShop");
-        BattleInstance.BattleField.parent.parent.parent.Find("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
+        Panel("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
         Click(commands, "btnConfirm", 5);
         Assert.Equal(49, b.AttackCorps.Gold);
         Assert.NotEqual(9, G(2).GetArmor().Id);
