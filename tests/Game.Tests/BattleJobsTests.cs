@@ -492,27 +492,28 @@ public class BattleJobsTests : IDisposable
     public void SavedBattleResumesWhereItStopped()
     {
         GameData.SAVE_PATH = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
-        var b = StartAttack();
-        Begin(b);
-        BattleLogic.EndTurn();
-        BattleLogic.StartTurn(BattleSide.Attack);
+        var commands = MyTurn(out var b);
         Army(9).Location = new Point(20, 3);
         Army(9).SpendActionPoint(3);
+        var (turn, food, cityFood, ap) = (b.Turn, b.AttackCorps.Food, C(2).Food, Army(9).ActionPoint);
 
-        // Without a session the battle is not saved (SettingController.SaveBattle's gate).
-        GameData.SaveCurrentBattle(b.Data);
-        Assert.False(GameData.HasBattleSave());
-
+        // The setting panel's battle save (SettingController.SaveBattle) and its confirm box; without a session it does nothing.
+        Click(commands, "Setting");
+        var setting = GameObject.Find("UI").transform.GetComponentsInChildren<SettingController>().Single();
+        SecurityHelper.Session = null;
+        setting.SaveBattle();
+        Assert.Empty(GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>());
         SecurityHelper.Session = new GameSession();
-        GameData.SaveCurrentBattle(b.Data);
-        var (food, cityFood, ap) = (b.AttackCorps.Food, C(2).Food, Army(9).ActionPoint);
+        setting.SaveBattle();
+        GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        Assert.True(GameData.HasBattleSave());
 
         // Title.LoadBattle, in a fresh start.
         GameData.InitGameData(true);
         var resumed = new Battle(GameData.LoadCurrentBattle(), true);
         BattleLogic.StartBattle(resumed);
 
-        Assert.Equal((BattleStage.AttackTurn, (short)1), (resumed.Stage, resumed.Turn));
+        Assert.Equal((BattleStage.AttackTurn, turn), (resumed.Stage, resumed.Turn));
         Assert.Equal(new Point(20, 3), Army(9).Location);
         Assert.Equal((food, ap), (resumed.AttackCorps.Food, Army(9).ActionPoint));
         Assert.Equal(cityFood, C(2).Food);
