@@ -228,7 +228,9 @@ public class FightUnitController : MonoBehaviour
                 // AI turns advance after 0.1 s. Player turns wait 0.5 s minus 0.2 s for each
                 // FightSpeed step, so FightSpeed 1 gives 0.3 s.
                 var time = nowait || CurrentFightUnit.Army.BattleArmy.Corps.IsAI ? 0.1f : 0.5f - GameInstance.FightSpeed * 2 * 0.1f;
-                ObneLix.Invoke(this, _next, time);
+                // The wait runs on the fight, not on this unit: a unit that falls to its own blow's
+                // recoil is hidden next frame, which would stop its coroutine and the turn chain.
+                ObneLix.Invoke(FightScene.FightCtrl, _next, time);
             }
         }
     }
