@@ -1,0 +1,322 @@
+using Game.AI;
+using Game.Core;
+using Game.Data;
+using Game.Logic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Game.Tests;
+
+// J15 fight, J16 duel, J17 adventure on the shipped data. The fight is the one between the corps
+// leaders of a battle begun by the attack order: 东将甲 of 东乡 against 西将乙, who leads 西乡.
+public class FightDuelTests
+{
+    static FightDuelTests() { FightArmyLogic.OnUseStragegy += (army, strategy, success) => { }; }
+
+    static Fight StartFight(bool units = true)
+    {
+        PlayerLoop.Reset();
+        SecurityHelper.Session = new GameSession();
+        GameInstance.LoadSetting();
+        GameData.InitGameData(true);
+        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        GameData.CurrentPlay.NewGame(GameData.GetKingdomById(1));
+        BattleLogic.StartMyAttackBattle(new BattleCorpsData(BattleSide.Attack, 500, 500, 2, new short[] { 9 }), GameData.GetCityById(5));
+        var fight = FightLogic.Current = new Fight(BattleLogic.Current.AttackCorps.Leader, BattleLogic.Current.DefendCorps.Leader);
+        if (units)
+        {
+            fight.Attacker.GenerateUnits();
+            fight.Defender.GenerateUnits();
+        }
+        return fight;
+    }
+
+    // The Fight scene over a stand-in of the battle, as BattleInstance.StartFight adds it.
+    static Parent OpenFightScene()
+    {
+        SceneManager.Register("Fight", typeof(FightLayout));
+        SceneManager.Register("Duel", typeof(DuelLayout));
+        var battle = new GameObject("Battle").AddComponent<Parent>();
+        AlleriaScene.AddScene("Fight", battle.gameObject);
+        PlayerLoop.RunFor(0.1f);
+        return battle;
+    }
+
+    static void Click(Transform button) { button.GetComponent<Button>().onClick.Invoke(); }
+
+    // Answers yes to an open confirm box; true if there was one.
+    static bool ConfirmYes()
+    {
+        var box = GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().FirstOrDefault();
+        if (box != null) Click(box.transform.Find("Yes"));
+        return box != null;
+    }
+
+    // J15: the formation panel, orders to the units, the fight running frame by frame, resigning, the end.
+    [Fact]
+    public void AFightRunsFromTheFormationToTheResignation()
+    {
+        var fight = StartFight(false);
+        var battle = OpenFightScene();
+
+        FightScene.FightCtrl.SelectFormat((int)FightFormat.Taper);
+        foreach (var type in new[] { FightUnitType.Cavary, FightUnitType.Archer, FightUnitType.Infantry })
+            FightScene.CommandCtrl.SendCommand((int)type + ":" + (int)FightCommand.Forward);
+        Click(FightScene.FightInfo.Find("Resume"));
+        Assert.Equal(CoreMethod.Fight_GetFormatPoints(FightFormat.Taper, false).Take(fight.PlayerArmy.Units.Count), fight.PlayerArmy.Units.Select(u => u.Location));
+        Assert.All(fight.PlayerArmy.Units.Skip(1), u => Assert.Equal(FightCommand.Forward, u.Command));
+        int Total() => fight.Attacker.Units.Concat(fight.Defender.Units).Sum(u => u.Amount);
+        for (int total = Total(), i = 0; i < 60 && Total() == total; i++)
+            PlayerLoop.RunFor(1);
+        Assert.Equal(FightStatus.Fight, fight.Status);
+        Assert.True(fight.Turn > 1);
+
+        Click(FightScene.FightField);
+        Click(FightScene.FightInfo.Find("Resign"));
+        Assert.True(ConfirmYes());
+        PlayerLoop.RunFrame();
+        Assert.Equal(FightStatus.End, fight.Status);
+        Click(FightScene.FightInfo.Find("Resume"));
+
+        Assert.Equal("Fight", battle.Callback);
+        Assert.Equal(BattleArmyStatus.Captured, fight.PlayerArmy.BattleArmy.Status);
+        Assert.Equal(0, fight.PlayerArmy.General.Army);
+    }
+
+    // J15 challenge and J16: the Challenge tactic leads into the Duel scene, where the player's general
+    // uses the blows and at last surrenders, the AI answers, and the result goes back to the fight.
+    [Fact]
+    public void AChallengeLeadsIntoADuelWhoseResultEndsTheFight()
+    {
+        var fight = StartFight(false);
+        var battle = OpenFightScene();
+        FightScene.FightCtrl.SelectFormat((int)FightFormat.Goose);
+        Click(FightScene.FightInfo.Find("Resume"));
+        fight.PlayerArmy.StrategyPoint = 100;
+        while (!fight.AIArmy.HasStrategy(FightStrategy.Challenge))
+            FightScene.CommandCtrl.SendStrategy(((int)FightStrategy.Challenge).ToString());
+        PlayerLoop.RunFrame();
+        Assert.Equal(FightStatus.Duel, fight.Status);
+
+        Click(FightScene.FightInfo.Find("Resume"));
+        PlayerLoop.RunFrame();
+        var duel = Duel.Current;
+        Assert.Same(fight.PlayerArmy.General, duel.LeftGeneral.General);
+        var blows = new Queue<DuelCommand>(new[] { DuelCommand.Attack, DuelCommand.Heavy, DuelCommand.Ctritical, DuelCommand.Surround });
+        for (int i = 0; i < 300 && SceneManager.GetSceneByName("Duel").isLoaded; i++)
+        {
+            PlayerLoop.RunFor(0.5f);
+            if (!ConfirmYes() && DuelScene.UI_Skills.gameObject.activeSelf)
+                DuelScene.LeftGeneralCtrl.PerformCommand((int)blows.Dequeue());
+        }
+
+        Assert.True(duel.IsOver);
+        Assert.Equal(FightStatus.End, fight.Status);
+        Assert.Equal((duel.LeftGeneral.Status, duel.RightGeneral.Status), (fight.PlayerArmy.Leader.Status, fight.AIArmy.Leader.Status));
+        Assert.False(fight.AIArmy.HasStrategy(FightStrategy.Challenge));
+        Click(FightScene.FightInfo.Find("Resume"));
+        Assert.Equal("Fight", battle.Callback);
+    }
+
+    // J16: a duel won against an employed AI general offers his special weapon to the winner; his
+    // plain armour is not offered.
+    [Fact]
+    public void TheDuelWinnerTakesTheLosersSpecialWeapon()
+    {
+        var fight = StartFight();
+        General winner = fight.PlayerArmy.General.Data, loser = fight.AIArmy.General.Data;
+        var special = GameData.GetEquipmentById(7);
+        special.Populate(new[] { "7", special.Name, "300", "300", "7", "4", "3", "1", "T", "-" });
+        (winner.WeaponId, loser.WeaponId) = (6, 7);
+        var armor = loser.ArmorId;
+        SceneManager.Register("Duel", typeof(DuelLayout));
+        var parent = new GameObject("Fight").AddComponent<Parent>();
+        Duel.CreateDuel(fight.PlayerArmy.General, fight.AIArmy.General);
+        Duel.Current.RightGeneral.Status = FightUnitStatus.Dead;
+        AlleriaScene.AddScene("Duel", parent.gameObject);
+
+        for (int i = 0; i < 30 && !ConfirmYes(); i++)
+            PlayerLoop.RunFor(1);
+        PlayerLoop.RunFor(1);
+
+        Assert.Equal("Duel", parent.Callback);
+        Assert.Equal((7, 6), (winner.WeaponId, loser.WeaponId));
+        Assert.Equal(armor, loser.ArmorId);
+    }
+
+    // J17: the adventure of the third month opens order 38 in its city only; after the visual duel,
+    // which leaves the generals' stamina as it was, the choice is applied and the adventure closes.
+    [Fact]
+    public void TheAdventureIsTakenByOrder38AndItsChoiceApplied()
+    {
+        StartFight(false);
+        var play = GameData.CurrentPlay;
+        Adventure.Current = null;
+        play.Month = 3;
+        var adventure = play.StartMonth().Single(e => e.Type == GameEventType.Adventure);
+        var city = Adventure.Current.AdventureCity;
+        var order = GameData.GetOrderById(38);
+        Assert.Contains(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
+        Assert.All(play.PlayerKingdom.GetCities().Where(c => c != city), c => Assert.DoesNotContain(order, c.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID))));
+
+        var command = new Command(city, order);
+        command.Init();
+        Assert.Same(Adventure.Current.AdventureGeneral, command.TargetGeneral);
+        var general = command.CurrentGeneral = city.GetGenerals().First();
+        var (level, stamina) = (general.Level, general.CurrentStamina);
+        var left = new GeneralWrapper(general, new List<GeneralBuff>(), false) { IsVisual = true };
+        Duel.CreateDuel(left, new GeneralWrapper(command.TargetGeneral, new List<GeneralBuff>(), true) { IsVisual = true });
+        Duel.Current.Start();
+        Duel.Current.LeftGeneral.MakeDamage(stamina);
+        Assert.Equal(stamina, general.CurrentStamina);
+
+        Adventure.Choice(general, AdventureChoice.UpgradeGeneral, 0);
+        command.Prepare();
+        command.Perform();
+        Assert.Equal(level + 1, general.Level);
+        Assert.Equal(1, play.AdventureCount);
+        Assert.Null(Adventure.Current);
+        Assert.DoesNotContain(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
+    }
+
+    // Tactics: one short of points does nothing; the paid ones last their turns on their unit types.
+    [Fact]
+    public void TacticsNeedTheirPointsAndLastTheirTurns()
+    {
+        var army = StartFight().PlayerArmy;
+        var archer = army.Units.First(u => u.Type == FightUnitType.Archer);
+        int cost = SkillLogic.ApplyFightStrategyCost(army, FightStrategy.LongBow);
+        army.StrategyPoint = cost - 1;
+        army.UseStrategy(FightStrategy.LongBow);
+        Assert.Equal((cost - 1, 4), (army.StrategyPoint, archer.AttackRange));
+
+        army.StrategyPoint = 20;
+        army.UseStrategy(FightStrategy.LongBow);
+        army.UseStrategy(FightStrategy.Raise);
+        Assert.Equal(20 - cost - SkillLogic.ApplyFightStrategyCost(army, FightStrategy.Raise), army.StrategyPoint);
+        Assert.Equal((6, 1), (archer.AttackRange, army.Leader.AttackRange));
+        Assert.Equal(new[] { FightUnitType.Cavary, FightUnitType.Archer, FightUnitType.Infantry }, army.Strategies.Where(s => s.Strategy == FightStrategy.Raise).Select(s => s.UnitType));
+        for (int turn = 0; turn < 3; turn++) army.RefreshStrategy();
+        Assert.True(army.HasStrategy(FightStrategy.LongBow));
+        army.RefreshStrategy();
+        Assert.Empty(army.Strategies);
+    }
+
+    // The fight's end on the battle armies: a captured enemy leader, a fallen player leader who escapes
+    // when generals never die, and a fleeing one who only loses stamina.
+    [Fact]
+    public void TheFightsEndMarksTheBattleArmies()
+    {
+        var fight = StartFight();
+        GameInstance.GeneralNeverDie = true;
+        fight.AIArmy.Leader.Status = FightUnitStatus.Capture;
+        fight.PlayerArmy.Leader.Status = FightUnitStatus.Dead;
+        int troops = fight.PlayerArmy.GetArmyAmount(true);
+        FightLogic.FinalizeFight();
+        GameInstance.GeneralNeverDie = false;
+        Assert.Equal((BattleArmyStatus.Flee, BattleArmyStatus.Captured), (fight.PlayerArmy.BattleArmy.Status, fight.AIArmy.BattleArmy.Status));
+        Assert.Equal((0, 0), (fight.PlayerArmy.General.Army, fight.AIArmy.General.Army));
+
+        fight = StartFight();
+        var stamina = fight.PlayerArmy.General.CurrentStamina;
+        fight.PlayerArmy.Leader.Status = FightUnitStatus.Flee;
+        fight.AIArmy.Units[1].Amount = 0;
+        FightLogic.FinalizeFight();
+        Assert.Equal(BattleArmyStatus.Active, fight.PlayerArmy.BattleArmy.Status);
+        Assert.True(fight.PlayerArmy.General.CurrentStamina < stamina);
+        Assert.Equal(fight.AIArmy.GetArmyAmount(true), fight.AIArmy.General.Army);
+    }
+
+    // A duel's turns and result: the side with more action points acts, the waiting side gains them,
+    // and the loser's status and both generals' stamina go back to the fight's leaders.
+    [Fact]
+    public void ADuelsResultGoesBackToTheFightLeaders()
+    {
+        var fight = StartFight();
+        fight.AIArmy.AddStrategy(FightUnitType.General, FightStrategy.Challenge);
+        Duel.CreateDuel(fight.PlayerArmy.General, fight.AIArmy.General);
+        var duel = Duel.Current;
+        duel.Start();
+        var acting = duel.CurrentActionSide;
+        var waiting = duel.GetGeneralBySide(Duel.GetOpponentSide(acting));
+        int points = waiting.ActionPoint;
+        duel.NextTurn();
+        Assert.Equal(points + CoreMethod.Duel_GetActionPoint(waiting), waiting.ActionPoint);
+
+        duel.RightGeneral.MakeDamage(duel.RightGeneral.General.CurrentStamina);
+        duel.LeftGeneral.MakeDamage(5);
+        Assert.Same(duel.LeftGeneral, duel.Winner);
+        FightLogic.EndDuel(duel);
+        Assert.Equal(FightUnitStatus.Dead, fight.AIArmy.Leader.Status);
+        Assert.Equal(fight.PlayerArmy.General.CurrentStamina, fight.PlayerArmy.Leader.Amount);
+        Assert.False(fight.AIArmy.HasStrategy(FightStrategy.Challenge));
+        Assert.True(FightLogic.TestEndFight(out string message));
+        Assert.Equal("敌方阵亡", message);
+    }
+
+    // Archers' arrows: each volley costs the player's corps one gold, none without gold; the arrow
+    // hits its target when it lands and then hands the turn on.
+    [Fact]
+    public void ArrowsCostGoldAndHitWhenTheyLand()
+    {
+        var fight = StartFight();
+        fight.Status = FightStatus.Fight;
+        var archer = fight.PlayerArmy.Units.First(u => u.Type == FightUnitType.Archer);
+        var corps = fight.PlayerArmy.BattleArmy.Corps;
+        corps.Gold = 1;
+        Assert.True(archer.SpendArrowGold());
+        Assert.False(archer.SpendArrowGold());
+        Assert.Equal(0, corps.Gold);
+
+        archer.TargetUnit = fight.AIArmy.Units.Last();
+        bool handedOn = false;
+        new GameObject("FightArrow").AddComponent<BulletController>().FireArrow(archer, () => handedOn = true);
+        PlayerLoop.RunFor(10);
+        Assert.True(handedOn);
+        Assert.True(archer.TargetUnit.Amount < 100);
+    }
+
+    public class FightLayout : MonoBehaviour
+    {
+        void Awake()
+        {
+            var root = new GameObject("FightRoot");
+            root.SetActive(false);
+            new GameObject("Fight").transform.SetParent(root.transform, false);
+            root.transform.Find("Fight").gameObject.AddComponent<FightController>();
+            root.SetActive(true);
+            Destroy(gameObject);
+        }
+    }
+
+    public class DuelLayout : MonoBehaviour
+    {
+        void Awake()
+        {
+            var generals = new GameObject("Generals");
+            var ui = new GameObject("UI");
+            generals.SetActive(false);
+            ui.SetActive(false);
+            foreach (var side in new[] { DuelSide.Left, DuelSide.Right })
+            {
+                var general = new GameObject(side + "General");
+                general.transform.SetParent(generals.transform, false);
+                var ctrl = general.AddComponent<DuelGeneralController>();
+                ctrl.Side = side;
+                ctrl.CriticalEffect = new GameObject("CriticalEffect");
+            }
+            new GameObject("Duel").transform.SetParent(ui.transform, false);
+            ui.transform.Find("Duel").gameObject.AddComponent<DuelController>().DuelCamera = new GameObject("DuelCamera");
+            generals.SetActive(true);
+            ui.SetActive(true);
+            Destroy(gameObject);
+        }
+    }
+
+    public class Parent : MonoBehaviour
+    {
+        public string Callback;
+        public void SceneCallback(string scene) { Callback = scene; }
+    }
+}
