@@ -1,4 +1,3 @@
-using Game.AI;
 using Game.Core;
 using Game.Data;
 using Game.Logic;
@@ -66,6 +65,7 @@ public class FightDuelTests
         Click(FightScene.FightInfo.Find("Resume"));
         Assert.Equal(CoreMethod.Fight_GetFormatPoints(FightFormat.Taper, false).Take(fight.PlayerArmy.Units.Count), fight.PlayerArmy.Units.Select(u => u.Location));
         Assert.All(fight.PlayerArmy.Units.Skip(1), u => Assert.Equal(FightCommand.Forward, u.Command));
+        Assert.Equal(FightFormat.Castle, fight.AIArmy.Format);
         int Total() => fight.Attacker.Units.Concat(fight.Defender.Units).Sum(u => u.Amount);
         for (int total = Total(), i = 0; i < 60 && Total() == total; i++)
             PlayerLoop.RunFor(1);
@@ -119,6 +119,24 @@ public class FightDuelTests
         Assert.Equal("Fight", battle.Callback);
     }
 
+    // A unit killed by the counterblow to its own attack still hands the turn on to the next unit.
+    [Fact]
+    public void AUnitKilledByItsOwnBlowsCounterHandsTheTurnOn()
+    {
+        var fight = StartFight(false);
+        OpenFightScene();
+        FightScene.FightCtrl.SelectFormat((int)FightFormat.Goose);
+        var unit = fight.PlayerArmy.Units.Last(u => u.Type == FightUnitType.Infantry);
+        var archer = fight.AIArmy.Units.First(u => u.Type == FightUnitType.Archer);
+        (unit.Location, archer.Location, unit.Amount) = (new Point(11, 0), new Point(12, 0), 1);
+
+        Click(FightScene.FightInfo.Find("Resume"));
+        PlayerLoop.RunFor(10);
+
+        Assert.Equal(FightUnitStatus.Dead, unit.Status);
+        Assert.True(fight.Turn > 1);
+    }
+
     // J16: a duel won against an employed AI general offers his special weapon to the winner; his
     // plain armour is not offered.
     [Fact]
@@ -154,7 +172,7 @@ public class FightDuelTests
         var play = GameData.CurrentPlay;
         Adventure.Current = null;
         play.Month = 3;
-        var adventure = play.StartMonth().Single(e => e.Type == GameEventType.Adventure);
+        Assert.Single(play.StartMonth(), e => e.Type == GameEventType.Adventure);
         var city = Adventure.Current.AdventureCity;
         var order = GameData.GetOrderById(38);
         Assert.Contains(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
@@ -212,7 +230,6 @@ public class FightDuelTests
         GameInstance.GeneralNeverDie = true;
         fight.AIArmy.Leader.Status = FightUnitStatus.Capture;
         fight.PlayerArmy.Leader.Status = FightUnitStatus.Dead;
-        int troops = fight.PlayerArmy.GetArmyAmount(true);
         FightLogic.FinalizeFight();
         GameInstance.GeneralNeverDie = false;
         Assert.Equal((BattleArmyStatus.Flee, BattleArmyStatus.Captured), (fight.PlayerArmy.BattleArmy.Status, fight.AIArmy.BattleArmy.Status));
