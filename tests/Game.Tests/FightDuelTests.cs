@@ -84,10 +84,8 @@ public class FightDuelTests
         Assert.Equal(0, fight.PlayerArmy.General.Army);
     }
 
-    // J15 challenge and J16: the Challenge tactic leads into the Duel scene, where the player's general
-    // uses the blows and at last surrenders, the AI answers, and the result goes back to the fight.
-    [Fact]
-    public void AChallengeLeadsIntoADuelWhoseResultEndsTheFight()
+    // J15's Challenge tactic: the fight stops for a duel, and its Resume button opens the Duel scene.
+    static (Fight, Parent) ChallengeIntoADuel()
     {
         var fight = StartFight(false);
         var battle = OpenFightScene();
@@ -98,18 +96,33 @@ public class FightDuelTests
             FightScene.CommandCtrl.SendStrategy(((int)FightStrategy.Challenge).ToString());
         PlayerLoop.RunFrame();
         Assert.Equal(FightStatus.Duel, fight.Status);
-
         Click(FightScene.FightInfo.Find("Resume"));
         PlayerLoop.RunFrame();
-        var duel = Duel.Current;
-        Assert.Same(fight.PlayerArmy.General, duel.LeftGeneral.General);
-        var blows = new Queue<DuelCommand>(new[] { DuelCommand.Attack, DuelCommand.Heavy, DuelCommand.Ctritical, DuelCommand.Surround });
+        Assert.Same(fight.PlayerArmy.General, Duel.Current.LeftGeneral.General);
+        return (fight, battle);
+    }
+
+    // Plays the player's commands in turn, and answers yes to the AI's pleas, until the duel is over
+    // and its result is back in the fight.
+    static void PlayDuel(params DuelCommand[] commands)
+    {
+        var left = new Queue<DuelCommand>(commands);
         for (int i = 0; i < 300 && SceneManager.GetSceneByName("Duel").isLoaded; i++)
         {
             PlayerLoop.RunFor(0.5f);
             if (!ConfirmYes() && DuelScene.UI_Skills.gameObject.activeSelf)
-                DuelScene.LeftGeneralCtrl.PerformCommand((int)blows.Dequeue());
+                DuelScene.LeftGeneralCtrl.PerformCommand((int)left.Dequeue());
         }
+    }
+
+    // J16: the player's general uses the blows and at last surrenders, the AI answers, and the result
+    // ends the fight.
+    [Fact]
+    public void AChallengeLeadsIntoADuelWhoseResultEndsTheFight()
+    {
+        var (fight, battle) = ChallengeIntoADuel();
+        var duel = Duel.Current;
+        PlayDuel(DuelCommand.Attack, DuelCommand.Heavy, DuelCommand.Ctritical, DuelCommand.Surround);
 
         Assert.True(duel.IsOver);
         Assert.Equal(FightStatus.End, fight.Status);
@@ -117,6 +130,19 @@ public class FightDuelTests
         Assert.False(fight.AIArmy.HasStrategy(FightStrategy.Challenge));
         Click(FightScene.FightInfo.Find("Resume"));
         Assert.Equal("Fight", battle.Callback);
+    }
+
+    // J16 induce: a general won over surrenders, unless he is loyal (90 and more): then he flees.
+    [Theory]
+    [InlineData(50, FightUnitStatus.Capture)]
+    [InlineData(90, FightUnitStatus.Flee)]
+    public void InduceCapturesADisloyalGeneralAndDrivesOffALoyalOne(int loyal, FightUnitStatus result)
+    {
+        var (fight, _) = ChallengeIntoADuel();
+        (fight.PlayerArmy.General.Data.Force, fight.AIArmy.General.Data.Loyal) = (200, loyal);
+        PlayDuel(DuelCommand.Induce);
+
+        Assert.Equal((FightStatus.End, result), (fight.Status, fight.AIArmy.Leader.Status));
     }
 
     // A unit killed by the counterblow to its own attack still hands the turn on to the next unit.
