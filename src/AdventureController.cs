@@ -63,9 +63,10 @@ public class AdventureController : MonoBehaviour {
         // The text is appended with +=, so the fee label keeps its base text and adds the amount
         // or "free" after it.
         ObneLix.GetChildComponent<Text>(RecallDeadGeneral.transform, "Fee").text += recallFee > 0 ? recallFee + "金" : "免费";
+        // The panel is shown again for each adventure: the last one's recall listener goes first.
+        RecallDeadGeneral.onClick.RemoveAllListeners();
         if (recallFee > 0)
         {
-            // Show adds a fresh listener each time it is called and never removes the old ones.
             RecallDeadGeneral.onClick.AddListener(() =>
             {
                 UIHelper.ShowConfirmBox(string.Format("是否消耗{0}金复活一个先将", recallFee), () => Choice(AdventureChoice.RecallDeadGeneral));
@@ -89,11 +90,11 @@ public class AdventureController : MonoBehaviour {
         Skill skill4 = sourceGeneral.Skills.FirstOrDefault(s => s.IsNormal);
         if (isMyKing && skill4 != null)
         {
+            ForgetSkill4.gameObject.SetActive(true);
             ObneLix.GetChildComponent<Text>(ForgetSkill4.transform, "Text").text = string.Format("遗忘<color=red>{0}</color>", skill4.Name);
         }
         else
         {
-            // Buttons hidden here are never reactivated in Show.
             ForgetSkill4.gameObject.SetActive(false);
         }
 
@@ -101,6 +102,7 @@ public class AdventureController : MonoBehaviour {
         Skill skill8 = sourceGeneral.Skills.FirstOrDefault(s => s.IsAdvanced);
         if (isMyKing && skill8 != null)
         {
+            ForgetSkill8.gameObject.SetActive(true);
             ObneLix.GetChildComponent<Text>(ForgetSkill8.transform, "Text").text = string.Format("遗忘<color=red>{0}</color>", skill8.Name);
         }
         else
@@ -112,6 +114,7 @@ public class AdventureController : MonoBehaviour {
         Skill skill12 = sourceGeneral.Skills.FirstOrDefault(s => s.IsSuper);
         if (isMyKing && skill12 != null)
         {
+            ForgetSkill12.gameObject.SetActive(true);
             ObneLix.GetChildComponent<Text>(ForgetSkill12.transform, "Text").text = string.Format("遗忘<color=red>{0}</color>", skill12.Name);
         }
         else

@@ -13,13 +13,13 @@ public class FightDuelTests
 {
     static FightDuelTests() { FightArmyLogic.OnUseStragegy += (army, strategy, success) => { }; }
 
-    static Fight StartFight(bool units = true)
+    static Fight StartFight(bool units = true, Difficulty difficulty = Difficulty.Pawn)
     {
         PlayerLoop.Reset();
         SecurityHelper.Session = new GameSession();
         GameInstance.LoadSetting();
         GameData.InitGameData(true);
-        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        GameData.StartGamePlay(GameData.GetScenarioById(1), difficulty);
         GameData.CurrentPlay.NewGame(GameData.GetKingdomById(1));
         BattleLogic.StartMyAttackBattle(new BattleCorpsData(BattleSide.Attack, 500, 500, 2, new short[] { 9 }), GameData.GetCityById(5));
         var fight = FightLogic.Current = new Fight(BattleLogic.Current.AttackCorps.Leader, BattleLogic.Current.DefendCorps.Leader);
@@ -222,6 +222,25 @@ public class FightDuelTests
         Assert.Equal(1, play.AdventureCount);
         Assert.Null(Adventure.Current);
         Assert.DoesNotContain(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
+    }
+
+    // J17's choice panel, shown again for the next adventure: a click reports its choice, and the
+    // recall asks once for its fee.
+    [Fact]
+    public void TheAdventurePanelShownAgainAsksOnceForTheRecallFee()
+    {
+        StartFight(false, Difficulty.General);
+        var panel = new GameObject("palAdventure").AddComponent<AdventureController>();
+        var choices = new List<AdventureChoice>();
+        for (int i = 0; i < 2; i++)
+            panel.Show(GameData.GetGeneralById(1), GameData.GetGeneralById(993), (choice, id) => choices.Add(choice));
+        Click(panel.transform.Find("UpgrateGeneral"));
+        Assert.Equal(new[] { AdventureChoice.UpgradeGeneral }, choices);
+
+        Click(panel.transform.Find("RecallDeadGeneral"));
+        Assert.True(ConfirmYes());
+        PlayerLoop.RunFrame();
+        Assert.False(ConfirmYes());
     }
 
     // Tactics: one short of points does nothing; the paid ones last their turns on their unit types.
