@@ -32,8 +32,8 @@ public static class FightScene
         CommandCtrl = FightCommand.GetComponent<FightCommandController>();
         BaseCtrl = Fight.GetComponent<GameBaseController>();
 
-        // Each Init call adds one more handler to the static event without removing the old one,
-        // so every later battle repeats every tactic line once more.
+        // The event is static and Init runs for every fight: the last fight's handler goes first.
+        FightArmyLogic.OnUseStragegy -= FightArmyLogic_OnUseStragegy;
         FightArmyLogic.OnUseStragegy += FightArmyLogic_OnUseStragegy;
     }
 
