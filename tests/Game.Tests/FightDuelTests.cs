@@ -318,9 +318,10 @@ public class FightDuelTests
     }
 
     // Archers' arrows: each volley costs the player's corps one gold, none without gold; the arrow
-    // hits its target when it lands and then hands the turn on.
+    // hits its target when it lands and then hands the turn on. The bomb burns the block two cells
+    // ahead of the general.
     [Fact]
-    public void ArrowsCostGoldAndHitWhenTheyLand()
+    public void ArrowsAndTheBombHitWhereTheyLand()
     {
         var fight = StartFight();
         fight.Status = FightStatus.Fight;
@@ -334,9 +335,14 @@ public class FightDuelTests
         archer.TargetUnit = fight.AIArmy.Units.Last();
         bool handedOn = false;
         new GameObject("FightArrow").AddComponent<BulletController>().FireArrow(archer, () => handedOn = true);
+        var burnt = fight.AIArmy.Units[1];
+        (burnt.Location, burnt.Amount) = (fight.PlayerArmy.Leader.Location + new Point(3, 1), 100);
+        new GameObject("FightBomb").AddComponent<BulletController>().FireBomb(fight.PlayerArmy.Leader);
         PlayerLoop.RunFor(10);
+
         Assert.True(handedOn);
         Assert.True(archer.TargetUnit.Amount < 100);
+        Assert.True(burnt.Amount < 100);
     }
 
     public class FightLayout : MonoBehaviour
