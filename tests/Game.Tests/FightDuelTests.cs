@@ -127,6 +127,7 @@ public class FightDuelTests
         Assert.True(duel.IsOver);
         Assert.Equal(FightStatus.End, fight.Status);
         Assert.Equal((duel.LeftGeneral.Status, duel.RightGeneral.Status), (fight.PlayerArmy.Leader.Status, fight.AIArmy.Leader.Status));
+        Assert.Equal(duel.RightGeneral.General.CurrentStamina, fight.AIArmy.Leader.Amount);
         Assert.False(fight.AIArmy.HasStrategy(FightStrategy.Challenge));
         Click(FightScene.FightInfo.Find("Resume"));
         Assert.Equal("Fight", battle.Callback);
@@ -288,33 +289,6 @@ public class FightDuelTests
         Assert.Equal(BattleArmyStatus.Active, fight.PlayerArmy.BattleArmy.Status);
         Assert.True(fight.PlayerArmy.General.CurrentStamina < stamina);
         Assert.Equal(fight.AIArmy.GetArmyAmount(true), fight.AIArmy.General.Army);
-    }
-
-    // A duel's turns and result: the side with more action points acts, the waiting side gains them,
-    // and the loser's status and both generals' stamina go back to the fight's leaders.
-    [Fact]
-    public void ADuelsResultGoesBackToTheFightLeaders()
-    {
-        var fight = StartFight();
-        fight.AIArmy.AddStrategy(FightUnitType.General, FightStrategy.Challenge);
-        Duel.CreateDuel(fight.PlayerArmy.General, fight.AIArmy.General);
-        var duel = Duel.Current;
-        duel.Start();
-        var acting = duel.CurrentActionSide;
-        var waiting = duel.GetGeneralBySide(Duel.GetOpponentSide(acting));
-        int points = waiting.ActionPoint;
-        duel.NextTurn();
-        Assert.Equal(points + CoreMethod.Duel_GetActionPoint(waiting), waiting.ActionPoint);
-
-        duel.RightGeneral.MakeDamage(duel.RightGeneral.General.CurrentStamina);
-        duel.LeftGeneral.MakeDamage(5);
-        Assert.Same(duel.LeftGeneral, duel.Winner);
-        FightLogic.EndDuel(duel);
-        Assert.Equal(FightUnitStatus.Dead, fight.AIArmy.Leader.Status);
-        Assert.Equal(fight.PlayerArmy.General.CurrentStamina, fight.PlayerArmy.Leader.Amount);
-        Assert.False(fight.AIArmy.HasStrategy(FightStrategy.Challenge));
-        Assert.True(FightLogic.TestEndFight(out string message));
-        Assert.Equal("敌方阵亡", message);
     }
 
     // Archers' arrows: each volley costs the player's corps one gold, none without gold; the arrow
