@@ -133,17 +133,19 @@ public class FightDuelTests
         Assert.Equal("Fight", battle.Callback);
     }
 
-    // J16 induce: a general won over surrenders, unless he is loyal (90 and more): then he flees.
+    // J16 induce and flee, by a far stronger player: a general won over surrenders, unless he is loyal
+    // (90 and more), then he flees; the player flees at the latest after a few tries.
     [Theory]
-    [InlineData(50, FightUnitStatus.Capture)]
-    [InlineData(90, FightUnitStatus.Flee)]
-    public void InduceCapturesADisloyalGeneralAndDrivesOffALoyalOne(int loyal, FightUnitStatus result)
+    [InlineData(DuelCommand.Induce, 50, FightUnitStatus.Active, FightUnitStatus.Capture)]
+    [InlineData(DuelCommand.Induce, 90, FightUnitStatus.Active, FightUnitStatus.Flee)]
+    [InlineData(DuelCommand.Flee, 90, FightUnitStatus.Flee, FightUnitStatus.Active)]
+    public void InduceAndFleeEndTheDuel(DuelCommand command, int loyal, FightUnitStatus player, FightUnitStatus ai)
     {
         var (fight, _) = ChallengeIntoADuel();
         (fight.PlayerArmy.General.Data.Force, fight.AIArmy.General.Data.Loyal) = (200, loyal);
-        PlayDuel(DuelCommand.Induce);
+        PlayDuel(Enumerable.Repeat(command, 20).ToArray());
 
-        Assert.Equal((FightStatus.End, result), (fight.Status, fight.AIArmy.Leader.Status));
+        Assert.Equal((FightStatus.End, player, ai), (fight.Status, fight.PlayerArmy.Leader.Status, fight.AIArmy.Leader.Status));
     }
 
     // A unit killed by the counterblow to its own attack still hands the turn on to the next unit.
