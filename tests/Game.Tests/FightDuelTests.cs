@@ -201,7 +201,10 @@ public class FightDuelTests
         var play = GameData.CurrentPlay;
         Adventure.Current = null;
         play.Month = 3;
-        Assert.Single(play.StartMonth(), e => e.Type == GameEventType.Adventure);
+        var events = play.StartMonth();
+        foreach (var e in events)
+            e.Perform();
+        Assert.Single(events, e => e.Type == GameEventType.Adventure);
         var city = Adventure.Current.AdventureCity;
         var order = GameData.GetOrderById(38);
         Assert.Contains(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
