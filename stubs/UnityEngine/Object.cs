@@ -115,7 +115,12 @@ namespace UnityEngine
         internal Component GetComponent(Type type)
         {
             Component found = components.FirstOrDefault(c => type.IsInstanceOfType(c));
-            return found != null || type.IsAbstract || type.IsInterface ? found : AddComponent(type);
+            if (found != null || type.IsAbstract || type.IsInterface) return found;
+            found = AddComponent(type);
+            // A script that the unwritten scene or prefab holds woke with it, even if its object
+            // has since been put under an inactive parent.
+            if (found is MonoBehaviour b && !b.awoken && WokeWithAncestor()) { b.awoken = true; b.Call("Awake"); }
+            return found;
         }
 
         public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
@@ -148,7 +153,17 @@ namespace UnityEngine
         internal void Awaken()
         {
             if (isAsset || !activeInHierarchy) return;
+            woken = true;
             foreach (var b in transform.Behaviours().Where(b => b.gameObject.activeInHierarchy).ToList()) b.Wake();
+        }
+
+        bool woken;
+
+        bool WokeWithAncestor()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                if (t.gameObject.woken) return true;
+            return false;
         }
 
         internal GameObject CopyTree(Dictionary<Object, Object> map)
