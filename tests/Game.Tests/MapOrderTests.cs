@@ -1,3 +1,4 @@
+using Game.Core;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;
@@ -458,14 +459,16 @@ public class MapOrderTests
     }
 
     // J10 and J13 through Main: the player's last book ends the turn with an autosave, the month
-    // turns with its events, the AI kingdom attacks the player's city, and the picked general
-    // defends it with its leader.
+    // turns with its events (governors' betrayal set off), the AI kingdom attacks the player's
+    // city, and the picked general defends it with its leader.
     [Fact]
     public void TheMonthTurnsAndThePickedGeneralsDefendAgainstTheAIsAttack()
     {
         var play = NewGame();
         play.Year += 200; // so many years on, the AI's attack roll always passes
         General(9).Army = 5000;
+        var betray = GameInstance.BetrayLevel;
+        GameInstance.BetrayLevel = GameLevelBetray.No;
         (play.Status, play.CurrentKingdomQueue, play.CurrentKingdomIndex) = (GamePlayStatus.LoadingGame, new short[] { 1, 3 }, 1);
         var path = GameData.SAVE_PATH;
         GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
@@ -488,6 +491,7 @@ public class MapOrderTests
         finally
         {
             SecurityHelper.Session = null;
+            GameInstance.BetrayLevel = betray;
             Directory.Delete(GameData.SAVE_PATH, true);
             GameData.SAVE_PATH = path;
         }
