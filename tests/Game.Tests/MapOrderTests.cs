@@ -12,7 +12,6 @@ public class MapOrderTests
 {
     static GamePlay NewGame()
     {
-        GameInstance.LoadSetting();
         GameData.InitGameData(true);
         GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
         var play = GameData.CurrentPlay;
