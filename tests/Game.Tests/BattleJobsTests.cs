@@ -1,0 +1,647 @@
+using Game;
+using Game.AI;
+using Game.Core;
+using Game.Data;
+using Game.Logic;
+using UnityEngine;
+using UnityEngine.UI;
+using Point = Game.Data.Point;
+
+namespace Game.Tests;
+
+// J14 siege battle (and J6/J14b, its save and resume), on the shipped scenario: East (1, the
+// player: 东城 1, 东乡 2) against West (3: 西城 4, 西乡 5); the one battlefield is 32x20, castle (16,9).
+public class BattleJobsTests : IDisposable
+{
+    public void Dispose() { SecurityHelper.Session = null; }
+
+    static GamePlay NewGame()
+    {
+        GameInstance.LoadSetting();
+        GameData.InitGameData(true);
+        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        GameData.CurrentPlay.NewGame(GameData.GetKingdomById(1));
+        return GameData.CurrentPlay;
+    }
+
+    static General G(int id) => GameData.GetGeneralById((short)id);
+    static City C(int id) => GameData.GetCityById((short)id);
+
+    /// <summary>Order 8 from 东乡 on 西乡 with 东将甲 (2) leading 东将丙 (9), as DominationController performs it.</summary>
+    internal static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
+    {
+        var play = NewGame();
+        before?.Invoke(play);
+        G(leader).CityId = 2;
+        new Command(C(2), GameData.GetOrderById(8))
+        {
+            CurrentGeneral = G(leader), TargetCity = C(5), TargetGenerals = new[] { G(9) }, NeedFood = 1000, NeedGold = 300,
+        }.Perform();
+        return BattleLogic.Current;
+    }
+
+    /// <summary>West's AI attacks 东乡, weakly held by its leader alone, and the player defends with him (Main.StartPlayerDefendBattle).</summary>
+    static Battle StartDefence()
+    {
+        var play = NewGame();
+        play.Year += 2;
+        G(9).CityId = 1;
+        G(2).Army = 100;
+        Battle b = null;
+        for (int i = 0; i < 5000 && b == null; i++)
+            b = AIMethod.Kingdom_AttackOtherKingdomCity(GameData.GetKingdomById(3));
+        BattleLogic.StartMyDefenceBattle(b, C(2).GetLeader(), new General[0]);
+        return b;
+    }
+
+    /// <summary>Deploy pressed: BattleController.StartBattle and its task callback.</summary>
+    static void Begin(Battle b)
+    {
+        b.Stage = BattleStage.Starting;
+        AIMethod.Battle_InitAICommand();
+        b.Stage = BattleStage.DefenceTurn;
+    }
+
+    /// <summary>The Battle scene (BattleRoot/Battle, as the host builds it) on the engine stand-in; its scripts need a session.</summary>
+    static Transform OpenBattleScene()
+    {
+        SecurityHelper.Session = new GameSession();
+        var battle = new GameObject("Battle");
+        battle.SetActive(false);
+        battle.transform.SetParent(new GameObject("BattleRoot").transform, false);
+        battle.AddComponent<GameBaseController>();
+        battle.AddComponent<BattleController>();
+        battle.SetActive(true);
+        PlayerLoop.RunFor(1);
+        return battle.transform.Find("BattleCommand");
+    }
+
+    /// <summary>A panel of BattleRoot/Battle (BattleInstance.BattleField is its Map/Viewport/BattleField).</summary>
+    static Transform Panel(string path) => BattleInstance.BattleField.parent.parent.parent.Find(path);
+
+    static void Click(Transform commands, string button, float seconds = 1)
+    {
+        commands.Find(button).GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(seconds);
+    }
+
+    /// <summary>A siege on screen, deployed, on the player's first turn with the army selected.</summary>
+    static Transform MyTurn(out Battle b, int leader = 2, Action<GamePlay> before = null)
+    {
+        PlayerLoop.Reset();
+        b = StartAttack(leader, before);
+        var commands = OpenBattleScene();
+        Click(commands, "btnDeployment", 30);
+        Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        BattleInstance.SelectBattleArmy(Army(leader));
+        return commands;
+    }
+
+    /// <summary>A strategy picked in the menu (BattleStrategyController), its target clicked, confirmed; true when the target lost soldiers.</summary>
+    static bool Cast(Transform commands, BattleArmy caster, BattleArmy target, BattleStrategy strategy)
+    {
+        BattleInstance.SelectBattleArmy(caster);
+        Click(commands, "btnStrategy");
+        BattleStrategyLogic.CurrentStrategy = strategy;
+        BattleInstance.ShowStrategyRangeSelection();
+        Assert.True(target.Marked);
+        BattleInstance.ShowCommandConfirm(target);
+        var army = target.General.Army;
+        Click(commands, "btnConfirm", 5);
+        return target.General.Army < army;
+    }
+
+    /// <summary>Flee pressed, a city picked in the flee-city panel, confirmed.</summary>
+    static void Flee(Transform commands, BattleArmy army, City city)
+    {
+        BattleInstance.SelectBattleArmy(army);
+        Click(commands, "btnFlee");
+        var panel = Panel("BattleFleeCitySelect");
+        Enumerable.Range(1, panel.childCount - 1).Select(panel.GetChild)
+            .First(c => c.gameObject.activeSelf && c.Find("Name").GetComponent<Text>().text.Contains(city.Name))
+            .GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+    }
+
+    /// <summary>The player's leader 东将甲 on a field tile of the given kind, selected.</summary>
+    static Transform OnTile(out Battle b, TerrainType terrain)
+    {
+        var commands = MyTurn(out b);
+        var field = b.BattleField;
+        Army(2).Location = BattleFieldLogic.GetAllPoints().First(p => field.GetTerrainByPoint(p) == terrain);
+        BattleInstance.SelectBattleArmy(Army(2));
+        return commands;
+    }
+
+    static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
+
+    /// <summary>The AI side's turn: BattleController.PlayBattleTurn/NextAIBattleArmy, and the moves BattleFieldController makes.</summary>
+    static void PlayAITurn()
+    {
+        var b = BattleLogic.Current;
+        BattleLogic.ReinforceFromCity();
+        AIMethod.Battle_CalculateAICommand();
+        for (BattleArmy a; b.Stage != BattleStage.Finalize && (a = AIMethod.Battle_PerformAICommand()) != null;)
+        {
+            if (a.AIStatus == BattleAIStatus.Flee)
+            {
+                a.Flee(null);
+                if (a.IsLeader) a.Corps.Flee(null);
+            }
+            else if ((a.AIStatus == BattleAIStatus.March || a.AIStatus == BattleAIStatus.Charge) && a.Destination != null)
+            {
+                var path = new Stack<Point>();
+                for (var s = a.Destination; s.ParentPathSpot != null; s = s.ParentPathSpot) path.Push(s.SpotPoint);
+                while (path.Count > 0 && b.Stage != BattleStage.Finalize)
+                {
+                    a.Location = path.Pop();
+                    if (a.Corps.Side == BattleSide.Attack && a.Terrain == TerrainType.Castle) b.DefendCorps.Flee(null);
+                }
+                a.SpendActionPoint(a.Destination.Cost);
+            }
+            else if (a.AIStatus == BattleAIStatus.Cast)
+                BattleStrategyLogic.CastStrategy(a, BattleStrategyLogic.CalStrategyDamages(a, a.TargetArmy, a.AIStrategy), a.AIStrategy);
+            else if (a.AIStatus == BattleAIStatus.Attack)
+                a.SpendActionPoint(2);
+        }
+    }
+
+    [Fact]
+    public void AttackOrderStartsASiegeWithTheArmiesDeployed()
+    {
+        var b = StartAttack();
+
+        Assert.Equal(BattleSide.Attack, b.PlayerSide);
+        Assert.Equal(BattleStage.Deployment, b.Stage);
+        Assert.Equal((1000, 300), (b.AttackCorps.Food, b.AttackCorps.Gold));
+        Assert.Equal(2000 - 1000, C(2).Food);
+        Assert.Contains((short)5, GameData.CurrentPlay.CurrentMonthAttackCityIDs);
+        Assert.Equal(new[] { 4, 7 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
+        Assert.Equal(b.BattleField.CastleLocation, Army(4).Location);
+        var attackPoints = BattleFieldLogic.GetAttackLocations(C(5), C(2));
+        Assert.All(b.AttackCorps.AllArmies, a => Assert.Contains(a.Location, attackPoints));
+
+        // Deployment: a tile click moves the army; Deploy starts the defence turn with the AI's orders.
+        Army(9).Location = attackPoints.First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
+        Begin(b);
+        Assert.Equal(BattleSide.Defence, BattleLogic.GetCurrentSide());
+        Assert.Equal(BattleAICommand.Defence, Army(4).AICommand);
+        Assert.Equal(BattleAICommand.Back, Army(7).AICommand);
+    }
+
+    [Fact]
+    public void AIAttackOnMyCityStartsADefenceWithMyPicks()
+    {
+        var b = StartDefence();
+
+        Assert.Equal(BattleSide.Defence, b.PlayerSide);
+        Assert.Equal(C(2), b.TargetCity);
+        Assert.Equal(new[] { 2 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
+        Assert.Equal(b.BattleField.CastleLocation, Army(2).Location);
+        Assert.All(b.AttackCorps.AllArmies, a => Assert.NotNull(a.Location));
+    }
+
+    [Fact]
+    public void DeployedBattleGivesTheAIDefenderItsTurnThenMine()
+    {
+        PlayerLoop.Reset();
+        var b = StartAttack();
+        var commands = OpenBattleScene();
+        var from = Army(7).Location;
+
+        Click(commands, "btnDeployment", 30);
+
+        Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        Assert.NotEqual(from, Army(7).Location);
+        Assert.Equal(b.AttackCorps.ActionPoint, Army(2).ActionPoint);
+    }
+
+    [Fact]
+    public void MoveWalksToTheTileAndSpendsItsCost()
+    {
+        var commands = MyTurn(out var b);
+        var ap = Army(2).ActionPoint;
+
+        Click(commands, "btnMove");
+        // The tiles are named by their index in the path list (BattleFieldController.ShowPathForCurrentArmy).
+        var spots = BattleFieldLogic.FindPathForRange(Army(2));
+        var spot = spots.OrderByDescending(s => s.Cost).First();
+        BattleInstance.BattleField.Find("BattleFieldTile" + Array.IndexOf(spots, spot)).GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(spot.SpotPoint, Army(2).Location);
+        Assert.Equal(ap - spot.Cost, Army(2).ActionPoint);
+    }
+
+    [Fact]
+    public void MoveCostFollowsTheTerrainAndStopsAtEnemies()
+    {
+        var b = StartAttack();
+        Begin(b);
+        BattleLogic.EndTurn();
+        BattleLogic.StartTurn(BattleSide.Attack);
+        var me = Army(9);
+        // 东将丙 (800 soldiers, more than half of the most) by the river column x=11 and the forest at (6..9,6..8).
+        me.Location = new Point(12, 7);
+        var cost = BattleFieldLogic.FindPathForRange(me).ToDictionary(s => s.SpotPoint, s => s.Cost);
+        Assert.Equal(1, cost[new Point(13, 7)]);
+        Assert.Equal(4, cost[new Point(11, 7)]);
+        Assert.Equal(4 + 1 + 3, cost[new Point(9, 7)]);
+        Assert.All(cost.Values, c => Assert.InRange(c, 1, me.ActionPoint));
+
+        // An enemy next to it pins it; a friend's tile is never a destination.
+        Army(2).Location = new Point(12, 6);
+        Assert.DoesNotContain(new Point(12, 6), BattleFieldLogic.FindPathForRange(me).Select(s => s.SpotPoint));
+        Army(7).Location = new Point(12, 8);
+        Assert.Empty(BattleFieldLogic.FindPathForRange(me));
+    }
+
+    [Fact]
+    public void WaitEndsMyTurnAndTheAIPlaysItsOwn()
+    {
+        var commands = MyTurn(out var b);
+        var turn = b.Turn;
+
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        Assert.Equal(turn + 2, b.Turn);
+    }
+
+    [Fact]
+    public void AttackStartsAFightAndItsEndCostsTheAttackerTwoPoints()
+    {
+        var commands = MyTurn(out var b);
+        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        BattleInstance.SelectBattleArmy(Army(2));
+        var ap = Army(2).ActionPoint;
+
+        Click(commands, "btnAttack");
+        Click(commands, "btnConfirm", 5);
+
+        var fight = FightLogic.Current;
+        Assert.Equal((Army(2), Army(7)), (fight.Attacker.BattleArmy, fight.Defender.BattleArmy));
+        BattleInstance.EndFight(fight);
+        Assert.Equal(ap - 2, Army(2).ActionPoint);
+
+        // The enemy leader taken in a fight ends the battle.
+        Army(4).Capture();
+        BattleInstance.EndFight(new Fight(Army(2), Army(4)));
+        Assert.Equal((BattleSide.Attack, BattleStage.Finalize), (b.WinSide, b.Stage));
+    }
+
+    [Fact]
+    public void StrategyHurtsOnSuccessAndCostsItsPointsEitherWay()
+    {
+        var commands = MyTurn(out var b);
+        var (caster, target) = (Army(9), Army(7));
+        caster.Location = new Point(target.Location.X + 3, target.Location.Y);
+        var cost = CoreMethod.Battle_GetStrategyCost(caster, BattleStrategy.Fire);
+
+        caster.General.Data.Intelligence = 200;
+        var ap = caster.ActionPoint;
+        Assert.True(Cast(commands, caster, target, BattleStrategy.Fire));
+        Assert.Equal(ap - cost, caster.ActionPoint);
+
+        // At the lowest odds (5%) a cast fails, and then only its points are spent.
+        caster.General.Data.Intelligence = 1;
+        target.General.Data.Intelligence = 255;
+        var hit = true;
+        for (int i = 0; i < 30 && hit; i++)
+        {
+            caster.Corps.ResetActionPoint();
+            ap = caster.ActionPoint;
+            hit = Cast(commands, caster, target, BattleStrategy.Fire);
+        }
+        Assert.False(hit);
+        Assert.Equal(ap - cost, caster.ActionPoint);
+    }
+
+    [Fact]
+    public void StrategyNeedsItsTerrainAndRange()
+    {
+        var b = StartAttack();
+        Begin(b);
+        var (caster, target) = (Army(9), Army(7));
+        caster.Location = new Point(13, 7);
+        var range = CoreMethod.Battle_GetStrategyCastRange(caster);
+
+        target.Location = new Point(12, 7);     // plain
+        Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Fire));
+        Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Water));
+        target.Location = new Point(11, 7);     // river
+        Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Fire));
+        Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Water));
+        target.Location = new Point(8, 7);      // forest
+        Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Trap));
+        Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, Army(4), BattleStrategy.TurnKill));
+
+        Assert.Contains(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
+        target.Location = new Point(13 - range - 1, 7);
+        Assert.DoesNotContain(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
+    }
+
+    [Fact]
+    public void DelayedStrategiesStopTheTargetForTheirTurnsAndAmbushWaitsInTheForest()
+    {
+        var b = StartAttack();
+        Begin(b);
+        var (caster, target) = (Army(9), Army(7));
+        caster.General.Data.Intelligence = 99;
+        target.Location = new Point(8, 7);
+
+        BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, target, BattleStrategy.False), BattleStrategy.False);
+        var stop = target.GetDelayStrategy(BattleDelayStrategyType.Debuff);
+        Assert.True(stop.Stop);
+        var turns = stop.Turn;
+        for (int i = 0; i <= turns; i++)
+        {
+            Assert.Same(stop, target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
+            b.Turn++;
+            BattleStrategyLogic.CalculateDelayStrategy(stop, target);
+            BattleStrategyLogic.FinalizeDelayStrategy(target, stop);
+        }
+        Assert.Null(target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
+
+        // Ambush: laid on the caster's forest, it springs on an enemy stepping there.
+        caster.Location = new Point(6, 6);
+        var army = caster.General.Army;
+        BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, caster, BattleStrategy.Ambush), BattleStrategy.Ambush);
+        Assert.Equal(army - 100, caster.General.Army);
+        var traps = caster.GetDelayStrategies(BattleDelayStrategyType.Trigger);
+        Assert.Equal(12, traps.Length);
+        var trap = b.AttackCorps.GetDelayStrateges(BattleDelayStrategyType.Trigger).First(s => s.Location.Equals(target.Location));
+        army = target.General.Army;
+        b.Turn++;
+        BattleStrategyLogic.CalculateDelayStrategy(trap, target);
+        BattleStrategyLogic.FinalizeDelayStrategy(target, trap);
+        Assert.True(target.General.Army < army);
+        Assert.Empty(caster.GetDelayStrategies(BattleDelayStrategyType.Trigger));
+    }
+
+    [Fact]
+    public void FleeingGeneralLeavesAndAFleeingLeaderLosesTheBattle()
+    {
+        var commands = MyTurn(out var b);
+        var food = b.AttackCorps.Food;
+
+        Flee(commands, Army(9), C(3));
+        Assert.Equal((BattleArmyStatus.Flee, BattleStage.AttackTurn), (Army(9).Status, b.Stage));
+
+        Flee(commands, Army(2), C(2));
+        Assert.Equal(BattleSide.Defence, b.WinSide);
+        Assert.Equal(BattleStage.End, b.Stage);
+        Assert.Equal(C(3), G(9).GetCity());
+        Assert.Equal(C(2), G(2).GetCity());
+        Assert.Equal(1000 + food, C(2).Food);
+        Assert.Equal(3, C(5).KingdomId);
+
+        Panel("BattleResult/Close").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(GamePlayStatus.BattleToMain, GameData.CurrentPlay.Status);
+    }
+
+    [Fact]
+    public void FieldShopSellsItsEquipmentForTheCorpsGold()
+    {
+        var commands = OnTile(out var b, TerrainType.Weapon);
+        var copper = GameData.GetEquipmentById(9);
+
+        Click(commands, "btnShop");
+        Panel("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(300 - copper.PlayerPrice, b.AttackCorps.Gold);
+        Assert.Equal(copper, G(2).GetArmor());
+    }
+
+    [Fact]
+    public void FieldHospitalCuresForFiftyGold()
+    {
+        var commands = OnTile(out var b, TerrainType.Hopital);
+        G(2).CurrentStamina = 10;
+
+        Click(commands, "btnHospital");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(300 - 50, b.AttackCorps.Gold);
+        Assert.Equal(G(2).Stamina, G(2).CurrentStamina);
+    }
+
+    [Fact]
+    public void FieldSchoolRaisesIntelligence()
+    {
+        var commands = OnTile(out var b, TerrainType.School);
+        var intelligence = G(2).Intelligence;
+
+        Click(commands, "btnSchool");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.InRange(G(2).Intelligence, intelligence + 1, intelligence + 3);
+    }
+
+    [Fact]
+    public void SideOutOfFoodRetreatsAtItsTurn()
+    {
+        var commands = MyTurn(out var b);
+        b.AttackCorps.Food = 10;
+
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal(0, b.AttackCorps.Food);
+        Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
+        Assert.All(b.AttackCorps.AllArmies, a => Assert.Equal(BattleArmyStatus.Flee, a.Status));
+    }
+
+    [Fact]
+    public void AttackerRetreatsAfterThirtyDays()
+    {
+        var commands = MyTurn(out var b);
+        b.Turn = 60;
+
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal(31, b.Date);
+        Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
+    }
+
+    [Fact]
+    public void DailyFoodIsPaidByTroopsOutsideTheCastle()
+    {
+        var b = StartAttack();
+        Begin(b);
+        b.Turn = 2;
+        var (attack, defence) = (b.AttackCorps.Food, b.DefendCorps.Food);
+
+        BattleLogic.StartTurn(BattleSide.Attack);
+        Assert.Equal(attack - CoreMethod.Battle_DailyArmyFood(700 + 800), b.AttackCorps.Food);
+
+        // 西将乙 (600) holds the castle and eats nothing; 西将丙 (400) out in the field does.
+        Army(7).Location = new Point(20, 8);
+        BattleLogic.StartTurn(BattleSide.Defence);
+        Assert.Equal(defence - CoreMethod.Battle_DailyArmyFood(400), b.DefendCorps.Food);
+
+        b.AttackCorps.Food = 3;
+        BattleLogic.StartTurn(BattleSide.Attack);
+        Assert.Equal(0, b.AttackCorps.Food);
+    }
+
+    [Fact]
+    public void SavedBattleResumesWhereItStopped()
+    {
+        GameData.SAVE_PATH = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
+        var commands = MyTurn(out var b);
+        Army(9).Location = new Point(20, 3);
+        Army(9).SpendActionPoint(3);
+        var (turn, food, cityFood, ap) = (b.Turn, b.AttackCorps.Food, C(2).Food, Army(9).ActionPoint);
+
+        // The setting panel's battle save (SettingController.SaveBattle) and its confirm box; without a session it does nothing.
+        Click(commands, "Setting");
+        var setting = GameObject.Find("UI").transform.GetComponentsInChildren<SettingController>().Single();
+        SecurityHelper.Session = null;
+        setting.SaveBattle();
+        Assert.Empty(GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>());
+        SecurityHelper.Session = new GameSession();
+        setting.SaveBattle();
+        GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        Assert.True(GameData.HasBattleSave());
+
+        // Title.LoadBattle, in a fresh start.
+        GameData.InitGameData(true);
+        var resumed = new Battle(GameData.LoadCurrentBattle(), true);
+        BattleLogic.StartBattle(resumed);
+
+        Assert.Equal((BattleStage.AttackTurn, turn), (resumed.Stage, resumed.Turn));
+        Assert.Equal(new Point(20, 3), Army(9).Location);
+        Assert.Equal((food, ap), (resumed.AttackCorps.Food, Army(9).ActionPoint));
+        Assert.Equal(cityFood, C(2).Food);
+        Assert.Equal(C(5), resumed.TargetCity);
+        Directory.Delete(GameData.SAVE_PATH, true);
+    }
+
+    [Fact]
+    public void WonSiegeTakesTheCityItsCapturedGeneralsAndTheKing()
+    {
+        NewGame();
+        G(3).CityId = 5;    // West's king visits 西乡 and defends it
+        new Command(C(2), GameData.GetOrderById(8)) { TargetCity = C(5), TargetGenerals = new[] { G(9) }, NeedFood = 1000, NeedGold = 300 }.Perform();
+        var b = BattleLogic.Current;
+        Begin(b);
+        Army(3).Capture();
+        Army(4).Capture();
+        b.DefendCorps.Flee();
+
+        BattleLogic.FinalizeBattle(b);
+
+        var west = GameData.GetKingdomById(3);
+        Assert.Equal((1, 2), ((int)C(5).KingdomId, (int)C(5).LeaderId));
+        Assert.Equal(new[] { 2, 3, 4, 9 }, C(5).GetGenerals().Select(g => (int)g.Id).OrderBy(i => i));
+        Assert.Equal(C(4), G(7).GetCity());
+        Assert.Equal(G(6), west.GetKing());
+        Assert.Equal(KingdomStatus.Running, west.Status);
+        Assert.Equal(1, G(9).Career.BattleWin);
+    }
+
+    [Fact]
+    public void MyFallenKingIsSucceededByTheGeneralIChoose()
+    {
+        var commands = MyTurn(out var b, leader: 1);
+
+        Army(1).Capture();
+        BattleInstance.EndFight(new Fight(Army(1), Army(7)));
+        Panel("GeneralSelect/general5").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(5);
+
+        var east = GameData.GetKingdomById(1);
+        Assert.Equal(G(5), east.GetKing());
+        Assert.Equal((BattleSide.Defence, BattleStage.End), (b.WinSide, b.Stage));
+        Assert.Equal(3, G(1).GetKingdom().Id);
+    }
+
+    [Fact]
+    public void SearchOnTheHiddenGeneralsTileWinsHimForTheKing()
+    {
+        // A search task for the hermit 隐士 (8) on this field, as the special events post them.
+        var commands = MyTurn(out var b, 1, play => play.Tasks.Add(new GameTask("寻找隐士", TaskType.SearchGeneral, play.CurrentYearMonth)
+        {
+            RelatedCityId = 5, RelatedGeneralId = 8, Reward = TaskReward.GainGeneral,
+            StartComment = "", SuccessComment = "", FailComment = "",
+        }));
+        var hermit = b.TaskArmy;
+        Assert.Equal(BattleArmyStatus.Hidden, hermit.Status);
+
+        Army(1).Location = hermit.Location;
+        BattleInstance.SelectBattleArmy(Army(1));
+        Click(commands, "btnSearch");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(Game.Data.TaskStatus.Success, b.BattleTask.Status);
+        Assert.Equal((GeneralStatus.Employed, C(2)), (G(8).Status, G(8).GetCity()));
+        Assert.Equal(BattleArmyStatus.Active, hermit.Status);
+        Assert.Equal(1, Point.Distance(hermit.Location, Army(1).Location));
+    }
+
+    [Fact]
+    public void AIDefenderIsReinforcedFromItsCityNextToTheCastle()
+    {
+        var b = StartAttack();
+        Begin(b);
+        G(6).CityId = 5;    // 西将甲 arrives in 西乡 during the siege
+
+        var joined = BattleLogic.ReinforceFromCity();
+
+        Assert.Equal(new[] { G(6) }, joined.Select(a => a.General.Data));
+        Assert.Equal(1, Point.Range(joined[0].Location, b.BattleField.CastleLocation));
+        Assert.Empty(BattleLogic.ReinforceFromCity());
+    }
+
+    [Fact]
+    public void FieldServicesRefuseWhatTheCorpsCannotPayOrNeed()
+    {
+        var commands = OnTile(out var b, TerrainType.Hopital);
+        Click(commands, "btnHospital");
+        Click(commands, "btnConfirm", 5);       // not hurt: nothing spent
+        Assert.Equal(300, b.AttackCorps.Gold);
+
+        b.AttackCorps.Gold = 49;
+        G(2).CurrentStamina = 10;
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnHospital");
+        Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
+        Assert.Equal(10, G(2).CurrentStamina);
+
+        Army(2).Location = BattleFieldLogic.GetAllPoints().First(p => b.BattleField.GetTerrainByPoint(p) == TerrainType.Weapon);
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnShop");
+        Panel("EquipmentSelect/equipment9").GetComponent<Button>().onClick.Invoke();
+        Click(commands, "btnConfirm", 5);
+        Assert.Equal(49, b.AttackCorps.Gold);
+        Assert.NotEqual(9, G(2).GetArmor().Id);
+    }
+
+    [Fact]
+    public void AttackAndStrategyNeedPointsAndATargetInReach()
+    {
+        var commands = MyTurn(out var b);
+        Click(commands, "btnAttack");           // no enemy alongside
+        Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
+
+        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        Army(2).ActionPoint = 1;
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnAttack");           // one point is not enough
+        Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
+
+        BattleStrategyLogic.CurrentStrategy = BattleStrategy.Fire;
+        BattleInstance.ShowStrategyRangeSelection();
+        Assert.False(Army(7).Marked);
+
+        var caster = Army(9);
+        caster.Location = new Point(Army(7).Location.X + CoreMethod.Battle_GetStrategyCastRange(caster) + 1, Army(7).Location.Y);
+        BattleInstance.SelectBattleArmy(caster);
+        BattleInstance.ShowStrategyRangeSelection();
+        Assert.False(Army(7).Marked);
+    }
+}
