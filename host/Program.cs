@@ -93,12 +93,14 @@ class SelectLayout : SceneLayout
     }
 }
 
-/// <summary>Main: the map with its panels for orders and results and the cities on it.</summary>
+/// <summary>Main: the map with its panels for orders and results and the cities on it; the scenes of
+/// play count the play time.</summary>
 class MainLayout : SceneLayout
 {
     protected override GameObject[] Build()
     {
         var main = Root("Main", typeof(Main), typeof(GameBaseController));
+        main.GetComponent<GameBaseController>().RecordGamePlay = true;
         Child(main, "palDomination", typeof(DominationController));
         Child(main, "palResult", typeof(ResultController));
         Child(main, "Cities", typeof(CitiesController));
@@ -112,7 +114,7 @@ class BattleLayout : SceneLayout
     protected override GameObject[] Build()
     {
         var root = Root("BattleRoot");
-        Child(root, "Battle", typeof(GameBaseController), typeof(BattleController));
+        Child(root, "Battle", typeof(GameBaseController), typeof(BattleController)).GetComponent<GameBaseController>().RecordGamePlay = true;
         return new[] { root };
     }
 }
@@ -123,7 +125,7 @@ class FightLayout : SceneLayout
     protected override GameObject[] Build()
     {
         var root = Root("FightRoot");
-        Child(root, "Fight", typeof(GameBaseController), typeof(FightController));
+        Child(root, "Fight", typeof(GameBaseController), typeof(FightController)).GetComponent<GameBaseController>().RecordGamePlay = true;
         return new[] { root };
     }
 }
