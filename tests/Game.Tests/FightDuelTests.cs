@@ -13,7 +13,7 @@ public class FightDuelTests
 {
     static FightDuelTests() { FightArmyLogic.OnUseStragegy += (army, strategy, success) => { }; }
 
-    static Fight StartFight(bool units = true, Difficulty difficulty = Difficulty.Pawn)
+    static GamePlay NewGame(Difficulty difficulty = Difficulty.Pawn)
     {
         PlayerLoop.Reset();
         SecurityHelper.Session = new GameSession();
@@ -21,6 +21,12 @@ public class FightDuelTests
         GameData.InitGameData(true);
         GameData.StartGamePlay(GameData.GetScenarioById(1), difficulty);
         GameData.CurrentPlay.NewGame(GameData.GetKingdomById(1));
+        return GameData.CurrentPlay;
+    }
+
+    static Fight StartFight(bool units = true)
+    {
+        NewGame();
         BattleLogic.StartMyAttackBattle(new BattleCorpsData(BattleSide.Attack, 500, 500, 2, new short[] { 9 }), GameData.GetCityById(5));
         var fight = FightLogic.Current = new Fight(BattleLogic.Current.AttackCorps.Leader, BattleLogic.Current.DefendCorps.Leader);
         if (units)
@@ -192,42 +198,51 @@ public class FightDuelTests
         Assert.Equal(armor, loser.ArmorId);
     }
 
-    // J17: the adventure of the third month opens order 38 in its city only; after the visual duel,
-    // which leaves the generals' stamina as it was, the choice is applied and the adventure closes.
+    // J17 as the map joins it: the third month's adventure opens order 38 in its city only; the picked
+    // general wins the visual duel, which leaves his stamina as it was, and the choice made on the
+    // panel and confirmed is applied for a command book, closing the adventure.
     [Fact]
-    public void TheAdventureIsTakenByOrder38AndItsChoiceApplied()
+    public void TheAdventureIsTakenByOrder38OnTheMap()
     {
-        StartFight(false);
-        var play = GameData.CurrentPlay;
+        var play = NewGame();
         Adventure.Current = null;
         play.Month = 3;
-        var events = play.StartMonth();
-        foreach (var e in events)
+        foreach (var e in play.StartMonth())
             e.Perform();
-        Assert.Single(events, e => e.Type == GameEventType.Adventure);
         var city = Adventure.Current.AdventureCity;
-        var order = GameData.GetOrderById(38);
-        Assert.Contains(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
-        Assert.All(play.PlayerKingdom.GetCities().Where(c => c != city), c => Assert.DoesNotContain(order, c.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID))));
+        var (order, parent) = (GameData.GetOrderById(38), GameData.GetOrderById(15));
+        Assert.All(play.PlayerKingdom.GetCities(), c => Assert.Equal(c == city, c.GetSubOrdersByCity(parent).Contains(order)));
+        var general = city.GetGenerals().First();
+        var (level, stamina, books) = (general.Level, general.CurrentStamina, play.CommandCount = play.PlayerKingdom.GetCommandCount());
+        general.Force = 200;
 
-        var command = new Command(city, order);
-        command.Init();
-        Assert.Same(Adventure.Current.AdventureGeneral, command.TargetGeneral);
-        var general = command.CurrentGeneral = city.GetGenerals().First();
-        var (level, stamina) = (general.Level, general.CurrentStamina);
-        var left = new GeneralWrapper(general, new List<GeneralBuff>(), false) { IsVisual = true };
-        Duel.CreateDuel(left, new GeneralWrapper(command.TargetGeneral, new List<GeneralBuff>(), true) { IsVisual = true });
-        Duel.Current.Start();
-        Duel.Current.LeftGeneral.MakeDamage(stamina);
-        Assert.Equal(stamina, general.CurrentStamina);
+        SceneManager.Register("Duel", typeof(DuelLayout));
+        var main = new GameObject("Main");
+        main.SetActive(false);
+        main.AddComponent<Main>();
+        foreach (var (name, script) in new[] { ("palDomination", typeof(DominationController)), ("palResult", typeof(ResultController)), ("Cities", typeof(CitiesController)) })
+        {
+            var panel = new GameObject(name);
+            panel.transform.SetParent(main.transform, false);
+            panel.AddComponent(script);
+        }
+        main.SetActive(true);
+        PlayerLoop.RunFrame();
+        play.CurrentKingdom = play.PlayerKingdom;
+        main.GetComponent<Main>().StartMyTurn();
+        main.GetComponent<Main>().SelectCity(city);
+        foreach (var button in new[] { "palDomination/imgOrder/order15", "palDomination/imgOrder/order38", "imgGeneralSelect/general" + general.Id })
+        {
+            Click(main.transform.Find(button));
+            PlayerLoop.RunFrame();
+        }
+        PlayDuel(Enumerable.Repeat(DuelCommand.Attack, 30).ToArray());
+        Assert.Equal((general, stamina), (Duel.Current.Winner.General.Data, general.CurrentStamina));
 
-        Adventure.Choice(general, AdventureChoice.UpgradeGeneral, 0);
-        command.Prepare();
-        command.Perform();
-        Assert.Equal(level + 1, general.Level);
-        Assert.Equal(1, play.AdventureCount);
+        Click(main.GetComponentInChildren<AdventureController>().transform.Find("UpgrateGeneral"));
+        Click(main.transform.Find("palResult/btnOK"));
+        Assert.Equal((level + 1, 1, books - 1), (general.Level, play.AdventureCount, play.CommandCount));
         Assert.Null(Adventure.Current);
-        Assert.DoesNotContain(order, city.GetSubOrdersByCity(GameData.GetOrderById(order.ParentID)));
     }
 
     // J17's choice panel, shown again for the next adventure: a click reports its choice, and the
@@ -235,7 +250,7 @@ public class FightDuelTests
     [Fact]
     public void TheAdventurePanelShownAgainAsksOnceForTheRecallFee()
     {
-        StartFight(false, Difficulty.General);
+        NewGame(Difficulty.General);
         var panel = new GameObject("palAdventure").AddComponent<AdventureController>();
         var choices = new List<AdventureChoice>();
         for (int i = 0; i < 2; i++)
