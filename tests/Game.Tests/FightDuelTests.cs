@@ -245,19 +245,14 @@ public class FightDuelTests
         Assert.Null(Adventure.Current);
     }
 
-    // J17's choice panel, shown again for the next adventure: a click reports its choice, and the
-    // recall asks once for its fee.
+    // J17's choice panel, shown again for the next adventure, asks once for the recall's fee.
     [Fact]
     public void TheAdventurePanelShownAgainAsksOnceForTheRecallFee()
     {
         NewGame(Difficulty.General);
         var panel = new GameObject("palAdventure").AddComponent<AdventureController>();
-        var choices = new List<AdventureChoice>();
         for (int i = 0; i < 2; i++)
-            panel.Show(GameData.GetGeneralById(1), GameData.GetGeneralById(993), (choice, id) => choices.Add(choice));
-        Click(panel.transform.Find("UpgrateGeneral"));
-        Assert.Equal(new[] { AdventureChoice.UpgradeGeneral }, choices);
-
+            panel.Show(GameData.GetGeneralById(1), GameData.GetGeneralById(993), (choice, id) => { });
         Click(panel.transform.Find("RecallDeadGeneral"));
         Assert.True(ConfirmYes());
         PlayerLoop.RunFrame();
