@@ -181,8 +181,6 @@ public class BattleJobsTests : IDisposable
         var attackPoints = BattleFieldLogic.GetAttackLocations(C(5), C(2));
         Assert.All(b.AttackCorps.AllArmies, a => Assert.Contains(a.Location, attackPoints));
 
-        // Deployment: a tile click moves the army; Deploy starts the defence turn with the AI's orders.
-        Army(9).Location = attackPoints.First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
         Begin(b);
         Assert.Equal(BattleSide.Defence, BattleLogic.GetCurrentSide());
         Assert.Equal(BattleAICommand.Defence, Army(4).AICommand);
@@ -209,6 +207,12 @@ public class BattleJobsTests : IDisposable
         var commands = OpenBattleScene();
         var from = Army(7).Location;
 
+        // Deployment: the army picked, then one of the attack points' tiles (named by their index).
+        var points = BattleFieldLogic.GetAttackLocations(C(5), C(2));
+        var free = points.First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
+        BattleInstance.SelectBattleArmy(Army(9));
+        BattleInstance.BattleField.Find("BattleFieldTile" + Array.IndexOf(points, free)).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(free, Army(9).Location);
         Click(commands, "btnDeployment", 30);
 
         Assert.Equal(BattleStage.AttackTurn, b.Stage);
