@@ -1,0 +1,531 @@
+using Game.Data;
+using Game.Logic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests;
+
+// J11: each order of the map as DominationController runs it (Init, the panels' fields, Prepare,
+// Perform), on the shipped scenario with the player as kingdom 3 (cities 4 and 5).
+public class MapOrderTests
+{
+    static GamePlay NewGame()
+    {
+        GameInstance.LoadSetting();
+        GameData.InitGameData(true);
+        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
+        var play = GameData.CurrentPlay;
+        play.NewGame(GameData.GetKingdomById(3));
+        play.CurrentKingdom = play.PlayerKingdom;
+        play.CommandCount = play.PlayerKingdom.GetCommandCount();
+        return play;
+    }
+
+    static City City(short id) => GameData.GetCityById(id);
+    static General General(short id) => GameData.GetGeneralById(id);
+
+    static Command Order(short cityId, short orderId, Action<Command> panels = null)
+    {
+        var c = new Command(City(cityId), GameData.GetOrderById(orderId));
+        c.Init();
+        panels?.Invoke(c);
+        c.Prepare();
+        c.Perform();
+        return c;
+    }
+
+    [Theory]
+    [InlineData(2, "Farm")]
+    [InlineData(3, "Commerce")]
+    [InlineData(4, "Population")]
+    [InlineData(5, "AntiDisaster")]
+    public void DevelopmentRaisesItsValueForItsFee(short orderId, string property)
+    {
+        var play = NewGame();
+        var city = City(4);
+        var value = typeof(City).GetProperty(property)!;
+        var (gold, before, books) = (city.Gold, Convert.ToInt32(value.GetValue(city)), play.CommandCount);
+
+        var c = Order(4, orderId);
+
+        Assert.True(Convert.ToInt32(value.GetValue(city)) > before);
+        Assert.Equal(gold - c.NeedGold, city.Gold);
+        Assert.Equal(books - 1, play.CommandCount);
+    }
+
+    [Fact]
+    public void SearchFindsTheHiddenGeneralAndRecruitsHim()
+    {
+        var play = NewGame();
+        foreach (var e in play.StartMonth())
+            e.Perform();
+        var hermit = General(8);
+        Command c = null;
+        for (var i = 0; i < 100 && c?.Result is not GeneralResource; i++)
+            c = Order(5, 6);
+        var books = play.CommandCount;
+
+        c.Perform();
+
+        Assert.Equal((GeneralStatus.Employed, (short)5), (hermit.Status, hermit.CityId));
+        Assert.Same(hermit, c.CurrentGeneral);
+        Assert.Equal(books, play.CommandCount);
+    }
+
+    [Fact]
+    public void AttackOnANeutralCityTakesIt()
+    {
+        NewGame();
+        var (source, target) = (City(5), City(3));
+        var before = (source.Gold, source.Food, target.Gold, target.Food);
+        var c = Order(5, 8, c =>
+        {
+            c.TargetGenerals = new[] { General(7) };
+            c.CurrentGeneral = General(7);
+            c.TargetCity = City(3);
+            c.NeedGold = 100;
+            c.NeedFood = 500;
+        });
+
+        BattleLogic.FinalizeBattle((Battle)c.Result);
+
+        Assert.Equal((3, (short)7), (target.KingdomId, target.LeaderId));
+        Assert.Equal((short)3, General(7).CityId);
+        Assert.Equal((before.Item1 - 100, before.Item2 - 500, before.Item3 + 100, before.Item4 + 500), (source.Gold, source.Food, target.Gold, target.Food));
+    }
+
+    [Fact]
+    public void AttackOnAKingdomsCityStartsTheBattle()
+    {
+        NewGame();
+        Order(5, 8, c =>
+        {
+            c.TargetGenerals = new[] { General(4), General(7) };
+            c.CurrentGeneral = General(4);
+            c.TargetCity = City(2);
+            c.NeedGold = 100;
+            c.NeedFood = 500;
+        });
+
+        var battle = BattleLogic.Current;
+        Assert.Equal((BattleSide.Attack, City(2)), (battle.PlayerSide, battle.TargetCity));
+        Assert.Equal(new short[] { 4, 7 }, battle.AttackCorps.Generals.Select(g => g.Data.Id).OrderBy(i => i));
+        Assert.Contains((short)2, GameData.CurrentPlay.CurrentMonthAttackCityIDs);
+    }
+
+    [Fact]
+    public void RecruitAddsReserveForGold()
+    {
+        NewGame();
+        var city = City(5);
+        var (gold, redif) = (city.Gold, city.Redif);
+
+        Order(5, 9, c => c.NeedArmy = 500);
+
+        Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+    }
+
+    [Fact]
+    public void GovernorReplacesTheLeader()
+    {
+        NewGame();
+        Order(5, 11, c => c.CurrentGeneral = General(7));
+        Assert.Equal((short)7, City(5).LeaderId);
+    }
+
+    [Fact]
+    public void MoveGeneralsSendsThemToTheTargetCity()
+    {
+        NewGame();
+        Order(4, 12, c => { c.TargetGenerals = new[] { General(6) }; c.TargetCity = City(5); });
+        Assert.Equal((short)5, General(6).CityId);
+    }
+
+    [Fact]
+    public void TransportMovesTheGoods()
+    {
+        NewGame();
+        var (from, to) = (City(4), City(5));
+        var (gold, food, treasure) = (to.Gold, to.Food, to.Treasure);
+
+        Order(4, 14, c => { c.TargetCity = to; c.NeedGold = 100; c.NeedFood = 200; c.NeedTreasure = 1; });
+
+        Assert.Equal((gold + 100, food + 200, treasure + 1), (to.Gold, to.Food, to.Treasure));
+        Assert.Equal((1400, 2800, 1), (from.Gold, from.Food, from.Treasure));
+    }
+
+    [Fact]
+    public void ReliefRaisesTheRule()
+    {
+        NewGame();
+        var city = City(5);
+        var (gold, rule) = (city.Gold, city.Rule);
+
+        Order(5, 16, c => c.NeedGold = 300);
+
+        Assert.Equal(gold - 300, city.Gold);
+        Assert.True(city.Rule > rule);
+    }
+
+    [Fact]
+    public void StudyRaisesIntelligenceForItsFee()
+    {
+        NewGame();
+        var (city, student) = (City(4), General(6));
+        var (gold, intelligence) = (city.Gold, student.Intelligence);
+
+        var c = Order(4, 18, c => c.CurrentGeneral = student);
+
+        Assert.True(student.Intelligence > intelligence);
+        Assert.Equal(gold - c.NeedGold, city.Gold);
+    }
+
+    [Fact]
+    public void CureRestoresStaminaForItsFee()
+    {
+        NewGame();
+        var (city, patient) = (City(5), General(7));
+        patient.CurrentStamina = 10;
+        var gold = city.Gold;
+
+        var c = Order(5, 19, c => c.CurrentGeneral = patient);
+
+        Assert.Equal(patient.Stamina, patient.CurrentStamina);
+        Assert.Equal(gold - c.NeedGold, city.Gold);
+    }
+
+    [Fact]
+    public void AllianceIsSignedForTheTribute()
+    {
+        var play = NewGame();
+        var city = City(4);
+        Command c = null;
+        for (var i = 0; i < 100 && c?.Result == null; i++)
+            c = Order(4, 23, c => c.TargetKingdom = GameData.GetKingdomById(1));
+        var (gold, offer) = (city.Gold, (CityResource)c.Result);
+
+        c.Perform();
+
+        Assert.True(play.PlayerKingdom.IsAlliance(GameData.GetKingdomById(1)));
+        Assert.Equal(gold - offer.Gold, city.Gold);
+    }
+
+    [Fact]
+    public void SowDiscordLowersTheTargetsLoyalty()
+    {
+        NewGame();
+        var target = General(9);
+        var loyal = target.Loyal;
+        for (var i = 0; i < 100 && target.Loyal == loyal; i++)
+            Order(5, 24, c => { c.CurrentGeneral = General(4); c.TargetCity = City(2); c.TargetGeneral = target; });
+        Assert.True(target.Loyal < loyal);
+    }
+
+    [Fact]
+    public void LureBringsTheTargetOver()
+    {
+        NewGame();
+        var target = General(9);
+        Order(5, 25, c => { c.CurrentGeneral = General(4); c.TargetCity = City(2); c.TargetGeneral = target; });
+        Assert.Equal((short)5, target.CityId);
+        Assert.Equal(0, target.Army);
+    }
+
+    [Fact]
+    public void RecordSavesTheGameBehindTheSession()
+    {
+        var play = NewGame();
+        var path = GameData.SAVE_PATH;
+        GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
+        SecurityHelper.Session = new GameSession();
+        try
+        {
+            Order(4, 26);
+            GameData.SaveGamePlay(1);
+
+            GameData.LoadGamePlay(1);
+            Assert.NotSame(play, GameData.CurrentPlay);
+            Assert.Equal(play.PlayerKingdom.Id, GameData.CurrentPlay.PlayerKingdom.Id);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+            Directory.Delete(GameData.SAVE_PATH, true);
+            GameData.SAVE_PATH = path;
+        }
+    }
+
+    [Theory]
+    [InlineData(27, 100, 0)]
+    [InlineData(28, 0, 1)]
+    public void RewardRaisesLoyaltyForItsCost(short orderId, int gold, int treasure)
+    {
+        NewGame();
+        var (city, officer) = (City(4), General(6));
+        var (cityGold, cityTreasure, loyal) = (city.Gold, city.Treasure, officer.Loyal);
+
+        Order(4, orderId, c => { c.CurrentGeneral = officer; c.NeedGold = gold; c.NeedTreasure = treasure; });
+
+        Assert.True(officer.Loyal > loyal);
+        Assert.Equal((cityGold - gold, cityTreasure - treasure), (city.Gold, city.Treasure));
+    }
+
+    [Theory]
+    [InlineData(29, 0, 200, 0, 100, -200, 0)]
+    [InlineData(30, 100, 0, 0, -100, 150, 0)]
+    [InlineData(31, 0, 0, 1, 7878, 0, -1)]
+    public void MarketTradesAtTheCitysPrices(short orderId, int gold, int food, int treasure, int goldGain, int foodGain, int treasureGain)
+    {
+        NewGame();
+        var city = City(4);
+        var before = (city.Gold, city.Food, city.Treasure);
+
+        Order(4, orderId, c => { c.NeedGold = gold; c.NeedFood = food; c.NeedTreasure = treasure; });
+
+        Assert.Equal((before.Gold + goldGain, before.Food + foodGain, before.Treasure + treasureGain), (city.Gold, city.Food, city.Treasure));
+    }
+
+    [Theory]
+    [InlineData(32)]
+    [InlineData(33)]
+    [InlineData(34)]
+    [InlineData(35)]
+    public void ShopSellsEquipmentOfItsType(short orderId)
+    {
+        NewGame();
+        var (city, buyer) = (City(5), General(4));
+        var gold = city.Gold;
+        Equipment bought = null;
+
+        Order(5, orderId, c =>
+        {
+            c.CurrentGeneral = buyer;
+            bought = c.TargetEquipment = EquipmentLogic.GetAvailableEquipments(EquipmentGainMethod.CityShop, c.TargetEquipmentType, city, buyer).First();
+        });
+
+        Assert.Equal(orderId == 35 ? buyer.ArmorId : buyer.WeaponId, bought.Id);
+        Assert.Equal(gold - bought.PlayerPrice, city.Gold);
+    }
+
+    [Fact]
+    public void DelegateSpendsEveryBookOnTheSetDevelopment()
+    {
+        var play = NewGame();
+        var city = City(4);
+        var farm = city.Farm;
+        var attorney = play.Attornery;
+        attorney.TotalCommand = play.CommandCount;
+        attorney.CommerialCommand = 0;
+        attorney.FarmCommand = play.CommandCount;
+        attorney.OperatorId = 6;
+
+        Order(4, 36);
+
+        Assert.Equal(0, play.CommandCount);
+        Assert.True(city.Farm > farm);
+    }
+
+    [Fact]
+    public void ExchangeSwapsTheWeapons()
+    {
+        NewGame();
+        var (king, officer) = (General(3), General(6));
+        var (kingWeapon, officerWeapon) = (king.WeaponId, officer.WeaponId);
+
+        Order(4, 37, c => { c.CurrentGeneral = king; c.TargetGeneral = officer; c.ExchangeEquipment = EquipmentExchangeMode.Weapon; });
+
+        Assert.Equal((officerWeapon, kingWeapon), (king.WeaponId, officer.WeaponId));
+    }
+
+    [Theory]
+    [InlineData(39, GeneralStatus.Dismissed)]
+    [InlineData(40, GeneralStatus.Dead)]
+    public void ExileAndExecuteRemoveTheGeneral(short orderId, GeneralStatus status)
+    {
+        NewGame();
+        var officer = General(7);
+
+        Order(5, orderId, c => c.TargetGeneral = officer);
+
+        Assert.Equal(status, officer.Status);
+        Assert.DoesNotContain(officer, City(5).GetGenerals());
+    }
+
+    // The Main scene's map part, as the host lays it out; Main's Awake needs a session, which only
+    // the test's own call sets. With a city, it is the player's turn with that city picked.
+    static Transform MainScene(short cityId = 0)
+    {
+        PlayerLoop.Reset();
+        SecurityHelper.Session = new GameSession();
+        var root = new GameObject("Main");
+        root.SetActive(false);
+        var main = root.AddComponent<Main>();
+        foreach (var (name, script) in new[] { ("palDomination", typeof(DominationController)), ("palResult", typeof(ResultController)), ("Cities", typeof(CitiesController)) })
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(root.transform, false);
+            child.AddComponent(script);
+        }
+        root.SetActive(true);
+        if (cityId > 0)
+        {
+            PlayerLoop.RunFrame();
+            main.StartMyTurn();
+            main.SelectCity(City(cityId));
+        }
+        return root.transform;
+    }
+
+    static void Click(Transform root, params string[] paths)
+    {
+        foreach (var path in paths)
+        {
+            root.Find(path).GetComponent<Button>().onClick.Invoke();
+            PlayerLoop.RunFrame();
+        }
+    }
+
+    // Scout (order 10) lives in CitiesController: its last step opens the map on the other
+    // kingdoms' cities, a pick shows the city, and the help line leaves.
+    [Fact]
+    public void ScoutChargesABookAndShowsTheOtherKingdomsCities()
+    {
+        var play = NewGame();
+        try
+        {
+            var main = MainScene(4);
+            var cities = main.Find("Cities").GetComponent<CitiesController>();
+            var books = play.CommandCount;
+
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order10", "palResult/btnOK", "palResult/btnOK");
+            var enemy = cities.GetCityControllerByData(City(2));
+            Assert.True(enemy.IsSelectable);
+            Assert.False(cities.GetCityControllerByData(City(3)).IsSelectable);
+            enemy.GetComponent<Button>().onClick.Invoke();
+            Click(main, "imgHelp", "imgHelp");
+
+            Assert.Equal(books - 1, play.CommandCount);
+            Assert.False(enemy.IsSelectable);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
+    // DominationController shows Prepare's refusal and steps back, so the shop stays open for
+    // another pick.
+    [Fact]
+    public void ShopRefusesEquipmentTheCityCannotPay()
+    {
+        var play = NewGame();
+        City(5).Gold = 299;
+        try
+        {
+            var main = MainScene(5);
+            Click(main, "palDomination/imgOrder/order17", "palDomination/imgOrder/order21", "palDomination/imgOrder/order32",
+                "imgGeneralSelect/general4", "palDomination/imgEquipmentSelect/equipment5");
+
+            var command = main.Find("palDomination").GetComponent<DominationController>().TargetCommand;
+            Assert.Equal(CommandStep.SelectEquipment, command.CurrentStep);
+            Assert.Contains("该城市无法支付购置费用", main.Find("imgHelp/txtHelp").GetComponent<Text>().text);
+            Assert.Equal((299, (short)3), (City(5).Gold, General(4).WeaponId));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
+    // One attack a month on a city: the target step no longer offers a city attacked this month.
+    [Fact]
+    public void AttackOffersNoCityAlreadyAttackedThisMonth()
+    {
+        var play = NewGame();
+        play.CurrentMonthAttackCityIDs.Add(2);
+        try
+        {
+            var main = MainScene(5);
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order8", "imgGeneralSelect/general7", "imgGeneralSelect/Confirm");
+
+            var cities = main.Find("Cities").GetComponent<CitiesController>();
+            Assert.Equal((false, true), (cities.GetCityControllerByData(City(2)).IsSelectable, cities.GetCityControllerByData(City(3)).IsSelectable));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
+    // J10 and J13 through Main: the player's last book ends the turn with an autosave, the month
+    // turns with its events, the AI kingdom attacks the player's city, and the picked general
+    // defends it with its leader.
+    [Fact]
+    public void TheMonthTurnsAndThePickedGeneralsDefendAgainstTheAIsAttack()
+    {
+        var play = NewGame();
+        play.Year += 200; // so many years on, the AI's attack roll always passes
+        General(9).Army = 5000;
+        (play.Status, play.CurrentKingdomQueue, play.CurrentKingdomIndex) = (GamePlayStatus.LoadingGame, new short[] { 1, 3 }, 1);
+        var path = GameData.SAVE_PATH;
+        GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            var main = MainScene();
+            PlayerLoop.RunFor(1);
+            play.CommandCount = 0;
+            main.GetComponent<Main>().PlayMyTurn();
+            for (var i = 0; i < 3600 && !main.Find("imgGeneralSelect").gameObject.activeSelf; i++)
+                PlayerLoop.RunFrame();
+            Click(main, "imgGeneralSelect/general7", "imgGeneralSelect/Confirm");
+
+            Assert.Equal(2, play.Month);
+            Assert.True(GameData.SaveExits(8));
+            var battle = BattleLogic.Current;
+            Assert.Equal((BattleSide.Defence, City(5)), (battle.PlayerSide, battle.TargetCity));
+            Assert.Equal(new short[] { 4, 7 }, battle.DefendCorps.Generals.Select(g => g.Data.Id));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+            Directory.Delete(GameData.SAVE_PATH, true);
+            GameData.SAVE_PATH = path;
+        }
+    }
+
+    // Init refuses what the city cannot do; DominationController.StartOrder shows the message.
+    [Theory]
+    [InlineData(2, 4, 25)]
+    [InlineData(11, 4, -1)]
+    [InlineData(19, 5, -1)]
+    [InlineData(27, 4, 0)]
+    public void InitRefusesAnOrderTheCityCannotCarryOut(short orderId, short cityId, int gold)
+    {
+        NewGame();
+        if (gold >= 0)
+            City(cityId).Gold = gold;
+        var c = new Command(City(cityId), GameData.GetOrderById(orderId));
+        Assert.Throws<GameException>(c.Init);
+    }
+
+    // Search and alliance ask twice; the second pass checks again that the city can pay.
+    [Theory]
+    [InlineData(6, 5)]
+    [InlineData(23, 4)]
+    public void TheSecondPassRefusesWhenTheCityCanNoLongerPay(short orderId, short cityId)
+    {
+        var play = NewGame();
+        foreach (var e in play.StartMonth())
+            e.Perform();
+        Command c = null;
+        for (var i = 0; i < 100 && (orderId == 6 ? c?.Result is not GeneralResource : c?.Result == null); i++)
+            c = Order(cityId, orderId, c => c.TargetKingdom = GameData.GetKingdomById(1));
+        City(cityId).Gold = 0;
+        var books = play.CommandCount;
+
+        Assert.Throws<GameException>(c.Perform);
+        Assert.Equal(books, play.CommandCount);
+        Assert.False(play.PlayerKingdom.IsAlliance(GameData.GetKingdomById(1)));
+        Assert.NotEqual(GeneralStatus.Employed, General(8).Status);
+    }
+}
