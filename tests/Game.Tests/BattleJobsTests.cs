@@ -93,6 +93,7 @@ public class BattleJobsTests : IDisposable
         var commands = OpenBattleScene();
         Click(commands, "btnDeployment", 30);
         Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        Army(7).Location = new Point(17, 8);    // back by the castle, out of reach for the AI's next turn
         BattleInstance.SelectBattleArmy(Army(leader));
         return commands;
     }
@@ -277,7 +278,7 @@ public class BattleJobsTests : IDisposable
     public void AttackStartsAFightAndItsEndCostsTheAttackerTwoPoints()
     {
         var commands = MyTurn(out var b);
-        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        Army(2).Location = new Point(18, 8);
         BattleInstance.SelectBattleArmy(Army(2));
         var ap = Army(2).ActionPoint;
 
@@ -300,7 +301,7 @@ public class BattleJobsTests : IDisposable
     {
         var commands = MyTurn(out var b);
         var (caster, target) = (Army(9), Army(7));
-        caster.Location = new Point(target.Location.X + 3, target.Location.Y);
+        (target.Location, caster.Location) = (new Point(22, 10), new Point(25, 10));
         var cost = CoreMethod.Battle_GetStrategyCost(caster, BattleStrategy.Fire);
 
         caster.General.Data.Intelligence = 200;
@@ -323,13 +324,12 @@ public class BattleJobsTests : IDisposable
     }
 
     [Fact]
-    public void StrategyNeedsItsTerrainAndRange()
+    public void StrategyNeedsItsTerrain()
     {
         var b = StartAttack();
         Begin(b);
         var (caster, target) = (Army(9), Army(7));
         caster.Location = new Point(13, 7);
-        var range = CoreMethod.Battle_GetStrategyCastRange(caster);
 
         target.Location = new Point(12, 7);     // plain
         Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Fire));
@@ -341,9 +341,6 @@ public class BattleJobsTests : IDisposable
         Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Trap));
         Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, Army(4), BattleStrategy.TurnKill));
 
-        Assert.Contains(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
-        target.Location = new Point(13 - range - 1, 7);
-        Assert.DoesNotContain(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
     }
 
     [Fact]
@@ -632,20 +629,28 @@ public class BattleJobsTests : IDisposable
         Click(commands, "btnAttack");           // no enemy alongside
         Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
 
-        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        Army(2).Location = new Point(18, 8);
         Army(2).ActionPoint = 1;
         BattleInstance.SelectBattleArmy(Army(2));
         Click(commands, "btnAttack");           // one point is not enough
         Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
 
+        // Fire on 西将丙 in the open: one point is short of its cost, and one tile beyond the range is out of reach.
+        Army(7).Location = new Point(22, 10);
+        Army(2).Location = new Point(23, 10);
+        BattleInstance.SelectBattleArmy(Army(2));
         BattleStrategyLogic.CurrentStrategy = BattleStrategy.Fire;
         BattleInstance.ShowStrategyRangeSelection();
         Assert.False(Army(7).Marked);
 
         var caster = Army(9);
-        caster.Location = new Point(Army(7).Location.X + CoreMethod.Battle_GetStrategyCastRange(caster) + 1, Army(7).Location.Y);
-        BattleInstance.SelectBattleArmy(caster);
-        BattleInstance.ShowStrategyRangeSelection();
-        Assert.False(Army(7).Marked);
+        var range = CoreMethod.Battle_GetStrategyCastRange(caster);
+        foreach (var (x, reach) in new[] { (22 + range + 1, false), (22 + range, true) })
+        {
+            caster.Location = new Point(x, 10);
+            BattleInstance.SelectBattleArmy(caster);
+            BattleInstance.ShowStrategyRangeSelection();
+            Assert.Equal(reach, Army(7).Marked);
+        }
     }
 }
