@@ -344,7 +344,7 @@ public class BattleJobsTests : IDisposable
     }
 
     [Fact]
-    public void DelayedStrategiesStopTheTargetForTheirTurnsAndAmbushWaitsInTheForest()
+    public void AmbushWaitsInTheForestForAnEnemyToStepIn()
     {
         var b = StartAttack();
         Begin(b);
@@ -352,20 +352,7 @@ public class BattleJobsTests : IDisposable
         caster.General.Data.Intelligence = 99;
         target.Location = new Point(8, 7);
 
-        BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, target, BattleStrategy.False), BattleStrategy.False);
-        var stop = target.GetDelayStrategy(BattleDelayStrategyType.Debuff);
-        Assert.True(stop.Stop);
-        var turns = stop.Turn;
-        for (int i = 0; i <= turns; i++)
-        {
-            Assert.Same(stop, target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
-            b.Turn++;
-            BattleStrategyLogic.CalculateDelayStrategy(stop, target);
-            BattleStrategyLogic.FinalizeDelayStrategy(target, stop);
-        }
-        Assert.Null(target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
-
-        // Ambush: laid on the caster's forest, it springs on an enemy stepping there.
+        // Laid on the caster's forest (the 4x3 wood at 6..9,6..8), it springs once on an enemy there.
         caster.Location = new Point(6, 6);
         var army = caster.General.Army;
         BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, caster, BattleStrategy.Ambush), BattleStrategy.Ambush);
@@ -652,5 +639,26 @@ public class BattleJobsTests : IDisposable
             BattleInstance.ShowStrategyRangeSelection();
             Assert.Equal(reach, Army(7).Marked);
         }
+    }
+
+    [Fact]
+    public void StoppedArmyCanOnlyWaitTillItsStopWearsOff()
+    {
+        var commands = MyTurn(out var b);
+        Army(2).Location = new Point(8, 7);
+        BattleStrategyLogic.CastStrategy(Army(7), BattleStrategyLogic.CalStrategyDamages(Army(7), Army(2), BattleStrategy.False), BattleStrategy.False);
+        Army(7).Capture();      // so that only the castle's leader, who holds, is left to the AI
+
+        for (var turns = Army(2).GetDelayStrategy(BattleDelayStrategyType.Debuff).Turn; turns >= 0; turns--)
+        {
+            BattleInstance.SelectBattleArmy(Army(2));
+            Assert.False(commands.Find("btnMove").gameObject.activeSelf);
+            Click(commands, "btnWait");
+            Click(commands, "btnConfirm", 30);
+        }
+
+        Assert.Null(Army(2).GetDelayStrategy(BattleDelayStrategyType.Debuff));
+        BattleInstance.SelectBattleArmy(Army(2));
+        Assert.True(commands.Find("btnMove").gameObject.activeSelf);
     }
 }
