@@ -28,7 +28,7 @@ public class BattleJobsTests : IDisposable
     static City C(int id) => GameData.GetCityById((short)id);
 
     /// <summary>Order 8 from 东乡 on 西乡 with 东将甲 (2) leading 东将丙 (9), as DominationController performs it.</summary>
-    internal static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
+    static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
     {
         var play = NewGame();
         before?.Invoke(play);
@@ -40,7 +40,7 @@ public class BattleJobsTests : IDisposable
         return BattleLogic.Current;
     }
 
-    /// <summary>West's AI attacks 东乡, weakly held by its leader alone, and the player defends with him (Main.StartPlayerDefendBattle).</summary>
+    /// <summary>West's AI attacks 东乡 while it is weakly held by its leader alone; 东将丙 (9) is back in time, and the player picks him to defend (Main.StartPlayerDefendBattle).</summary>
     static Battle StartDefence()
     {
         var play = NewGame();
@@ -50,7 +50,8 @@ public class BattleJobsTests : IDisposable
         Battle b = null;
         for (int i = 0; i < 5000 && b == null; i++)
             b = AIMethod.Kingdom_AttackOtherKingdomCity(GameData.GetKingdomById(3));
-        BattleLogic.StartMyDefenceBattle(b, C(2).GetLeader(), new General[0]);
+        G(9).CityId = 2;
+        BattleLogic.StartMyDefenceBattle(b, C(2).GetLeader(), new[] { G(9) });
         return b;
     }
 
@@ -136,37 +137,6 @@ public class BattleJobsTests : IDisposable
 
     static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
 
-    /// <summary>The AI side's turn: BattleController.PlayBattleTurn/NextAIBattleArmy, and the moves BattleFieldController makes.</summary>
-    static void PlayAITurn()
-    {
-        var b = BattleLogic.Current;
-        BattleLogic.ReinforceFromCity();
-        AIMethod.Battle_CalculateAICommand();
-        for (BattleArmy a; b.Stage != BattleStage.Finalize && (a = AIMethod.Battle_PerformAICommand()) != null;)
-        {
-            if (a.AIStatus == BattleAIStatus.Flee)
-            {
-                a.Flee(null);
-                if (a.IsLeader) a.Corps.Flee(null);
-            }
-            else if ((a.AIStatus == BattleAIStatus.March || a.AIStatus == BattleAIStatus.Charge) && a.Destination != null)
-            {
-                var path = new Stack<Point>();
-                for (var s = a.Destination; s.ParentPathSpot != null; s = s.ParentPathSpot) path.Push(s.SpotPoint);
-                while (path.Count > 0 && b.Stage != BattleStage.Finalize)
-                {
-                    a.Location = path.Pop();
-                    if (a.Corps.Side == BattleSide.Attack && a.Terrain == TerrainType.Castle) b.DefendCorps.Flee(null);
-                }
-                a.SpendActionPoint(a.Destination.Cost);
-            }
-            else if (a.AIStatus == BattleAIStatus.Cast)
-                BattleStrategyLogic.CastStrategy(a, BattleStrategyLogic.CalStrategyDamages(a, a.TargetArmy, a.AIStrategy), a.AIStrategy);
-            else if (a.AIStatus == BattleAIStatus.Attack)
-                a.SpendActionPoint(2);
-        }
-    }
-
     [Fact]
     public void AttackOrderStartsASiegeWithTheArmiesDeployed()
     {
@@ -195,8 +165,9 @@ public class BattleJobsTests : IDisposable
 
         Assert.Equal(BattleSide.Defence, b.PlayerSide);
         Assert.Equal(C(2), b.TargetCity);
-        Assert.Equal(new[] { 2 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
+        Assert.Equal(new[] { 2, 9 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
         Assert.Equal(b.BattleField.CastleLocation, Army(2).Location);
+        Assert.Contains(Army(9).Location, BattleFieldLogic.GetDefendPoints(C(2)));
         Assert.All(b.AttackCorps.AllArmies, a => Assert.NotNull(a.Location));
     }
 
@@ -660,5 +631,24 @@ public class BattleJobsTests : IDisposable
         Assert.Null(Army(2).GetDelayStrategy(BattleDelayStrategyType.Debuff));
         BattleInstance.SelectBattleArmy(Army(2));
         Assert.True(commands.Find("btnMove").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AIAttackerMarchesOnTheCastleInItsTurn()
+    {
+        PlayerLoop.Reset();
+        var b = StartDefence();
+        var commands = OpenBattleScene();
+        Click(commands, "btnDeployment", 5);
+        Assert.Equal(BattleStage.DefenceTurn, b.Stage);
+        var castle = b.BattleField.CastleLocation;
+        var distance = Point.Distance(b.AttackCorps.Leader.Location, castle);
+
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal((BattleStage.DefenceTurn, (short)3), (b.Stage, b.Turn));
+        Assert.True(Point.Distance(b.AttackCorps.Leader.Location, castle) < distance);
     }
 }
