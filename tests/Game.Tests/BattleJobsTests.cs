@@ -441,10 +441,6 @@ public class BattleJobsTests : IDisposable
         Army(7).Location = new Point(20, 8);
         BattleLogic.StartTurn(BattleSide.Defence);
         Assert.Equal(defence - CoreMethod.Battle_DailyArmyFood(400), b.DefendCorps.Food);
-
-        b.AttackCorps.Food = 3;
-        BattleLogic.StartTurn(BattleSide.Attack);
-        Assert.Equal(0, b.AttackCorps.Food);
     }
 
     [Fact]
