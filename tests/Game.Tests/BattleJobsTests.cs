@@ -4,6 +4,7 @@ using Game.Core;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Point = Game.Data.Point;
 
@@ -63,18 +64,27 @@ public class BattleJobsTests : IDisposable
         b.Stage = BattleStage.DefenceTurn;
     }
 
-    /// <summary>The Battle scene (BattleRoot/Battle, as the host builds it) on the engine stand-in; its scripts need a session.</summary>
+    /// <summary>The Battle scene's root, BattleRoot/Battle, as the host builds it.</summary>
+    class BattleRoot : MonoBehaviour
+    {
+        void Awake()
+        {
+            var battle = new GameObject("Battle");
+            battle.SetActive(false);
+            battle.transform.SetParent(transform, false);
+            battle.AddComponent<GameBaseController>();
+            battle.AddComponent<BattleController>();
+            battle.SetActive(true);
+        }
+    }
+
+    /// <summary>The Battle scene on the engine stand-in; its scripts need a session.</summary>
     static Transform OpenBattleScene()
     {
         SecurityHelper.Session = new GameSession();
-        var battle = new GameObject("Battle");
-        battle.SetActive(false);
-        battle.transform.SetParent(new GameObject("BattleRoot").transform, false);
-        battle.AddComponent<GameBaseController>();
-        battle.AddComponent<BattleController>();
-        battle.SetActive(true);
+        new GameObject("BattleRoot").AddComponent<BattleRoot>();
         PlayerLoop.RunFor(1);
-        return battle.transform.Find("BattleCommand");
+        return GameObject.Find("BattleRoot/Battle/BattleCommand").transform;
     }
 
     /// <summary>A panel of BattleRoot/Battle (BattleInstance.BattleField is its Map/Viewport/BattleField).</summary>
@@ -249,6 +259,7 @@ public class BattleJobsTests : IDisposable
     public void AttackStartsAFightAndItsEndCostsTheAttackerTwoPoints()
     {
         var commands = MyTurn(out var b);
+        SceneManager.Register("Fight");     // the fight itself is left out: its end is taken below, as BattleController.SceneCallback does
         Army(2).Location = new Point(18, 8);
         BattleInstance.SelectBattleArmy(Army(2));
         var ap = Army(2).ActionPoint;
@@ -448,7 +459,7 @@ public class BattleJobsTests : IDisposable
     {
         GameData.SAVE_PATH = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
         var commands = MyTurn(out var b);
-        Army(9).Location = new Point(20, 3);
+        Army(9).Location = new Point(31, 0);
         Army(9).SpendActionPoint(3);
         var (turn, food, cityFood, ap) = (b.Turn, b.AttackCorps.Food, C(2).Food, Army(9).ActionPoint);
 
@@ -463,16 +474,26 @@ public class BattleJobsTests : IDisposable
         GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
         Assert.True(GameData.HasBattleSave());
 
-        // Title.LoadBattle, in a fresh start.
-        GameData.InitGameData(true);
-        var resumed = new Battle(GameData.LoadCurrentBattle(), true);
-        BattleLogic.StartBattle(resumed);
+        // Title.LoadBattle, in a fresh start: its confirm box, then the Battle scene.
+        PlayerLoop.Reset();
+        SceneManager.Register("Battle", typeof(BattleRoot));
+        new GameObject("Title").AddComponent<Title>().LoadBattle();
+        GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(3);
+        var resumed = BattleLogic.Current;
 
+        Assert.Equal("Battle", SceneManager.GetActiveScene().name);
         Assert.Equal((BattleStage.AttackTurn, turn), (resumed.Stage, resumed.Turn));
-        Assert.Equal(new Point(20, 3), Army(9).Location);
+        Assert.Equal(new Point(31, 0), Army(9).Location);
         Assert.Equal((food, ap), (resumed.AttackCorps.Food, Army(9).ActionPoint));
         Assert.Equal(cityFood, C(2).Food);
         Assert.Equal(C(5), resumed.TargetCity);
+
+        // and it goes on from there
+        BattleInstance.SelectBattleArmy(Army(9));
+        Click(GameObject.Find("BattleRoot/Battle/BattleCommand").transform, "btnWait");
+        Click(GameObject.Find("BattleRoot/Battle/BattleCommand").transform, "btnConfirm", 30);
+        Assert.Equal((BattleStage.AttackTurn, (short)(turn + 2)), (resumed.Stage, resumed.Turn));
         Directory.Delete(GameData.SAVE_PATH, true);
     }
 
