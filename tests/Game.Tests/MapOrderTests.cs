@@ -113,16 +113,28 @@ public class MapOrderTests
         Assert.Contains((short)2, GameData.CurrentPlay.CurrentMonthAttackCityIDs);
     }
 
+    // Recruit through the resource panel: the slider's count is what DominationController's command recruits.
     [Fact]
     public void RecruitAddsReserveForGold()
     {
         NewGame();
         var city = City(5);
         var (gold, redif) = (city.Gold, city.Redif);
+        try
+        {
+            var main = MainScene(5);
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order9");
+            var panel = main.Find("palDomination/imgResourceSelect");
+            panel.GetComponentInChildren<Slider>().value = 5; // a drag to 5 steps of 100
+            panel.GetComponent<ResourceSelectController>().ConfirmSelect();
+            Click(main, "palResult/btnOK", "palResult/btnOK");
 
-        Order(5, 9, c => c.NeedArmy = 500);
-
-        Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+            Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
     }
 
     [Fact]
