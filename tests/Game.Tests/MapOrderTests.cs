@@ -1,3 +1,4 @@
+using Game.Core;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;
@@ -11,7 +12,6 @@ public class MapOrderTests
 {
     static GamePlay NewGame()
     {
-        GameInstance.LoadSetting();
         GameData.InitGameData(true);
         GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
         var play = GameData.CurrentPlay;
@@ -113,16 +113,28 @@ public class MapOrderTests
         Assert.Contains((short)2, GameData.CurrentPlay.CurrentMonthAttackCityIDs);
     }
 
+    // Recruit through the resource panel: the slider's count is what DominationController's command recruits.
     [Fact]
     public void RecruitAddsReserveForGold()
     {
         NewGame();
         var city = City(5);
         var (gold, redif) = (city.Gold, city.Redif);
+        try
+        {
+            var main = MainScene(5);
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order9");
+            var panel = main.Find("palDomination/imgResourceSelect");
+            panel.GetComponentInChildren<Slider>().value = 5; // a drag to 5 steps of 100
+            panel.GetComponent<ResourceSelectController>().ConfirmSelect();
+            Click(main, "palResult/btnOK", "palResult/btnOK");
 
-        Order(5, 9, c => c.NeedArmy = 500);
-
-        Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+            Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
     }
 
     [Fact]
@@ -458,14 +470,16 @@ public class MapOrderTests
     }
 
     // J10 and J13 through Main: the player's last book ends the turn with an autosave, the month
-    // turns with its events, the AI kingdom attacks the player's city, and the picked general
-    // defends it with its leader.
+    // turns with its events (governors' betrayal set off), the AI kingdom attacks the player's
+    // city, and the picked general defends it with its leader.
     [Fact]
     public void TheMonthTurnsAndThePickedGeneralsDefendAgainstTheAIsAttack()
     {
         var play = NewGame();
         play.Year += 200; // so many years on, the AI's attack roll always passes
         General(9).Army = 5000;
+        var betray = GameInstance.BetrayLevel;
+        GameInstance.BetrayLevel = GameLevelBetray.No;
         (play.Status, play.CurrentKingdomQueue, play.CurrentKingdomIndex) = (GamePlayStatus.LoadingGame, new short[] { 1, 3 }, 1);
         var path = GameData.SAVE_PATH;
         GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
@@ -488,6 +502,7 @@ public class MapOrderTests
         finally
         {
             SecurityHelper.Session = null;
+            GameInstance.BetrayLevel = betray;
             Directory.Delete(GameData.SAVE_PATH, true);
             GameData.SAVE_PATH = path;
         }
