@@ -457,7 +457,18 @@ public class BattleJobsTests : IDisposable
     [Fact]
     public void SavedBattleResumesWhereItStopped()
     {
-        GameData.SAVE_PATH = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
+        var path = GameData.SAVE_PATH;
+        GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
+        try { SaveAndResume(); }
+        finally
+        {
+            Directory.Delete(GameData.SAVE_PATH, true);
+            GameData.SAVE_PATH = path;
+        }
+    }
+
+    static void SaveAndResume()
+    {
         var commands = MyTurn(out var b);
         Army(9).Location = new Point(31, 0);
         Army(9).SpendActionPoint(3);
@@ -494,7 +505,6 @@ public class BattleJobsTests : IDisposable
         Click(GameObject.Find("BattleRoot/Battle/BattleCommand").transform, "btnWait");
         Click(GameObject.Find("BattleRoot/Battle/BattleCommand").transform, "btnConfirm", 30);
         Assert.Equal((BattleStage.AttackTurn, (short)(turn + 2)), (resumed.Stage, resumed.Turn));
-        Directory.Delete(GameData.SAVE_PATH, true);
     }
 
     [Fact]
