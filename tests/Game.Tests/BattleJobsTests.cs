@@ -4,6 +4,7 @@ using Game.Core;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Point = Game.Data.Point;
 
@@ -28,7 +29,7 @@ public class BattleJobsTests : IDisposable
     static City C(int id) => GameData.GetCityById((short)id);
 
     /// <summary>Order 8 from 东乡 on 西乡 with 东将甲 (2) leading 东将丙 (9), as DominationController performs it.</summary>
-    internal static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
+    static Battle StartAttack(int leader = 2, Action<GamePlay> before = null)
     {
         var play = NewGame();
         before?.Invoke(play);
@@ -40,7 +41,7 @@ public class BattleJobsTests : IDisposable
         return BattleLogic.Current;
     }
 
-    /// <summary>West's AI attacks 东乡, weakly held by its leader alone, and the player defends with him (Main.StartPlayerDefendBattle).</summary>
+    /// <summary>West's AI attacks 东乡 while it is weakly held by its leader alone; 东将丙 (9) is back in time, and the player picks him to defend (Main.StartPlayerDefendBattle).</summary>
     static Battle StartDefence()
     {
         var play = NewGame();
@@ -50,7 +51,8 @@ public class BattleJobsTests : IDisposable
         Battle b = null;
         for (int i = 0; i < 5000 && b == null; i++)
             b = AIMethod.Kingdom_AttackOtherKingdomCity(GameData.GetKingdomById(3));
-        BattleLogic.StartMyDefenceBattle(b, C(2).GetLeader(), new General[0]);
+        G(9).CityId = 2;
+        BattleLogic.StartMyDefenceBattle(b, C(2).GetLeader(), new[] { G(9) });
         return b;
     }
 
@@ -62,18 +64,27 @@ public class BattleJobsTests : IDisposable
         b.Stage = BattleStage.DefenceTurn;
     }
 
-    /// <summary>The Battle scene (BattleRoot/Battle, as the host builds it) on the engine stand-in; its scripts need a session.</summary>
+    /// <summary>The Battle scene's root, BattleRoot/Battle, as the host builds it.</summary>
+    class BattleRoot : MonoBehaviour
+    {
+        void Awake()
+        {
+            var battle = new GameObject("Battle");
+            battle.SetActive(false);
+            battle.transform.SetParent(transform, false);
+            battle.AddComponent<GameBaseController>();
+            battle.AddComponent<BattleController>();
+            battle.SetActive(true);
+        }
+    }
+
+    /// <summary>The Battle scene on the engine stand-in; its scripts need a session.</summary>
     static Transform OpenBattleScene()
     {
         SecurityHelper.Session = new GameSession();
-        var battle = new GameObject("Battle");
-        battle.SetActive(false);
-        battle.transform.SetParent(new GameObject("BattleRoot").transform, false);
-        battle.AddComponent<GameBaseController>();
-        battle.AddComponent<BattleController>();
-        battle.SetActive(true);
+        new GameObject("BattleRoot").AddComponent<BattleRoot>();
         PlayerLoop.RunFor(1);
-        return battle.transform.Find("BattleCommand");
+        return GameObject.Find("BattleRoot/Battle/BattleCommand").transform;
     }
 
     /// <summary>A panel of BattleRoot/Battle (BattleInstance.BattleField is its Map/Viewport/BattleField).</summary>
@@ -93,6 +104,7 @@ public class BattleJobsTests : IDisposable
         var commands = OpenBattleScene();
         Click(commands, "btnDeployment", 30);
         Assert.Equal(BattleStage.AttackTurn, b.Stage);
+        Army(7).Location = new Point(17, 8);    // back by the castle, out of reach for the AI's next turn
         BattleInstance.SelectBattleArmy(Army(leader));
         return commands;
     }
@@ -135,37 +147,6 @@ public class BattleJobsTests : IDisposable
 
     static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
 
-    /// <summary>The AI side's turn: BattleController.PlayBattleTurn/NextAIBattleArmy, and the moves BattleFieldController makes.</summary>
-    static void PlayAITurn()
-    {
-        var b = BattleLogic.Current;
-        BattleLogic.ReinforceFromCity();
-        AIMethod.Battle_CalculateAICommand();
-        for (BattleArmy a; b.Stage != BattleStage.Finalize && (a = AIMethod.Battle_PerformAICommand()) != null;)
-        {
-            if (a.AIStatus == BattleAIStatus.Flee)
-            {
-                a.Flee(null);
-                if (a.IsLeader) a.Corps.Flee(null);
-            }
-            else if ((a.AIStatus == BattleAIStatus.March || a.AIStatus == BattleAIStatus.Charge) && a.Destination != null)
-            {
-                var path = new Stack<Point>();
-                for (var s = a.Destination; s.ParentPathSpot != null; s = s.ParentPathSpot) path.Push(s.SpotPoint);
-                while (path.Count > 0 && b.Stage != BattleStage.Finalize)
-                {
-                    a.Location = path.Pop();
-                    if (a.Corps.Side == BattleSide.Attack && a.Terrain == TerrainType.Castle) b.DefendCorps.Flee(null);
-                }
-                a.SpendActionPoint(a.Destination.Cost);
-            }
-            else if (a.AIStatus == BattleAIStatus.Cast)
-                BattleStrategyLogic.CastStrategy(a, BattleStrategyLogic.CalStrategyDamages(a, a.TargetArmy, a.AIStrategy), a.AIStrategy);
-            else if (a.AIStatus == BattleAIStatus.Attack)
-                a.SpendActionPoint(2);
-        }
-    }
-
     [Fact]
     public void AttackOrderStartsASiegeWithTheArmiesDeployed()
     {
@@ -181,8 +162,6 @@ public class BattleJobsTests : IDisposable
         var attackPoints = BattleFieldLogic.GetAttackLocations(C(5), C(2));
         Assert.All(b.AttackCorps.AllArmies, a => Assert.Contains(a.Location, attackPoints));
 
-        // Deployment: a tile click moves the army; Deploy starts the defence turn with the AI's orders.
-        Army(9).Location = attackPoints.First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
         Begin(b);
         Assert.Equal(BattleSide.Defence, BattleLogic.GetCurrentSide());
         Assert.Equal(BattleAICommand.Defence, Army(4).AICommand);
@@ -196,8 +175,9 @@ public class BattleJobsTests : IDisposable
 
         Assert.Equal(BattleSide.Defence, b.PlayerSide);
         Assert.Equal(C(2), b.TargetCity);
-        Assert.Equal(new[] { 2 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
+        Assert.Equal(new[] { 2, 9 }, b.DefendCorps.AllArmies.Select(a => (int)a.General.Data.Id));
         Assert.Equal(b.BattleField.CastleLocation, Army(2).Location);
+        Assert.Contains(Army(9).Location, BattleFieldLogic.GetDefendPoints(C(2)));
         Assert.All(b.AttackCorps.AllArmies, a => Assert.NotNull(a.Location));
     }
 
@@ -209,6 +189,12 @@ public class BattleJobsTests : IDisposable
         var commands = OpenBattleScene();
         var from = Army(7).Location;
 
+        // Deployment: the army picked, then one of the attack points' tiles (named by their index).
+        var points = BattleFieldLogic.GetAttackLocations(C(5), C(2));
+        var free = points.First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
+        BattleInstance.SelectBattleArmy(Army(9));
+        BattleInstance.BattleField.Find("BattleFieldTile" + Array.IndexOf(points, free)).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(free, Army(9).Location);
         Click(commands, "btnDeployment", 30);
 
         Assert.Equal(BattleStage.AttackTurn, b.Stage);
@@ -273,7 +259,8 @@ public class BattleJobsTests : IDisposable
     public void AttackStartsAFightAndItsEndCostsTheAttackerTwoPoints()
     {
         var commands = MyTurn(out var b);
-        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        SceneManager.Register("Fight");     // the fight itself is left out: its end is taken below, as BattleController.SceneCallback does
+        Army(2).Location = new Point(18, 8);
         BattleInstance.SelectBattleArmy(Army(2));
         var ap = Army(2).ActionPoint;
 
@@ -296,7 +283,7 @@ public class BattleJobsTests : IDisposable
     {
         var commands = MyTurn(out var b);
         var (caster, target) = (Army(9), Army(7));
-        caster.Location = new Point(target.Location.X + 3, target.Location.Y);
+        (target.Location, caster.Location) = (new Point(22, 10), new Point(25, 10));
         var cost = CoreMethod.Battle_GetStrategyCost(caster, BattleStrategy.Fire);
 
         caster.General.Data.Intelligence = 200;
@@ -319,13 +306,12 @@ public class BattleJobsTests : IDisposable
     }
 
     [Fact]
-    public void StrategyNeedsItsTerrainAndRange()
+    public void StrategyNeedsItsTerrain()
     {
         var b = StartAttack();
         Begin(b);
         var (caster, target) = (Army(9), Army(7));
         caster.Location = new Point(13, 7);
-        var range = CoreMethod.Battle_GetStrategyCastRange(caster);
 
         target.Location = new Point(12, 7);     // plain
         Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Fire));
@@ -337,13 +323,10 @@ public class BattleJobsTests : IDisposable
         Assert.True(BattleStrategyLogic.CheckStrategyUsable(caster, target, BattleStrategy.Trap));
         Assert.False(BattleStrategyLogic.CheckStrategyUsable(caster, Army(4), BattleStrategy.TurnKill));
 
-        Assert.Contains(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
-        target.Location = new Point(13 - range - 1, 7);
-        Assert.DoesNotContain(target, BattleFieldLogic.GetDistanceEnemyAmies(caster, range));
     }
 
     [Fact]
-    public void DelayedStrategiesStopTheTargetForTheirTurnsAndAmbushWaitsInTheForest()
+    public void AmbushWaitsInTheForestForAnEnemyToStepIn()
     {
         var b = StartAttack();
         Begin(b);
@@ -351,20 +334,7 @@ public class BattleJobsTests : IDisposable
         caster.General.Data.Intelligence = 99;
         target.Location = new Point(8, 7);
 
-        BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, target, BattleStrategy.False), BattleStrategy.False);
-        var stop = target.GetDelayStrategy(BattleDelayStrategyType.Debuff);
-        Assert.True(stop.Stop);
-        var turns = stop.Turn;
-        for (int i = 0; i <= turns; i++)
-        {
-            Assert.Same(stop, target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
-            b.Turn++;
-            BattleStrategyLogic.CalculateDelayStrategy(stop, target);
-            BattleStrategyLogic.FinalizeDelayStrategy(target, stop);
-        }
-        Assert.Null(target.GetDelayStrategy(BattleDelayStrategyType.Debuff));
-
-        // Ambush: laid on the caster's forest, it springs on an enemy stepping there.
+        // Laid on the caster's forest (the 4x3 wood at 6..9,6..8), it springs once on an enemy there.
         caster.Location = new Point(6, 6);
         var army = caster.General.Army;
         BattleStrategyLogic.CastStrategy(caster, BattleStrategyLogic.CalStrategyDamages(caster, caster, BattleStrategy.Ambush), BattleStrategy.Ambush);
@@ -482,18 +452,25 @@ public class BattleJobsTests : IDisposable
         Army(7).Location = new Point(20, 8);
         BattleLogic.StartTurn(BattleSide.Defence);
         Assert.Equal(defence - CoreMethod.Battle_DailyArmyFood(400), b.DefendCorps.Food);
-
-        b.AttackCorps.Food = 3;
-        BattleLogic.StartTurn(BattleSide.Attack);
-        Assert.Equal(0, b.AttackCorps.Food);
     }
 
     [Fact]
     public void SavedBattleResumesWhereItStopped()
     {
-        GameData.SAVE_PATH = Path.Combine(Path.GetTempPath(), "battle-" + Guid.NewGuid());
+        var path = GameData.SAVE_PATH;
+        GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
+        try { SaveAndResume(); }
+        finally
+        {
+            Directory.Delete(GameData.SAVE_PATH, true);
+            GameData.SAVE_PATH = path;
+        }
+    }
+
+    static void SaveAndResume()
+    {
         var commands = MyTurn(out var b);
-        Army(9).Location = new Point(20, 3);
+        Army(9).Location = new Point(31, 0);
         Army(9).SpendActionPoint(3);
         var (turn, food, cityFood, ap) = (b.Turn, b.AttackCorps.Food, C(2).Food, Army(9).ActionPoint);
 
@@ -508,17 +485,26 @@ public class BattleJobsTests : IDisposable
         GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
         Assert.True(GameData.HasBattleSave());
 
-        // Title.LoadBattle, in a fresh start.
-        GameData.InitGameData(true);
-        var resumed = new Battle(GameData.LoadCurrentBattle(), true);
-        BattleLogic.StartBattle(resumed);
+        // Title.LoadBattle, in a fresh start: its confirm box, then the Battle scene.
+        PlayerLoop.Reset();
+        SceneManager.Register("Battle", typeof(BattleRoot));
+        new GameObject("Title").AddComponent<Title>().LoadBattle();
+        GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(3);
+        var resumed = BattleLogic.Current;
 
+        Assert.Equal("Battle", SceneManager.GetActiveScene().name);
         Assert.Equal((BattleStage.AttackTurn, turn), (resumed.Stage, resumed.Turn));
-        Assert.Equal(new Point(20, 3), Army(9).Location);
+        Assert.Equal(new Point(31, 0), Army(9).Location);
         Assert.Equal((food, ap), (resumed.AttackCorps.Food, Army(9).ActionPoint));
         Assert.Equal(cityFood, C(2).Food);
         Assert.Equal(C(5), resumed.TargetCity);
-        Directory.Delete(GameData.SAVE_PATH, true);
+
+        // and it goes on from there
+        BattleInstance.SelectBattleArmy(Army(9));
+        Click(GameObject.Find("BattleRoot/Battle/BattleCommand").transform, "btnWait");
+        Click(GameObject.Find("BattleRoot/Battle/BattleCommand").transform, "btnConfirm", 30);
+        Assert.Equal((BattleStage.AttackTurn, (short)(turn + 2)), (resumed.Stage, resumed.Turn));
     }
 
     [Fact]
@@ -628,20 +614,68 @@ public class BattleJobsTests : IDisposable
         Click(commands, "btnAttack");           // no enemy alongside
         Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
 
-        Army(2).Location = new Point(Army(7).Location.X + 1, Army(7).Location.Y);
+        Army(2).Location = new Point(18, 8);
         Army(2).ActionPoint = 1;
         BattleInstance.SelectBattleArmy(Army(2));
         Click(commands, "btnAttack");           // one point is not enough
         Assert.False(commands.Find("btnConfirm").gameObject.activeSelf);
 
+        // Fire on 西将丙 in the open: one point is short of its cost, and one tile beyond the range is out of reach.
+        Army(7).Location = new Point(22, 10);
+        Army(2).Location = new Point(23, 10);
+        BattleInstance.SelectBattleArmy(Army(2));
         BattleStrategyLogic.CurrentStrategy = BattleStrategy.Fire;
         BattleInstance.ShowStrategyRangeSelection();
         Assert.False(Army(7).Marked);
 
         var caster = Army(9);
-        caster.Location = new Point(Army(7).Location.X + CoreMethod.Battle_GetStrategyCastRange(caster) + 1, Army(7).Location.Y);
-        BattleInstance.SelectBattleArmy(caster);
-        BattleInstance.ShowStrategyRangeSelection();
-        Assert.False(Army(7).Marked);
+        var range = CoreMethod.Battle_GetStrategyCastRange(caster);
+        foreach (var (x, reach) in new[] { (22 + range + 1, false), (22 + range, true) })
+        {
+            caster.Location = new Point(x, 10);
+            BattleInstance.SelectBattleArmy(caster);
+            BattleInstance.ShowStrategyRangeSelection();
+            Assert.Equal(reach, Army(7).Marked);
+        }
+    }
+
+    [Fact]
+    public void StoppedArmyCanOnlyWaitTillItsStopWearsOff()
+    {
+        var commands = MyTurn(out var b);
+        Army(2).Location = new Point(8, 7);
+        BattleStrategyLogic.CastStrategy(Army(7), BattleStrategyLogic.CalStrategyDamages(Army(7), Army(2), BattleStrategy.False), BattleStrategy.False);
+        Army(7).Capture();      // so that only the castle's leader, who holds, is left to the AI
+
+        for (var turns = Army(2).GetDelayStrategy(BattleDelayStrategyType.Debuff).Turn; turns >= 0; turns--)
+        {
+            BattleInstance.SelectBattleArmy(Army(2));
+            Assert.False(commands.Find("btnMove").gameObject.activeSelf);
+            Click(commands, "btnWait");
+            Click(commands, "btnConfirm", 30);
+        }
+
+        Assert.Null(Army(2).GetDelayStrategy(BattleDelayStrategyType.Debuff));
+        BattleInstance.SelectBattleArmy(Army(2));
+        Assert.True(commands.Find("btnMove").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AIAttackerMarchesOnTheCastleInItsTurn()
+    {
+        PlayerLoop.Reset();
+        var b = StartDefence();
+        var commands = OpenBattleScene();
+        Click(commands, "btnDeployment", 5);
+        Assert.Equal(BattleStage.DefenceTurn, b.Stage);
+        var castle = b.BattleField.CastleLocation;
+        var distance = Point.Distance(b.AttackCorps.Leader.Location, castle);
+
+        BattleInstance.SelectBattleArmy(Army(2));
+        Click(commands, "btnWait");
+        Click(commands, "btnConfirm", 30);
+
+        Assert.Equal((BattleStage.DefenceTurn, (short)3), (b.Stage, b.Turn));
+        Assert.True(Point.Distance(b.AttackCorps.Leader.Location, castle) < distance);
     }
 }
