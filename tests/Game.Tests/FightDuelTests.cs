@@ -179,9 +179,7 @@ public class FightDuelTests
     {
         var fight = StartFight();
         General winner = fight.PlayerArmy.General.Data, loser = fight.AIArmy.General.Data;
-        var special = GameData.GetEquipmentById(7);
-        special.Populate(new[] { "7", special.Name, "300", "300", "7", "4", "3", "1", "T", "-" });
-        (winner.WeaponId, loser.WeaponId) = (6, 7);
+        (winner.WeaponId, loser.WeaponId) = (6, 10); // 10: the shipped special spear
         var armor = loser.ArmorId;
         SceneManager.Register("Duel", typeof(DuelLayout));
         var parent = new GameObject("Fight").AddComponent<Parent>();
@@ -194,7 +192,7 @@ public class FightDuelTests
         PlayerLoop.RunFor(1);
 
         Assert.Equal("Duel", parent.Callback);
-        Assert.Equal((7, 6), (winner.WeaponId, loser.WeaponId));
+        Assert.Equal((10, 6), (winner.WeaponId, loser.WeaponId));
         Assert.Equal(armor, loser.ArmorId);
     }
 
