@@ -19,10 +19,7 @@ public class BattleJobsTests : IDisposable
     static GamePlay NewGame()
     {
         GameInstance.LoadSetting();
-        GameData.InitGameData(true);
-        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
-        GameData.CurrentPlay.NewGame(GameData.GetKingdomById(1));
-        return GameData.CurrentPlay;
+        return TestGame.Start(1);
     }
 
     static General G(int id) => GameData.GetGeneralById((short)id);

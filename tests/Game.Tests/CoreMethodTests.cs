@@ -11,11 +11,7 @@ public class CoreMethodTests
     static GamePlay Start()
     {
         GameInstance.LoadSetting();
-        GameData.InitGameData(true);
-        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
-        var play = GameData.CurrentPlay;
-        play.NewGame(GameData.GetKingdomById(3));
-        return play;
+        return TestGame.Start(3);
     }
 
     [Fact]

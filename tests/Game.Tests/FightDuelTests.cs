@@ -18,10 +18,7 @@ public class FightDuelTests
         PlayerLoop.Reset();
         SecurityHelper.Session = new GameSession();
         GameInstance.LoadSetting();
-        GameData.InitGameData(true);
-        GameData.StartGamePlay(GameData.GetScenarioById(1), difficulty);
-        GameData.CurrentPlay.NewGame(GameData.GetKingdomById(1));
-        return GameData.CurrentPlay;
+        return TestGame.Start(1, difficulty);
     }
 
     static Fight StartFight(bool units = true)

@@ -12,10 +12,7 @@ public class MapOrderTests
 {
     static GamePlay NewGame()
     {
-        GameData.InitGameData(true);
-        GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
-        var play = GameData.CurrentPlay;
-        play.NewGame(GameData.GetKingdomById(3));
+        var play = TestGame.Start(3);
         play.CurrentKingdom = play.PlayerKingdom;
         play.CommandCount = play.PlayerKingdom.GetCommandCount();
         return play;
