@@ -78,15 +78,29 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.height = height; }
     }
 
-    public enum KeyCode { A = 97, D = 100, E = 101, L = 108, R = 114, S = 115, W = 119, Escape = 27, F1 = 282, F2 = 283, F11 = 292, F12 = 293 }
+    public enum KeyCode { A = 97, D = 100, E = 101, L = 108, R = 114, S = 115, W = 119, Escape = 27, F1 = 282, F2 = 283, F11 = 292, F12 = 293, Mouse0 = 323, Mouse1 = 324 }
 
-    /// <summary>Nobody at the keys: no key or button is ever down.</summary>
+    /// <summary>The keyboard and mouse: a key or button pressed before a frame is down in that frame and up in the next.</summary>
     public static class Input
     {
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        static HashSet<KeyCode> _pressed = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
+
+        /// <summary>The stand-in's own API, for the host and the tests: the player presses a key or a mouse button (Mouse0, Mouse1) before the next frame.</summary>
+        public static void Press(KeyCode key) { _pressed.Add(key); }
+
+        public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
+
+        /// <summary>At the start of a frame: what was pressed is down, what was down is up.</summary>
+        internal static void NextFrame()
+        {
+            (_up, _down, _pressed) = (_down, _pressed, _up);
+            _pressed.Clear();
+        }
+
+        internal static void Reset() { _pressed.Clear(); _down.Clear(); _up.Clear(); }
     }
 
     /// <summary>Kept in a file under Application.persistentDataPath, so settings last between runs.</summary>

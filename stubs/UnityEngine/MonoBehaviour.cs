@@ -173,6 +173,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.time += FrameTime;
+            Input.NextFrame();
             var live = behaviours.ToList();
             foreach (var b in live)
                 if (b.isActiveAndEnabled && !b.started && !b.destroyed) { b.started = true; b.Call("Start"); }
@@ -211,6 +212,7 @@ namespace UnityEngine
             foreach (var g in _roots.ToList()) DestroyNow(g);
             behaviours.Clear(); coroutines.Clear(); timers.Clear(); _toDestroy.Clear();
             SceneManagement.SceneManager.Reset();
+            Input.Reset();
             Time.time = 0;
             QuitRequested = false;
         }
