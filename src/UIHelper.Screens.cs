@@ -54,9 +54,9 @@ public static partial class UIHelper
     }
 
     /// <summary>
-    /// Slides the panel off the screen in the direction dir; with hide it is deactivated once out.
+    /// Slides the panel off the screen in the direction dir; unless hide is false it is deactivated once out.
     /// </summary>
-    public static void MoveOut(GameObject go, Vector2 dir, bool hide = false)
+    public static void MoveOut(GameObject go, Vector2 dir, bool hide = true)
     {
         if (hide)
         {

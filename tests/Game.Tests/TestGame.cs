@@ -1,8 +1,12 @@
 using Game;
 using Game.Data;
 using Game.Logic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
-/// <summary>The shipped scenario 1 started as the program starts it, the player as the given kingdom.</summary>
+/// <summary>The shipped scenario 1 started as the program starts it, the player as the given kingdom,
+/// and the scenes loaded as the program loads them, from the host's registration.</summary>
 static class TestGame
 {
     public static GamePlay Start(short kingdom, Difficulty difficulty = Difficulty.Pawn)
@@ -11,5 +15,28 @@ static class TestGame
         GameData.StartGamePlay(GameData.GetScenarioById(1), difficulty);
         GameData.CurrentPlay.NewGame(GameData.GetKingdomById(kingdom));
         return GameData.CurrentPlay;
+    }
+
+    /// <summary>A fresh start of the player with the host's scenes, then the scene loaded and its first frame run.</summary>
+    public static void Load(string scene)
+    {
+        PlayerLoop.Reset();
+        Scenes.Register();
+        SceneManager.LoadScene(scene);
+        PlayerLoop.RunFrame();
+    }
+
+    /// <summary>A player's click on the button, then the frames of a second, as a player leaves them before the next.</summary>
+    public static void Click(Transform button, float seconds = 1)
+    {
+        button.GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(seconds);
+    }
+
+    /// <summary>A key or mouse button pressed, then the frames of a second.</summary>
+    public static void Press(KeyCode key, float seconds = 1)
+    {
+        Input.Press(key);
+        PlayerLoop.RunFor(seconds);
     }
 }
