@@ -93,6 +93,16 @@ public class BattleJobsTests : IDisposable
         PlayerLoop.RunFor(seconds);
     }
 
+    /// <summary>A click on the field as a player gives it: the army's own button, or the tile drawn at the point's place.</summary>
+    static void Click(BattleArmy army) => Click(BattleInstance.BattleField.GetComponentsInChildren<BattleArmyController>().Single(c => c.Army == army).transform);
+    static void Click(Point point) => Click(Enumerable.Range(0, BattleInstance.BattleField.childCount).Select(BattleInstance.BattleField.GetChild)
+        .Single(t => t.name.StartsWith("BattleFieldTile") && Vector2.Distance(t.localPosition, BattleFieldLogic.GetBattleFieldPosition(point)) < 1));
+    static void Click(Transform button)
+    {
+        button.GetComponent<Button>().onClick.Invoke();
+        PlayerLoop.RunFor(1);
+    }
+
     /// <summary>A siege on screen, deployed, on the player's first turn with the army selected.</summary>
     static Transform MyTurn(out Battle b, int leader = 2, Action<GamePlay> before = null)
     {
@@ -186,11 +196,10 @@ public class BattleJobsTests : IDisposable
         var commands = OpenBattleScene();
         var from = Army(7).Location;
 
-        // Deployment: the army picked, then one of the attack points' tiles (named by their index).
-        var points = BattleFieldLogic.GetAttackLocations(C(5), C(2));
-        var free = points.First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
-        BattleInstance.SelectBattleArmy(Army(9));
-        BattleInstance.BattleField.Find("BattleFieldTile" + Array.IndexOf(points, free)).GetComponent<Button>().onClick.Invoke();
+        // Deployment: the second army clicked, then the tile on a free attack point.
+        var free = BattleFieldLogic.GetAttackLocations(C(5), C(2)).First(p => BattleFieldLogic.GetArmyByPoint(p) == null);
+        Click(Army(9));
+        Click(free);
         Assert.Equal(free, Army(9).Location);
         Click(commands, "btnDeployment", 30);
 

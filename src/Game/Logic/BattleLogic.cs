@@ -31,11 +31,12 @@ namespace Game.Logic
         /// </summary>
         public static BattleSide GetCurrentSide()
         {
-            // Before either side has moved, the side that acts is the player's own side.
-            if (Current.Stage == BattleStage.Starting)
+            // In deployment, before either side has moved, the side that acts is the player's own
+            // side.
+            if (Current.Stage == BattleStage.Deployment)
                 return Current.PlayerSide;
-            // Outside the opening stage, any stage other than AttackTurn counts as the defence
-            // turn.
+            // Outside deployment, any stage other than AttackTurn counts as the defence turn,
+            // Starting too.
             return Current.Stage == BattleStage.AttackTurn ? BattleSide.Attack : BattleSide.Defence;
         }
 
