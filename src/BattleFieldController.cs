@@ -254,7 +254,7 @@ public class BattleFieldController : MonoBehaviour
       var currentBattleFieldTile = tiles[i];
 
       var loc = BattleFieldLogic.GetBattleFieldPosition(currentBattleFieldTile.Location);
-      var tileButton = ObneLix.Instantiate<GameObject>("Battle/btnTile", transform, loc);
+      var tileButton = ObneLix.Instantiate<GameObject>("Battle/btnTile", transform, loc, true);
       tileButton.name = BattleFieldTile.PREFIX_NAME + i;
 
       // tile button click event

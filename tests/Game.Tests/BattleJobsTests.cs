@@ -214,11 +214,11 @@ public class BattleJobsTests : IDisposable
         var commands = MyTurn(out var b);
         var ap = Army(2).ActionPoint;
 
+        // The field has scrolled to the leader; the tile drawn on the farthest spot is clicked.
+        Assert.NotEqual(Vector3.zero, BattleInstance.BattleField.localPosition);
         Click(commands, "btnMove");
-        // The tiles are named by their index in the path list (BattleFieldController.ShowPathForCurrentArmy).
-        var spots = BattleFieldLogic.FindPathForRange(Army(2));
-        var spot = spots.OrderByDescending(s => s.Cost).First();
-        BattleInstance.BattleField.Find("BattleFieldTile" + Array.IndexOf(spots, spot)).GetComponent<Button>().onClick.Invoke();
+        var spot = BattleFieldLogic.FindPathForRange(Army(2)).OrderByDescending(s => s.Cost).First();
+        Click(spot.SpotPoint);
         Click(commands, "btnConfirm", 5);
 
         Assert.Equal(spot.SpotPoint, Army(2).Location);
