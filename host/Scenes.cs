@@ -6,6 +6,7 @@ using Game;
 using UIControls;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Scenes
 {
@@ -19,6 +20,13 @@ public static class Scenes
         SceneManager.Register("Fight", typeof(FightLayout));
         SceneManager.Register("Duel", typeof(DuelLayout));
         SceneManager.Register("End", typeof(EndController));
+
+        // The settings dialog's prefab: a toggle for each betrayal level (GameLevelBetray 0-3), game
+        // mode and event detail level (0 and 1, as Main reads it).
+        Transform options = Resources.Load<GameObject>("UI/palSetting").transform.Find("Options");
+        foreach (var (group, count) in new[] { ("BetrayLevel", 4), ("GameMode", 3), ("EventDetail", 2) })
+            for (Transform toggles = options.Find(group); toggles.childCount < count;)
+                new GameObject("Toggle" + toggles.childCount).AddComponent<Toggle>().transform.SetParent(toggles, false);
     }
 }
 
@@ -54,14 +62,14 @@ abstract class SceneLayout : MonoBehaviour
     }
 }
 
-/// <summary>Select: the kingdom selection and, hidden beside it, the custom ruler dialog.</summary>
+/// <summary>Select: the kingdom selection and, beside it, the custom ruler dialog, which hides itself.</summary>
 class SelectLayout : SceneLayout
 {
     protected override GameObject[] Build()
     {
         var ui = Root("UI");
         Child(ui, "Select", typeof(Select)).GetComponent<Select>().Difficulty = new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite(), new Sprite() };
-        Child(ui, "KingMake", typeof(KingMakeController)).SetActive(false);
+        Child(ui, "KingMake", typeof(KingMakeController));
         return new[] { ui };
     }
 }
@@ -85,29 +93,40 @@ class MainLayout : SceneLayout
     }
 }
 
-/// <summary>Battle: BattleRoot/Battle.</summary>
+/// <summary>Battle: BattleRoot/Battle, with its stage banner (shown by the battle), its header and the
+/// strategy menu's buttons, Strategy1 to Strategy17.</summary>
 class BattleLayout : SceneLayout
 {
     protected override GameObject[] Build()
     {
         var root = Root("BattleRoot");
-        Child(root, "Battle", typeof(GameBaseController), typeof(BattleController)).GetComponent<GameBaseController>().RecordGamePlay = true;
+        var battle = Child(root, "Battle", typeof(GameBaseController), typeof(BattleController));
+        battle.GetComponent<GameBaseController>().RecordGamePlay = true;
+        Child(battle, "BattleAnnounce", typeof(BattleAnnounceController)).SetActive(false);
+        Child(battle, "BattleHUB", typeof(BattleHUBController));
+        var strategies = Child(battle, "BattleStrategy", typeof(BattleStrategyController));
+        foreach (Game.Data.BattleStrategy strategy in Enum.GetValues(typeof(Game.Data.BattleStrategy)))
+            if (strategy != Game.Data.BattleStrategy.None) Child(strategies, "Strategy" + (int)strategy, typeof(Button));
         return new[] { root };
     }
 }
 
-/// <summary>Fight: FightRoot/Fight.</summary>
+/// <summary>Fight: FightRoot/Fight, with a speed toggle for each fight speed, 0 to 2.</summary>
 class FightLayout : SceneLayout
 {
     protected override GameObject[] Build()
     {
         var root = Root("FightRoot");
-        Child(root, "Fight", typeof(GameBaseController), typeof(FightController)).GetComponent<GameBaseController>().RecordGamePlay = true;
+        var fight = Child(root, "Fight", typeof(GameBaseController), typeof(FightController));
+        fight.GetComponent<GameBaseController>().RecordGamePlay = true;
+        var speed = Child(fight, "Speed");
+        for (int i = 0; i < 3; i++) Child(speed, "Speed" + i, typeof(Toggle));
         return new[] { root };
     }
 }
 
-/// <summary>Duel: the two generals, left and right, the duel camera and UI/Duel.</summary>
+/// <summary>Duel: the two generals, left and right, the duel camera and UI/Duel with each general's
+/// panel.</summary>
 class DuelLayout : SceneLayout
 {
     protected override GameObject[] Build()
@@ -121,7 +140,10 @@ class DuelLayout : SceneLayout
         }
         var camera = Root("DuelCamera", typeof(Camera));
         var ui = Root("UI");
-        Child(ui, "Duel", typeof(DuelController)).GetComponent<DuelController>().DuelCamera = camera;
+        var duel = Child(ui, "Duel", typeof(DuelController));
+        duel.GetComponent<DuelController>().DuelCamera = camera;
+        foreach (var side in new[] { Game.Logic.DuelSide.Left, Game.Logic.DuelSide.Right })
+            Child(duel, side + "General", typeof(DuelGeneralUIController)).GetComponent<DuelGeneralUIController>().Side = side;
         return new[] { generals, camera, ui };
     }
 }
