@@ -20,7 +20,7 @@ static class Program
         bool keyFromStandIn;
         using (var service = SignInService.Start())
         {
-            SceneManager.Register("Title", typeof(Title), typeof(MessageBox), typeof(AllProducts), typeof(MobileLogin));
+            SceneManager.Register("Title", typeof(TitleLayout), typeof(MessageBox), typeof(AllProducts), typeof(MobileLogin));
             SceneManager.Register("Select", typeof(SelectLayout));
             SceneManager.Register("Main", typeof(MainLayout), typeof(MessageBox), typeof(AllProducts));
             SceneManager.Register("Battle", typeof(BattleLayout));
@@ -78,6 +78,17 @@ abstract class SceneLayout : MonoBehaviour
         child.transform.SetParent(parent.transform, false);
         foreach (Type script in scripts) child.AddComponent(script);
         return child;
+    }
+}
+
+/// <summary>Title: the title and, hidden under it, the new-game panel.</summary>
+class TitleLayout : SceneLayout
+{
+    protected override GameObject[] Build()
+    {
+        var title = Root("Title", typeof(Title));
+        Child(title, "palScenario", typeof(ScenarioController)).SetActive(false);
+        return new[] { title };
     }
 }
 

@@ -14,7 +14,7 @@ public class ScenarioController : MonoBehaviour
 {
     const string SCENARIO_PREFIX = "Scenario";
 
-    public void Show()
+    void OnEnable()
     {
         var list = transform.Find("Scenarios");
         list.ClearChildren();

@@ -112,7 +112,6 @@ public class Title: MonoBehaviour
         var palScenario = this.transform.Find("palScenario");
         palScenario.localPosition = Vector3.zero;
         palScenario.gameObject.SetActive(true);
-        palScenario.GetComponent<ScenarioController>().Show();
     }
 
     public void LoadGame()

@@ -32,9 +32,11 @@ public class UiTests
         PlayerLoop.Reset();
         SceneManager.Register("Select", typeof(Select));
         var title = new GameObject("Title").AddComponent<Title>();
+        var panel = title.transform.Find("palScenario");
+        panel.gameObject.SetActive(false);
+        panel.gameObject.AddComponent<ScenarioController>();
 
         title.NewGame();
-        var panel = title.transform.Find("palScenario");
         panel.Find("Difficulty/King").GetComponent<Toggle>().isOn = true;
         panel.Find("Scenarios/Scenario1").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.RunFor(1);
