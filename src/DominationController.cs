@@ -507,8 +507,7 @@ public class DominationController : MonoBehaviour
     {
         Adventure.Choice(TargetCommand.CurrentGeneral, choice, id);
         TargetCommand.Description = string.Format("是否要让{0}进行{1}?", UIHelper.Success(TargetCommand.CurrentGeneral.Name), UIHelper.Warning(choice.GetDescription()));
-        // Leaving (None) skips the confirmation with NextStep(2), as a lost duel does; a choice goes
-        // to the very next step, which confirms it.
+        // Leaving (None) skips one step with NextStep(2); a choice goes to the very next step.
         if (choice == AdventureChoice.None)
         {
             NextStep(2);

@@ -218,7 +218,7 @@ public class FightCommandController : MonoBehaviour
 
             if (isLeft)
             {
-                //看穿标签
+                //爆炎标签
                 _strategy.Find("Skill" + (int)FightStrategy.Bomb).gameObject.SetActive(army.General.Intelligence >= 93);
             }
         }

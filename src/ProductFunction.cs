@@ -1,10 +1,10 @@
 /// <summary>
-/// 产品功能：the function ids that SecurityHelper.InFunctions checks.
+/// 产品功能
 /// </summary>
 public static class ProductFunction
 {
     /// <summary>
-    /// 存档：saving a game (GameData.SaveGamePlay checks function 1).
+    /// 存档
     /// </summary>
     public const int Save_Play = 1;
 }

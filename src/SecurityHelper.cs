@@ -173,9 +173,11 @@ public static class SecurityHelper
         CryptoStream csDecrypt = new CryptoStream(msDecrypt, aes.CreateDecryptor(), CryptoStreamMode.Read);
         try
         {
-            MemoryStream result = new MemoryStream();
-            csDecrypt.CopyTo(result);
-            return result.ToArray();
+            byte[] buffer = new byte[Data.Length + 32];
+            int length = csDecrypt.ReadAtLeast(buffer, Data.Length + 32, false);
+            byte[] result = new byte[length];
+            System.Array.Copy(buffer, 0, result, 0, length);
+            return result;
         }
         finally
         {

@@ -2,8 +2,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 /// <summary>
-/// 界面辅助: text formatting. Rich-text colours as the game uses them elsewhere: lime for good
-/// news, orange for a warning, red for danger. The screen members are in another part.
+/// 界面辅助
 /// </summary>
 public static partial class UIHelper
 {

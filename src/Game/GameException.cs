@@ -3,7 +3,7 @@ using System;
 namespace Game
 {
     /// <summary>
-    /// 游戏规则异常：a command that the rules refuse. The message is shown to the player.
+    /// 游戏规则异常
     /// </summary>
     public class GameException : Exception
     {

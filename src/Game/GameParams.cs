@@ -99,7 +99,6 @@ namespace Game
         public const int GENERAL_CUSTOM_ID_MIN = 1000; //这个以上为玩家创建武将
         //武将随机事件临时参数
         public const int GENERAL_CHAO_ID = 999;
-        public const int GENERAL_EMPEROR_ID = 997; //天子
         /// <summary>
         /// sbyte bounds; a relationship value outside -10..10 is not expected.
         /// </summary>

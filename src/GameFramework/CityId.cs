@@ -6,7 +6,7 @@ namespace GameFramework
     public static class CityId
     {
         /// <summary>
-        /// 无城池：city id 0 refers to no city.
+        /// 无城池
         /// </summary>
         public const short None = 0;
     }

@@ -6,7 +6,7 @@ namespace GameFramework
     public static class KingdomId
     {
         /// <summary>
-        /// 无主：a city with kingdom id 0 belongs to no kingdom.
+        /// 无主
         /// </summary>
         public const short Neutral = 0;
     }

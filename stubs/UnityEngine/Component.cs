@@ -108,8 +108,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string name) { return Find(name); }
-
         public Transform GetChild(int index)
         {
             while (_children.Count <= index) new GameObject("Child" + _children.Count).transform.SetParent(this, false);

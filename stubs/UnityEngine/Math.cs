@@ -61,7 +61,7 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public float x, y, z, w;
+        public float w;
         internal static Quaternion identity { get { return new Quaternion { w = 1 }; } }
     }
 

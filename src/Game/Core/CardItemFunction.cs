@@ -6,7 +6,7 @@ namespace Game.Core
     public static class CardItemFunction
     {
         /// <summary>
-        /// 伪报：the debuff of skill 64, under which the enemy army retreats.
+        /// 伪报
         /// </summary>
         public const short BlockExchangeArmyForAllEnemy = (short)SkillRule.CannotLeave;
     }

@@ -7,8 +7,7 @@ using BattleStrategy = Game.Data.BattleStrategy;
 namespace Game.Core
 {
     /// <summary>
-    /// 游戏规则与公式: fees, development, experience, battle, fight and duel damage, events and AI
-    /// rates. The skill hooks of SkillLogic are applied here, after each base formula.
+    /// 游戏规则与公式
     /// </summary>
     public static class CoreMethod
     {
@@ -60,9 +59,9 @@ namespace Game.Core
         /// <summary>
         /// The number of cavalry units (1..4) a general's property value supports in a fight.
         /// </summary>
-        public static int Army_AmountBaseFactor(int stamina)
+        public static int Army_AmountBaseFactor(int property)
         {
-            return GameMath.Clamp(stamina / 25, 1, 4);
+            return GameMath.Clamp(property / 25, 1, 4);
         }
 
         #endregion
@@ -127,7 +126,7 @@ namespace Game.Core
         /// </summary>
         public static City Battle_GetBestRetreatCity(City city)
         {
-            var cities = city.GetConnectedCities().Where(c => c != null && c != city).ToArray();
+            var cities = city.GetConnectedCities();
             return cities.Where(c => c.KingdomId == city.KingdomId).OrderByDescending(c => c.ForceScore).FirstOrDefault()
                 ?? cities.Where(c => c.KingdomId == 0).OrderByDescending(c => c.DevelopmentScore).FirstOrDefault();
         }
@@ -850,7 +849,7 @@ namespace Game.Core
         /// </summary>
         public static Kingdom Kingdom_Create(General king, City city)
         {
-            if (king == null || city == null || GameData.GetAllActiveKingdoms().Length >= GameParams.KINGDOM_ACTIVE_MAX)
+            if (GameData.GetAllActiveKingdoms().Length >= GameParams.KINGDOM_ACTIVE_MAX)
                 return null;
             var kingdoms = GameData.GetAllKingdoms();
             short id = (short)(kingdoms.Length == 0 ? 1 : kingdoms.Max(k => k.Id) + 1);
@@ -873,8 +872,7 @@ namespace Game.Core
         }
 
         /// <summary>
-        /// 统治度: the kingdom's share of all cities plus its share of the running kingdoms' force,
-        /// each in percent (0-200).
+        /// 统治度
         /// </summary>
         public static int Kingdom_GetDominationRate(Kingdom kingdom)
         {

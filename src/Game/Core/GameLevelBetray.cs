@@ -1,8 +1,7 @@
 namespace Game.Core
 {
     /// <summary>
-    /// 太守叛变的等级，the values of GameInstance.BetrayLevel (the index of the setting's toggle;
-    /// 1, the default, is the normal level).
+    /// 太守叛变的等级
     /// </summary>
     public static class GameLevelBetray
     {

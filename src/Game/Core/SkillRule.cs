@@ -1,16 +1,16 @@
 namespace Game.Core
 {
     /// <summary>
-    /// 规则技能：the ids of the skills that the battle rules check by name.
+    /// 规则技能
     /// </summary>
     public enum SkillRule : short
     {
         /// <summary>
-        /// 无视包围：the army may move while an enemy stands next to it (BattleFieldLogic.FindPathForRange).
+        /// 无视包围
         /// </summary>
         Skip_Zoc = 47,
         /// <summary>
-        /// 伪报的效果：the debuff that skill 64 leaves on a target of a successful False strategy.
+        /// 伪报的效果
         /// </summary>
         CannotLeave = 64,
     }

@@ -3,11 +3,11 @@ namespace Game.UI
     /// <summary>
     /// 委任状的状态
     /// </summary>
-    public enum AttorneyStatus
+    public static class AttorneyStatus
     {
         /// <summary>
-        /// 空委任：no command is delegated yet.
+        /// 空委任
         /// </summary>
-        Empty = 0,
+        public const int Empty = 0;
     }
 }

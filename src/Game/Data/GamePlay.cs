@@ -17,7 +17,7 @@ namespace Game.Data
             Month = 1;
             CurrentKingdomIndex = 0;
             Status = GamePlayStatus.Running;
-            attornery = new Attorney((int)AttorneyStatus.Empty);
+            attornery = new Attorney(AttorneyStatus.Empty);
             _currentMonthAttackCityIDs = new List<short>();
             _targetKingdomId = 0;
             savedFuncString = "-1";

@@ -104,13 +104,6 @@ namespace Game.Data
     /// <summary>
     /// 武将
     /// </summary>
-    /// <remarks>
-    /// Data row (Data/ScenarioN/General): 0 Id, 1 Name, 2 Sex, 3 AvatarId, 4 CityId, 5 Status,
-    /// 6 StartYear, 7 StartMethod, 8 StartRelatedId, 9 Stamina, 10 Force, 11 Intelligence,
-    /// 12 Morality, 13 Loyal, 14 Army, 15 Level, 16 Experience, 17 Activity, 18 Form, 19 ArmyType,
-    /// 20 EquipmentAdaptions, 21 WeaponId, 22 ArmorId, 23 SkillIds, 24 SpecialMark (optional),
-    /// 25 Comment (optional).
-    /// </remarks>
     [System.Serializable]
     public class General : Element
     {
@@ -165,7 +158,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 玩家创建的武将，one level 1 general who starts loyal and adapted to one weapon type.
+        /// 玩家创建的武将
         /// </summary>
         public General(short id, string name, GeneralSex sex, int stamina, int force, int intelligence, int morality,
             short avatarId, EquipmentType weaponType, ArmyType armyType)
@@ -195,8 +188,7 @@ namespace Game.Data
 
         #region public methods
         /// <summary>
-        /// 以数据填充武将：fills only the values that are unset; sex, avatar, start method, marks and
-        /// comment are read every time, since the game never changes them.
+        /// 以数据填充武将
         /// </summary>
         public void Populate(string[] data)
         {
@@ -266,9 +258,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 恢复武将的原始能力：stamina, properties, level, form, army type, adaptions and skills go
-        /// back to the data row, then the general drops to the given level if it is lower. Status,
-        /// city, army, loyalty and equipment stay. Does nothing for a general with no data row.
+        /// 恢复武将的原始能力
         /// </summary>
         public void Reset(int level)
         {
@@ -304,7 +294,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 适应兵器：adds a weapon type to the adaptions; armour is no weapon and is ignored.
+        /// 适应兵器
         /// </summary>
         public void SetWeaponAdaption(EquipmentType type)
         {
@@ -317,7 +307,7 @@ namespace Game.Data
         public GeneralSex Sex { get { return sex; } }
 
         /// <summary>
-        /// 头像，0 for the face of the general's own id.
+        /// 头像
         /// </summary>
         public short AvatarId { get { return avatarId; } }
 
@@ -378,7 +368,7 @@ namespace Game.Data
         public List<GeneralKingdomRelationship> KingdomRelationship { get { return kingdomRelationship; } }
 
         /// <summary>
-        /// 君主：the king of the kingdom that holds the general's city.
+        /// 君主
         /// </summary>
         public bool IsKing
         {
@@ -390,7 +380,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 太守：the leader of the general's city.
+        /// 太守
         /// </summary>
         public bool IsLeader
         {
@@ -401,7 +391,7 @@ namespace Game.Data
             }
         }
 
-        public bool IsEmperor { get { return Id == GameParams.GENERAL_EMPEROR_ID; } }
+        public bool IsEmperor { get { return Id == SpecialEventLogic.GENERAL_HAN; } }
 
         /// <summary>
         /// 玩家创建的武将
@@ -409,48 +399,47 @@ namespace Game.Data
         public bool IsCustom { get { return Id >= GameParams.GENERAL_CUSTOM_ID_MIN; } }
 
         /// <summary>
-        /// 特殊武将 (ids 900 to 999): kept out of the general lists and the random pools, and not
-        /// reset on death.
+        /// 特殊武将
         /// </summary>
         public bool IsAdvanced { get { return Id >= GameParams.GENERAL_SPECIAL_ID_MIN && !IsCustom; } }
 
         /// <summary>
-        /// 有特殊标记的武将，whose SpecialMark SpecialGeneralLogic applies.
+        /// 有特殊标记的武将
         /// </summary>
         public bool IsSpecial { get { return !string.IsNullOrEmpty(specialMark); } }
 
         /// <summary>
-        /// 名将：force or intelligence of 90 or more.
+        /// 名将
         /// </summary>
         public bool IsSuper { get { return force >= 90 || intelligence >= 90; } }
 
         /// <summary>
-        /// 武官 rather than 文官.
+        /// 武官
         /// </summary>
         public bool IsMilitary { get { return force >= intelligence; } }
 
         /// <summary>
-        /// 综合评分：force, intelligence and morality by GameMath.ScoreProperty, well below 9999.
+        /// 综合评分
         /// </summary>
         public int Score { get { return MilitaryScore + GameMath.ScoreProperty(morality); } }
 
         /// <summary>
-        /// 军事评分：force and intelligence.
+        /// 军事评分
         /// </summary>
         public int MilitaryScore { get { return GameMath.ScoreProperty(force) + GameMath.ScoreProperty(intelligence); } }
 
         /// <summary>
-        /// 内政评分：intelligence and morality.
+        /// 内政评分
         /// </summary>
         public int AdminScore { get { return GameMath.ScoreProperty(intelligence) + GameMath.ScoreProperty(morality); } }
 
         /// <summary>
-        /// 统帅评分：the overall score plus 10 a level.
+        /// 统帅评分
         /// </summary>
         public int LeaderScore { get { return Score + level * 10; } }
 
         /// <summary>
-        /// 战力评分：the military score plus one point for each 10 soldiers.
+        /// 战力评分
         /// </summary>
         public int ForceScore { get { return MilitaryScore + army / 10; } }
         #endregion

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 namespace Game.Data
 {
     /// <summary>
-    /// 坐标点：战场与野战地图上的格子。X grows to the right and Y grows downwards, so Up is (0,-1).
-    /// Points are equal when their coordinates are equal.
+    /// 坐标点：战场与野战地图上的格子
     /// </summary>
     [Serializable]
     public class Point
@@ -30,7 +29,7 @@ namespace Game.Data
         public int Y { get { return y; } }
 
         /// <summary>
-        /// 距离：the number of orthogonal steps between two points, |dx| + |dy|.
+        /// 距离
         /// </summary>
         public static int Distance(Point a, Point b)
         {
@@ -38,7 +37,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 范围：the larger of |dx| and |dy|, so the eight cells around a point are all at range 1.
+        /// 范围
         /// </summary>
         public static int Range(Point a, Point b)
         {
@@ -46,7 +45,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 中点，rounded towards zero.
+        /// 中点
         /// </summary>
         public static Point Center(Point a, Point b)
         {
@@ -54,8 +53,7 @@ namespace Game.Data
         }
 
         /// <summary>
-        /// 周围的点：this point and every point within Distance range of it, row by row from the
-        /// top and left to right in each row, so range 1 gives up, left, mid, right, down.
+        /// 周围的点
         /// </summary>
         public Point[] GetAroundPoints(int range)
         {

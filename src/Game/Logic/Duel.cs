@@ -115,7 +115,7 @@ namespace Game.Logic
             }
             else
             {
-                // A God or Normal winner gains 1 Stamina and 1 Force or Intelligence for beating a
+                // A God or Human winner gains 1 Stamina and 1 Force or Intelligence for beating a
                 // Ghost, and 10 of each for a Boss.
                 if (winner.Form == GeneralForm.God || winner.Form == GeneralForm.Human)
                 {

@@ -27,7 +27,7 @@ namespace Game.Logic
             FightArmyLogic.RemoveStrategy(LeftGeneral, FightStrategy.Challenge);
             FightArmyLogic.RemoveStrategy(RightGeneral, FightStrategy.Challenge);
             // A fleeing leader still next to the opponent (distance 1 or less) keeps the Flee
-            // status; only one who got away is reset to Idle.
+            // status; only one who got away is reset to Active.
             int num = Point.Distance(LeftGeneral.Leader.Location, RightGeneral.Leader.Location);
             if ((LeftGeneral.Leader.Status == FightUnitStatus.Flee) && (num > 1))
             {

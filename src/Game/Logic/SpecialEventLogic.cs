@@ -14,7 +14,7 @@ namespace Game.Logic
 	public static class SpecialEventLogic
 	{
 		private const int GENERAL_MU = 998;
-		private const int GENERAL_HAN = 997;
+		internal const int GENERAL_HAN = 997;
 		private const int GENERAL_HUI = 994;
 		private const int GENERAL_QIU = 995;
 		private const int GENERAL_AI = 993;
@@ -254,7 +254,7 @@ namespace Game.Logic
 			// cities has a 20 percent chance.
 			if(GameMath.Rate(mainPower.GetCities().Count(), 100) || GameInstance.DebugMode)
 			{
-				// Status None means the emperor has not appeared yet; setting Started below keeps
+				// Status NotStart means the emperor has not appeared yet; setting Started below keeps
 				// the rescue from being offered twice.
 				if(strategist != null && emperor.Status == GeneralStatus.NotStart && emperorCityInvalid != null)
 				{

@@ -35,7 +35,7 @@ namespace Game.Logic
 			}
 			foreach(var general in GameData.GetEmployedGenerals())
 			{
-				// Only Normal or God forms may transform. Any other form is skipped.
+				// Only Human or God forms may transform. Any other form is skipped.
 				if(general.Form != GeneralForm.Human && general.Form != GeneralForm.God)
 				{
 					continue;
