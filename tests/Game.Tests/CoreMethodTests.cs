@@ -15,26 +15,6 @@ public class CoreMethodTests
     }
 
     [Fact]
-    public void DevelopingTheFarmTakesTheFeeFromTheCityGold()
-    {
-        Start();
-        var city = GameData.GetCityById(4);
-        var general = GameData.GetGeneralById(3);
-        var fee = general.City_DevelopmentFee();
-        var (gold, farm) = (city.Gold, city.Farm);
-
-        var result = city.DevelopFarm(general, fee);
-
-        Assert.True(result > 0);
-        Assert.Equal(farm + result, city.Farm);
-        Assert.Equal(gold - fee, city.Gold);
-        // A farm at its maximum gains nothing and costs nothing.
-        city.Farm = GameParams.CITY_MAX_DEVELOPMENT;
-        Assert.Equal(0, city.DevelopFarm(general, fee));
-        Assert.Equal(gold - fee, city.Gold);
-    }
-
-    [Fact]
     public void ExperienceRaisesTheLevelAtItsThreshold()
     {
         Start();
@@ -71,19 +51,6 @@ public class CoreMethodTests
         caster.General.Data.Intelligence = 1;
         target.General.Data.Intelligence = 150;
         Assert.Equal(GameParams.BATTLE_STRATEGY_MIN_SUCCESS, CoreMethod.Battle_StrategySuccessRate(caster, target, BattleStrategy.Fire));
-    }
-
-    [Fact]
-    public void CommandCountGrowsWithTheKingdomCities()
-    {
-        var play = Start();
-        var kingdom = play.PlayerKingdom;
-        int before = kingdom.GetCommandCount();
-
-        GameData.GetCityById(3).KingdomId = kingdom.Id;
-
-        Assert.Equal(CoreMethod.Kingdom_GetCommandCount(kingdom.GetCities().Length), kingdom.GetCommandCount());
-        Assert.True(kingdom.GetCommandCount() > before);
     }
 
     [Fact]

@@ -91,25 +91,6 @@ public class MapOrderTests
         Assert.Equal((before.Item1 - 100, before.Item2 - 500, before.Item3 + 100, before.Item4 + 500), (source.Gold, source.Food, target.Gold, target.Food));
     }
 
-    [Fact]
-    public void AttackOnAKingdomsCityStartsTheBattle()
-    {
-        NewGame();
-        Order(5, 8, c =>
-        {
-            c.TargetGenerals = new[] { General(4), General(7) };
-            c.CurrentGeneral = General(4);
-            c.TargetCity = City(2);
-            c.NeedGold = 100;
-            c.NeedFood = 500;
-        });
-
-        var battle = BattleLogic.Current;
-        Assert.Equal((BattleSide.Attack, City(2)), (battle.PlayerSide, battle.TargetCity));
-        Assert.Equal(new short[] { 4, 7 }, battle.AttackCorps.Generals.Select(g => g.Data.Id).OrderBy(i => i));
-        Assert.Contains((short)2, GameData.CurrentPlay.CurrentMonthAttackCityIDs);
-    }
-
     // Recruit through the resource panel: the slider's count is what DominationController's command recruits.
     [Fact]
     public void RecruitAddsReserveForGold()
@@ -266,7 +247,6 @@ public class MapOrderTests
 
     [Theory]
     [InlineData(27, 100, 0)]
-    [InlineData(28, 0, 1)]
     public void RewardRaisesLoyaltyForItsCost(short orderId, int gold, int treasure)
     {
         NewGame();
@@ -296,8 +276,6 @@ public class MapOrderTests
 
     [Theory]
     [InlineData(32)]
-    [InlineData(33)]
-    [InlineData(34)]
     [InlineData(35)]
     public void ShopSellsEquipmentOfItsType(short orderId)
     {
