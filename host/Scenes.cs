@@ -86,7 +86,8 @@ class SelectLayout : SceneLayout
 }
 
 /// <summary>Main: the map with its panels for orders (the attorney's and the adventure's among them)
-/// and results and the cities on it; the scenes of play count the play time.</summary>
+/// and results (whose message is typed into its text) and the cities on it; the scenes of play
+/// count the play time.</summary>
 class MainLayout : SceneLayout
 {
     protected override GameObject[] Build()
@@ -96,7 +97,8 @@ class MainLayout : SceneLayout
         var domination = Child(main, "palDomination", typeof(DominationController));
         Child(domination, "imgAttorney", typeof(AttorneyController));
         Child(domination, "imgAdventure", typeof(AdventureController));
-        Child(main, "palResult", typeof(ResultController));
+        var result = Child(main, "palResult", typeof(ResultController));
+        Child(Child(result, "imgMessage"), "txtMessage", typeof(MessageController));
         Child(main, "Cities", typeof(CitiesController));
         main.AddComponent<Main>();
         main.AddComponent<GameBaseController>().RecordGamePlay = true;

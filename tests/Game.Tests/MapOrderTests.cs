@@ -91,23 +91,41 @@ public class MapOrderTests
         Assert.Equal((before.Item1 - 100, before.Item2 - 500, before.Item3 + 100, before.Item4 + 500), (source.Gold, source.Food, target.Gold, target.Food));
     }
 
-    // Recruit through the resource panel: the slider's count is what DominationController's command recruits.
+    // Recruit, then transport, through the map's panels as a player gives them, a second apart: the
+    // city clicked, the orders, the resource panel's slider dragged and confirmed, the order
+    // confirmed, its result read and clicked away. Each opening of the panel builds fresh sliders.
     [Fact]
-    public void RecruitAddsReserveForGold()
+    public void RecruitThenTransportThroughTheMapsPanels()
     {
         NewGame();
-        var city = City(5);
-        var (gold, redif) = (city.Gold, city.Redif);
+        var (city, to) = (City(5), City(4));
+        var (gold, redif, toGold) = (city.Gold, city.Redif, to.Gold);
         try
         {
             var main = MainScene(5);
-            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order9");
             var panel = main.Find("palDomination/imgResourceSelect");
-            panel.GetComponentInChildren<Slider>().value = 5; // a drag to 5 steps of 100
-            panel.GetComponent<ResourceSelectController>().ConfirmSelect();
-            Click(main, "palResult/btnOK", "palResult/btnOK");
+            void Order(int steps, City target, params string[] buttons)
+            {
+                foreach (var button in buttons)
+                    TestGame.Click(main.Find(button));
+                if (target != null)
+                    TestGame.Click(Cities(main).GetCityControllerByData(target).transform);
+                panel.GetComponentInChildren<Slider>().value = steps; // a drag
+                PlayerLoop.RunFor(1);
+                panel.GetComponent<ResourceSelectController>().ConfirmSelect();
+                PlayerLoop.RunFor(1);
+                TestGame.Click(main.Find("palResult/btnOK"), 5);
+                TestGame.Press(KeyCode.Mouse0);
+            }
 
+            Order(5, null, "palDomination/imgOrder/order7", "palDomination/imgOrder/order9"); // 5 steps of 100 men
             Assert.Equal((gold - 100, redif + 500), (city.Gold, city.Redif));
+            TestGame.Click(main.Find("imgGeneralSelect/Confirm"));
+            TestGame.Click(Cities(main).GetCityControllerByData(city).transform);
+            Order(3, to, "palDomination/imgOrder/order7", "palDomination/imgOrder/order14"); // 3 steps of gold
+
+            Assert.True(to.Gold > toGold);
+            Assert.Equal(gold - 100 - (to.Gold - toGold), city.Gold);
         }
         finally
         {
@@ -338,30 +356,22 @@ public class MapOrderTests
         Assert.DoesNotContain(officer, City(5).GetGenerals());
     }
 
-    // The Main scene's map part, as the host lays it out; Main's Awake needs a session, which only
-    // the test's own call sets. With a city, it is the player's turn with that city picked.
+    // The Main scene as the host lays it out, entered as a loaded game enters it, so the player's
+    // turn comes at once; Main's Awake needs a session, which only the test's own call sets. With a
+    // city, the player clicks it.
     static Transform MainScene(short cityId = 0)
     {
-        PlayerLoop.Reset();
         SecurityHelper.Session = new GameSession();
-        var root = new GameObject("Main");
-        root.SetActive(false);
-        var main = root.AddComponent<Main>();
-        foreach (var (name, script) in new[] { ("palDomination", typeof(DominationController)), ("palResult", typeof(ResultController)), ("Cities", typeof(CitiesController)) })
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(root.transform, false);
-            child.AddComponent(script);
-        }
-        root.SetActive(true);
+        GameData.CurrentPlay.Status = GamePlayStatus.LoadingGame;
+        TestGame.Load("Main");
+        PlayerLoop.RunFor(2);
+        var main = GameObject.Find("Main").transform;
         if (cityId > 0)
-        {
-            PlayerLoop.RunFrame();
-            main.StartMyTurn();
-            main.SelectCity(City(cityId));
-        }
-        return root.transform;
+            TestGame.Click(Cities(main).GetCityControllerByData(City(cityId)).transform);
+        return main;
     }
+
+    static CitiesController Cities(Transform main) => main.Find("Cities").GetComponent<CitiesController>();
 
     static void Click(Transform root, params string[] paths)
     {
@@ -480,6 +490,90 @@ public class MapOrderTests
             GameInstance.BetrayLevel = betray;
             Directory.Delete(GameData.SAVE_PATH, true);
             GameData.SAVE_PATH = path;
+        }
+    }
+
+    // A right click steps back: from the transport's goods to its target city, then out of the order.
+    [Fact]
+    public void ARightClickStepsBackThroughAnOrdersSteps()
+    {
+        NewGame();
+        try
+        {
+            var main = MainScene(5);
+            var domination = main.Find("palDomination").GetComponent<DominationController>();
+            TestGame.Click(main.Find("palDomination/imgOrder/order7"));
+            TestGame.Click(main.Find("palDomination/imgOrder/order14"));
+            TestGame.Click(Cities(main).GetCityControllerByData(City(4)).transform);
+
+            TestGame.Press(KeyCode.Mouse1);
+            Assert.Equal(CommandStep.SelectSelfConnectedCity, domination.TargetCommand.CurrentStep);
+            Assert.False(main.Find("palDomination/imgResourceSelect").gameObject.activeSelf);
+            Assert.True(Cities(main).GetCityControllerByData(City(4)).IsSelectable);
+            TestGame.Press(KeyCode.Mouse1);
+            Assert.Null(domination.TargetCommand);
+            Assert.Equal(CommandStep.SelectOrder, domination.CurrentStep);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
+    // J3 into J10: a new game's Main waits on the year's message until the player clicks it; then
+    // the month's events run and the player, first in the queue, begins his turn.
+    [Fact]
+    public void ANewGamesFirstMonthBeginsWhenTheYearsMessageIsClicked()
+    {
+        var play = TestGame.Start(1);
+        SecurityHelper.Session = new GameSession();
+        try
+        {
+            TestGame.Load("Main");
+            PlayerLoop.RunFor(15);
+            var main = GameObject.Find("Main").transform;
+            Assert.Contains("当前国内最大势力是", main.Find("palResult/imgMessage/txtMessage").GetComponent<Text>().text);
+            Assert.Null(play.CurrentKingdom);
+
+            TestGame.Press(KeyCode.Mouse0);
+
+            Assert.Same(play.PlayerKingdom, play.CurrentKingdom);
+            Assert.Equal(play.PlayerKingdom.GetCommandCount(), play.CommandCount);
+            Assert.False(main.GetComponent<Main>().DisableCities);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
+        }
+    }
+
+    // J9: F12 on the map opens the cheat console; each command is typed into it and confirmed.
+    [Fact]
+    public void TheCheatConsoleOnF12GivesCityGeneralLevelSkillAndCareer()
+    {
+        var play = NewGame();
+        var hermit = General(8);
+        try
+        {
+            MainScene();
+            foreach (var command in new[] { "getcity 3", "getgeneral 8", "getlevel 8 6", "getskill 8 44", "getcareer 8  DW 5" })
+            {
+                TestGame.Press(KeyCode.F12);
+                var box = GameObject.Find("UI").GetComponentInChildren<ConfirmBoxController>().transform;
+                box.Find("Input").GetComponent<InputField>().text = command;
+                PlayerLoop.RunFrame();
+                TestGame.Click(box.Find("Yes"));
+            }
+
+            Assert.Equal(3, City(3).KingdomId);
+            Assert.Equal((GeneralStatus.Employed, play.PlayerKingdom.GetMainCity().Id), (hermit.Status, hermit.CityId));
+            Assert.Equal(6, hermit.Level);
+            Assert.Contains(hermit.Skills, s => s.Id == 44);
+            Assert.Equal(5, hermit.Career.DuelWin);
+        }
+        finally
+        {
+            SecurityHelper.Session = null;
         }
     }
 

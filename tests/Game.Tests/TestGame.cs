@@ -26,12 +26,16 @@ static class TestGame
         PlayerLoop.RunFrame();
     }
 
-    /// <summary>A player's click on the button, then the frames of a second, as a player leaves them before the next.</summary>
+    /// <summary>A player's click on the button, which must be on the screen and enabled, then the frames
+    /// of a second, as a player leaves them before the next.</summary>
     public static void Click(Transform button, float seconds = 1)
     {
+        Assert.True(Shown(button) && button.GetComponent<Button>().interactable, button.name + " cannot be clicked");
         button.GetComponent<Button>().onClick.Invoke();
         PlayerLoop.RunFor(seconds);
     }
+
+    static bool Shown(Transform t) => t == null || t.gameObject.activeSelf && Shown(t.parent);
 
     /// <summary>A key or mouse button pressed, then the frames of a second.</summary>
     public static void Press(KeyCode key, float seconds = 1)
