@@ -141,6 +141,10 @@ public static class iTween
 
     static void Run(GameObject target, Hashtable args, string method, object value)
     {
+        // As in iTween, a new move, scale, rotate or colour tween replaces the one of its kind still
+        // running on the object, which then never completes.
+        foreach (string kind in new[] { "move", "scale", "rotate", "color" })
+            if (method.StartsWith(kind, StringComparison.Ordinal)) Stop(target, kind);
         Callback(target, args, "onstart", value);
         Callback(target, args, "onupdate", value);
         float seconds = Convert.ToSingle(args["delay"] ?? 0f) + Convert.ToSingle(args["time"] ?? 1f);

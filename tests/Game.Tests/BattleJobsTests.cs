@@ -61,25 +61,11 @@ public class BattleJobsTests : IDisposable
         b.Stage = BattleStage.DefenceTurn;
     }
 
-    /// <summary>The Battle scene's root, BattleRoot/Battle, as the host builds it.</summary>
-    class BattleRoot : MonoBehaviour
-    {
-        void Awake()
-        {
-            var battle = new GameObject("Battle");
-            battle.SetActive(false);
-            battle.transform.SetParent(transform, false);
-            battle.AddComponent<GameBaseController>();
-            battle.AddComponent<BattleController>();
-            battle.SetActive(true);
-        }
-    }
-
-    /// <summary>The Battle scene on the engine stand-in; its scripts need a session.</summary>
+    /// <summary>The Battle scene as the host lays it out; its scripts need a session.</summary>
     static Transform OpenBattleScene()
     {
         SecurityHelper.Session = new GameSession();
-        new GameObject("BattleRoot").AddComponent<BattleRoot>();
+        TestGame.Load("Battle");
         PlayerLoop.RunFor(1);
         return GameObject.Find("BattleRoot/Battle/BattleCommand").transform;
     }
@@ -97,11 +83,7 @@ public class BattleJobsTests : IDisposable
     static void Click(BattleArmy army) => Click(BattleInstance.BattleField.GetComponentsInChildren<BattleArmyController>().Single(c => c.Army == army).transform);
     static void Click(Point point) => Click(Enumerable.Range(0, BattleInstance.BattleField.childCount).Select(BattleInstance.BattleField.GetChild)
         .Single(t => t.name.StartsWith("BattleFieldTile") && Vector2.Distance(t.localPosition, BattleFieldLogic.GetBattleFieldPosition(point)) < 1));
-    static void Click(Transform button)
-    {
-        button.GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.RunFor(1);
-    }
+    static void Click(Transform button) => TestGame.Click(button);
 
     /// <summary>A siege on screen, deployed, on the player's first turn with the army selected.</summary>
     static Transform MyTurn(out Battle b, int leader = 2, Action<GamePlay> before = null)
@@ -116,15 +98,14 @@ public class BattleJobsTests : IDisposable
         return commands;
     }
 
-    /// <summary>A strategy picked in the menu (BattleStrategyController), its target clicked, confirmed; true when the target lost soldiers.</summary>
+    /// <summary>A strategy picked from its button in the menu (BattleStrategyController), its target clicked, confirmed; true when the target lost soldiers.</summary>
     static bool Cast(Transform commands, BattleArmy caster, BattleArmy target, BattleStrategy strategy)
     {
-        BattleInstance.SelectBattleArmy(caster);
+        Click(caster);
         Click(commands, "btnStrategy");
-        BattleStrategyLogic.CurrentStrategy = strategy;
-        BattleInstance.ShowStrategyRangeSelection();
+        Click(Panel("BattleStrategy/Strategy" + (int)strategy));
         Assert.True(target.Marked);
-        BattleInstance.ShowCommandConfirm(target);
+        Click(target);
         var army = target.General.Army;
         Click(commands, "btnConfirm", 5);
         return target.General.Army < army;
@@ -297,8 +278,8 @@ public class BattleJobsTests : IDisposable
         Assert.True(Cast(commands, caster, target, BattleStrategy.Fire));
         Assert.Equal(ap - cost, caster.ActionPoint);
 
-        // At the lowest odds (5%) a cast fails, and then only its points are spent.
-        caster.General.Data.Intelligence = 1;
+        // At the lowest odds (5%), by the least wit that knows fire, a cast fails, and then only its points are spent.
+        caster.General.Data.Intelligence = 30;
         target.General.Data.Intelligence = 255;
         var hit = true;
         for (int i = 0; i < 30 && hit; i++)
@@ -492,9 +473,8 @@ public class BattleJobsTests : IDisposable
         Assert.True(GameData.HasBattleSave());
 
         // Title.LoadBattle, in a fresh start: its confirm box, then the Battle scene.
-        PlayerLoop.Reset();
-        SceneManager.Register("Battle", typeof(BattleRoot));
-        new GameObject("Title").AddComponent<Title>().LoadBattle();
+        TestGame.Load("Title");
+        GameObject.Find("Title").GetComponent<Title>().LoadBattle();
         GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>().Single().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
         PlayerLoop.RunFor(3);
         var resumed = BattleLogic.Current;
