@@ -1,6 +1,4 @@
-using UIControls;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 // The title's start as the host plays it, against the sign-in stand-in.
 public class TitleStartTests
@@ -9,10 +7,8 @@ public class TitleStartTests
     public void TitleFetchesThePublicKeyAndTheSignInStopsWithoutASession()
     {
         using var service = SignInService.Start();
-        PlayerLoop.Reset();
         SecurityHelper.Reset();
-        SceneManager.Register("Title", typeof(Title), typeof(MessageBox), typeof(AllProducts), typeof(MobileLogin));
-        SceneManager.LoadScene("Title");
+        TestGame.Load("Title");
 
         for (int frame = 0; frame < 500 && SecurityHelper.PK == null; frame++)
         {

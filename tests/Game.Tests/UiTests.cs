@@ -29,17 +29,13 @@ public class UiTests
     [Fact]
     public void TheScenarioPanelStartsTheChosenScenarioAndGoesToSelect()
     {
-        PlayerLoop.Reset();
-        SceneManager.Register("Select", typeof(Select));
-        var title = new GameObject("Title").AddComponent<Title>();
-        var panel = title.transform.Find("palScenario");
-        panel.gameObject.SetActive(false);
-        panel.gameObject.AddComponent<ScenarioController>();
+        TestGame.Load("Title");
+        var title = GameObject.Find("Title").GetComponent<Title>();
 
         title.NewGame();
+        var panel = title.transform.Find("palScenario");
         panel.Find("Difficulty/King").GetComponent<Toggle>().isOn = true;
-        panel.Find("Scenarios/Scenario1").GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.RunFor(1);
+        TestGame.Click(panel.Find("Scenarios/Scenario1"));
 
         Assert.Equal("Select", SceneManager.GetActiveScene().name);
         Assert.Equal((1, Difficulty.King), (GameData.CurrentPlay.ScenarioId, GameData.CurrentPlay.Difficulty));
