@@ -140,7 +140,7 @@ namespace Game
         public static int Rand(int min, int max)
         {
             // Unity's integer Range excludes its upper end, so max + 1 makes max reachable.
-            // Rand(1, 3) returns 1, 2 or 3, and reversed arguments are swapped.
+            // Rand(1, 3) returns 1, 2 or 3; reversed arguments are not swapped: Rand(3, 1) always returns 2.
             return UnityEngine.Random.Range(Mathf.Min(min, max + 1), Mathf.Max(min, max + 1));
         }
 

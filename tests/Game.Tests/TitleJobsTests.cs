@@ -154,6 +154,12 @@ public class TitleJobsTests : IDisposable
         select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom == null).SelectKingdom();
         select.transform.Find("CustomKing").GetComponent<Button>().onClick.Invoke();
         var make = select.transform.parent.Find("KingMake");
+        var weapons = new HashSet<string>();
+        for (int i = 0; i < 20; i++)
+        {
+            make.Find("Refresh").GetComponent<Button>().onClick.Invoke();
+            weapons.Add(make.Find("WeaponType/Amount").GetComponent<Text>().text);
+        }
         make.Find("Name/Input").GetComponent<InputField>().text = "曹孟德";
         PlayerLoop.RunFrame();
         var helpers = CustomKingdomLogic.AssitantGenerals;
@@ -165,6 +171,8 @@ public class TitleJobsTests : IDisposable
         var king = GameData.CurrentPlay.PlayerKingdom.GetKing();
         Assert.Equal(("曹孟德", 1000, city.Id), (king.Name, (int)king.Id, king.CityId));
         Assert.Equal(2, helpers.Count(g => g.Status == GeneralStatus.Employed && g.CityId == city.Id));
+        Assert.Subset(new HashSet<string> { "剑", "刀", "枪" }, weapons);
+        Assert.True(weapons.Count > 1);
     }
 
     // J5: the title's load list deletes one save and loads another, whose player turn goes on in Main.
