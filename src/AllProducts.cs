@@ -50,7 +50,6 @@ public class AllProducts : MonoBehaviour
     {
         gameObject.SetActive(true);
         transform.localPosition = Vector3.zero;
-        // Each call adds fresh rows under the content; earlier clones stay in place.
         StartCoroutine(NetworkHelper.HttpGet(NetworkHelper.GET_PRODUCTS, result =>
             {
                 if (result.Success)
@@ -60,6 +59,9 @@ public class AllProducts : MonoBehaviour
                     var t = System.Text.Encoding.UTF8.GetString(SecurityHelper.AESDecrypt(Convert.FromBase64String(result.Content), SecurityHelper.DLK));
                     Debug.Log(t);
                     var list = JsonHelper.GetJsonArray<GameProduct>(t);
+                    // The hidden template stays; the rows of an earlier opening go before the fresh ones come.
+                    foreach (Transform child in _content)
+                        if (child.gameObject.activeSelf) Destroy(child.gameObject);
                     var position = _tempalte.localPosition;
                     var sizeDelta = _tempalte.GetComponent<RectTransform>().sizeDelta;
                     // Rows stack downward at template height plus a 3-unit gap: with height 50,

@@ -102,7 +102,8 @@ public class TitleJobsTests : IDisposable
         Assert.Null(SecurityHelper.Session);
     }
 
-    // J19: saving on the map without the save function shows the sign-in service's point-card products.
+    // J19: saving on the map without the save function shows the sign-in service's point-card products,
+    // each once however often a slot is picked.
     [Fact]
     public void SavingWithoutTheFunctionListsThePointCardProducts()
     {
@@ -115,14 +116,18 @@ public class TitleJobsTests : IDisposable
         var save = Under<SaveSelectController>(ui, "Save");
         save.Show(SaveSelectController.Usage.Save, saved.Add);
 
-        save.transform.Find("save0").GetComponent<Button>().onClick.Invoke();
-        var message = MessageBox.Current.TextBox.text;
         var list = AllProducts.Current.transform.Find("ListView/Viewport/Content");
-        for (int frame = 0; frame < 500 && Rows(list, "Name/Text").Length == 0; frame++)
+        foreach (var slot in new[] { "save0", "save1" })
         {
-            PlayerLoop.RunFrame();
-            Thread.Sleep(10);
+            var rows = list.Cast<Transform>().ToList();
+            save.transform.Find(slot).GetComponent<Button>().onClick.Invoke();
+            for (int frame = 0; frame < 500 && list.Cast<Transform>().All(rows.Contains); frame++)
+            {
+                PlayerLoop.RunFrame();
+                Thread.Sleep(10);
+            }
         }
+        var message = MessageBox.Current.TextBox.text;
 
         Assert.Equal("你尚未拥有该项功能,请兑换相关产品", message);
         Assert.Equal(new[] { "Save games", "Save games of scenario 10" }, Rows(list, "Name/Text"));
