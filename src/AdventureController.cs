@@ -60,9 +60,8 @@ public class AdventureController : MonoBehaviour {
         UpgrateGeneral.interactable = sourceGeneral.Level < 12;
         var recallFee = Adventure.GetRecallDeadGeneralFee();
         RecallDeadGeneral.interactable = DataExtension.GetCity(sourceGeneral).Gold >= recallFee;
-        // The text is appended with +=, so the fee label keeps its base text and adds the amount
-        // or "free" after it.
-        ObneLix.GetChildComponent<Text>(RecallDeadGeneral.transform, "Fee").text += recallFee > 0 ? recallFee + "金" : "免费";
+        // The fee label shows the amount, or "free", set afresh each time the panel shows.
+        ObneLix.GetChildComponent<Text>(RecallDeadGeneral.transform, "Fee").text = recallFee > 0 ? recallFee + "金" : "免费";
         // The panel is shown again for each adventure: the last one's recall listener goes first.
         RecallDeadGeneral.onClick.RemoveAllListeners();
         if (recallFee > 0)

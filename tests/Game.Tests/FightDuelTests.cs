@@ -240,7 +240,7 @@ public class FightDuelTests
         Assert.Null(Adventure.Current);
     }
 
-    // J17's choice panel, shown again for the next adventure, asks once for the recall's fee.
+    // J17's choice panel, shown again for the next adventure, shows the recall's fee once and asks for it once.
     [Fact]
     public void TheAdventurePanelShownAgainAsksOnceForTheRecallFee()
     {
@@ -248,6 +248,7 @@ public class FightDuelTests
         var panel = new GameObject("palAdventure").AddComponent<AdventureController>();
         for (int i = 0; i < 2; i++)
             panel.Show(GameData.GetGeneralById(1), GameData.GetGeneralById(993), (choice, id) => { });
+        Assert.Equal("1000金", panel.transform.Find("RecallDeadGeneral/Fee").GetComponent<Text>().text);
         Click(panel.transform.Find("RecallDeadGeneral"));
         Assert.True(ConfirmYes());
         PlayerLoop.RunFrame();
