@@ -546,24 +546,22 @@ public class BattleJobsTests : IDisposable
     [Fact]
     public void SearchOnTheHiddenGeneralsTileWinsHimForTheKing()
     {
-        // A search task for the hermit 隐士 (8) on this field, as the special events post them.
-        var commands = MyTurn(out var b, 1, play => play.Tasks.Add(new GameTask("寻找隐士", TaskType.SearchGeneral, play.CurrentYearMonth)
-        {
-            RelatedCityId = 5, RelatedGeneralId = 8, Reward = TaskReward.GainGeneral,
-            StartComment = "", SuccessComment = "", FailComment = "",
-        }));
-        var hermit = b.TaskArmy;
-        Assert.Equal(BattleArmyStatus.Hidden, hermit.Status);
+        // The battlefield hero's (12) search task, as the month's events make it; no governor
+        // turns away that month, so 东乡 stays the player's to attack from.
+        var betray = GameInstance.BetrayLevel;
+        var commands = MyTurn(out var b, 1, play => { GameInstance.BetrayLevel = GameLevelBetray.No; play.StartMonth(); GameInstance.BetrayLevel = betray; });
+        var hero = b.TaskArmy;
+        Assert.Equal(BattleArmyStatus.Hidden, hero.Status);
 
-        Army(1).Location = hermit.Location;
+        Army(1).Location = hero.Location;
         BattleInstance.SelectBattleArmy(Army(1));
         Click(commands, "btnSearch");
         Click(commands, "btnConfirm", 5);
 
         Assert.Equal(Game.Data.TaskStatus.Success, b.BattleTask.Status);
-        Assert.Equal((GeneralStatus.Employed, C(2)), (G(8).Status, G(8).GetCity()));
-        Assert.Equal(BattleArmyStatus.Active, hermit.Status);
-        Assert.Equal(1, Point.Distance(hermit.Location, Army(1).Location));
+        Assert.Equal((GeneralStatus.Employed, C(2)), (G(12).Status, G(12).GetCity()));
+        Assert.Equal(BattleArmyStatus.Active, hero.Status);
+        Assert.Equal(1, Point.Distance(hero.Location, Army(1).Location));
     }
 
     [Fact]

@@ -272,7 +272,7 @@ public class TitleJobsTests : IDisposable
     public void BrowsePanelsListGeneralsCitiesTasksAndACitysGenerals()
     {
         var play = Play();
-        play.Tasks.Add(new GameTask("寻觅豪杰", TaskType.SearchGeneral, play.CurrentYearMonth) { EndTime = play.CurrentYearMonth + 3 });
+        play.StartMonth();
         var ui = new GameObject("UI");
 
         UIHelper.ShowAllGenerals();
@@ -284,7 +284,7 @@ public class TitleJobsTests : IDisposable
         var generals = Rows(ui.GetComponentInChildren<AllGenerals>().transform.Find("List"), "Name");
         Assert.Equal(GameData.GetAllGenerals().Count(g => !g.IsAdvanced), generals.Length);
         Assert.Equal(5, Rows(ui.GetComponentInChildren<AllCities>().transform.Find("List"), "Kingdom").Length);
-        Assert.Equal(new[] { "寻觅豪杰" }, Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text"));
+        Assert.Contains("豪杰", Assert.Single(Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text")));
         Assert.Equal(GameData.GetCityById(5).GetGenerals().Length, Rows(details.transform, "txtName").Length);
     }
 
@@ -338,7 +338,6 @@ public class TitleJobsTests : IDisposable
     {
         var play = Play();
         var hero = GameData.GetGeneralById(12);
-        hero.StartYear = (short)play.Year;
 
         play.StartMonth();
         var task = play.Tasks.Single();
