@@ -102,7 +102,8 @@ public class TitleJobsTests : IDisposable
         Assert.Null(SecurityHelper.Session);
     }
 
-    // J19: saving on the map without the save function shows the sign-in service's point-card products.
+    // J19: saving on the map without the save function shows the sign-in service's point-card products,
+    // each once however often a slot is picked.
     [Fact]
     public void SavingWithoutTheFunctionListsThePointCardProducts()
     {
@@ -115,14 +116,18 @@ public class TitleJobsTests : IDisposable
         var save = Under<SaveSelectController>(ui, "Save");
         save.Show(SaveSelectController.Usage.Save, saved.Add);
 
-        save.transform.Find("save0").GetComponent<Button>().onClick.Invoke();
-        var message = MessageBox.Current.TextBox.text;
         var list = AllProducts.Current.transform.Find("ListView/Viewport/Content");
-        for (int frame = 0; frame < 500 && Rows(list, "Name/Text").Length == 0; frame++)
+        foreach (var slot in new[] { "save0", "save1" })
         {
-            PlayerLoop.RunFrame();
-            Thread.Sleep(10);
+            var rows = list.Cast<Transform>().ToList();
+            save.transform.Find(slot).GetComponent<Button>().onClick.Invoke();
+            for (int frame = 0; frame < 500 && list.Cast<Transform>().All(rows.Contains); frame++)
+            {
+                PlayerLoop.RunFrame();
+                Thread.Sleep(10);
+            }
         }
+        var message = MessageBox.Current.TextBox.text;
 
         Assert.Equal("你尚未拥有该项功能,请兑换相关产品", message);
         Assert.Equal(new[] { "Save games", "Save games of scenario 10" }, Rows(list, "Name/Text"));
@@ -154,6 +159,12 @@ public class TitleJobsTests : IDisposable
         select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom == null).SelectKingdom();
         select.transform.Find("CustomKing").GetComponent<Button>().onClick.Invoke();
         var make = select.transform.parent.Find("KingMake");
+        var weapons = new HashSet<string>();
+        for (int i = 0; i < 20; i++)
+        {
+            make.Find("Refresh").GetComponent<Button>().onClick.Invoke();
+            weapons.Add(make.Find("WeaponType/Amount").GetComponent<Text>().text);
+        }
         make.Find("Name/Input").GetComponent<InputField>().text = "曹孟德";
         PlayerLoop.RunFrame();
         var helpers = CustomKingdomLogic.AssitantGenerals;
@@ -165,6 +176,8 @@ public class TitleJobsTests : IDisposable
         var king = GameData.CurrentPlay.PlayerKingdom.GetKing();
         Assert.Equal(("曹孟德", 1000, city.Id), (king.Name, (int)king.Id, king.CityId));
         Assert.Equal(2, helpers.Count(g => g.Status == GeneralStatus.Employed && g.CityId == city.Id));
+        Assert.Subset(new HashSet<string> { "剑", "刀", "枪" }, weapons);
+        Assert.True(weapons.Count > 1);
     }
 
     // J5: the title's load list deletes one save and loads another, whose player turn goes on in Main.
@@ -259,7 +272,7 @@ public class TitleJobsTests : IDisposable
     public void BrowsePanelsListGeneralsCitiesTasksAndACitysGenerals()
     {
         var play = Play();
-        play.Tasks.Add(new GameTask("寻觅豪杰", TaskType.SearchGeneral, play.CurrentYearMonth) { EndTime = play.CurrentYearMonth + 3 });
+        play.StartMonth();
         var ui = new GameObject("UI");
 
         UIHelper.ShowAllGenerals();
@@ -271,7 +284,7 @@ public class TitleJobsTests : IDisposable
         var generals = Rows(ui.GetComponentInChildren<AllGenerals>().transform.Find("List"), "Name");
         Assert.Equal(GameData.GetAllGenerals().Count(g => !g.IsAdvanced), generals.Length);
         Assert.Equal(5, Rows(ui.GetComponentInChildren<AllCities>().transform.Find("List"), "Kingdom").Length);
-        Assert.Equal(new[] { "寻觅豪杰" }, Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text"));
+        Assert.Contains("豪杰", Assert.Single(Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text")));
         Assert.Equal(GameData.GetCityById(5).GetGenerals().Length, Rows(details.transform, "txtName").Length);
     }
 
@@ -325,7 +338,6 @@ public class TitleJobsTests : IDisposable
     {
         var play = Play();
         var hero = GameData.GetGeneralById(12);
-        hero.StartYear = (short)play.Year;
 
         play.StartMonth();
         var task = play.Tasks.Single();
