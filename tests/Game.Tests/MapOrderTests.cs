@@ -356,20 +356,7 @@ public class MapOrderTests
         Assert.DoesNotContain(officer, City(5).GetGenerals());
     }
 
-    // The Main scene as the host lays it out, entered as a loaded game enters it, so the player's
-    // turn comes at once; Main's Awake needs a session, which only the test's own call sets. With a
-    // city, the player clicks it.
-    static Transform MainScene(short cityId = 0)
-    {
-        SecurityHelper.Session = new GameSession();
-        GameData.CurrentPlay.Status = GamePlayStatus.LoadingGame;
-        TestGame.Load("Main");
-        PlayerLoop.RunFor(2);
-        var main = GameObject.Find("Main").transform;
-        if (cityId > 0)
-            TestGame.Click(Cities(main).GetCityControllerByData(City(cityId)).transform);
-        return main;
-    }
+    static Transform MainScene(short cityId = 0) => TestGame.Main(cityId > 0 ? City(cityId) : null);
 
     static CitiesController Cities(Transform main) => main.Find("Cities").GetComponent<CitiesController>();
 
@@ -465,7 +452,6 @@ public class MapOrderTests
         General(9).Army = 5000;
         var betray = GameInstance.BetrayLevel;
         GameInstance.BetrayLevel = GameLevelBetray.No;
-        (play.Status, play.CurrentKingdomQueue, play.CurrentKingdomIndex) = (GamePlayStatus.LoadingGame, new short[] { 1, 3 }, 1);
         var path = GameData.SAVE_PATH;
         GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
         try

@@ -17,13 +17,32 @@ static class TestGame
         return GameData.CurrentPlay;
     }
 
-    /// <summary>A fresh start of the player with the host's scenes, then the scene loaded and its first frame run.</summary>
+    /// <summary>A fresh start of the player with the host's scenes, then the scene loaded (at the end of a
+    /// frame) and its first frame run.</summary>
     public static void Load(string scene)
     {
         PlayerLoop.Reset();
         Scenes.Register();
         SceneManager.LoadScene(scene);
         PlayerLoop.RunFrame();
+        PlayerLoop.RunFrame();
+    }
+
+    /// <summary>The Main scene entered as a game saved in the player's turn is loaded, so his turn comes
+    /// at once; Main needs a session, which only the test's own call sets. With a city, the player clicks it.</summary>
+    public static Transform Main(City city = null)
+    {
+        SecurityHelper.Session = new GameSession();
+        var play = GameData.CurrentPlay;
+        play.Status = GamePlayStatus.LoadingGame;
+        play.CurrentKingdomQueue = GameData.GetAllActiveKingdoms().Select(k => k.Id).ToArray();
+        play.CurrentKingdomIndex = Array.IndexOf(play.CurrentKingdomQueue, play.PlayerKingdom.Id);
+        Load("Main");
+        PlayerLoop.RunFor(2);
+        var main = GameObject.Find("Main").transform;
+        if (city != null)
+            Click(main.Find("Cities").GetComponent<CitiesController>().GetCityControllerByData(city).transform);
+        return main;
     }
 
     /// <summary>A player's click on the button, which must be on the screen and enabled, then the frames

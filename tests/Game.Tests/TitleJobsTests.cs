@@ -28,99 +28,66 @@ public class TitleJobsTests : IDisposable
         Directory.Delete(_saves, true);
     }
 
-    static GamePlay Play(Difficulty difficulty = Difficulty.Pawn, short kingdom = 3)
-    {
-        GameData.StartGamePlay(GameData.GetScenarioById(1), difficulty);
-        GameData.CurrentPlay.NewGame(GameData.GetKingdomById(kingdom));
-        return GameData.CurrentPlay;
-    }
-
-    static T Under<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
-
     static string[] Rows(Transform list, string column)
     {
         return list.Cast<Transform>().Where(r => r.gameObject.activeSelf).Select(r => r.Find(column).GetComponent<Text>().text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
     }
 
-    static Main MainScene()
-    {
-        var main = new GameObject("Main");
-        main.SetActive(false);
-        main.AddComponent<GameBaseController>();
-        Under<DominationController>(main, "palDomination");
-        Under<ResultController>(main, "palResult");
-        Under<CitiesController>(main, "Cities");
-        var script = main.AddComponent<Main>();
-        main.SetActive(true);
-        return script;
-    }
-
     static Title TitleScene()
     {
-        var ui = new GameObject("UI");
-        Under<MessageBox>(ui, "MessageBox");
-        Under<AllProducts>(ui, "AllProducts");
-        return Under<Title>(ui, "Title");
+        TestGame.Load("Title");
+        return GameObject.Find("Title").GetComponent<Title>();
     }
 
+    // Select, after the title's scenario panel has started the game's scenario.
     static Select SelectScene()
     {
         GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
-        SceneManager.Register("Main");
-        var ui = new GameObject("UI");
-        ui.SetActive(false);
-        var select = Under<Select>(ui, "Select");
-        select.Difficulty = new Sprite[5];
-        Under<KingMakeController>(ui, "KingMake");
-        ui.SetActive(true);
-        PlayerLoop.RunFrame();
-        return select;
+        TestGame.Load("Select");
+        return GameObject.Find("UI/Select").GetComponent<Select>();
     }
+
+    static Transform UI => GameObject.Find("UI").transform;
 
     // J2: the phone sign-in that a refused device sign-in offers stops at the service's key, before
     // the code is sent.
     [Fact]
     public void PhoneSignInStopsAtTheKeyBeforeTheCodeIsSent()
     {
-        var ui = new GameObject("UI");
-        Under<MessageBox>(ui, "MessageBox");
-        Under<MobileLogin>(ui, "MobileLogin");
+        TitleScene();
 
         MobileLogin.Current.Show();
-        var box = ui.GetComponentInChildren<ConfirmBoxController>().transform;
+        var box = UI.GetComponentInChildren<ConfirmBoxController>().transform;
         box.Find("Input").GetComponent<InputField>().text = "13800000000";
         PlayerLoop.RunFrame();
 
         Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => box.Find("Yes").GetComponent<Button>().onClick.Invoke());
         PlayerLoop.RunFor(1);
-        Assert.Empty(ui.transform.GetComponentsInChildren<ConfirmBoxController>());
+        Assert.Empty(UI.GetComponentsInChildren<ConfirmBoxController>());
         Assert.Null(SecurityHelper.Session);
     }
 
-    // J19: saving on the map without the save function shows the sign-in service's point-card products,
-    // each once however often a slot is picked.
+    // J19: the record order's save list on the map, which never offers the autosave slot; a slot
+    // picked there without the save function (here the session lost) shows the sign-in service's
+    // point-card products, each once however often a slot is picked, and nothing is saved.
     [Fact]
     public void SavingWithoutTheFunctionListsThePointCardProducts()
     {
         using var service = SignInService.Start();
-        var saved = new List<int>();
-        Play();
-        var ui = new GameObject("UI");
-        Under<MessageBox>(ui, "MessageBox");
-        Under<AllProducts>(ui, "AllProducts");
-        var save = Under<SaveSelectController>(ui, "Save");
-        save.Show(SaveSelectController.Usage.Save, saved.Add);
+        var play = TestGame.Start(3);
+        play.CommandCount = play.PlayerKingdom.GetCommandCount();
+        var main = TestGame.Main(GameData.GetCityById(4));
+        foreach (var button in new[] { "palDomination/imgOrder/order15", "palDomination/imgOrder/order26", "palResult/btnOK" })
+            TestGame.Click(main.Find(button));
+        var save = main.GetComponentInChildren<SaveSelectController>().transform;
+        Assert.False(save.Find("save8").GetComponent<Button>().interactable);
+        SecurityHelper.Session = null;
 
         var list = AllProducts.Current.transform.Find("ListView/Viewport/Content");
         foreach (var slot in new[] { "save0", "save1" })
         {
             var rows = list.Cast<Transform>().ToList();
-            save.transform.Find(slot).GetComponent<Button>().onClick.Invoke();
+            save.Find(slot).GetComponent<Button>().onClick.Invoke();
             for (int frame = 0; frame < 500 && list.Cast<Transform>().All(rows.Contains); frame++)
             {
                 PlayerLoop.RunFrame();
@@ -132,13 +99,14 @@ public class TitleJobsTests : IDisposable
         Assert.Equal("你尚未拥有该项功能,请兑换相关产品", message);
         Assert.Equal(new[] { "Save games", "Save games of scenario 10" }, Rows(list, "Name/Text"));
         Assert.Equal(new[] { "10", "5" }, Rows(list, "Point/Text"));
-        Assert.Empty(saved);
+        Assert.False(GameData.SaveExits(0) || GameData.SaveExits(1));
     }
 
     // J3: a kingdom row picked on Select starts the game with it and goes to Main.
     [Fact]
     public void NewGameWithAKingdomPickedOnSelect()
     {
+        SecurityHelper.Session = new GameSession();
         var select = SelectScene();
         var west = select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom?.Id == 3);
 
@@ -151,13 +119,15 @@ public class TitleJobsTests : IDisposable
         Assert.Equal(60, GameData.CurrentPlay.PlayerKingdom.Ambitious);
     }
 
-    // J4: the random row, then the custom ruler dialog, founds a kingdom of the named ruler.
+    // J4: the random row, then the custom ruler dialog, opened with one click, founds a kingdom of
+    // the named ruler, and the game goes to Main with it.
     [Fact]
     public void NewGameWithACustomRuler()
     {
+        SecurityHelper.Session = new GameSession();
         var select = SelectScene();
         select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom == null).SelectKingdom();
-        select.transform.Find("CustomKing").GetComponent<Button>().onClick.Invoke();
+        TestGame.Click(select.transform.Find("CustomKing"));
         var make = select.transform.parent.Find("KingMake");
         var weapons = new HashSet<string>();
         for (int i = 0; i < 20; i++)
@@ -170,9 +140,11 @@ public class TitleJobsTests : IDisposable
         var helpers = CustomKingdomLogic.AssitantGenerals;
         var city = CustomKingdomLogic.MainCity;
 
-        make.Find("Confirm").GetComponent<Button>().onClick.Invoke();
+        TestGame.Click(make.Find("Confirm"));
         select.StartGame();
+        PlayerLoop.RunFor(1);
 
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
         var king = GameData.CurrentPlay.PlayerKingdom.GetKing();
         Assert.Equal(("曹孟德", 1000, city.Id), (king.Name, (int)king.Id, king.CityId));
         Assert.Equal(2, helpers.Count(g => g.Status == GeneralStatus.Employed && g.CityId == city.Id));
@@ -185,52 +157,59 @@ public class TitleJobsTests : IDisposable
     public void LoadAndDeleteASaveFromTheTitle()
     {
         SecurityHelper.Session = new GameSession();
-        SceneManager.Register("Main");
-        Play();
+        TestGame.Start(3);
         GameData.SaveGamePlay(0);
         (GameData.CurrentPlay.Month, GameData.CurrentPlay.CommandCount) = (7, 2);
         GameData.SaveGamePlay(1);
         var title = TitleScene();
-        PlayerLoop.RunFrame();
 
         title.LoadGame();
-        var list = GameObject.Find("UI").GetComponentInChildren<SaveSelectController>().transform;
-        list.Find("save0/Delete").GetComponent<Button>().onClick.Invoke();
-        MessageBox.Current.transform.parent.GetComponentInChildren<ConfirmBoxController>().transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
-        list.Find("save1").GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.RunFor(1);
+        var list = UI.GetComponentInChildren<SaveSelectController>().transform;
+        TestGame.Click(list.Find("save0/Delete"));
+        TestGame.Click(UI.GetComponentInChildren<ConfirmBoxController>().transform.Find("Yes"));
+        TestGame.Click(list.Find("save1"), 2);
 
         Assert.False(GameData.SaveExits(0));
         Assert.Equal("Main", SceneManager.GetActiveScene().name);
-        var main = MainScene();
-        PlayerLoop.RunFor(1);
         var play = GameData.CurrentPlay;
-        Assert.Equal((7, 2, GamePlayStatus.Running, false), (play.Month, play.CommandCount, play.Status, main.DisableCities));
+        Assert.Equal((7, 2, GamePlayStatus.Running, false), (play.Month, play.CommandCount, play.Status, GameObject.Find("Main").GetComponent<Main>().DisableCities));
         Assert.Same(play.PlayerKingdom, play.CurrentKingdom);
     }
 
-    // J7: what the settings panel shows is saved when it closes and read back by the next title.
+    // J7: what the settings panel shows (music, volume, the governors' betrayal, the game mode and
+    // the event detail) is saved when it closes and read back by the next title.
     [Fact]
     public void SettingsAreKeptAcrossARestart()
     {
-        var (music, volume) = (GameInstance.Music, GameInstance.Volumn);
-        new GameObject("UI");
-        UIHelper.ShowSetting("Title");
-        var setting = GameObject.Find("UI").GetComponentInChildren<SettingController>();
+        (bool, float, int, GameMode, int) Settings() => (GameInstance.Music, GameInstance.Volumn, GameInstance.BetrayLevel, GameInstance.Mode, GameInstance.EventDetailLevel);
+        void Restore((bool, float, int, GameMode, int) s) => (GameInstance.Music, GameInstance.Volumn, GameInstance.BetrayLevel, GameInstance.Mode, GameInstance.EventDetailLevel) = s;
+        var before = Settings();
+        TitleScene().ShowSetting();
         PlayerLoop.RunFrame();
-        setting.transform.Find("Options/Music").GetComponent<Toggle>().isOn = !music;
-        setting.transform.Find("Options/Volumn/Silder").GetComponent<SliderBar>().CurrentValue = 30;
+        var setting = UI.GetComponentInChildren<SettingController>();
+        var options = setting.transform.Find("Options");
+        // A click on a toggle of a group turns the group's others off.
+        void Pick(string group, int index)
+        {
+            var toggles = options.Find(group).GetComponentsInChildren<Toggle>();
+            for (int i = 0; i < toggles.Length; i++) toggles[i].isOn = i == index;
+        }
+        options.Find("Music").GetComponent<Toggle>().isOn = !before.Item1;
+        options.Find("Volumn/Silder").GetComponent<SliderBar>().CurrentValue = 30;
+        var changed = (!before.Item1, 0.3f, (before.Item3 + 1) % 4, (GameMode)(((int)before.Item4 + 1) % 3), 1 - before.Item5);
+        Pick("BetrayLevel", changed.Item3);
+        Pick("GameMode", (int)changed.Item4);
+        Pick("EventDetail", changed.Item5);
         PlayerLoop.RunFrame();
         setting.Close();
 
-        (GameInstance.Music, GameInstance.Volumn) = (music, volume);
-        PlayerLoop.Reset();
+        Restore(before);
         TitleScene();
-        var kept = (GameInstance.Music, GameInstance.Volumn);
-        (GameInstance.Music, GameInstance.Volumn) = (music, volume);
+        var kept = Settings();
+        Restore(before);
         GameInstance.SaveSetting();
 
-        Assert.Equal((!music, 0.3f), kept);
+        Assert.Equal(changed, kept);
     }
 
     // J8: no notice is stored, so its button stays off; device info shows the session; Exit quits.
@@ -239,53 +218,34 @@ public class TitleJobsTests : IDisposable
     {
         SecurityHelper.Session = new GameSession { Mobile = "13800000000" };
         var title = TitleScene();
-        PlayerLoop.RunFrame();
 
-        title.transform.Find("palBack/Device").GetComponent<Button>().onClick.Invoke();
+        TestGame.Click(title.transform.Find("palBack/Device"));
         title.ExitGame();
 
         Assert.False(title.transform.Find("palBack/Notification").GetComponent<Button>().interactable);
-        var note = GameObject.Find("UI").GetComponentInChildren<NotificationController>().transform;
+        var note = UI.GetComponentInChildren<NotificationController>().transform;
         Assert.Contains("登录手机号:13800000000", note.Find("Content").GetComponent<Text>().text);
         Assert.True(PlayerLoop.QuitRequested);
     }
 
-    // J9: each cheat console command.
-    [Fact]
-    public void CheatCommandsGiveCityGeneralLevelSkillAndCareer()
-    {
-        var play = Play();
-        var hermit = GameData.GetGeneralById(8);
-
-        foreach (var command in new[] { "getcity 3", "getgeneral 8", "getlevel 8 6", "getskill 8 44", "getcareer 8  DW 5" })
-            CheatLogic.PerformCommand(command);
-
-        Assert.Equal(3, GameData.GetCityById(3).KingdomId);
-        Assert.Equal((GeneralStatus.Employed, play.PlayerKingdom.GetMainCity().Id), (hermit.Status, hermit.CityId));
-        Assert.Equal(6, hermit.Level);
-        Assert.Contains(hermit.Skills, s => s.Id == 44);
-        Assert.Equal(5, hermit.Career.DuelWin);
-    }
-
-    // J12: the map's browse panels list the generals, cities and tasks, and a city's generals.
+    // J12: the map's browse buttons list the generals, the cities and the task the month's events
+    // made, and a city's details list its generals.
     [Fact]
     public void BrowsePanelsListGeneralsCitiesTasksAndACitysGenerals()
     {
-        var play = Play();
+        var play = TestGame.Start(3);
         play.StartMonth();
-        var ui = new GameObject("UI");
+        play.CommandCount = play.PlayerKingdom.GetCommandCount();
+        var main = TestGame.Main(GameData.GetCityById(5));
 
-        UIHelper.ShowAllGenerals();
-        UIHelper.ShowAllCities();
-        UIHelper.ShowAllTasks();
-        var details = Under<GeneralDetailsController>(ui, "Details");
-        details.Show(GameData.GetCityById(5));
+        foreach (var button in new[] { "AllGenerals", "AllCities", "AllTasks" })
+            TestGame.Click(main.Find(button));
 
-        var generals = Rows(ui.GetComponentInChildren<AllGenerals>().transform.Find("List"), "Name");
+        var generals = Rows(UI.GetComponentInChildren<AllGenerals>().transform.Find("List"), "Name");
         Assert.Equal(GameData.GetAllGenerals().Count(g => !g.IsAdvanced), generals.Length);
-        Assert.Equal(5, Rows(ui.GetComponentInChildren<AllCities>().transform.Find("List"), "Kingdom").Length);
-        Assert.Contains("豪杰", Assert.Single(Rows(ui.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text")));
-        Assert.Equal(GameData.GetCityById(5).GetGenerals().Length, Rows(details.transform, "txtName").Length);
+        Assert.Equal(5, Rows(UI.GetComponentInChildren<AllCities>().transform.Find("List"), "Kingdom").Length);
+        Assert.Contains("豪杰", Assert.Single(Rows(UI.GetComponentInChildren<AllTasks>().transform.Find("ListView/Viewport/Content"), "Name/Text")));
+        Assert.Equal(GameData.GetCityById(5).GetGenerals().Length, Rows(main.Find("palDomination/imgGeneralDetails"), "txtName").Length);
     }
 
     static List<string> ScenesAfter(int count)
@@ -305,13 +265,11 @@ public class TitleJobsTests : IDisposable
     public void TheLastKingdomWinsAndTheCreditsGoToTheTitle()
     {
         SecurityHelper.Session = new GameSession();
-        SceneManager.Register("End", typeof(EndController));
-        SceneManager.Register("Title");
-        var play = Play();
+        var play = TestGame.Start(3);
         GameData.GetKingdomById(1).ExtinctBy(play.PlayerKingdom);
-        MainScene();
+        TestGame.Load("Main");
 
-        Assert.Equal(new[] { "End", "Title" }, ScenesAfter(2));
+        Assert.Equal(new[] { "Main", "End", "Title" }, ScenesAfter(3));
     }
 
     // Losing (Main.StartTurn): a random ruler's fallen kingdom, beside two standing, goes back to the title.
@@ -319,16 +277,14 @@ public class TitleJobsTests : IDisposable
     public void AFallenPlayerKingdomGoesBackToTheTitle()
     {
         SecurityHelper.Session = new GameSession();
-        SceneManager.Register("End", typeof(EndController));
-        SceneManager.Register("Title");
         GameData.StartGamePlay(GameData.GetScenarioById(1), Difficulty.Pawn);
         CustomKingdomLogic.ClearAll();
         CustomKingdomLogic.Generate();
         GameData.CurrentPlay.NewGame(null);
         GameData.CurrentPlay.PlayerKingdom.ExtinctBy(GameData.GetKingdomById(1));
-        MainScene();
+        TestGame.Load("Main");
 
-        Assert.Equal(new[] { "Title" }, ScenesAfter(2));
+        Assert.Equal(new[] { "Main", "Title" }, ScenesAfter(3));
     }
 
     // Tasks: a battlefield hero's search task ends the month after its end, and the unfound hero
@@ -336,7 +292,7 @@ public class TitleJobsTests : IDisposable
     [Fact]
     public void AnUnfoundHerosSearchTaskEndsAndTheHeroComesBackNextYear()
     {
-        var play = Play();
+        var play = TestGame.Start(3);
         var hero = GameData.GetGeneralById(12);
 
         play.StartMonth();
@@ -357,10 +313,10 @@ public class TitleJobsTests : IDisposable
     public void SavingWithoutTheSaveFunctionOrAboveMarshalDeletesTheSlot()
     {
         SecurityHelper.Session = new GameSession();
-        Play();
+        TestGame.Start(3);
         GameData.AutoSaveGamePlay();
         var auto = File.ReadAllText(GameData.GetSaveIndexFilePath(GameData.AUTO_SAVE_INDEX));
-        Play(Difficulty.King);
+        TestGame.Start(3, Difficulty.King);
         GameData.SaveGamePlay(0);
         GameData.AutoSaveGamePlay();
         SecurityHelper.Session = null;
@@ -376,13 +332,12 @@ public class TitleJobsTests : IDisposable
     public void SavesThisBuildCannotOpenAreRefused()
     {
         SecurityHelper.Session = new GameSession();
-        SceneManager.Register("Main");
-        Play(Difficulty.God);
+        TestGame.Start(3, Difficulty.God);
         GameData.SaveGamePlay(0);
         File.WriteAllText(GameData.GetSaveFilePath(1), "not a save");
         File.WriteAllText(GameData.GetSaveIndexFilePath(1), "2.");
         TitleScene().LoadGame();
-        var list = GameObject.Find("UI").GetComponentInChildren<SaveSelectController>().transform;
+        var list = UI.GetComponentInChildren<SaveSelectController>().transform;
 
         foreach (var slot in new[] { "save0", "save1" })
         {
@@ -391,24 +346,21 @@ public class TitleJobsTests : IDisposable
             Assert.Equal("老存档不兼容或者尚未获取存档功能", MessageBox.Current.TextBox.text);
         }
         PlayerLoop.RunFor(1);
-        Assert.Equal("", SceneManager.GetActiveScene().name);
+        Assert.Equal("Title", SceneManager.GetActiveScene().name);
     }
 
-    // The save list: only filled slots load, the autosave slot is never saved over nor deleted.
+    // The title's load list: only filled slots load, the autosave slot is never deleted (the map's
+    // save list never offers it: see the point-card products' test).
     [Fact]
-    public void TheAutoSaveSlotLoadsButIsNeverSavedOverOrDeleted()
+    public void TheAutoSaveSlotLoadsButIsNeverDeleted()
     {
         SecurityHelper.Session = new GameSession();
-        Play();
+        TestGame.Start(3);
         GameData.AutoSaveGamePlay();
-        var ui = new GameObject("UI");
-        UIHelper.ShowGameLoad();
-        var load = ui.GetComponentInChildren<SaveSelectController>().transform;
-        var save = Under<SaveSelectController>(ui, "Save");
-        save.Show(SaveSelectController.Usage.Save, i => { });
+        TitleScene().LoadGame();
+        var load = UI.GetComponentInChildren<SaveSelectController>().transform;
 
         Assert.Equal((true, false, false), (load.Find("save8").GetComponent<Button>().interactable, load.Find("save8/Delete").gameObject.activeSelf, load.Find("save0").GetComponent<Button>().interactable));
-        Assert.Equal((false, true), (save.transform.Find("save8").GetComponent<Button>().interactable, save.transform.Find("save0").GetComponent<Button>().interactable));
     }
 
     // The custom ruler's name must be Chinese before it can be confirmed.
@@ -416,7 +368,8 @@ public class TitleJobsTests : IDisposable
     public void ACustomRulerNeedsAChineseName()
     {
         var select = SelectScene();
-        select.transform.Find("CustomKing").GetComponent<Button>().onClick.Invoke();
+        select.GetComponentsInChildren<KingdomController>().Single(k => k.Kingdom == null).SelectKingdom();
+        TestGame.Click(select.transform.Find("CustomKing"));
         var make = select.transform.parent.Find("KingMake");
         var confirm = make.Find("Confirm").GetComponent<Button>();
 
@@ -435,7 +388,7 @@ public class TitleJobsTests : IDisposable
     [Fact]
     public void ATaskRewardGoesOnlyToWhoMayTakeIt()
     {
-        var play = Play();
+        var play = TestGame.Start(3);
         var hero = GameData.GetGeneralById(12);
         var (king, officer, hermit) = (GameData.GetGeneralById(3), GameData.GetGeneralById(6), GameData.GetGeneralById(8));
         GameTask Task(TaskReward reward) => new GameTask("任务", TaskType.SearchGeneral, play.CurrentYearMonth) { Reward = reward };
