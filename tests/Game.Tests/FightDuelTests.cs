@@ -16,6 +16,7 @@ public class FightDuelTests
     static GamePlay NewGame(Difficulty difficulty = Difficulty.Pawn)
     {
         PlayerLoop.Reset();
+        Scenes.Register();
         SecurityHelper.Session = new GameSession();
         GameInstance.LoadSetting();
         return TestGame.Start(1, difficulty);
@@ -34,11 +35,9 @@ public class FightDuelTests
         return fight;
     }
 
-    // The Fight scene over a stand-in of the battle, as BattleInstance.StartFight adds it.
+    // The Fight scene, as the host lays it out, over a stand-in of the battle, as BattleInstance.StartFight adds it.
     static Parent OpenFightScene()
     {
-        SceneManager.Register("Fight", typeof(FightLayout));
-        SceneManager.Register("Duel", typeof(DuelLayout));
         var battle = new GameObject("Battle").AddComponent<Parent>();
         AlleriaScene.AddScene("Fight", battle.gameObject);
         PlayerLoop.RunFor(0.1f);
@@ -55,12 +54,14 @@ public class FightDuelTests
         return box != null;
     }
 
-    // J15: the formation panel, orders to the units, the fight running frame by frame, resigning, the end.
+    // J15: the speed toggle, the formation panel, orders to the units, the fight running frame by frame, resigning, the end.
     [Fact]
     public void AFightRunsFromTheFormationToTheResignation()
     {
         var fight = StartFight(false);
         var battle = OpenFightScene();
+        GameObject.Find("FightRoot/Fight/Speed/Speed2").GetComponent<Toggle>().isOn = true;
+        Assert.Equal(2, GameInstance.FightSpeed);
 
         FightScene.FightCtrl.SelectFormat((int)FightFormat.Taper);
         foreach (var type in new[] { FightUnitType.Cavary, FightUnitType.Archer, FightUnitType.Infantry })
@@ -85,6 +86,7 @@ public class FightDuelTests
         Assert.Equal("Fight", battle.Callback);
         Assert.Equal(BattleArmyStatus.Captured, fight.PlayerArmy.BattleArmy.Status);
         Assert.Equal(0, fight.PlayerArmy.General.Army);
+        GameInstance.FightSpeed = 1;
     }
 
     // J15's Challenge tactic: the fight stops for a duel, and its Resume button opens the Duel scene.
@@ -100,8 +102,9 @@ public class FightDuelTests
         PlayerLoop.RunFrame();
         Assert.Equal(FightStatus.Duel, fight.Status);
         Click(FightScene.FightInfo.Find("Resume"));
-        PlayerLoop.RunFrame();
+        PlayerLoop.RunFor(0.1f);
         Assert.Same(fight.PlayerArmy.General, Duel.Current.LeftGeneral.General);
+        Assert.Equal(fight.PlayerArmy.General.Data.Name, DuelScene.LeftGeneralUI.transform.Find("Face/Name").GetComponent<Text>().text);
         return (fight, battle);
     }
 
@@ -178,7 +181,6 @@ public class FightDuelTests
         General winner = fight.PlayerArmy.General.Data, loser = fight.AIArmy.General.Data;
         (winner.WeaponId, loser.WeaponId) = (6, 10); // 10: the shipped special spear
         var armor = loser.ArmorId;
-        SceneManager.Register("Duel", typeof(DuelLayout));
         var parent = new GameObject("Fight").AddComponent<Parent>();
         Duel.CreateDuel(fight.PlayerArmy.General, fight.AIArmy.General);
         Duel.Current.RightGeneral.Status = FightUnitStatus.Dead;
@@ -211,31 +213,14 @@ public class FightDuelTests
         var (level, stamina, books) = (general.Level, general.CurrentStamina, play.CommandCount = play.PlayerKingdom.GetCommandCount());
         general.Force = 200;
 
-        SceneManager.Register("Duel", typeof(DuelLayout));
-        var main = new GameObject("Main");
-        main.SetActive(false);
-        main.AddComponent<Main>();
-        foreach (var (name, script) in new[] { ("palDomination", typeof(DominationController)), ("palResult", typeof(ResultController)), ("Cities", typeof(CitiesController)) })
-        {
-            var panel = new GameObject(name);
-            panel.transform.SetParent(main.transform, false);
-            panel.AddComponent(script);
-        }
-        main.SetActive(true);
-        PlayerLoop.RunFrame();
-        play.CurrentKingdom = play.PlayerKingdom;
-        main.GetComponent<Main>().StartMyTurn();
-        main.GetComponent<Main>().SelectCity(city);
+        var main = TestGame.Main(city);
         foreach (var button in new[] { "palDomination/imgOrder/order15", "palDomination/imgOrder/order38", "imgGeneralSelect/general" + general.Id })
-        {
-            Click(main.transform.Find(button));
-            PlayerLoop.RunFrame();
-        }
+            TestGame.Click(main.Find(button));
         PlayDuel(Enumerable.Repeat(DuelCommand.Attack, 30).ToArray());
         Assert.Equal((general, stamina), (Duel.Current.Winner.General.Data, general.CurrentStamina));
 
-        Click(main.GetComponentInChildren<AdventureController>().transform.Find("UpgrateGeneral"));
-        Click(main.transform.Find("palResult/btnOK"));
+        TestGame.Click(main.Find("palDomination/imgAdventure/UpgrateGeneral"));
+        TestGame.Click(main.Find("palResult/btnOK"));
         Assert.Equal((level + 1, 1, books - 1), (general.Level, play.AdventureCount, play.CommandCount));
         Assert.Null(Adventure.Current);
     }
@@ -328,43 +313,6 @@ public class FightDuelTests
         Assert.True(handedOn);
         Assert.True(archer.TargetUnit.Amount < 100);
         Assert.True(burnt.Amount < 100);
-    }
-
-    public class FightLayout : MonoBehaviour
-    {
-        void Awake()
-        {
-            var root = new GameObject("FightRoot");
-            root.SetActive(false);
-            new GameObject("Fight").transform.SetParent(root.transform, false);
-            root.transform.Find("Fight").gameObject.AddComponent<FightController>();
-            root.SetActive(true);
-            Destroy(gameObject);
-        }
-    }
-
-    public class DuelLayout : MonoBehaviour
-    {
-        void Awake()
-        {
-            var generals = new GameObject("Generals");
-            var ui = new GameObject("UI");
-            generals.SetActive(false);
-            ui.SetActive(false);
-            foreach (var side in new[] { DuelSide.Left, DuelSide.Right })
-            {
-                var general = new GameObject(side + "General");
-                general.transform.SetParent(generals.transform, false);
-                var ctrl = general.AddComponent<DuelGeneralController>();
-                ctrl.Side = side;
-                ctrl.CriticalEffect = new GameObject("CriticalEffect");
-            }
-            new GameObject("Duel").transform.SetParent(ui.transform, false);
-            ui.transform.Find("Duel").gameObject.AddComponent<DuelController>().DuelCamera = new GameObject("DuelCamera");
-            generals.SetActive(true);
-            ui.SetActive(true);
-            Destroy(gameObject);
-        }
     }
 
     public class Parent : MonoBehaviour
