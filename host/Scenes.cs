@@ -96,7 +96,9 @@ class MainLayout : SceneLayout
         var main = Root("Main");
         var domination = Child(main, "palDomination", typeof(DominationController));
         Child(domination, "imgAttorney", typeof(AttorneyController));
-        Child(domination, "imgAdventure", typeof(AdventureController));
+        // The adventure's recall offers up to five dead generals, each in a slot of its list.
+        var recall = Child(Child(Child(domination, "imgAdventure", typeof(AdventureController)), "RecallGeneralSelect"), "List");
+        for (int i = 0; i < 5; i++) Child(recall, "General" + i);
         var result = Child(main, "palResult", typeof(ResultController));
         Child(Child(result, "imgMessage"), "txtMessage", typeof(MessageController));
         Child(main, "Cities", typeof(CitiesController));
