@@ -213,7 +213,7 @@ public class FightDuelTests
         var (level, stamina, books) = (general.Level, general.CurrentStamina, play.CommandCount = play.PlayerKingdom.GetCommandCount());
         general.Force = 200;
 
-        var main = TestGame.Main(city);
+        var main = TestGame.MainScene(city);
         foreach (var button in new[] { "palDomination/imgOrder/order15", "palDomination/imgOrder/order38", "imgGeneralSelect/general" + general.Id })
             TestGame.Click(main.Find(button));
         PlayDuel(Enumerable.Repeat(DuelCommand.Attack, 30).ToArray());

@@ -102,7 +102,7 @@ public class MapOrderTests
         var (gold, redif, toGold) = (city.Gold, city.Redif, to.Gold);
         try
         {
-            var main = MainScene(5);
+            var main = TestGame.MainScene(City(5));
             var panel = main.Find("palDomination/imgResourceSelect");
             void Order(int steps, City target, params string[] buttons)
             {
@@ -356,8 +356,6 @@ public class MapOrderTests
         Assert.DoesNotContain(officer, City(5).GetGenerals());
     }
 
-    static Transform MainScene(short cityId = 0) => TestGame.Main(cityId > 0 ? City(cityId) : null);
-
     static CitiesController Cities(Transform main) => main.Find("Cities").GetComponent<CitiesController>();
 
     static void Click(Transform root, params string[] paths)
@@ -377,7 +375,7 @@ public class MapOrderTests
         var play = NewGame();
         try
         {
-            var main = MainScene(4);
+            var main = TestGame.MainScene(City(4));
             var cities = main.Find("Cities").GetComponent<CitiesController>();
             var books = play.CommandCount;
 
@@ -406,7 +404,7 @@ public class MapOrderTests
         City(5).Gold = 299;
         try
         {
-            var main = MainScene(5);
+            var main = TestGame.MainScene(City(5));
             Click(main, "palDomination/imgOrder/order17", "palDomination/imgOrder/order21", "palDomination/imgOrder/order32",
                 "imgGeneralSelect/general4", "palDomination/imgEquipmentSelect/equipment5");
 
@@ -429,7 +427,7 @@ public class MapOrderTests
         play.CurrentMonthAttackCityIDs.Add(2);
         try
         {
-            var main = MainScene(5);
+            var main = TestGame.MainScene(City(5));
             Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order8", "imgGeneralSelect/general7", "imgGeneralSelect/Confirm");
 
             var cities = main.Find("Cities").GetComponent<CitiesController>();
@@ -456,7 +454,7 @@ public class MapOrderTests
         GameData.SAVE_PATH = Directory.CreateTempSubdirectory().FullName;
         try
         {
-            var main = MainScene();
+            var main = TestGame.MainScene();
             PlayerLoop.RunFor(1);
             play.CommandCount = 0;
             main.GetComponent<Main>().PlayMyTurn();
@@ -486,7 +484,7 @@ public class MapOrderTests
         NewGame();
         try
         {
-            var main = MainScene(5);
+            var main = TestGame.MainScene(City(5));
             var domination = main.Find("palDomination").GetComponent<DominationController>();
             TestGame.Click(main.Find("palDomination/imgOrder/order7"));
             TestGame.Click(main.Find("palDomination/imgOrder/order14"));
@@ -541,7 +539,7 @@ public class MapOrderTests
         var hermit = General(8);
         try
         {
-            MainScene();
+            TestGame.MainScene();
             foreach (var command in new[] { "getcity 3", "getgeneral 8", "getlevel 8 6", "getskill 8 44", "getcareer 8  DW 5" })
             {
                 TestGame.Press(KeyCode.F12);

@@ -30,7 +30,7 @@ static class TestGame
 
     /// <summary>The Main scene entered as a game saved in the player's turn is loaded, so his turn comes
     /// at once; Main needs a session, which only the test's own call sets. With a city, the player clicks it.</summary>
-    public static Transform Main(City city = null)
+    public static Transform MainScene(City city = null)
     {
         SecurityHelper.Session = new GameSession();
         var play = GameData.CurrentPlay;

@@ -76,7 +76,7 @@ public class TitleJobsTests : IDisposable
         using var service = SignInService.Start();
         var play = TestGame.Start(3);
         play.CommandCount = play.PlayerKingdom.GetCommandCount();
-        var main = TestGame.Main(GameData.GetCityById(4));
+        var main = TestGame.MainScene(GameData.GetCityById(4));
         foreach (var button in new[] { "palDomination/imgOrder/order15", "palDomination/imgOrder/order26", "palResult/btnOK" })
             TestGame.Click(main.Find(button));
         var save = main.GetComponentInChildren<SaveSelectController>().transform;
@@ -236,7 +236,7 @@ public class TitleJobsTests : IDisposable
         var play = TestGame.Start(3);
         play.StartMonth();
         play.CommandCount = play.PlayerKingdom.GetCommandCount();
-        var main = TestGame.Main(GameData.GetCityById(5));
+        var main = TestGame.MainScene(GameData.GetCityById(5));
 
         foreach (var button in new[] { "AllGenerals", "AllCities", "AllTasks" })
             TestGame.Click(main.Find(button));
