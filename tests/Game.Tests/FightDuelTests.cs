@@ -229,8 +229,8 @@ public class FightDuelTests
     [Fact]
     public void TheAdventurePanelShownAgainAsksOnceForTheRecallFee()
     {
-        NewGame(Difficulty.General);
-        var panel = new GameObject("palAdventure").AddComponent<AdventureController>();
+        NewGame(Difficulty.General).CommandCount = 3;
+        var panel = TestGame.MainScene().Find("palDomination/imgAdventure").GetComponent<AdventureController>();
         for (int i = 0; i < 2; i++)
             panel.Show(GameData.GetGeneralById(1), GameData.GetGeneralById(993), (choice, id) => { });
         Assert.Equal("1000金", panel.transform.Find("RecallDeadGeneral/Fee").GetComponent<Text>().text);
