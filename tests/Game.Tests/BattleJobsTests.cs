@@ -73,11 +73,7 @@ public class BattleJobsTests : IDisposable
     /// <summary>A panel of BattleRoot/Battle (BattleInstance.BattleField is its Map/Viewport/BattleField).</summary>
     static Transform Panel(string path) => BattleInstance.BattleField.parent.parent.parent.Find(path);
 
-    static void Click(Transform commands, string button, float seconds = 1)
-    {
-        commands.Find(button).GetComponent<Button>().onClick.Invoke();
-        PlayerLoop.RunFor(seconds);
-    }
+    static void Click(Transform commands, string button, float seconds = 1) => TestGame.Click(commands.Find(button), seconds);
 
     /// <summary>A click on the field as a player gives it: the army's own button, or the tile drawn at the point's place.</summary>
     static void Click(BattleArmy army) => Click(BattleInstance.BattleField.GetComponentsInChildren<BattleArmyController>().Single(c => c.Army == army).transform);
