@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine, for running the game's scripts without Unity: Resources and assets.
 // Text comes from the Resources folder beside the program; art, sound and prefabs are blank placeholders.
+// A blank sound clip lasts 3 s, so the reports the game times by their sound stay long enough to read.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,7 +70,7 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get { return 0; } }
+        public float length { get { return 3; } }
     }
 
     /// <summary>Holds its settings; nothing is heard.</summary>

@@ -114,7 +114,7 @@ public class MapOrderTests
                 PlayerLoop.RunFor(1);
                 panel.GetComponent<ResourceSelectController>().ConfirmSelect();
                 PlayerLoop.RunFor(1);
-                TestGame.Click(main.Find("palResult/btnOK"), 5);
+                TestGame.Click(main.Find("palResult/btnOK"), 8); // the processing picture for its sound, then the result typed
                 TestGame.Press(KeyCode.Mouse0);
             }
 
@@ -361,10 +361,7 @@ public class MapOrderTests
     static void Click(Transform root, params string[] paths)
     {
         foreach (var path in paths)
-        {
-            root.Find(path).GetComponent<Button>().onClick.Invoke();
-            PlayerLoop.RunFrame();
-        }
+            TestGame.Click(root.Find(path));
     }
 
     // Scout (order 10) lives in CitiesController: its last step opens the map on the other
@@ -379,7 +376,9 @@ public class MapOrderTests
             var cities = main.Find("Cities").GetComponent<CitiesController>();
             var books = play.CommandCount;
 
-            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order10", "palResult/btnOK", "palResult/btnOK");
+            Click(main, "palDomination/imgOrder/order7", "palDomination/imgOrder/order10");
+            TestGame.Click(main.Find("palResult/btnOK"), 8); // the processing picture for its sound, then the result typed
+            TestGame.Press(KeyCode.Mouse0);
             var enemy = cities.GetCityControllerByData(City(2));
             Assert.True(enemy.IsSelectable);
             Assert.False(cities.GetCityControllerByData(City(3)).IsSelectable);
@@ -505,7 +504,8 @@ public class MapOrderTests
     }
 
     // J3 into J10: a new game's Main waits on the year's message until the player clicks it; then
-    // the month's events run and the player, first in the queue, begins his turn.
+    // the month's events are reported, each readable while its sound lasts, and the player, first
+    // in the queue, begins his turn.
     [Fact]
     public void ANewGamesFirstMonthBeginsWhenTheYearsMessageIsClicked()
     {
@@ -520,6 +520,10 @@ public class MapOrderTests
             Assert.Null(play.CurrentKingdom);
 
             TestGame.Press(KeyCode.Mouse0);
+            Assert.True(main.Find("palResult").gameObject.activeSelf && main.Find("palResult/imgMessage").gameObject.activeSelf);
+            Assert.Equal("战场英雄", main.Find("palResult/imgMessage/txtGeneralName").GetComponent<Text>().text);
+            Assert.StartsWith("传言在战场山林之中", main.Find("palResult/imgMessage/txtMessage").GetComponent<Text>().text);
+            PlayerLoop.RunFor(6); // each event's report for its sound's length
 
             Assert.Same(play.PlayerKingdom, play.CurrentKingdom);
             Assert.Equal(play.PlayerKingdom.GetCommandCount(), play.CommandCount);
