@@ -520,7 +520,7 @@ public class MapOrderTests
             Assert.Null(play.CurrentKingdom);
 
             TestGame.Press(KeyCode.Mouse0);
-            Assert.True(main.Find("palResult").gameObject.activeSelf && main.Find("palResult/imgMessage").gameObject.activeSelf);
+            Assert.True(TestGame.Shown(main.Find("palResult/imgMessage")));
             Assert.Equal("战场英雄", main.Find("palResult/imgMessage/txtGeneralName").GetComponent<Text>().text);
             Assert.StartsWith("传言在战场山林之中", main.Find("palResult/imgMessage/txtMessage").GetComponent<Text>().text);
             PlayerLoop.RunFor(6); // each event's report for its sound's length

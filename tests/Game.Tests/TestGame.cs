@@ -54,7 +54,7 @@ static class TestGame
         PlayerLoop.RunFor(seconds);
     }
 
-    static bool Shown(Transform t) => t == null || t.gameObject.activeSelf && Shown(t.parent);
+    public static bool Shown(Transform t) => t == null || t.gameObject.activeSelf && Shown(t.parent);
 
     /// <summary>A key or mouse button pressed, then the frames of a second.</summary>
     public static void Press(KeyCode key, float seconds = 1)
