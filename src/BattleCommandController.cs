@@ -298,9 +298,8 @@ public class BattleCommandController : MonoBehaviour
 
     private void _performSearchCommand()
     {
-        // Buttons are hidden while the search runs asynchronously. On failure the normal command
-        // set is restored with stop set to false, so move and attack come back even if the unit
-        // had been stopped.
+        // Buttons are hidden while the search runs asynchronously. On failure the command set is
+        // restored as the army's selection shows it, so a stopped unit still may only wait.
         HideAllCommands();
         var currentArmy = BattleLogic.GetSelectedBattleArmy();
         BattleInstance.SearchForTask(currentArmy, result =>
@@ -312,7 +311,8 @@ public class BattleCommandController : MonoBehaviour
             }
             else
             {
-                ShowForGeneral(currentArmy, false);
+                var debuff = currentArmy.GetDelayStrategy(BattleDelayStrategyType.Debuff);
+                ShowForGeneral(currentArmy, debuff != null && debuff.Stop);
             }
         });
     }
@@ -500,12 +500,12 @@ public class BattleCommandController : MonoBehaviour
                 {
                     if (GameTaskLogic.CompleteTask(task, _currentArmy.General.Data, taskArmy.General.Data))
                     {
-                        // This only considers neighbouring points with no army on them. The
-                        // recruited general is placed on a random one of those next to the
-                        // searching army.
+                        // The recruited general is placed on a random neighbouring point with no
+                        // army on it; with every neighbour taken, on the nearest free point.
                         var aroundPoints = BattleFieldLogic.GetAroundPoints(_currentArmy.Location)
                             .Where(p => BattleFieldLogic.GetArmyByPoint(p) == null);
-                        var aroundPoint = GameMath.RandomItem(aroundPoints);
+                        var aroundPoint = GameMath.RandomItem(aroundPoints) ?? BattleFieldLogic.GetAllPoints()
+                            .Where(p => BattleFieldLogic.GetArmyByPoint(p) == null).OrderBy(p => Point.Distance(p, _currentArmy.Location)).First();
 
                         // The location must be set before SetActive and PlaceArmy, so the army
                         // appears at the chosen point rather than its old one.

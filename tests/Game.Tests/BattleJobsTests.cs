@@ -538,6 +538,14 @@ public class BattleJobsTests : IDisposable
         var hero = b.TaskArmy;
         Assert.Equal(BattleArmyStatus.Hidden, hero.Status);
 
+        // Stopped by a false report, he searches a wood where the hero is not: after the hint he still may only wait.
+        BattleStrategyLogic.CastStrategy(Army(7), BattleStrategyLogic.CalStrategyDamages(Army(7), Army(1), BattleStrategy.False), BattleStrategy.False);
+        Army(1).Location = BattleFieldLogic.GetAllPoints().First(p => p != hero.Location && b.BattleField.GetTerrainByPoint(p) == TerrainType.Forest);
+        BattleInstance.SelectBattleArmy(Army(1));
+        Click(commands, "btnSearch", 8);
+        Assert.False(commands.Find("btnMove").gameObject.activeSelf);
+        Assert.True(commands.Find("btnWait").gameObject.activeSelf);
+
         Army(1).Location = hero.Location;
         BattleInstance.SelectBattleArmy(Army(1));
         Click(commands, "btnSearch");
@@ -547,6 +555,30 @@ public class BattleJobsTests : IDisposable
         Assert.Equal((GeneralStatus.Employed, C(2)), (G(12).Status, G(12).GetCity()));
         Assert.Equal(BattleArmyStatus.Active, hero.Status);
         Assert.Equal(1, Point.Distance(hero.Location, Army(1).Location));
+    }
+
+    // The hero found while armies stand on every tile beside the searcher takes the nearest free one.
+    [Fact]
+    public void HeroFoundAmidArmiesTakesTheNearestFreeTile()
+    {
+        var betray = GameInstance.BetrayLevel;
+        var commands = MyTurn(out var b, 1, play => { GameInstance.BetrayLevel = GameLevelBetray.No; play.StartMonth(); GameInstance.BetrayLevel = betray; });
+        var hero = b.TaskArmy;
+        G(6).CityId = 5;    // 西将甲 comes to help: with him four armies stand around the hero's wood
+        BattleLogic.ReinforceFromCity();
+        Army(1).Location = hero.Location;
+        var around = BattleFieldLogic.GetAroundPoints(hero.Location);
+        foreach (var (point, army) in around.Zip(b.AllActiveArmies.Where(a => a != Army(1))))
+            army.Location = point;
+        Assert.All(around, p => Assert.NotNull(BattleFieldLogic.GetArmyByPoint(p)));
+
+        BattleInstance.SelectBattleArmy(Army(1));
+        Click(commands, "btnSearch");
+        Click(commands, "btnConfirm", 5);
+
+        Assert.Equal(BattleArmyStatus.Active, hero.Status);
+        Assert.Equal(2, Point.Distance(hero.Location, Army(1).Location));
+        Assert.Single(b.AllArmies, a => a.Location == hero.Location);
     }
 
     [Fact]
