@@ -151,13 +151,13 @@ public class FightCommandController : MonoBehaviour
                 Transform status = info.Find("Status" + (i + 1));
                 if (strategies.Length > i)
                 {
-                    // The sprite is set only when the slot turns visible. A different tactic in an
-                    // already visible slot keeps its old icon until the slot is hidden again.
+                    // The sprite is set on every refresh, so a tactic that moves up into a visible
+                    // slot shows its own icon.
                     if (!status.gameObject.activeSelf)
                     {
                         status.gameObject.SetActive(true);
-                        status.GetComponent<Image>().sprite = ResourceHelper.GetFightStrategyImage(strategies[i].Strategy);
                     }
+                    status.GetComponent<Image>().sprite = ResourceHelper.GetFightStrategyImage(strategies[i].Strategy);
 
                 }
                 else

@@ -70,6 +70,16 @@ public class FightDuelTests
         Assert.Equal(CoreMethod.Fight_GetFormatPoints(FightFormat.Taper, false).Take(fight.PlayerArmy.Units.Count), fight.PlayerArmy.Units.Select(u => u.Location));
         Assert.All(fight.PlayerArmy.Units.Skip(1), u => Assert.Equal(FightCommand.Forward, u.Command));
         Assert.Equal(FightFormat.Castle, fight.AIArmy.Format);
+        // The archers' row shows the first of their tactics, and the next when the first runs out.
+        fight.PlayerArmy.StrategyPoint = 100;
+        foreach (var stg in new[] { FightStrategy.LongBow, FightStrategy.Raise })
+            FightScene.CommandCtrl.SendStrategy(((int)stg).ToString());
+        var archers = FightScene.CommandCtrl.transform.Find("ArmyInfoLeft").GetChild((int)FightUnitType.Archer - 1).Find("Status1");
+        PlayerLoop.RunFor(1);
+        Assert.Equal("fightstrategy" + (int)FightStrategy.LongBow, archers.GetComponent<Image>().sprite.name);
+        fight.PlayerArmy.RemoveStrategy(FightStrategy.LongBow);
+        PlayerLoop.RunFor(1);
+        Assert.Equal("fightstrategy" + (int)FightStrategy.Raise, archers.GetComponent<Image>().sprite.name);
         int Total() => fight.Attacker.Units.Concat(fight.Defender.Units).Sum(u => u.Amount);
         for (int total = Total(), i = 0; i < 60 && Total() == total; i++)
             PlayerLoop.RunFor(1);
