@@ -169,6 +169,7 @@ namespace Game.Logic
         {
             var locations = BattleFieldLogic.GetAttackLocations(TargetCity, SourceCity).ToList();
             var attackerLeaderLocatioin = locations.OrderByDescending(a => Point.Distance(a, BattleField.CastleLocation)).First();
+            locations.Remove(attackerLeaderLocatioin);
             foreach (var army in AttackCorps.ActiveArmies)
             {
                 var point = army.IsLeader ? attackerLeaderLocatioin : locations[GameMath.Rand(0, locations.Count - 1)];
