@@ -274,7 +274,7 @@ public class FightDuelTests
     }
 
     // The fight's end on the battle armies: a captured enemy leader, a fallen player leader who escapes
-    // when generals never die, and a fleeing one who only loses stamina.
+    // when generals never die, a fleeing one who only loses stamina, and one whom that loss kills.
     [Fact]
     public void TheFightsEndMarksTheBattleArmies()
     {
@@ -295,6 +295,12 @@ public class FightDuelTests
         Assert.Equal(BattleArmyStatus.Active, fight.PlayerArmy.BattleArmy.Status);
         Assert.True(fight.PlayerArmy.General.CurrentStamina < stamina);
         Assert.Equal(fight.AIArmy.GetArmyAmount(true), fight.AIArmy.General.Army);
+
+        fight = StartFight();
+        fight.PlayerArmy.General.CurrentStamina = 1;
+        fight.PlayerArmy.Leader.Status = FightUnitStatus.Flee;
+        FightLogic.FinalizeFight();
+        Assert.Equal((FightUnitStatus.Dead, 0), (fight.PlayerArmy.Leader.Status, fight.PlayerArmy.General.Army));
     }
 
     // Archers' arrows: each volley costs the player's corps one gold, none without gold; the arrow

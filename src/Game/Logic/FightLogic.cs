@@ -31,7 +31,8 @@ namespace Game.Logic
             GeneralWrapper aiWrap = aiArmy.General;
 
 
-            // Captured counts as down for experience and army loss; fleeing does not.
+            // Captured counts as down for experience and army loss; fleeing does not, unless the
+            // flee damage below kills the leader.
             bool playerDead = playerUnit.Status == FightUnitStatus.Capture || playerUnit.Status == FightUnitStatus.Dead;
             bool aiDead = aiUnit.Status == FightUnitStatus.Capture || aiUnit.Status == FightUnitStatus.Dead;
             bool playerWin = aiUnit.Status == FightUnitStatus.Flee || aiUnit.Status == FightUnitStatus.Capture || aiUnit.Status == FightUnitStatus.Dead;
@@ -44,6 +45,7 @@ namespace Game.Logic
                 // branch below.
                 if (playerWrap.CurrentStamina == 0) {
                     playerUnit.Status = FightUnitStatus.Dead;
+                    playerDead = true;
                 }
             }
 
@@ -51,6 +53,7 @@ namespace Game.Logic
                 CoreMethod.Fight_FleeDamage(aiWrap);
                 if (aiWrap.CurrentStamina == 0) {
                     aiUnit.Status = FightUnitStatus.Dead;
+                    aiDead = true;
                 } else {
                     // A surviving fleeing AI general drops relationship with the player's kingdom
                     // by 1; capture drops 4, death 10.
