@@ -879,13 +879,6 @@ namespace Game.Logic
 					acountPoint = GameMath.Clamp(acountPoint - 1, 1, 99999);
 				}
 			}
-			if (general.AdaptSkill(57) || general.AdaptSkill(108))
-			{
-				if (terrain == TerrainType.River)
-				{
-					acountPoint = GameMath.Clamp(acountPoint - 1, 1, 99999);
-				}
-			}
 			//移动消耗按平原计算
 			if (general.AdaptSkill(66) && terrain != TerrainType.NoWay)
 			{
