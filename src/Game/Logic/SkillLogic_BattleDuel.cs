@@ -56,11 +56,11 @@ namespace Game.Logic
 					buff.Morality = -5;
 					buff.Loyal = -5;
 				}
-				// 单挑武力需超过对方/每超1点，武力增加1
-				if (attacker.AdaptSkill(107) && !defenderWrap.HasBuff(BuffSource.Skill, 107))
+				// 单挑武力需超过对方/每超1点，对方武力下降1
+				if (attacker.AdaptSkill(107) && attackerWrap.Force > defenderWrap.Force && !defenderWrap.HasBuff(BuffSource.Skill, 107))
 				{
 					var buff = defenderWrap.AddBuff(attacker.Id, BuffSource.Skill, 107, BuffType.Debuff);
-					buff.Force = attackerWrap.Force - defenderWrap.Data.Force;
+					buff.Force = defenderWrap.Data.Force - attackerWrap.Force;
 				}
 				//若武力低于对方，单挑武力+1/每低于对方1点
 				if (attacker.AdaptSkill(109) && attackerWrap.Force < defenderWrap.Force && !defenderWrap.HasBuff(BuffSource.Skill, 109))

@@ -61,10 +61,10 @@ namespace Game.Logic
 					buff.Loyal = -5;
 				}
 				//威压
-				if (general.AdaptSkill(107))
+				if (general.AdaptSkill(107) && generalWrap.Force > oppnentGeneralWrap.Force)
 				{
 					var buff = oppnentGeneralWrap.AddBuff(general.Id, BuffSource.Skill, 107, BuffType.Debuff);
-					buff.Force = generalWrap.Force - oppnentGeneralWrap.Data.Force;
+					buff.Force = oppnentGeneralWrap.Data.Force - generalWrap.Force;
 				}
 				//若武力低于对方，白兵武力+1/每低于对方1点
 				if (general.AdaptSkill(109) && generalWrap.Force < oppnentGeneralWrap.Force)
