@@ -289,6 +289,18 @@ public class BattleJobsTests : IDisposable
     }
 
     [Fact]
+    public void FireArrowsBurnNoMoreFoodThanIsLeft()
+    {
+        var commands = MyTurn(out var b);
+        var (caster, target) = (Army(9), Army(4));
+        (target.Location, caster.Location) = (new Point(22, 10), new Point(25, 10));
+        (caster.General.Data.Intelligence, caster.General.Army, b.DefendCorps.Food) = (200, 1000, 10);
+
+        Cast(commands, caster, target, BattleStrategy.FireArrow);
+        Assert.Equal(0, b.DefendCorps.Food);
+    }
+
+    [Fact]
     public void StrategyNeedsItsTerrain()
     {
         var b = StartAttack();

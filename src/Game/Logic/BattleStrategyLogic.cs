@@ -170,8 +170,8 @@ namespace Game.Logic
                 //粮草降低部分
                 if (strategy == BattleStrategy.FireArrow)
                 {
-                    //粮草 10-14 %，加 智力 / 5 点粮草的伤害
-                    damage.FoodReduce = damage.Reciever.Corps.Food * GameMath.Rand(10, 14) / 100 + caster.General.Intelligence / 5;
+                    //粮草 10-14 %，加 智力 / 5 点粮草的伤害，不超过剩余粮草
+                    damage.FoodReduce = GameMath.Cut(damage.Reciever.Corps.Food, damage.Reciever.Corps.Food * GameMath.Rand(10, 14) / 100 + caster.General.Intelligence / 5, 0);
                 }
                 //附加效果
                 if (strategy == BattleStrategy.False)
