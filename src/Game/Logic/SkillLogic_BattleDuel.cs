@@ -63,7 +63,7 @@ namespace Game.Logic
 					buff.Force = defenderWrap.Data.Force - attackerWrap.Force;
 				}
 				//若武力低于对方，单挑武力+1/每低于对方1点
-				if (attacker.AdaptSkill(109) && attackerWrap.Force < defenderWrap.Force && !defenderWrap.HasBuff(BuffSource.Skill, 109))
+				if (attacker.AdaptSkill(109) && attackerWrap.Force < defenderWrap.Force && !attackerWrap.HasBuff(BuffSource.Skill, 109))
 				{
 					var buff = attackerWrap.AddBuff(attacker.Id, BuffSource.Skill, 109, BuffType.Self);
 					buff.Force = defenderWrap.Force - attackerWrap.Data.Force;
@@ -234,7 +234,7 @@ namespace Game.Logic
 				returnDamage -= GameMath.Int(damage * 0.15f);
 			}
 			//最后一搏 兵力将要减至0时，强制兵力减半；且兵力不会减至0
-			if (defenderGeneral.AdaptSkill(48) && !_duelUsedSkillGenerals.Contains(defenderGeneral) && defender.General.CurrentStamina - damage < 0)
+			if (defenderGeneral.AdaptSkill(48) && !_duelUsedSkillGenerals.Contains(defenderGeneral) && defender.General.CurrentStamina - damage <= 0)
 			{
 				damage = 0;
 				defender.General.CurrentStamina = defender.General.Stamina / 2;
