@@ -570,6 +570,7 @@ namespace Game.Logic
 		/// <param name="fight"></param>
 		public static void ApplyFightTurn(Fight fight)
 		{
+			var lastTotalAmount = _fightTotalAmount;
 			foreach (var army in fight.Armies)
 			{
 				var generalWrap = army.General;
@@ -577,9 +578,9 @@ namespace Game.Logic
 				//猛攻
 				if (generalWrap.Data.AdaptSkill(46))
 				{
-					// _fightTotalAmount is shared by both armies, and every holder updates it.
+					// _fightTotalAmount is shared by both armies; each holder compares with the last turn's total.
 					var totalArmy = fight.GetAllActiveUnits().Sum(u => u.Amount);
-					if ((fight.Turn > 1) && (totalArmy < _fightTotalAmount))
+					if ((fight.Turn > 1) && (totalArmy < lastTotalAmount))
 					{
 						var buff = opponentGeneralWrap.AddBuff(generalWrap.Data.Id, BuffSource.Skill, 46, BuffType.Debuff);
 						buff.Force--;
