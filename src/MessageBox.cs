@@ -46,16 +46,19 @@ public class MessageBox : MonoBehaviour
         iTweenHelper.ScaleFrom(Background, Vector3.zero, SCALE_TIME, 0, false, iTween.EaseType.easeOutCubic);
 
         // A time of 0.01 or less keeps the box open until Hide is called. Otherwise the countdown
-        // also covers the scale time; for example time 2 closes the box after 2.6 s.
+        // also covers the scale time; for example time 2 closes the box after 2.6 s. An earlier
+        // message's countdown is dropped, so it cannot close this one.
+        CancelInvoke("_shown");
         if (time > 0.01f)
             Invoke("_shown", time + SCALE_TIME);
     }
 
     void _shown()
     {
+        // Closed before the callback, so a box that the callback shows stays open.
+        gameObject.SetActive(false);
         if (_callback != null)
             _callback();
-        gameObject.SetActive(false);
     }
 
     public void Hide()

@@ -105,8 +105,10 @@ public class MessageController : MonoBehaviour
 
     public void ShowMessage(string message, Action callback = null, float time = 0, float delay = 0, bool hideParent = false)
     {
-        // Cancels any pending callback from an earlier message so it does not fire for this one.
-        CancelInvoke("_invokeCallback");
+        // Cancels the pending callback and start of an earlier message, and stops its typing, so
+        // neither goes on for this one.
+        CancelInvoke();
+        Showing = false;
         _text.text = string.Empty;
         _message = message;
         _showLength = 0;

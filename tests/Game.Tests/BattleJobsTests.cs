@@ -593,6 +593,19 @@ public class BattleJobsTests : IDisposable
         Assert.Single(b.AllArmies, a => a.Location == hero.Location);
     }
 
+    // A message shown while the last is still being typed replaces it: an empty one runs its callback once.
+    [Fact]
+    public void AMessageShownWhileAnotherIsTypedRunsItsCallbackOnce()
+    {
+        MyTurn(out _);
+        BattleInstance.ShowOnlyMessage("大人,请下达本回合命令");
+        PlayerLoop.RunFor(0.2f);
+        var calls = 0;
+        BattleInstance.ShowOnlyMessage(callback: () => calls++);
+        PlayerLoop.RunFor(3);
+        Assert.Equal(1, calls);
+    }
+
     [Fact]
     public void AIDefenderIsReinforcedFromItsCityNextToTheCastle()
     {
