@@ -169,7 +169,7 @@ public class EquipmentExchangeController : MonoBehaviour
         ObneLix.Invoke(this, () =>
         {
             excahngeButton.interactable = true;
-        }, 0.5F);
+        }, 0.6F);
     }
 
 

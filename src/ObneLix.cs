@@ -47,13 +47,12 @@ public static class ObneLix
 
 	public static T[] LoadAll<T>( string name, bool userCache = USE_CACHE) where T : Object
 	{
-		string lowerName = name.ToLower();
-		// The cache key is lower-cased, so names differing only in case share one entry; a hit
-		// returns the cached value even when userCache is false.
+		// The cache key is the lower-cased name and the asset type, so names differing only in
+		// case share one entry, and one name loaded as two types keeps two; a hit returns the
+		// cached value even when userCache is false.
+		string lowerName = name.ToLower() + "|" + typeof(T).FullName;
 		if (_objectCache.ContainsKey(lowerName))
 		{
-			// LoadAll and LoadText share one dictionary, so a name cached as text returns null
-			// through the as-cast when asked as an array, and the reverse.
 			return _objectCache[lowerName] as T[];
 		}
 

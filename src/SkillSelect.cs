@@ -48,11 +48,11 @@ public class SkillSelect: MonoBehaviour
 		_makeCost = makeCost;
 		_level = level;
 		_cost = cost;
-		LoadSkills(false);
-		UIHelper.MoveIn(gameObject, Vector2.zero, Vector2.down);
+		if(LoadSkills(false))
+			UIHelper.MoveIn(gameObject, Vector2.zero, Vector2.down);
 	}
 	
-	private void LoadSkills(bool useCost)
+	private bool LoadSkills(bool useCost)
 	{
 		// Show passes false and a reroll passes true; the result decides whether another reroll is
 		// allowed.
@@ -70,11 +70,11 @@ public class SkillSelect: MonoBehaviour
 		          ||(_level==SkillLevel.Super && s.IsSuper)
 		      );
 		var useSkills = GameMath.RandomItems<Game.Data.Skill>(skills, TOTAL_ITEMS);
-		// With no skill of this tier, the callback receives null.
+		// With no skill of this tier, the callback receives null and the panel is not shown.
 		if(useSkills.Length==0)
 		{
 			_callback(null);
-			return;
+			return false;
 		}
 		var pos = _item.localPosition;
 		var size = _item.GetComponent<RectTransform>().sizeDelta;
@@ -91,6 +91,7 @@ public class SkillSelect: MonoBehaviour
 			item.GetComponent<Button>().onClick.AddListener(()=>Select(skill));
 			item.gameObject.SetActive(true);
 		}
+		return true;
 	}
 
 	internal void Hide()

@@ -68,9 +68,9 @@ public class UIGraphicEffect : MonoBehaviour
             float b = Mathf.MoveTowards (_graphic.color.b, TargetColor.b, EffectSpeed * Time.deltaTime);
             _graphic.color = new Color (r, g, b, _originalColor.a);
             
-            // Exact Color equality works because MoveTowards lands exactly on the target once
-            // within one step.
-            if (_graphic.color.Equals (TargetColor)) {
+            // Exact equality of the RGB works because MoveTowards lands exactly on the target once
+            // within one step; the alpha stays the original one, so it is not compared.
+            if (r == TargetColor.r && g == TargetColor.g && b == TargetColor.b) {
                 Type = Loop ? UIEffectType.FadeOutColor : UIEffectType.None;
             }
         } else if (Type == UIEffectType.FadeOutColor) {

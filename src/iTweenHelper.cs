@@ -369,10 +369,8 @@ public static class iTweenHelper
     public static void UIFadeIn(this GameObject go, float time = 0.6f, float delay = 0, bool pingpong = false)
     {
         // Fade-in tweens a black mask over the UI to alpha 0, and the mask is destroyed 0.1
-        // seconds after the fade time, once the fade is done.
-        GameObject maskGo = _addUIMask(go, time, true);
-        // The delay is not added to the mask lifetime, so with a delay the mask can be destroyed
-        // before the fade ends.
+        // seconds after the delay and fade time, once the fade is done.
+        GameObject maskGo = _addUIMask(go, delay + time, true);
         Hashtable args = iTween.Hash("alpha", 0, "time", time, "delay", delay);
         if (pingpong)
             args.Add("looptype", iTween.LoopType.pingPong);
@@ -419,7 +417,7 @@ public static class iTweenHelper
     /// <summary>
     /// 物体淡入显示  
     /// </summary>
-    public static void FadeFrom(this GameObject go, float alpha = 1f, float time = 0.6f, float delay = 0, bool pingpong = false, bool includechildren = true)
+    public static void FadeFrom(this GameObject go, float alpha = 0f, float time = 0.6f, float delay = 0, bool pingpong = false, bool includechildren = true)
     {
         Hashtable args = iTween.Hash("alpha", alpha, "time", time, "delay", delay, "includechildren", includechildren);
         if (pingpong)
