@@ -27,7 +27,11 @@ public class BattleController : MonoBehaviour
   public void Awake()
   {
     if (SecurityHelper.Session == null)
+    {
       AlleriaScene.ToScene("Title");
+      enabled = false;
+      return;
+    }
 
     GameInstance.RecyleResource();
     BattleInstance.InitInstance();

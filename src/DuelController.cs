@@ -20,6 +20,8 @@ public class DuelController : MonoBehaviour
         if (SecurityHelper.Session == null)
         {
             AlleriaScene.ToScene("Title");
+            enabled = false;
+            return;
         }
         DuelScene.Init();
         var soundEffect = this.GetComponent<AudioSource>();

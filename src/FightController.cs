@@ -19,10 +19,12 @@ public class FightController : MonoBehaviour
 
     void Awake()
     {
-        // Without a session, control goes back to Title, but the rest of Awake still runs.
+        // Without a session, control goes back to Title, and this script does nothing more.
         if (SecurityHelper.Session == null)
         {
             AlleriaScene.ToScene("Title");
+            enabled = false;
+            return;
         }
 
         // FightScene must be initialised before anything else here uses its static references.

@@ -44,8 +44,10 @@ public class Main : MonoBehaviour
         if (SecurityHelper.Session == null)
         {
             AlleriaScene.ToScene("Title");
+            enabled = false;
+            return;
         }
-        // In the editor a demo game is started even without a session, so the scene can be run
+        // In the editor a demo game is started when none is loaded, so the scene can be run
         // directly.
         if(Application.platform == RuntimePlatform.WindowsEditor)
         {
