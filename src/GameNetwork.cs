@@ -42,8 +42,9 @@ public static class NetworkHelper
         get
         {
             // Editor runs and UseLocalService both point at a service on this machine; every other
-            // build uses the remote host. All endpoint URLs are built from this value when read.
-            return Application.isEditor || Game.GameInstance.UseLocalService ? "http://localhost:8888/api/" : "http://game-service.example:8888/api/";
+            // build uses the remote host over HTTPS. All endpoint URLs are built from this value
+            // when read.
+            return Application.isEditor || Game.GameInstance.UseLocalService ? "http://localhost:8888/api/" : "https://game-service.example:8888/api/";
         }
     }
 
