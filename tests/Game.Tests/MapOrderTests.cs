@@ -476,6 +476,21 @@ public class MapOrderTests
         }
     }
 
+    // The AI's turn pools its kingdom's troops and hands them out again, up to 1000 a general:
+    // three generals of 500 in its front city and nothing pooled end with 1000, 500 and 0.
+    [Fact]
+    public void TheAIsArmyAdjustmentKeepsItsTroops()
+    {
+        NewGame();
+        (City(1).Redif, City(2).Redif, General(1).Army, General(5).CityId) = (0, 0, 0, 2);
+        foreach (var id in new short[] { 2, 5, 9 })
+            General(id).Army = 500;
+
+        Game.AI.AIMethod.Kingdom_AdjustArmy(GameData.GetKingdomById(1));
+
+        Assert.Equal(1500, City(2).GetGenerals().Sum(g => g.Army) + City(2).Redif + City(1).Redif + General(1).Army);
+    }
+
     // A right click steps back: from the transport's goods to its target city, then out of the order.
     [Fact]
     public void ARightClickStepsBackThroughAnOrdersSteps()

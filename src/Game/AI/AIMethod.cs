@@ -116,11 +116,10 @@ namespace Game.AI {
                 int total = generals.Sum(g => g.Army) + remain;
                 foreach (Data.General general in generals) {
                     // Caps each general at 1000. For example, total 2500 over three generals gives
-                    // 1000, 1000, 500, and the loop breaks once total reaches 0.
+                    // 1000, 1000, 500, and generals after the pool runs out get 0.
                     int army = GameMath.Min(1000, total);
                     general.Army = army;
                     total -= army;
-                    if (total == 0) break;
                 }
                 remain = total;
             }
