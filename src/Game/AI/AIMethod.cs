@@ -416,7 +416,7 @@ namespace Game.AI {
                     }
                 }
                 //选择武将后退
-                BattleArmy[] backCommander = aiCorps.ActiveArmies.Where(e => !e.IsLeader).OrderBy(a => a.General.Data.MilitaryScore).Take(4).Count() > 4 ?
+                BattleArmy[] backCommander = aiCorps.ActiveArmies.Where(e => !e.IsLeader).Count() > 4 ?
                                     GameMath.RandomItems(aiCorps.ActiveArmies.Where(e=>!e.IsLeader).OrderBy(a => a.General.Data.MilitaryScore).Take(4), 2) :
                                     aiCorps.ActiveArmies.Where(e => !e.IsLeader).OrderBy(a => a.General.Data.MilitaryScore).Take(4).ToArray().Take(2).ToArray();
                 
@@ -1519,7 +1519,7 @@ namespace Game.AI {
             int stopRate = 0;
             int changeRate = 0;
 
-            if (aig.CurrentStamina < aig.Stamina / 2) {
+            if (aig.CurrentStamina < aig.Stamina / 2 && aig.CurrentStamina >= aig.Stamina / 3) {
                 attackRate -= 10;
                 defenseRate -= 10;
                 shootRate = 20;
