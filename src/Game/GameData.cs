@@ -513,6 +513,10 @@ namespace Game
             if (HasBattleSave())
             {
                 GameData.LoadGamePlay(100);
+                if (_gamePlay == null)
+                {
+                    return ret;
+                }
                 byte[] data = File.ReadAllBytes(GetBattleSaveFilePath());
                 MemoryStream fStream = new System.IO.MemoryStream(data);
                 BinaryFormatter bf = new BinaryFormatter();
@@ -1017,7 +1021,7 @@ namespace Game
             foreach (string c in strs)
             {
                 string temp = c.Trim();
-                if (c.StartsWith(name))
+                if (temp.StartsWith(name))
                 {
                     hit = true;
                     string value = temp.Substring(name.Length);
