@@ -370,8 +370,11 @@ namespace Game.Logic
                         UIHelper.Danger(command.NeedGold), UIHelper.Success(command.CurrentGeneral.Name));
                     break;
                 case 23: //谈判交涉
-                    command.Description = string.Format("是否确认由我出使{0},和对方达成同盟协议?",
-                        UIHelper.Success(command.TargetKingdom.Name));
+                    if (command.Result == null)
+                    {
+                        command.Description = string.Format("是否确认由我出使{0},和对方达成同盟协议?",
+                            UIHelper.Success(command.TargetKingdom.Name));
+                    }
                     break;
                 case 24: //离间敌将
                 case 25: //笼络敌将
