@@ -28,6 +28,15 @@ static class TestGame
         PlayerLoop.RunFrame();
     }
 
+    /// <summary>A general added to the game as a row of the scenario's General.txt gives him: his city, status,
+    /// start method and its related id, and special mark; the rest plain (force and intelligence 60, start year 190).</summary>
+    public static General AddGeneral(short id, short city, GeneralStatus status, GeneralStartMethod method = GeneralStartMethod.Any, short related = 0, string mark = "")
+    {
+        var general = new General($"{id}\t新人\t1\t0\t{city}\t{(int)status}\t190\t{(int)method}\t{related}\t80\t60\t60\t60\t80\t0\t2\t0\t30\t0\t1\t[1]\t1\t4\t[]\t{mark}\t".Split('\t'));
+        GameData.CurrentPlay.AddGeneral(general);
+        return general;
+    }
+
     /// <summary>The Main scene entered as a game saved in the player's turn is loaded, so his turn comes
     /// at once; Main needs a session, which only the test's own call sets. With a city, the player clicks it.</summary>
     public static Transform MainScene(City city = null)

@@ -272,6 +272,20 @@ public class TitleJobsTests : IDisposable
         Assert.Equal(new[] { "Main", "End", "Title" }, ScenesAfter(3));
     }
 
+    // A kingdom's fall dismisses the generals waiting to join it (their loyalty halved), not those
+    // waiting for another.
+    [Fact]
+    public void AFallenKingdomDismissesOnlyItsOwnJoiners()
+    {
+        var play = TestGame.Start(3);
+        var joiner = TestGame.AddGeneral(13, 0, GeneralStatus.NotStart, GeneralStartMethod.Join, 3);
+        play.StartMonth();
+
+        GameData.GetKingdomById(1).ExtinctBy(play.PlayerKingdom);
+
+        Assert.Equal((GeneralStatus.Started, 80), (joiner.Status, joiner.Loyal));
+    }
+
     // Losing (Main.StartTurn): a random ruler's fallen kingdom, beside two standing, goes back to the title.
     [Fact]
     public void AFallenPlayerKingdomGoesBackToTheTitle()
