@@ -491,6 +491,21 @@ public class MapOrderTests
         Assert.Equal(1500, City(2).GetGenerals().Sum(g => g.Army) + City(2).Redif + City(1).Redif + General(1).Army);
     }
 
+    // The month's events. A general who comes out takes his setup mark (S) at once; a battle-strategy
+    // mark (STR) waits for its trigger, and a setup mark's effects wait for its conditions.
+    [Theory]
+    [InlineData("STR?NG;:I+10")]
+    [InlineData("S?F>90;:I+10")]
+    public void ANewGeneralsSetupMarkKeepsToItsPrefixAndConditions(string mark)
+    {
+        var play = NewGame();
+        var general = TestGame.AddGeneral(13, 3, GeneralStatus.NotStart, mark: mark);
+
+        play.StartMonth();
+
+        Assert.Equal((GeneralForm.Human, 60), (general.Form, general.Intelligence));
+    }
+
     // A right click steps back: from the transport's goods to its target city, then out of the order.
     [Fact]
     public void ARightClickStepsBackThroughAnOrdersSteps()

@@ -12,14 +12,18 @@ namespace Game.Logic
 	{
 		public static void Initialize(General general)
 		{
-			// Setup marks apply their effects without checking any conditions.
-			if (!general.IsSpecial || !general.SpecialMark.StartsWith("S"))
+			// Setup marks start with "S"; "STR" marks belong to ApplyAfterBattleStrategy.
+			if (!general.IsSpecial || !general.SpecialMark.StartsWith("S") || general.SpecialMark.StartsWith("STR"))
 			{
 				return;
 			}
 			var str = general.SpecialMark.Substring(1).Split(';');
 			foreach(var specialMark in str)
 			{
+				if (specialMark.StartsWith("?") && !_checkSpecialCondition(general, specialMark))
+				{
+					break;
+				}
 				if (specialMark.StartsWith(":"))
 				{
 					_setSpecialAbility(general, specialMark);
