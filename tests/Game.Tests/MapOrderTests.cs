@@ -506,6 +506,33 @@ public class MapOrderTests
         Assert.Equal((GeneralForm.Human, 60), (general.Form, general.Intelligence));
     }
 
+    // A governor set on betrayal weighs a neighbour by his bond with it: 西将乙, at odds with his
+    // king (of no virtue here) and close to the east, sooner or later takes 西乡 over to the east.
+    [Fact]
+    public void ABetrayingGovernorCanGoOverToTheNeighbourHeIsCloseTo()
+    {
+        var (betray, east) = (GameInstance.BetrayLevel, false);
+        GameInstance.BetrayLevel = GameLevelBetray.VeryHard;
+        try
+        {
+            for (var i = 0; i < 100 && !east; i++)
+            {
+                var play = TestGame.Start(3, Difficulty.God); // where ill will counts in full
+                General(3).Morality = 0;
+                General(4).AddRelationshipWithKingdom(play.PlayerKingdom, -10);
+                General(4).AddRelationshipWithKingdom(GameData.GetKingdomById(1), 10);
+                play.StartMonth();
+                east = City(5).KingdomId == 1;
+            }
+        }
+        finally
+        {
+            GameInstance.BetrayLevel = betray;
+        }
+
+        Assert.True(east);
+    }
+
     // A right click steps back: from the transport's goods to its target city, then out of the order.
     [Fact]
     public void ARightClickStepsBackThroughAnOrdersSteps()

@@ -500,7 +500,7 @@ namespace Game.Logic
 					}
 
 					var otherFitness = GeneralLogic.GetFitnessWithOther(leader, nextKingdom.GetKing());
-					var otherRelate = GeneralLogic.GetRelationshipWithKingdom(leader, kingdom) * 10;
+					var otherRelate = GeneralLogic.GetRelationshipWithKingdom(leader, nextKingdom) * 10;
 					var changeOtherData = GameMath.UpdateByPercent(100 - otherFitness, otherRelate);
 					if(KingdomLogic.IsTarget(nextKingdom))
 					{
