@@ -533,6 +533,26 @@ public class MapOrderTests
         Assert.True(east);
     }
 
+    // The heroine's uprising (Fantics mode) from the player's top kingdom goes on in a scenario
+    // without the emperor.
+    [Fact]
+    public void TheHeroinesUprisingNeedsNoEmperor()
+    {
+        var play = NewGame();
+        TestGame.AddGeneral(998, 5, GeneralStatus.Employed);
+        Assert.Equal(play.PlayerKingdom, GameData.GetAllActiveKingdoms().First());
+        var (mode, betray) = (GameInstance.Mode, GameInstance.BetrayLevel);
+        (GameInstance.Mode, GameInstance.BetrayLevel) = (GameMode.Fantics, GameLevelBetray.No);
+        try
+        {
+            play.StartMonth();
+        }
+        finally
+        {
+            (GameInstance.Mode, GameInstance.BetrayLevel) = (mode, betray);
+        }
+    }
+
     // A right click steps back: from the transport's goods to its target city, then out of the order.
     [Fact]
     public void ARightClickStepsBackThroughAnOrdersSteps()

@@ -320,7 +320,7 @@ namespace Game.Logic
 				mu.GetKingdom() == topPower &&
 				CoreMethod.Kingdom_GetDominationRate(topPower) <= 120 &&
 				mu.IsKing == false &&
-				mu.CityId != emperor.CityId &&
+				(emperor == null || mu.CityId != emperor.CityId) &&
 				topPower.GetCities().Length > GameData.GetAllCities().Length / 3 &&
 				GameMath.Percentage(0.3f))
 			{
