@@ -170,8 +170,8 @@ namespace Game.Logic
                 //粮草降低部分
                 if (strategy == BattleStrategy.FireArrow)
                 {
-                    //粮草 10-14 %，加 智力 / 5 点粮草的伤害，不超过剩余粮草
-                    damage.FoodReduce = GameMath.Cut(damage.Reciever.Corps.Food, damage.Reciever.Corps.Food * GameMath.Rand(10, 14) / 100 + caster.General.Intelligence / 5, 0);
+                    //粮草 10-14 %，加 智力 / 5 点粮草的伤害
+                    damage.FoodReduce = damage.Reciever.Corps.Food * GameMath.Rand(10, 14) / 100 + caster.General.Intelligence / 5;
                 }
                 //附加效果
                 if (strategy == BattleStrategy.False)
@@ -232,7 +232,8 @@ namespace Game.Logic
                 }
                 if (damage.FoodReduce > 0)
                 {
-                    damage.Reciever.Corps.Food -= damage.FoodReduce;
+                    // No more food burns than the corps has left, also after skills raised the loss.
+                    damage.Reciever.Corps.Food -= GameMath.Cut(damage.Reciever.Corps.Food, damage.FoodReduce);
                 }
                 #endregion
 
