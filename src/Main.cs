@@ -44,10 +44,14 @@ public class Main : MonoBehaviour
         if (SecurityHelper.Session == null)
         {
             AlleriaScene.ToScene("Title");
-            enabled = false;
-            return;
+            // Only the editor goes on, with the demo game below; elsewhere there is no game to show.
+            if (Application.platform != RuntimePlatform.WindowsEditor)
+            {
+                enabled = false;
+                return;
+            }
         }
-        // In the editor a demo game is started when none is loaded, so the scene can be run
+        // In the editor a demo game is started even without a session, so the scene can be run
         // directly.
         if(Application.platform == RuntimePlatform.WindowsEditor)
         {
