@@ -25,23 +25,23 @@ public class UiTests
         Assert.Empty(GameObject.Find("UI").transform.GetComponentsInChildren<ConfirmBoxController>());
     }
 
-    // The title's message box closes on its own countdown only, and a box that the closing one's callback shows stays.
+    // The map's message box closes on its own countdown only, and a box that the closing one's callback shows stays.
     [Fact]
     public void AMessageBoxClosesOnItsOwnTime()
     {
-        TestGame.Load("Title");
-        PlayerLoop.RunFor(3);
+        TestGame.Start(1);
+        TestGame.MainScene();
         var box = MessageBox.Current;
         box.Show("a", 1.5f);
         PlayerLoop.RunFor(1);
         box.Show("b");
         PlayerLoop.RunFor(2);
-        Assert.True(box.gameObject.activeSelf);
+        var stays = box.gameObject.activeSelf;
 
         box.Show("c", 0.5f, () => box.Show("d"));
         PlayerLoop.RunFor(2);
-        Assert.True(box.gameObject.activeSelf);
-        Assert.Equal("d", box.TextBox.text);
+        SecurityHelper.Session = null;
+        Assert.Equal((true, true, "d"), (stays, box.gameObject.activeSelf, box.TextBox.text));
     }
 
     // J3: Title.NewGame opens palScenario; a scenario button starts it at the chosen difficulty.
