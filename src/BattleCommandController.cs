@@ -298,8 +298,8 @@ public class BattleCommandController : MonoBehaviour
 
     private void _performSearchCommand()
     {
-        // Buttons are hidden while the search runs asynchronously. On failure the command set is
-        // restored as the army's selection shows it, so a stopped unit still may only wait.
+        // Buttons are hidden while the search runs asynchronously. On failure the army is selected
+        // again, so its commands come back as selection shows them: a stopped unit may only wait.
         HideAllCommands();
         var currentArmy = BattleLogic.GetSelectedBattleArmy();
         BattleInstance.SearchForTask(currentArmy, result =>
@@ -311,8 +311,7 @@ public class BattleCommandController : MonoBehaviour
             }
             else
             {
-                var debuff = currentArmy.GetDelayStrategy(BattleDelayStrategyType.Debuff);
-                ShowForGeneral(currentArmy, debuff != null && debuff.Stop);
+                BattleInstance.SelectBattleArmy(currentArmy);
             }
         });
     }
