@@ -129,6 +129,14 @@ public class BattleJobsTests : IDisposable
         return commands;
     }
 
+    /// <summary>My turn in the siege led by 东王 (1), begun the month the battlefield hero's (12) search task is made; no
+    /// governor turns away that month, so 东乡 stays the player's to attack from.</summary>
+    static Transform HeroTaskTurn(out Battle b)
+    {
+        var betray = GameInstance.BetrayLevel;
+        return MyTurn(out b, 1, play => { GameInstance.BetrayLevel = GameLevelBetray.No; play.StartMonth(); GameInstance.BetrayLevel = betray; });
+    }
+
     static BattleArmy Army(int generalId) => BattleLogic.Current.AllArmies.First(a => a.General.Data.Id == generalId);
 
     [Fact]
@@ -543,10 +551,7 @@ public class BattleJobsTests : IDisposable
     [Fact]
     public void SearchOnTheHiddenGeneralsTileWinsHimForTheKing()
     {
-        // The battlefield hero's (12) search task, as the month's events make it; no governor
-        // turns away that month, so 东乡 stays the player's to attack from.
-        var betray = GameInstance.BetrayLevel;
-        var commands = MyTurn(out var b, 1, play => { GameInstance.BetrayLevel = GameLevelBetray.No; play.StartMonth(); GameInstance.BetrayLevel = betray; });
+        var commands = HeroTaskTurn(out var b);
         var hero = b.TaskArmy;
         Assert.Equal(BattleArmyStatus.Hidden, hero.Status);
 
@@ -573,8 +578,7 @@ public class BattleJobsTests : IDisposable
     [Fact]
     public void HeroFoundAmidArmiesTakesTheNearestFreeTile()
     {
-        var betray = GameInstance.BetrayLevel;
-        var commands = MyTurn(out var b, 1, play => { GameInstance.BetrayLevel = GameLevelBetray.No; play.StartMonth(); GameInstance.BetrayLevel = betray; });
+        var commands = HeroTaskTurn(out var b);
         var hero = b.TaskArmy;
         G(6).CityId = 5;    // 西将甲 comes to help: with him four armies stand around the hero's wood
         BattleLogic.ReinforceFromCity();
