@@ -1,24 +1,15 @@
-using Game.Logic;
+using System;
 
 namespace Game.Logic
 {
     /// <summary>
-    /// DuelCommand values start at 1.
+    /// A Flags enum, so Weapon|Armor (3) exchanges both.
     /// </summary>
-    public enum DuelCommand
+    [Flags]
+    public enum EquipmentExchangeMode
     {
-        Attack = 1,
-        Heavy = 2,
-        Ctritical = 3,
-        Induce = 4,
-        Flee = 5,
-        Surround = 6,
-    }
-
-    public enum DuelSide
-    {
-        None=0,
-        Left=1,//取左侧武将列表  1-Game.Data.BattleSide.Defence
-        Right=2,//2-Game.Data.BattleSide.Attack
+        None = 0,
+        Weapon = 1,//武器
+        Armor = 2,//防具
     }
 }
