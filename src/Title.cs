@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Game.Logic;
-using Game.Entity;
 
 /// <summary>
 /// Title screen controller. The attribute stops a second copy on the same object, which would

@@ -4,7 +4,6 @@ using System.Linq;
 using Game.AI;
 using Game.Core;
 using Game.Data;
-using Game.Setting;
 using GameFramework;
 
 namespace Game.Logic

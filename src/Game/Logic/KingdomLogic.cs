@@ -3,7 +3,6 @@ using System.Linq;
 
 using Game.Core;
 using Game.Data;
-using Game.Logic.Speak;
 
 
 namespace Game.Logic
