@@ -18,13 +18,11 @@ namespace Game.Logic
 			var general = generalWrap.Data;
 			if (general.AdaptSkill(2))
 			{
-				// These strategies are added by raw enum value, so the values must stay in step
-				// with BattleStrategy.
-				strategies.Add((BattleStrategy)16);
+				strategies.Add(BattleStrategy.Voodoo);
 			}
 			if (general.AdaptSkill(3))
 			{
-				strategies.Add((BattleStrategy)15);
+				strategies.Add(BattleStrategy.Flame);
 			}
 		}
 
