@@ -43,7 +43,7 @@ namespace Game.Logic
 			var targetGenerals = target.Corps.ActiveArmies.Select(g => g.General.Data).ToArray();
 			if (casterGeneral.AdaptSkill(125))
 			{
-				rate = 100;
+				rate = GameParams.BATTLE_STRATEGY_MAX_SUCCESS;
 			}
 			if (casterGeneral.AdaptSkill(12))
 			{
@@ -534,12 +534,12 @@ namespace Game.Logic
 					// The score puts distance and troop count on one scale, with each step of
 					// distance worth 1000 troops. Enemies in castles cannot be drained.
 					var from = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.Terrain != TerrainType.Castle).OrderBy(a => Point.Range(a.Location, army.Location) * 1000 - a.General.Army).FirstOrDefault();
-					var to = currentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Army < 1000).OrderBy(a => a.General.Army - Point.Range(a.Location, army.Location) * 1000).FirstOrDefault();
+					var to = currentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Army < GameParams.GENERAL_MAX_ARMY).OrderBy(a => a.General.Army - Point.Range(a.Location, army.Location) * 1000).FirstOrDefault();
 					if (from != null && to != null)
 					{
 						// Moves the least of 100, what the donor has, and the room left under
 						// 1000. Example: donor 60, receiver 950 gives 50.
-						var amount = GameMath.Min(100, from.General.Army, 1000 - to.General.Army);
+						var amount = GameMath.Min(100, from.General.Army, GameParams.GENERAL_MAX_ARMY - to.General.Army);
 						from.General.Army -= amount;
 						to.General.Army += amount;
 					}

@@ -59,7 +59,7 @@ namespace Game.Logic
 					{
 						// The gain shrinks as order rises. At 59 it is up to 4, and near 99 it is
 						// 0.
-						cit.Rule += GameMath.Rand(0, (99 - cit.Rule) / 10);
+						cit.Rule += GameMath.Rand(0, (GameParams.CITY_MAX_RULE - cit.Rule) / 10);
 					}
 				}
 				//特技凶暴

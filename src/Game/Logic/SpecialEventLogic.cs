@@ -79,7 +79,7 @@ namespace Game.Logic
 			// The first active kingdom is treated as the strongest power, so this relies on
 			// GetAllActiveKingdoms returning kingdoms in ranked order.
 			var topPower = GameData.GetAllActiveKingdoms().First();
-			var boss = GameData.GetGeneralById(999);
+			var boss = GameData.GetGeneralById(GameParams.GENERAL_CHAO_ID);
 			if(boss == null)
 			{
 				return;
@@ -298,7 +298,7 @@ namespace Game.Logic
 		{
 			// With 30 or more active kingdoms no new kingdom is split off, matching the cap in the
 			// betrayal event.
-			if(GameData.GetAllActiveKingdoms().Length >= 30)
+			if(GameData.GetAllActiveKingdoms().Length >= GameParams.KINGDOM_ACTIVE_MAX)
 			{
 				return;
 			}
@@ -403,7 +403,7 @@ namespace Game.Logic
 		/// <param name="eves"></param>
 		private static void HandleLeaderBetrayEvent(GamePlay play, List<GameEvent> eves)
 		{
-			if(GameInstance.BetrayLevel == GameLevelBetray.No || GameData.GetAllActiveKingdoms().Length >= 30)
+			if(GameInstance.BetrayLevel == GameLevelBetray.No || GameData.GetAllActiveKingdoms().Length >= GameParams.KINGDOM_ACTIVE_MAX)
 			{
 				return;
 			}
@@ -692,7 +692,7 @@ namespace Game.Logic
 				Description = UIHelper.Warning("苍天已死 英雄难觅 天下豪杰唯将军与艾尔!")
 			});
 
-			GeneralLogic.UpgradeTo(gabriel, 12);
+			GeneralLogic.UpgradeTo(gabriel, GameParams.GENERAL_MAX_LEVEL);
 			// The stat floor is AdventureCount * 3 clamped to 50 to 200: 20 adventures give 60,
 			// with a 99 cap; above 100 the cap becomes 199, and at 200 it becomes 255.
 			var minProperty = GameMath.Clamp(play.AdventureCount * 3, 50, 200);
