@@ -68,7 +68,7 @@ namespace Game.Logic
 			// Only the first ally with skill 23 is used. If the caster's edge against that
 			// helper's intelligence is smaller than against the target's, the rate drops by the
 			// gap. It never rises.
-			Game.Data.General helper;
+			General helper;
 			if (targetGenerals.AdaptSkill(23, out helper))
 			{
 				var helperFix = CoreMethod.Battle_StrategySuccessRateIntelligenceFix(casterGeneral.Intelligence, helper.Intelligence);
@@ -228,7 +228,7 @@ namespace Game.Logic
 			{
 				range++;
 			}
-			Game.Data.General friend;
+			General friend;
 			if (casterGenerals.AdaptSkill(300, out friend))
 			{
 				var skill = GameData.GetSkillById(300);
@@ -424,7 +424,7 @@ namespace Game.Logic
 			var activeGenerals = actives.Select(g => g.Data).ToArray();
 			var opponents = currentCorps.OppenontCorps.ActiveArmies.Select(g => g.General).ToArray();
 			var leader = currentCorps.Leader;
-			Game.Data.General general;
+			General general;
 			foreach (var army in currentCorps.ActiveArmies)
 			{
 				var generalWrap = army.General;
@@ -932,7 +932,7 @@ namespace Game.Logic
 			var general = army.General.Data;
 			var generalWraps = army.Corps.ActiveArmies.Select(a => a.General).ToArray();
 			var arrayGeneral = generalWraps.Select(g => g.Data).ToArray();
-			Game.Data.General friend;
+			General friend;
 			//甘兴
 			if (arrayGeneral.AdaptSkill(201, out friend))
 			{

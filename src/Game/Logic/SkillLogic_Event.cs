@@ -84,7 +84,7 @@ namespace Game.Logic
 		/// <param name="develop">开发数值</param>
 		/// <param name="fee">费用</param>
 		/// <param name="ruleAdd">治安增加</param>
-		public static void ApplyCityDevelopment(DevelopmentType type, Game.Data.General general, ref int develop, ref int fee, ref int ruleAdd)
+		public static void ApplyCityDevelopment(DevelopmentType type, General general, ref int develop, ref int fee, ref int ruleAdd)
 		{
 			// Multipliers compound in order. 100 farming with skills 35 and 5 gives 600.
 			var generals = general.GetKingdom().GetGenerals();
@@ -175,7 +175,7 @@ namespace Game.Logic
 		/// </summary>
 		/// <param name="general"></param>
 		/// <param name="resource"></param>
-		public static void ApplyCityGivePeople(Game.Data.General general, CityResource resource, ref int ruleAdd)
+		public static void ApplyCityGivePeople(General general, CityResource resource, ref int ruleAdd)
 		{
 			//忠德
 			if (general.AdaptSkill(312))
@@ -206,7 +206,7 @@ namespace Game.Logic
 		/// </summary>
 		/// <param name="city"></param>
 		/// <param name="resource"></param>
-		public static void ApplyCityGainTax(Game.Data.City city, ref int resource)
+		public static void ApplyCityGainTax(City city, ref int resource)
 		{
 			var generals = city.GetGenerals();
 			//上海租界
@@ -221,7 +221,7 @@ namespace Game.Logic
 		/// </summary>
 		/// <param name="city"></param>
 		/// <param name="rate"></param>
-		public static void ApplyDisasterLossRate(Game.Data.City city, ref float rate)
+		public static void ApplyDisasterLossRate(City city, ref float rate)
 		{
 			var generals = city.GetGenerals();
 			//贤明
@@ -238,7 +238,7 @@ namespace Game.Logic
 		/// <param name="army"></param>
 		/// <param name="fee"></param>
 		/// <param name="populcationReduce"></param>
-		public static void AppleCityRecruitArmy(Game.Data.City city, ref int army, ref int fee, ref int populcationReduce)
+		public static void AppleCityRecruitArmy(City city, ref int army, ref int fee, ref int populcationReduce)
 		{
 			var generals = city.GetGenerals();
 			//果决
@@ -249,7 +249,7 @@ namespace Game.Logic
 			}
 		}
 
-		public static void AppleCitySearch(Game.Data.City city, Game.Data.General general, Resource resource)
+		public static void AppleCitySearch(City city, General general, Resource resource)
 		{
 			//文官探索
 			if (general.AdaptSkill(317) && resource is CityResource)
@@ -278,7 +278,7 @@ namespace Game.Logic
 		}
 
 
-		public static void ApplySpecialGeneralToGod(Game.Data.General general)
+		public static void ApplySpecialGeneralToGod(General general)
 		{
 			if (general.AdaptSkill(121))
 			{
