@@ -428,37 +428,37 @@ namespace Game.Logic
 			foreach (var army in currentCorps.ActiveArmies)
 			{
 				var generalWrap = army.General;
-				var general2 = generalWrap.Data;
+				var armyGeneral = generalWrap.Data;
 				// 谋略
-				if (general2.AdaptSkill(15) && currentCorps.Battle.Date > 0)
+				if (armyGeneral.AdaptSkill(15) && currentCorps.Battle.Date > 0)
 				{
 					var skill = GameData.GetSkillById(15);
 					foreach (var ac in currentCorps.ActiveArmies)
 					{
 						if (Point.Range(ac.Location, army.Location) <= skill.GetRange())
 						{
-							var buff = ac.General.AddBuff(general2.Id, BuffSource.Skill, 15, BuffType.Buff);
+							var buff = ac.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 15, BuffType.Buff);
 							buff.Intelligence++;
 						}
 					}
 				}
 				// 唯我独尊
-				if (general2.AdaptSkill(113))
+				if (armyGeneral.AdaptSkill(113))
 				{
-					var buff = generalWrap.AddBuff(general2.Id, BuffSource.Skill, 113, BuffType.Self);
+					var buff = generalWrap.AddBuff(armyGeneral.Id, BuffSource.Skill, 113, BuffType.Self);
 					// (Rand(50,200)-100)/100 sets the bonus from about -50% to +100% of
 					// intelligence. For example, 80 intelligence with a roll of 150 gives +40.
-					buff.Intelligence = general2.Intelligence * (GameMath.Rand(50, 200) - 100) / 100;
+					buff.Intelligence = armyGeneral.Intelligence * (GameMath.Rand(50, 200) - 100) / 100;
 				}
 				// 无双
-				if (general2.AdaptSkill(27))
+				if (armyGeneral.AdaptSkill(27))
 				{
 					// Outside a castle the army can attack. Inside one it can attack only if it is
 					// the corps' sole active army.
 					army.CanAttack = army.Terrain != TerrainType.Castle || currentCorps.ActiveArmies.Length == 1;
 				}
 				// 乱舞
-				if (general2.AdaptSkill(115))
+				if (armyGeneral.AdaptSkill(115))
 				{
 					var skill = GameData.GetSkillById(115);
 					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Data.Sex != generalWrap.Data.Sex && a.Terrain != TerrainType.Castle);
@@ -469,66 +469,66 @@ namespace Game.Logic
 					}
 				}
 				// 起舞
-				if (general2.AdaptSkill(116))
+				if (armyGeneral.AdaptSkill(116))
 				{
 					var skill = GameData.GetSkillById(116);
 					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Data.Sex != generalWrap.Data.Sex && a.Terrain != TerrainType.Castle);
 					foreach (var target in targets)
 					{
-						var buff = target.General.AddBuff(general2.Id, BuffSource.Skill, 116, BuffType.Debuff);
+						var buff = target.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 116, BuffType.Debuff);
 						buff.Force -= 2;
 					}
 				}
 				// 心乱舞
-				if (general2.AdaptSkill(117))
+				if (armyGeneral.AdaptSkill(117))
 				{
 					var skill = GameData.GetSkillById(117);
-					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Data.Sex != general2.Sex && a.Terrain != TerrainType.Castle);
+					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Data.Sex != armyGeneral.Sex && a.Terrain != TerrainType.Castle);
 					foreach (var target in targets)
 					{
-						var buff = target.General.AddBuff(general2.Id, BuffSource.Skill, 117, BuffType.Debuff);
+						var buff = target.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 117, BuffType.Debuff);
 						buff.Intelligence = -10;
 					}
 				}
 				// 绕乱狂
-				if (general2.AdaptSkill(118))
+				if (armyGeneral.AdaptSkill(118))
 				{
 					var skill = GameData.GetSkillById(118);
 					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()).ToList();
 					targets.ForEach(a =>
 					{
-						var buff = a.General.AddBuff(general2.Id, BuffSource.Skill, 118, BuffType.Debuff);
+						var buff = a.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 118, BuffType.Debuff);
 						buff.Intelligence = -5;
 					});
-					var selfBuff = army.General.AddBuff(general2.Id, BuffSource.Skill, 118, BuffType.Buff);
+					var selfBuff = army.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 118, BuffType.Buff);
 					// Grants +5 intelligence for each enemy hit by the skill this turn. Turn end
 					// takes 5 back for each one that left range.
 					selfBuff.Intelligence = targets.Count * 5;
 				}
 				// 公孙莲
-				if (general2.AdaptSkill(119))
+				if (armyGeneral.AdaptSkill(119))
 				{
 					var skill = GameData.GetSkillById(119);
-					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Data.Sex != general2.Sex).ToList();
+					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange() && a.General.Data.Sex != armyGeneral.Sex).ToList();
 					targets.ForEach(a =>
 					{
-						var buff = a.General.AddBuff(general2.Id, BuffSource.Skill, 119, BuffType.Debuff);
+						var buff = a.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 119, BuffType.Debuff);
 						buff.Force = -10;
 						buff.Morality = 10;
 					});
 				}
 				// 顾剣影
-				if (general2.AdaptSkill(120))
+				if (armyGeneral.AdaptSkill(120))
 				{
 					var skill = GameData.GetSkillById(120);
 					var targets = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()).ToList();
 					targets.ForEach(a =>
 					{
-						a.General.AddBuff(general2.Id, BuffSource.Skill, 120, BuffType.Debuff);
+						a.General.AddBuff(armyGeneral.Id, BuffSource.Skill, 120, BuffType.Debuff);
 					});
 				}
 				// 大子
-				if (general2.AdaptSkill(90))
+				if (armyGeneral.AdaptSkill(90))
 				{
 					var skill = GameData.GetSkillById(90);
 					// The score puts distance and troop count on one scale, with each step of
@@ -545,19 +545,19 @@ namespace Game.Logic
 					}
 				}
 				// 如风如林如火如山
-				if (general2.AdaptSkill(92) && army.IsLeader)
+				if (armyGeneral.AdaptSkill(92) && army.IsLeader)
 				{
 					foreach (var active in actives)
 					{
 						// Only the leader's holder grants this, and it reaches every active army.
-						var buff = active.AddBuff(general2.Id, BuffSource.Skill, 92, BuffType.Buff, true);
+						var buff = active.AddBuff(armyGeneral.Id, BuffSource.Skill, 92, BuffType.Buff, true);
 						buff.Force = 2;
 						buff.Intelligence = 2;
 						buff.Morality = 2;
 					}
 				}
 				//earth day
-				if (general2.AdaptSkill(126)) {
+				if (armyGeneral.AdaptSkill(126)) {
 					generalWrap.Full();
 				}
 			}
@@ -789,9 +789,9 @@ namespace Game.Logic
 					var buff = generalWrap.AddBuff(general.Id, BuffSource.Skill, 200, BuffType.Self, true);
 					buff.Force = 4;
 					buff.Intelligence = 4;
-					var buff2 = generalLeader.AddBuff(general.Id, BuffSource.Skill, 200, BuffType.Buff, true);
-					buff2.Force = 4;
-					buff2.Intelligence = 4;
+					var leaderBuff = generalLeader.AddBuff(general.Id, BuffSource.Skill, 200, BuffType.Buff, true);
+					leaderBuff.Force = 4;
+					leaderBuff.Intelligence = 4;
 				}
 				if (general.AdaptSkill(129))
 				{
@@ -931,10 +931,10 @@ namespace Game.Logic
 		{
 			var general = army.General.Data;
 			var generalWraps = army.Corps.ActiveArmies.Select(a => a.General).ToArray();
-			var arrayGeneral = generalWraps.Select(g => g.Data).ToArray();
+			var activeGenerals = generalWraps.Select(g => g.Data).ToArray();
 			General friend;
 			//甘兴
-			if (arrayGeneral.AdaptSkill(201, out friend))
+			if (activeGenerals.AdaptSkill(201, out friend))
 			{
 				var friendArmy = army.Corps.GetArmyByGeneralId(friend.Id);
 				var skill = GameData.GetSkillById(201);
@@ -952,20 +952,20 @@ namespace Game.Logic
 			//一骑当千
 			friend = general;
 			if (general.AdaptSkill(91) && !army.IsLeader
-					|| (army.IsLeader && arrayGeneral.AdaptSkill(91, out friend) && general != friend))
+					|| (army.IsLeader && activeGenerals.AdaptSkill(91, out friend) && general != friend))
 			{
 				var skill = GameData.GetSkillById(91);
 				var lead = army.Corps.Leader;
 				var friendArmy = army.Corps.GetArmyByGeneralId(friend.Id);
 				// Within range, the leader loses its attack and gets a marker buff. The marker
 				// lets the out-of-range branch undo only what this skill did.
-				var isNield = Point.Range(lead.Location, friendArmy.Location) <= skill.GetRange();
-				if (isNield && lead.CanAttack)
+				var inRange = Point.Range(lead.Location, friendArmy.Location) <= skill.GetRange();
+				if (inRange && lead.CanAttack)
 				{
 					lead.CanAttack = false;
 					lead.General.AddBuff(friend.Id, BuffSource.Skill, 91, BuffType.Buff);
 				}
-				else if (!isNield && !lead.CanAttack && lead.General.HasBuff(BuffSource.Skill, 91))
+				else if (!inRange && !lead.CanAttack && lead.General.HasBuff(BuffSource.Skill, 91))
 				{
 					lead.General.ClearBuffByGeneral(friend.Id);
 					lead.CanAttack = true;
