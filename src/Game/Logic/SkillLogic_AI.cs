@@ -27,9 +27,9 @@ namespace Game.Logic
 		/// <param name="aiLeadGrant"></param>
 		public static void AI_ApplyeFightStart(Fight fight, ref bool aiLeadGrant)
 		{
-			var casterGeneral = fight.PlayerArmy.General.Data;
+			var playerGeneral = fight.PlayerArmy.General.Data;
 			// This only takes effect for fights outside a castle.
-			if (casterGeneral.AdaptSkill(97) && !fight.InCastle)
+			if (playerGeneral.AdaptSkill(97) && !fight.InCastle)
 			{
 				aiLeadGrant = true;
 			}

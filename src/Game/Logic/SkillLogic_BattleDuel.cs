@@ -209,8 +209,8 @@ namespace Game.Logic
 			//无想
 			if (winnerWrap.Data.AdaptSkill(78))
 			{
-				var buff2 = duel.Winner.General.AddBuff(winnerWrap.Data.Id, BuffSource.Skill, 78, BuffType.Self, true);
-				buff2.Force += 5;
+				var buff = duel.Winner.General.AddBuff(winnerWrap.Data.Id, BuffSource.Skill, 78, BuffType.Self, true);
+				buff.Force += 5;
 
 			}
 		}

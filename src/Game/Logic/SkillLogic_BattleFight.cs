@@ -171,21 +171,21 @@ namespace Game.Logic
 				// 神速
 				if (general.AdaptSkill(95))
 				{
-					var damageRate1 = army.UnitDamageRate[FightUnitType.Cavary];
-					damageRate1.AttackValue += 5;
-					damageRate1.DefenceValue += 5;
+					var cavalryRate = army.UnitDamageRate[FightUnitType.Cavary];
+					cavalryRate.AttackValue += 5;
+					cavalryRate.DefenceValue += 5;
 				}
 				// 踏破
 				if (general.AdaptSkill(81))
 				{
-					var damageRate1 = army.UnitDamageRate[FightUnitType.Cavary];
-					damageRate1.AttackRate += 30;
+					var cavalryRate = army.UnitDamageRate[FightUnitType.Cavary];
+					cavalryRate.AttackRate += 30;
 				}
 				//飞甲
 				if (general.AdaptSkill(82))
 				{
-					var damageRate0 = army.UnitDamageRate[FightUnitType.Infantry];
-					damageRate0.DefenceRate += 50;
+					var infantryRate = army.UnitDamageRate[FightUnitType.Infantry];
+					infantryRate.DefenceRate += 50;
 				}
 			}
 
