@@ -8,7 +8,7 @@ namespace Game.Logic
 {
 	public static partial class SkillLogic
 	{
-		private static int[] _totalGeneralAmounts = new int[2];
+		private static int[] _duelSideStaminas = new int[2];
 		private static List<General> _duelUsedSkillGenerals = new List<General>();
 		private static Dictionary<FightSide, int> _fightKillArmy = new Dictionary<FightSide, int>();
 		private static int[] _fightTotalArmies = new int[2];

@@ -10,7 +10,7 @@ namespace Game.Logic
 		/// <summary>
 		/// Holds the previous duel turn's combined stamina, used to spot a fall.
 		/// </summary>
-		private static int _totalDuelAmount;
+		private static int _duelTotalStamina;
 
 		/// <summary>
 		/// 将军单挑开始事件中，影响单挑初始属性及战斗表现，方法中调用AddBuff方法
@@ -144,8 +144,7 @@ namespace Game.Logic
 		public static void ApplyDuelTurn(Duel duel)
 		{
 			//累计回合士兵数
-			var totalArmies = duel.AllGenerals.Sum(g => g.General.CurrentStamina);
-			// totalArmies here is combined current stamina, not troops.
+			var totalStamina = duel.AllGenerals.Sum(g => g.General.CurrentStamina);
 			foreach (var dg in duel.AllGenerals)
 			{
 				var generalWrap = dg.General;
@@ -162,13 +161,13 @@ namespace Game.Logic
 					duel.JudgeAttackSide();
 				}
 				//猛攻
-				if (generalWrap.Data.AdaptSkill(46) && duel.Turn > 1 && totalArmies < _totalDuelAmount)
+				if (generalWrap.Data.AdaptSkill(46) && duel.Turn > 1 && totalStamina < _duelTotalStamina)
 				{
 					var buff = opponentGeneralWrap.AddBuff(generalWrap.Data.Id, BuffSource.Skill, 46, BuffType.Debuff);
 					buff.Force--;
 				}
 				//乱突
-				if (generalWrap.Data.AdaptSkill(75) && duel.Turn > 1 && totalArmies < _totalDuelAmount)
+				if (generalWrap.Data.AdaptSkill(75) && duel.Turn > 1 && totalStamina < _duelTotalStamina)
 				{
 					var buff = generalWrap.AddBuff(generalWrap.Data.Id, BuffSource.Skill, 75, BuffType.Buff);
 					buff.Force += 2;
@@ -176,14 +175,14 @@ namespace Game.Logic
 				//回天：浴血专用
 				if (generalWrap.Data.AdaptSkill(77))
 				{
-					// The side enum minus 1 gives slot 0 or 1 in _totalGeneralAmounts.
+					// The side enum minus 1 gives slot 0 or 1 in _duelSideStaminas.
 					var side = GameMath.Clamp((int)dg.Side - 1, 0, 1);
 					var current = generalWrap.CurrentStamina;
 					var half = generalWrap.Stamina / 2;
 					// Triggers when stamina crosses below half: on turn 1 if already below, later
 					// only if last turn was at or above half. With 100 max, 60→40 triggers; 40→30
 					// does not.
-					if (((duel.Turn == 1) && (current < half)) || ((duel.Turn > 1) && (_totalGeneralAmounts[side] >= half) && (current < half)))
+					if (((duel.Turn == 1) && (current < half)) || ((duel.Turn > 1) && (_duelSideStaminas[side] >= half) && (current < half)))
 					{
 						for (var command = DuelCommand.Attack; command <= DuelCommand.Ctritical; command++)
 						{
@@ -192,11 +191,11 @@ namespace Game.Logic
 							rate.DefenceRate += 30;
 						}
 					}
-					_totalGeneralAmounts[side] = current;
+					_duelSideStaminas[side] = current;
 				}
 			}
 			//累计保存会合士兵数
-			_totalDuelAmount = totalArmies;
+			_duelTotalStamina = totalStamina;
 		}
 
 		/// <summary>
