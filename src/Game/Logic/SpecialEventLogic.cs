@@ -248,7 +248,7 @@ namespace Game.Logic
 
 			// The emperor is placed in the strongest foreign city next to the player that has no
 			// task in battle, so the rescue is always reachable.
-			var emperorCityInvalid = GameData.GetAllCities().Where(c => c.KingdomId != mainPower.Id && c.KingdomId > 0 && c.GetConnectedCities().Any(cc => cc.KingdomId == mainPower.Id) && play.Tasks.Any(t => t.RelatedCityId == c.Id && t.InBattle) == false).OrderByDescending(c => c.ForceScore).FirstOrDefault();
+			var emperorCity = GameData.GetAllCities().Where(c => c.KingdomId != mainPower.Id && c.KingdomId > 0 && c.GetConnectedCities().Any(cc => cc.KingdomId == mainPower.Id) && play.Tasks.Any(t => t.RelatedCityId == c.Id && t.InBattle) == false).OrderByDescending(c => c.ForceScore).FirstOrDefault();
 			var strategist = mainPower.GetGenerals().FirstOrDefault(g => g.IsKing == false && g.Intelligence >= 90 && g.Morality >= 90);
 			// The monthly chance equals the player's city count out of 100, so a player with 20
 			// cities has a 20 percent chance.
@@ -256,18 +256,18 @@ namespace Game.Logic
 			{
 				// Status NotStart means the emperor has not appeared yet; setting Started below keeps
 				// the rescue from being offered twice.
-				if(strategist != null && emperor.Status == GeneralStatus.NotStart && emperorCityInvalid != null)
+				if(strategist != null && emperor.Status == GeneralStatus.NotStart && emperorCity != null)
 				{
 					emperor.Status = GeneralStatus.Started;
-					GeneralLogic.MoveToCity(emperor, emperorCityInvalid);
+					GeneralLogic.MoveToCity(emperor, emperorCity);
 
-					var text = string.Format("主公，风闻{0}不堪{1}欺压，已经逃至{2}|主公何不趁此机会接回汉帝，洗刷汉贼恶名！", UIHelper.Warning(emperor.Name), UIHelper.Danger(emperorCityInvalid.GetKingdom().Name), UIHelper.Warning(emperorCityInvalid.Name));
+					var text = string.Format("主公，风闻{0}不堪{1}欺压，已经逃至{2}|主公何不趁此机会接回汉帝，洗刷汉贼恶名！", UIHelper.Warning(emperor.Name), UIHelper.Danger(emperorCity.GetKingdom().Name), UIHelper.Warning(emperorCity.Name));
 					eves.Add(new GameEvent(GameEventType.Play_EmperorReturn, "献帝还京!")
 					{
 						Reporter = strategist,
 						RelatedCities = new[]
 						{
-							emperorCityInvalid
+							emperorCity
 						},
 						Description = text
 					});
@@ -276,7 +276,7 @@ namespace Game.Logic
 					var task = new GameTask("拯救" + UIHelper.Success(emperor.Name) + "!", TaskType.RescueGeneral, play.CurrentYearMonth)
 					{
 						EndTime = play.CurrentYearMonth + 6,
-						RelatedCityId = emperorCityInvalid.Id,
+						RelatedCityId = emperorCity.Id,
 						RelatedGeneralId = emperor.Id,
 						Reward = TaskReward.GainGeneral,
 						StartComment = string.Format("据传闻,{0}就在战场中,{1}必须亲自带队营救,向天下彰显勤王忠心!", UIHelper.Success(emperor.Name), UIHelper.Warning("主公")),
@@ -565,8 +565,8 @@ namespace Game.Logic
 				return;
 			}
 
-			var targetKingdom = GameData.GetAllCities().Where(c => c.KingdomId != mainPowerKingdom.Id && c.KingdomId > 0 && c.GetConnectedCities().Any(cc => cc.KingdomId == mainPowerKingdom.Id) && play.Tasks.Any(t => t.RelatedCityId == c.Id && t.InBattle) == false).OrderByDescending(c => c.ForceScore).FirstOrDefault();
-			if(targetKingdom == null)
+			var trialCity = GameData.GetAllCities().Where(c => c.KingdomId != mainPowerKingdom.Id && c.KingdomId > 0 && c.GetConnectedCities().Any(cc => cc.KingdomId == mainPowerKingdom.Id) && play.Tasks.Any(t => t.RelatedCityId == c.Id && t.InBattle) == false).OrderByDescending(c => c.ForceScore).FirstOrDefault();
+			if(trialCity == null)
 			{
 				return;
 			}
@@ -577,23 +577,23 @@ namespace Game.Logic
 			{
 				if(!king.Skills.Any(s => s.IsNormal))
 				{
-					var isValid = play.Tasks.Any(t => t.Reward == TaskReward.GainSkill4);
-					if(isValid == false)
+					var hasTask = play.Tasks.Any(t => t.Reward == TaskReward.GainSkill4);
+					if(hasTask == false)
 					{
 						var text = UIHelper.Warning("苍天如圆盖 陆地似棋局 世人黑白分 往来争荣辱");
 						eves.Add(new GameEvent(GameEventType.Play_HeroTrain, "将军的试炼!")
 						{
 							Reporter = genshin,
-							RelatedCities = new[] { targetKingdom },
+							RelatedCities = new[] { trialCity },
 							Description = text
 						});
 
 						var myTask = new GameTask(UIHelper.Success("将军") + "的试炼!", TaskType.SearchGeneral, play.CurrentYearMonth)
 						{
-							RelatedCityId = targetKingdom.Id,
+							RelatedCityId = trialCity.Id,
 							RelatedGeneralId = genshin.Id,
 							Reward = TaskReward.GainSkill4,
-							StartComment = string.Format("据传闻,在{0}战场中出现神秘的隐士|传言: {1}", UIHelper.Success(targetKingdom.Name), UIHelper.Warning("荣者自安安 辱者定碌碌 南阳有隐居 高眠卧不足")),
+							StartComment = string.Format("据传闻,在{0}战场中出现神秘的隐士|传言: {1}", UIHelper.Success(trialCity.Name), UIHelper.Warning("荣者自安安 辱者定碌碌 南阳有隐居 高眠卧不足")),
 							SuccessComment = string.Format("你虽不是三国之人,却怀安邦定国之志,但你空有其志,无有其才!"),
 							FailComment = string.Format("你虽然找到了这里,但我却没有什么可以教你!"),
 						};
@@ -609,23 +609,23 @@ namespace Game.Logic
 			{
 				if(!king.Skills.Any(s => s.IsAdvanced || s.IsSuper))
 				{
-					var isValid = play.Tasks.Any(t => t.Reward == TaskReward.GainSkill8);
-					if(isValid == false)
+					var hasTask = play.Tasks.Any(t => t.Reward == TaskReward.GainSkill8);
+					if(hasTask == false)
 					{
 						var text = UIHelper.Danger("历经千年的追索,终于让我在三国世界找到了你!");
 						eves.Add(new GameEvent(GameEventType.Play_HeroTrain, "都督的试炼!")
 						{
 							Reporter = gensin,
-							RelatedCities = new[] { targetKingdom },
+							RelatedCities = new[] { trialCity },
 							Description = text
 						});
 
 						var myTask = new GameTask(UIHelper.Success("都督") + "的试炼!", TaskType.FightGeneral, play.CurrentYearMonth)
 						{
-							RelatedCityId = targetKingdom.Id,
+							RelatedCityId = trialCity.Id,
 							RelatedGeneralId = gensin.Id,
 							Reward = TaskReward.GainSkill8,
-							StartComment = string.Format("据传闻,在{0}战场中出现黑暗的骑士|四处传言: {1}", UIHelper.Success(targetKingdom.Name), UIHelper.Danger("时空的追捕人 梦想的吞噬者")),
+							StartComment = string.Format("据传闻,在{0}战场中出现黑暗的骑士|四处传言: {1}", UIHelper.Success(trialCity.Name), UIHelper.Danger("时空的追捕人 梦想的吞噬者")),
 							SuccessComment = string.Format("我竟然失败了 似乎有一股神奇的力量在协助你 收下这个技能 好自为之吧!"),
 							FailComment = string.Format("今日让你侥幸逃脱 但总有一天会了结我们的恩怨!"),
 						};
