@@ -17,8 +17,8 @@ namespace Game.Logic
 			{
 				return;
 			}
-			var str = general.SpecialMark.Substring(1).Split(';');
-			foreach(var specialMark in str)
+			var entries = general.SpecialMark.Substring(1).Split(';');
+			foreach(var specialMark in entries)
 			{
 				if (specialMark.StartsWith("?") && !_checkSpecialCondition(general, specialMark))
 				{
@@ -54,8 +54,8 @@ namespace Game.Logic
 				{
 					continue;
 				}
-				var str = general.SpecialMark.Substring(1).Split(';');
-				foreach (var specialMark in str)
+				var entries = general.SpecialMark.Substring(1).Split(';');
+				foreach (var specialMark in entries)
 				{
 					if (specialMark.StartsWith("?") && !_checkSpecialCondition(general, specialMark))
 					{
@@ -83,8 +83,8 @@ namespace Game.Logic
 			{
 				return;
 			}
-			var str = general.SpecialMark.Substring(1).Split(';');
-			foreach (var specialMark in str)
+			var entries = general.SpecialMark.Substring(1).Split(';');
+			foreach (var specialMark in entries)
 			{
 				if (specialMark.StartsWith("?"))
 				{
@@ -125,8 +125,8 @@ namespace Game.Logic
 			{
 				return;
 			}
-			var str = general.SpecialMark.Substring(1).Split(';');
-			foreach (var specialMark in str)
+			var entries = general.SpecialMark.Substring(1).Split(';');
+			foreach (var specialMark in entries)
 			{
 				if (specialMark.StartsWith("?"))
 				{
@@ -172,8 +172,8 @@ namespace Game.Logic
 				return;
 			}
 			// Skips the three-letter "STR" prefix.
-			var str = caster.SpecialMark.Substring(3).Split(';');
-			foreach (var specialMark in str)
+			var entries = caster.SpecialMark.Substring(3).Split(';');
+			foreach (var specialMark in entries)
 			{
 				// A caster with at least 20 more Intelligence than the receiver gets nothing. This
 				// is checked before the first entry.
