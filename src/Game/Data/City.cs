@@ -200,34 +200,34 @@ namespace Game.Data {
 
         public int Gold {
             get { return gold; }
-            set { gold = GameMath.Clamp(value, 0, 9999); }
+            set { gold = GameMath.Clamp(value, 0, GameParams.CITY_MAX_RESOURCE); }
         }
 
         public int Food {
             get { return food; }
-            set { food = GameMath.Clamp(value, 0, 9999); }
+            set { food = GameMath.Clamp(value, 0, GameParams.CITY_MAX_RESOURCE); }
         }
 
         public int Population {
             get { return population; }
             // The value is rounded down to whole hundreds and kept between 100 and 99000, so 12345
             // becomes 12300.
-            set { population = GameMath.Clamp(value / 100 * 100, 100, 99000); }
+            set { population = GameMath.Clamp(value / 100 * 100, 100, GameParams.CITY_MAX_POPULATION); }
         }
 
         public int Farm {
             get { return farm; }
-            set { farm = GameMath.Clamp(value, 0, 999); }
+            set { farm = GameMath.Clamp(value, 0, GameParams.CITY_MAX_DEVELOPMENT); }
         }
 
         public int AntiDisaster {
             get { return antiDisaster; }
-            set { antiDisaster = GameMath.Clamp(value, 0, 99); }
+            set { antiDisaster = GameMath.Clamp(value, 0, GameParams.CITY_MAX_ANTIDISASTER); }
         }
 
         public int Rule {
             get { return rule; }
-            set { rule = GameMath.Clamp(value, 0, 99); }
+            set { rule = GameMath.Clamp(value, 0, GameParams.CITY_MAX_RULE); }
         }
 
         public int Redif {
@@ -238,12 +238,12 @@ namespace Game.Data {
 
         public int Commerce {
             get { return commerce; }
-            set { commerce = GameMath.Clamp(value, 0, 999); }
+            set { commerce = GameMath.Clamp(value, 0, GameParams.CITY_MAX_DEVELOPMENT); }
         }
 
         public int Treasure {
             get { return treasure; }
-            set { treasure = GameMath.Clamp(value, 0, 99); }
+            set { treasure = GameMath.Clamp(value, 0, GameParams.CITY_MAX_TREASURE); }
         }
 
         public string Markets {

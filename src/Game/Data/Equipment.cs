@@ -38,7 +38,7 @@ namespace Game.Data
         {
             // Above marshal difficulty the price scales by (rate - 1) / 2, for example 100 with
             // rate 5 gives 200; the result is always kept within 1 to 9999.
-            get => GameMath.Clamp(GameDifficulty.HigherThanMarshal ? playerPrice * (GameDifficulty.RateSmallToBig - 1) / 2 : playerPrice,1,9999);
+            get => GameMath.Clamp(GameDifficulty.HigherThanMarshal ? playerPrice * (GameDifficulty.RateSmallToBig - 1) / 2 : playerPrice,1,GameParams.EQUIPMENT_MAX_PRICE);
         }
 
         /// <summary>装备属性</summary>

@@ -45,7 +45,7 @@ namespace Game.Data
             set 
             {
                 //钳位在-10与10之间
-                relationship = (sbyte)GameMath.Clamp(value, -10, 10);
+                relationship = (sbyte)GameMath.Clamp(value, GameParams.GENERAL_KINGDOM_RELATIONSHIP_MIN, GameParams.GENERAL_KINGDOM_RELATIONSHIP_MAX);
             }
         }
     }
