@@ -585,7 +585,7 @@ namespace Game
             foreach (Kingdom kingdom in items)
             {
                 bool repeat = items.Any(k => k.Id < kingdom.Id && k.FlagIndex == kingdom.FlagIndex);
-                if (repeat || kingdom.FlagIndex < 0 || kingdom.FlagIndex >= 30)
+                if (repeat || kingdom.FlagIndex < 0 || kingdom.FlagIndex >= GameParams.KINGDOM_ACTIVE_MAX)
                 {
                     kingdom.FlagIndex = (byte)CoreMethod.AllocateNewKingdomFlagIndex();
                 }

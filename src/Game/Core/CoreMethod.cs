@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Data;
 using Game.Logic;
+using GameFramework;
 using BattleStrategy = Game.Data.BattleStrategy;
 
 namespace Game.Core
@@ -128,7 +129,7 @@ namespace Game.Core
         {
             var cities = city.GetConnectedCities();
             return cities.Where(c => c.KingdomId == city.KingdomId).OrderByDescending(c => c.ForceScore).FirstOrDefault()
-                ?? cities.Where(c => c.KingdomId == 0).OrderByDescending(c => c.DevelopmentScore).FirstOrDefault();
+                ?? cities.Where(c => c.KingdomId == KingdomId.Neutral).OrderByDescending(c => c.DevelopmentScore).FirstOrDefault();
         }
 
         /// <summary>
