@@ -105,7 +105,7 @@ namespace Game
 
             if (_skills == null || reload)
             {
-                _skills = new Dictionary<short, Skill>(); ;
+                _skills = new Dictionary<short, Skill>();
                 foreach (string[] a in _getData("Data/Skill"))
                 {
                     Skill item = new Skill(a);
@@ -587,7 +587,7 @@ namespace Game
                 bool repeat = items.Any(k => k.Id < kingdom.Id && k.FlagIndex == kingdom.FlagIndex);
                 if (repeat || kingdom.FlagIndex < 0 || kingdom.FlagIndex >= GameParams.KINGDOM_ACTIVE_MAX)
                 {
-                    kingdom.FlagIndex = (byte)CoreMethod.AllocateNewKingdomFlagIndex();
+                    kingdom.FlagIndex = CoreMethod.AllocateNewKingdomFlagIndex();
                 }
             }
         }
@@ -968,8 +968,7 @@ namespace Game
             {
                 return new short[0];
             }
-            string[] strs = idsStr.Split(new char[] { '[', ',', ']' }, StringSplitOptions.RemoveEmptyEntries);
-            return strs.Select(short.Parse).ToArray();
+            return idsStr.Split(new char[] { '[', ',', ']' }, StringSplitOptions.RemoveEmptyEntries).Select(short.Parse).ToArray();
         }
 
         /// <summary>

@@ -64,8 +64,7 @@ namespace Game
         {
             // The result is how much was actually removed without dropping below min. For example,
             // Cut(30, 50) clamps 30 - 50 to 0 and returns 30.
-            int tmp = Clamp(original - reduce, min);
-            return original - tmp;
+            return original - Clamp(original - reduce, min);
         }
         /// <summary>
         /// 查表获取一个值

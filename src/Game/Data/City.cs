@@ -174,9 +174,8 @@ namespace Game.Data {
                 var enemies = this.GetConnectedCities().Where(c => c.KingdomId != 0 && c.KingdomId != KingdomId).ToArray();
                 // An allied neighbour's force counts half, so an ally with 900 force rates 450 and
                 // a rival with 600 rates higher.
-                var result = enemies.Length == 0 ? 0 :
-                             enemies.Max(c => c.ForceScore / (this.GetKingdom().IsAlliance(c.GetKingdom()) ? 2 : 1));
-                return result;
+                return enemies.Length == 0 ? 0 :
+                       enemies.Max(c => c.ForceScore / (this.GetKingdom().IsAlliance(c.GetKingdom()) ? 2 : 1));
             }
         }
 
