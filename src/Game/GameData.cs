@@ -427,14 +427,14 @@ namespace Game
                     general.Init();
                 }
 
-                int TotalCommand = KingdomLogic.GetCommandCount(_gamePlay.PlayerKingdom);
+                int totalCommand = KingdomLogic.GetCommandCount(_gamePlay.PlayerKingdom);
                 if (_gamePlay.Attornery == null)
                 {
-                    _gamePlay.Attornery = new Attorney(TotalCommand);
+                    _gamePlay.Attornery = new Attorney(totalCommand);
                 }
                 else
                 {
-                    _gamePlay.Attornery.TotalCommand = TotalCommand;
+                    _gamePlay.Attornery.TotalCommand = totalCommand;
                 }
 
                 if (_gamePlay.CurrentMonthAttackCityIDs == null)
@@ -864,23 +864,23 @@ namespace Game
             List<FightField> data = new List<FightField>();
             string[] lines = LoadGameData(name).Split(LINE_SEPERATER, StringSplitOptions.RemoveEmptyEntries);
 
-            FightField currentBattleField = null;
+            FightField currentFightField = null;
 
             foreach (string line in lines)
             {
                 if (line.StartsWith(FIGHTFIELD_DATA_START))
                 {
-                    currentBattleField = new FightField();
-                    currentBattleField.Id = int.Parse(line.Substring(FIGHTFIELD_DATA_START.Length));
+                    currentFightField = new FightField();
+                    currentFightField.Id = int.Parse(line.Substring(FIGHTFIELD_DATA_START.Length));
                 }
                 else if (line.StartsWith(FIGHTFIELD_DATA_END))
                 {
-                    data.Add(currentBattleField);
-                    currentBattleField = null;
+                    data.Add(currentFightField);
+                    currentFightField = null;
                 }
                 else
                 {
-                    if (currentBattleField == null)
+                    if (currentFightField == null)
                     {
                         continue;
                     }
@@ -893,17 +893,17 @@ namespace Game
 
                     if (row[0] == "terrain")
                     {
-                        currentBattleField.Terrains = row[1];
+                        currentFightField.Terrains = row[1];
                     }
 
                     if (row[0] == "nopass")
                     {
-                        currentBattleField.NoPassLocations = row.Length > 1 ? GameData.GetPointsByData(row[1]) : new Point[0];
+                        currentFightField.NoPassLocations = row.Length > 1 ? GameData.GetPointsByData(row[1]) : new Point[0];
                     }
 
                     if (row[0] == "fitpass")
                     {
-                        currentBattleField.FitPassLocations = row.Length > 1 ? GameData.GetPointsByData(row[1]) : new Point[0];
+                        currentFightField.FitPassLocations = row.Length > 1 ? GameData.GetPointsByData(row[1]) : new Point[0];
                     }
 
                 }

@@ -89,12 +89,12 @@ namespace Game
         {
             get
             {
-                Difficulty PlayedDifficulty = Difficulty.Pawn;
+                Difficulty difficulty = Difficulty.Pawn;
                 if (PlayerPrefs.HasKey("PlayedDifficulty"))
                 {
-                    PlayedDifficulty = (Difficulty)PlayerPrefs.GetInt("PlayedDifficulty");
+                    difficulty = (Difficulty)PlayerPrefs.GetInt("PlayedDifficulty");
                 }
-                return PlayedDifficulty;
+                return difficulty;
             }
             set
             {

@@ -112,7 +112,7 @@ namespace Game.Data
         {
             get
             {
-                return this.GetCities().Sum(g => g.ForceScore);
+                return this.GetCities().Sum(c => c.ForceScore);
             }
         }
         /// <summary>
@@ -122,7 +122,7 @@ namespace Game.Data
         {
             get
             {
-                return this.GetCities().Sum(g => g.EnemyForceScore);
+                return this.GetCities().Sum(c => c.EnemyForceScore);
             }
         }
         /// <summary>
