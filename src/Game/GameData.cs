@@ -106,10 +106,10 @@ namespace Game
             if (_skills == null || reload)
             {
                 _skills = new Dictionary<short, Skill>();
-                foreach (string[] a in _getData("Data/Skill"))
+                foreach (string[] row in _getData("Data/Skill"))
                 {
-                    Skill item = new Skill(a);
-                    _skills.Add(item.Id, item);
+                    Skill skill = new Skill(row);
+                    _skills.Add(skill.Id, skill);
                 }
             }
 
@@ -509,21 +509,21 @@ namespace Game
         /// <returns></returns>
         public static BattleData LoadCurrentBattle()
         {
-            BattleData ret = null;
+            BattleData battleData = null;
             if (HasBattleSave())
             {
                 GameData.LoadGamePlay(100);
                 if (_gamePlay == null)
                 {
-                    return ret;
+                    return battleData;
                 }
                 byte[] data = File.ReadAllBytes(GetBattleSaveFilePath());
                 MemoryStream fStream = new System.IO.MemoryStream(data);
                 BinaryFormatter bf = new BinaryFormatter();
-                ret = (BattleData)bf.Deserialize(fStream);
+                battleData = (BattleData)bf.Deserialize(fStream);
                 ClearBattleSave();
             }
-            return ret;
+            return battleData;
         }
 
         /// <summary>
@@ -1015,29 +1015,29 @@ namespace Game
                 return false;
             }
             bool hit = false;
-            string[] strs = content.Split(new Char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] entries = content.Split(new Char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (string c in strs)
+            foreach (string part in entries)
             {
-                string temp = c.Trim();
-                if (temp.StartsWith(name))
+                string entry = part.Trim();
+                if (entry.StartsWith(name))
                 {
                     hit = true;
-                    string value = temp.Substring(name.Length);
+                    string value = entry.Substring(name.Length);
                     if (!string.IsNullOrEmpty(value))
                     {
                         if (type.IsArray)
                         {
-                            Type eleType = type.GetElementType();
-                            if (eleType == typeof(Single))
+                            Type elementType = type.GetElementType();
+                            if (elementType == typeof(Single))
                             {
                                 outValue = (T)Convert.ChangeType(string.IsNullOrEmpty(value) ? new Single[0] : value.Split(new char[] { ',' }).Select(float.Parse).ToArray(), type);
                             }
-                            else if (eleType == typeof(Int32))
+                            else if (elementType == typeof(Int32))
                             {
                                 outValue = (T)Convert.ChangeType(string.IsNullOrEmpty(value) ? new Int32[0] : value.Split(new char[] { ',' }).Select(int.Parse).ToArray(), type);
                             }
-                            else if(eleType == typeof(string))
+                            else if(elementType == typeof(string))
                             {
                                 outValue = (T)Convert.ChangeType(string.IsNullOrEmpty(value) ? new String[0] : value.Split(new char[] {','}), type);
                             }

@@ -120,17 +120,17 @@ namespace Game
         /// </summary>
         public static T[] RandomItems<T>(this System.Collections.Generic.IEnumerable<T> list, int count)
         {
-            System.Collections.Generic.List<T> lst = list.ToList();
-            System.Collections.Generic.List<T> ret = new System.Collections.Generic.List<T>();
+            System.Collections.Generic.List<T> pool = list.ToList();
+            System.Collections.Generic.List<T> picked = new System.Collections.Generic.List<T>();
             for (int i = 0; i < count; i++)
             {
-                if (lst.Count == 0)
+                if (pool.Count == 0)
                     break;
-                T t = GameMath.RandomItem<T>(lst);
-                ret.Add(t);
-                lst.Remove(t);
+                T item = GameMath.RandomItem<T>(pool);
+                picked.Add(item);
+                pool.Remove(item);
             }
-            return ret.ToArray();
+            return picked.ToArray();
         }
 
         /// <summary>

@@ -15,10 +15,10 @@ namespace Game.Data
         /// <summary>
         /// 获取枚举内的自定义描述属性
         /// </summary>
-        public static string GetDescription(this Enum enu)
+        public static string GetDescription(this Enum value)
         {
-            Type type = enu.GetType();
-            string name = Enum.GetName(type, enu);
+            Type type = value.GetType();
+            string name = Enum.GetName(type, value);
             // Enum.GetName returns null for a value with no named member, for example a combined
             // flag value, and that case returns an empty string.
             if(name == null)
