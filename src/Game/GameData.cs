@@ -993,13 +993,13 @@ namespace Game
                 return new Point[] { new Point(0, 0) };
             }
 
-            string[] strs = pointStrs.Split(new char[] { '(', ',', ')' }, StringSplitOptions.RemoveEmptyEntries);
-            List<Point> value = new List<Point>();
-            for (int i = 0; i < strs.Length; i += 2)
+            string[] coordinates = pointStrs.Split(new char[] { '(', ',', ')' }, StringSplitOptions.RemoveEmptyEntries);
+            List<Point> points = new List<Point>();
+            for (int i = 0; i < coordinates.Length; i += 2)
             {
-                value.Add(new Point(int.Parse(strs[i]), int.Parse(strs[i + 1])));
+                points.Add(new Point(int.Parse(coordinates[i]), int.Parse(coordinates[i + 1])));
             }
-            return value.ToArray();
+            return points.ToArray();
         }
 
         public static bool GetSpecialProperty<T>(string content, string name, out T outValue)

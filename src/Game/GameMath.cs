@@ -191,14 +191,14 @@ namespace Game
             int start = 0;
             // With rates 30 and 70 the roll is in 0 to 99: 0 to 29 gives index 0 and 30 to 99
             // gives index 1. If no bucket matches, the result is 0.
-            int ran = Rand(0, sum - 1);
+            int roll = Rand(0, sum - 1);
             for (int i = 0; i < rates.Length; i++)
             {
                 if (rates[i] < 0)
                 {
                     rates[i] = 0;
                 }
-                if (ran >= start && ran < start + rates[i])
+                if (roll >= start && roll < start + rates[i])
                 {
                     index = i;
                     break;
