@@ -28,12 +28,12 @@ namespace Game.Logic
             FightArmyLogic.RemoveStrategy(RightGeneral, FightStrategy.Challenge);
             // A fleeing leader still next to the opponent (distance 1 or less) keeps the Flee
             // status; only one who got away is reset to Active.
-            int num = Point.Distance(LeftGeneral.Leader.Location, RightGeneral.Leader.Location);
-            if ((LeftGeneral.Leader.Status == FightUnitStatus.Flee) && (num > 1))
+            int distance = Point.Distance(LeftGeneral.Leader.Location, RightGeneral.Leader.Location);
+            if ((LeftGeneral.Leader.Status == FightUnitStatus.Flee) && (distance > 1))
             {
                 LeftGeneral.Leader.Status = FightUnitStatus.Active;
             }
-            if ((RightGeneral.Leader.Status == FightUnitStatus.Flee) && (num > 1))
+            if ((RightGeneral.Leader.Status == FightUnitStatus.Flee) && (distance > 1))
             {
                 RightGeneral.Leader.Status = FightUnitStatus.Active;
             }
@@ -108,54 +108,54 @@ namespace Game.Logic
         /// </summary>
         private static void SpecialHandleAfterDuel()
         {
-            FightArmy fightArmyBySide = GetFightArmyBySide(GetOpponentDuelSide(LoseSide));
-            FightArmy army2 = GetFightArmyBySide(LoseSide);
-            General general = fightArmyBySide.BattleArmy.General.Data;
-            General general2 = army2.BattleArmy.General.Data;
+            FightArmy winnerArmy = GetFightArmyBySide(GetOpponentDuelSide(LoseSide));
+            FightArmy loserArmy = GetFightArmyBySide(LoseSide);
+            General winner = winnerArmy.BattleArmy.General.Data;
+            General loser = loserArmy.BattleArmy.General.Data;
             // A winner with exactly 1 stamina who beats a Boss becomes a Boss instead of gaining
             // stats.
-            if ((general.Stamina == 1) && (general2.Form == GeneralForm.Boss))
+            if ((winner.Stamina == 1) && (loser.Form == GeneralForm.Boss))
             {
-                GeneralLogic.AlterToBoss(general);
+                GeneralLogic.AlterToBoss(winner);
             }
             else
             {
                 // Beating a Ghost gives +1 stamina and +1 to force for military generals or
                 // intelligence otherwise; beating a Boss gives +10 to each.
-                if (((general.Form == GeneralForm.Human) || (general.Form == GeneralForm.God)) && (general2.Form == GeneralForm.Ghost))
+                if (((winner.Form == GeneralForm.Human) || (winner.Form == GeneralForm.God)) && (loser.Form == GeneralForm.Ghost))
                 {
-                    general.Stamina++;
-                    if (general.IsMilitary)
+                    winner.Stamina++;
+                    if (winner.IsMilitary)
                     {
-                        general.Force++;
+                        winner.Force++;
                     }
                     else
                     {
-                        general.Intelligence++;
+                        winner.Intelligence++;
                     }
                 }
-                if (((general.Form == GeneralForm.Human) || (general.Form == GeneralForm.God)) && (general2.Form == GeneralForm.Boss))
+                if (((winner.Form == GeneralForm.Human) || (winner.Form == GeneralForm.God)) && (loser.Form == GeneralForm.Boss))
                 {
-                    general.Stamina += 10;
-                    if (general.IsMilitary)
+                    winner.Stamina += 10;
+                    if (winner.IsMilitary)
                     {
-                        general.Force += 10;
+                        winner.Force += 10;
                     }
                     else
                     {
-                        general.Intelligence += 10;
+                        winner.Intelligence += 10;
                     }
                 }
             }
             // Duel wins are only counted on the career record of generals in a corps not run by
             // AI.
-            if (!fightArmyBySide.BattleArmy.Corps.IsAI)
+            if (!winnerArmy.BattleArmy.Corps.IsAI)
             {
-                general.Career.DuelWin++;
+                winner.Career.DuelWin++;
             }
             // The hook runs for both generals, with true marking the winner and false the loser.
-            SpecialGeneralLogic.ApplyAfterDuel(general, general2, true);
-            SpecialGeneralLogic.ApplyAfterDuel(general2, general, false);
+            SpecialGeneralLogic.ApplyAfterDuel(winner, loser, true);
+            SpecialGeneralLogic.ApplyAfterDuel(loser, winner, false);
         }
 
         public static void StartDuel()

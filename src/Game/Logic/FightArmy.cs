@@ -102,13 +102,13 @@ namespace Game.Logic
                 // The remainder becomes one smaller unit only if the type still has slots left
                 // after full units; e.g. 350 soldiers with 5 slots give 50, 100, 100, 100.
                 int rest = soldier % unitAmount;
-                int any = soldier / unitAmount;
-                if (any < typeCount && rest > 0)
+                int fullUnits = soldier / unitAmount;
+                if (fullUnits < typeCount && rest > 0)
                 {
                     queue.Enqueue(new FightUnit(this, type, rest));
                     soldier -= rest;
                 }
-                int count = Math.Min(any, typeCount);
+                int count = Math.Min(fullUnits, typeCount);
                 for (int i = 0; i < count; i++)
                 {
                     queue.Enqueue(new FightUnit(this, type, unitAmount));

@@ -25,14 +25,14 @@ namespace Game.Logic
         /// </summary>
         public static void AddStrategy(this FightArmy army, FightUnitType unitType, FightStrategy strategy, int turns = 1)
         {
-            var fsi = army.Strategies.Where(s => s.UnitType == unitType && s.Strategy == strategy).FirstOrDefault();
-            if (fsi == null)
+            var existing = army.Strategies.Where(s => s.UnitType == unitType && s.Strategy == strategy).FirstOrDefault();
+            if (existing == null)
             {
                 army.Strategies.Add(new FightStrategyInfo(unitType, strategy, turns));
             }
             else
             {
-                fsi.Turns = turns;
+                existing.Turns = turns;
             }
         }
 

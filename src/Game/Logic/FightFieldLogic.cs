@@ -83,10 +83,10 @@ namespace Game.Logic
         {
             var result = new System.Collections.Generic.List<Point>();
             var current = unit.Location;
-            var X = current.X < target.X ? Point.Right : Point.Left;
-            if (current.X == target.X) X = Point.Zero;
-            var Y = current.Y < target.Y ? Point.Down : Point.Up;
-            if (current.Y == target.Y) Y = Point.Zero;
+            var stepX = current.X < target.X ? Point.Right : Point.Left;
+            if (current.X == target.X) stepX = Point.Zero;
+            var stepY = current.Y < target.Y ? Point.Down : Point.Up;
+            if (current.Y == target.Y) stepY = Point.Zero;
             var swap = perferDirection == FightUnitDirection.Left ? Point.Left : Point.Right;
             if (current == target) return null;
             // Target is one cell away; when orthogonal the step is the target cell itself,
@@ -99,8 +99,8 @@ namespace Game.Logic
                 }
                 else
                 {
-                    result.Add(current + Y);
-                    result.Add(current + X);
+                    result.Add(current + stepY);
+                    result.Add(current + stepX);
                 }
                 // Also tries the cell beside the target on the preferred side, so an occupied
                 // target does not stall the unit.
@@ -125,26 +125,26 @@ namespace Game.Logic
                     {
                         // The vertical step is offered first only when the horizontal direction
                         // differs from the preferred side.
-                        if (X != swap) result.Add(current + Y);
-                        result.Add(current + X);
-                        var valid1 = IsValidFightFieldLocation(unit, current + Point.Up + X);
-                        var valid3 = IsValidFightFieldLocation(unit, current + Point.Down + X);
-                        if (valid1 && valid3)
+                        if (stepX != swap) result.Add(current + stepY);
+                        result.Add(current + stepX);
+                        var upFree = IsValidFightFieldLocation(unit, current + Point.Up + stepX);
+                        var downFree = IsValidFightFieldLocation(unit, current + Point.Down + stepX);
+                        if (upFree && downFree)
                         {
                             // When level with the target and both up and down are free, the side
                             // is picked by coin flip; otherwise it is the one toward the target.
-                            bool more1 = current.Y == target.Y ? GameMath.Percentage(0.5f) : current.Y > target.Y;
-                            result.Add(current + (more1 ? Point.Up : Point.Down));
-                            result.Add(current + (more1 ? Point.Down : Point.Up));
+                            bool upFirst = current.Y == target.Y ? GameMath.Percentage(0.5f) : current.Y > target.Y;
+                            result.Add(current + (upFirst ? Point.Up : Point.Down));
+                            result.Add(current + (upFirst ? Point.Down : Point.Up));
                         }
-                        else if (valid1 || valid3)
+                        else if (upFree || downFree)
                         {
-                            result.Add(current + (valid1 ? Point.Up : Point.Down));
-                            result.Add(current + (valid1 ? Point.Down : Point.Up));
+                            result.Add(current + (upFree ? Point.Up : Point.Down));
+                            result.Add(current + (upFree ? Point.Down : Point.Up));
                         }
                         else
                         {
-                            if (current.Y != target.Y) result.Add(current + Y);
+                            if (current.Y != target.Y) result.Add(current + stepY);
                         }
                     }
                     else
@@ -153,20 +153,20 @@ namespace Game.Logic
                         // straight firing line.
                         if (GameMath.Abs(current.Y - target.Y) <= 1)
                         {
-                            result.Add(current + X);
+                            result.Add(current + stepX);
                             if (current.Y == target.Y)
                             {
                                 result.Add(current + (GameMath.Percentage(0.5f) ? Point.Up : Point.Down));
                             }
                             else
                             {
-                                result.Add(current + Y);
+                                result.Add(current + stepY);
                             }
                         }
                         else
                         {
-                            result.Add(current + Y);
-                            result.Add(current + X);
+                            result.Add(current + stepY);
+                            result.Add(current + stepX);
                         }
                     }
                 }
@@ -174,7 +174,7 @@ namespace Game.Logic
                 {
                     // Same column: approach vertically, else sidestep preferred side then the
                     // opposite.
-                    result.Add(current + Y);
+                    result.Add(current + stepY);
                     result.Add(current + swap);
                     result.Add(current - swap);
                 }
@@ -195,25 +195,25 @@ namespace Game.Logic
             if (excludeGenetal)
                 items = items.Where(u => u.Type != FightUnitType.General);
             int attackRange = current.AttackRange + addRange;
-            var pre = new System.Collections.Generic.List<FightUnit>();
+            var candidates = new System.Collections.Generic.List<FightUnit>();
             FightUnit enemy = items.Where(u => u.Location.X == current.Location.X && u.Location.Y < current.Location.Y && current.Location.Y - u.Location.Y <=attackRange).OrderByDescending(u => u.Location.Y).FirstOrDefault();
-            if (enemy != null) pre.Add(enemy);
+            if (enemy != null) candidates.Add(enemy);
             enemy = items.Where(u => u.Location.X == current.Location.X && u.Location.Y > current.Location.Y && u.Location.Y - current.Location.Y <=attackRange).OrderBy(u => u.Location.Y).FirstOrDefault();
-            if (enemy != null) pre.Add(enemy);
+            if (enemy != null) candidates.Add(enemy);
             enemy = items.Where(u => u.Location.Y == current.Location.Y && u.Location.X < current.Location.X && current.Location.X - u.Location.X <= attackRange).OrderByDescending(u => u.Location.X).FirstOrDefault();
-            if (enemy != null) pre.Add(enemy);
+            if (enemy != null) candidates.Add(enemy);
             enemy = items.Where(u => u.Location.Y == current.Location.Y && u.Location.X > current.Location.X && u.Location.X - current.Location.X <=attackRange).OrderBy(u => u.Location.X).FirstOrDefault();
-            if (enemy != null) pre.Add(enemy);
+            if (enemy != null) candidates.Add(enemy);
             // A general gets 999 added to its score so it is chosen over almost any other
             // candidate; ties otherwise go to the higher base damage.
-            result = pre.OrderByDescending(u => (u.Type == FightUnitType.General?999:0)+CoreMethod.Fight_GetBaseDamage(u, current)).FirstOrDefault();
+            result = candidates.OrderByDescending(u => (u.Type == FightUnitType.General?999:0)+CoreMethod.Fight_GetBaseDamage(u, current)).FirstOrDefault();
             return result;
         }
         public static FightUnit[] FindAttackingEnemies(FightUnit current)
         {
-            FightArmy enemy = current.Army.Side == FightSide.Attacker ? FightLogic.Current.Defender : FightLogic.Current.Attacker;
+            FightArmy enemyArmy = current.Army.Side == FightSide.Attacker ? FightLogic.Current.Defender : FightLogic.Current.Attacker;
             // Units sharing a row or column with current whose own AttackRange reaches it.
-            FightUnit[] result = enemy.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee && (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();
+            FightUnit[] result = enemyArmy.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee && (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();
             return result;
         }
         public static Vector2 GetFightFieldPosition(this Point fieldPoint)

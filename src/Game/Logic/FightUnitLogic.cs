@@ -18,9 +18,9 @@ namespace Game.Logic
             bool inCastle = FightLogic.Current.InCastle;
             bool forward = unit.Army.Side == FightSide.Attacker;
             FightArmy enemyArmy = forward ? FightLogic.Current.Defender : FightLogic.Current.Attacker;
-            FightUnit enemy = enemyArmy.Leader;
+            FightUnit enemyLeader = enemyArmy.Leader;
             FightArmy myArmy = forward ? FightLogic.Current.Attacker : FightLogic.Current.Defender;
-            FightUnit my = myArmy.Leader;
+            FightUnit myLeader = myArmy.Leader;
             FightUnitDirection dir = FightArmyLogic.GetForwardDirection(unit.Army);
             FightUnitDirection backDir = FightArmyLogic.GetBackwardDirection(unit.Army);
             // The cavalry hold-back trick runs only above General difficulty and then by a roll
@@ -37,12 +37,12 @@ namespace Game.Logic
                 unit.Command == FightCommand.Defence)
             {
                 // Surround excludes generals from the target search.
-                FightUnit enemy2 = FightFieldLogic.FindBestTarget(unit, unit.Command == FightCommand.Surround, 0, swap);
-                if (enemy2 != null)
+                FightUnit target = FightFieldLogic.FindBestTarget(unit, unit.Command == FightCommand.Surround, 0, swap);
+                if (target != null)
                 {
-                    unit.Direction = FightFieldLogic.GetDirection(unit.Location, enemy2.Location);
+                    unit.Direction = FightFieldLogic.GetDirection(unit.Location, target.Location);
                     unit.Action = FightUnitAction.Attack;
-                    unit.TargetUnit = enemy2;
+                    unit.TargetUnit = target;
                 }
             }
             // An attack found above takes priority over movement.
@@ -59,7 +59,7 @@ namespace Game.Logic
                 case FightCommand.Defence:
                     // Defence moves back toward its own leader; Forward and Surround move toward
                     // the enemy leader.
-                    Point where = unit.Command == FightCommand.Defence ? FightFieldLogic.FindTowardLocation(unit, my.Location, backDir) : FightFieldLogic.FindTowardLocation(unit, enemy.Location, dir);
+                    Point where = unit.Command == FightCommand.Defence ? FightFieldLogic.FindTowardLocation(unit, myLeader.Location, backDir) : FightFieldLogic.FindTowardLocation(unit, enemyLeader.Location, dir);
                     if (where != null)
                     {                        
                         bool move = true;
@@ -119,13 +119,13 @@ namespace Game.Logic
             }
             else
             {
-                int hurt1 = 0;
-                int hurt2 = 0;
-                CoreMethod.Fight_GetDamage(attacker, defender, out hurt1, out hurt2);
-                defender.Hurt(hurt1);
-                // Both sides take damage from one exchange: hurt1 to the defender, hurt2 back to
-                // the attacker.
-                attacker.Hurt(hurt2);
+                int defenderDamage = 0;
+                int attackerDamage = 0;
+                CoreMethod.Fight_GetDamage(attacker, defender, out defenderDamage, out attackerDamage);
+                defender.Hurt(defenderDamage);
+                // Both sides take damage from one exchange: defenderDamage to the defender,
+                // attackerDamage back to the attacker.
+                attacker.Hurt(attackerDamage);
             }
         }
         public static void BombTarget(this FightUnit attacker)
@@ -137,10 +137,10 @@ namespace Game.Logic
             foreach (var p in squares)
             {
                 // Every unit found in the blast area is damaged, whichever army it belongs to.
-                FightUnit enemy = FightFieldLogic.GetUnitByLocation(p);
-                if (enemy != null)
+                FightUnit target = FightFieldLogic.GetUnitByLocation(p);
+                if (target != null)
                 {
-                    enemy.Hurt(CoreMethod.Fight_GetBombDamage(attacker, enemy));
+                    target.Hurt(CoreMethod.Fight_GetBombDamage(attacker, target));
                 }
             }
             attacker.Action = FightUnitAction.Idle;
