@@ -168,15 +168,15 @@ namespace Game.Logic
             if (city.LeaderId != genral.Id)
             {
                 var kingdom = city.GetKingdom();
-                var city2 = genral.GetCity();
+                var oldCity = genral.GetCity();
                 // A king who leads the city is only replaced when force is set.
                 if (city.LeaderId != kingdom.KingGeneralId || force)
                 {
                     city.LeaderId = genral.Id;
                     genral.CityId = city.Id;
                     // The general's old city needs a new leader if he led it.
-                    if (city2 != null && city2 != city && city2.LeaderId == genral.Id)
-                        city2.AutoAssignLeader();
+                    if (oldCity != null && oldCity != city && oldCity.LeaderId == genral.Id)
+                        oldCity.AutoAssignLeader();
                 }
             }
         }
@@ -279,22 +279,22 @@ namespace Game.Logic
         {
             var kingdom = source.GetKingdom();
             var king = kingdom.GetKing();
-            var updatedLoyal = king.General_AddLoyal(resource);
-            var moraleLoyal = general.General_TopLoyal(king);
+            var loyalGain = king.General_AddLoyal(resource);
+            var topLoyal = general.General_TopLoyal(king);
             source.RemoveResource(resource);
             // A negative gain from General_AddLoyal dismisses the general. The resource has
             // already been removed, so it is spent either way.
-            if (updatedLoyal >= 0)
+            if (loyalGain >= 0)
             {
-                general.AddRelationshipWithKingdom(kingdom, updatedLoyal / 10 + 1);
+                general.AddRelationshipWithKingdom(kingdom, loyalGain / 10 + 1);
                 int relation = general.GetRelationshipWithKingdom(kingdom);//Need Relationship
-                int maxRelation = GameMath.Clamp(moraleLoyal - general.Loyal, 0, 99999);
+                int maxGain = GameMath.Clamp(topLoyal - general.Loyal, 0, 99999);
                 // The reward is first raised by twice the relationship and then capped so Loyal
                 // never goes past the general's top loyal for this king. For example, a top loyal
                 // of 80, Loyal 70, a gain of 15 and relation 3 give 15 + 6 = 21, which is cut to
                 // 10.
-                updatedLoyal = GameMath.Clamp(updatedLoyal + relation * 2, 0, maxRelation);//If relation's too low, there is no loyal up even you reward a lot.
-                general.Loyal += updatedLoyal;
+                loyalGain = GameMath.Clamp(loyalGain + relation * 2, 0, maxGain);//If relation's too low, there is no loyal up even you reward a lot.
+                general.Loyal += loyalGain;
             }
             else
             {
@@ -305,7 +305,7 @@ namespace Game.Logic
                 source.TryEmpty();
                 general.AddRelationshipWithKingdom(kingdom, -6);
             }
-            return updatedLoyal;
+            return loyalGain;
         }
         public static void ExileGeneral(this City source, General general)
         {
@@ -367,10 +367,10 @@ namespace Game.Logic
         }
         public static int SellTreasure(this City source, int treasure)
         {
-            var resource = treasure * 7878;
+            var gold = treasure * 7878;
             source.Treasure -= treasure;
-            source.Gold += resource;
-            return resource;
+            source.Gold += gold;
+            return gold;
         }
         public static Resource Search(this City source, General operater)
         {
@@ -411,29 +411,29 @@ namespace Game.Logic
         public static void Attorney(this City city)
         {
             var play = GameData.CurrentPlay;
-            var attor = play.Attornery;
+            var attorney = play.Attornery;
             var generals = city.GetGenerals();
-            var farmCmd = attor.FarmCommand;
-            var comCmd = attor.CommerialCommand;
-            var devCmd = attor.DevelopmentCommand;
-            var ancCmd = attor.AntiDisasterCommand;
+            var farmCmd = attorney.FarmCommand;
+            var commerceCmd = attorney.CommerialCommand;
+            var devCmd = attorney.DevelopmentCommand;
+            var antiDisasterCmd = attorney.AntiDisasterCommand;
             // If the stored operator id resolves to no general, the city leader does the
             // development commands.
-            var operater = GameData.GetGeneralById(attor.OperatorId) ?? city.GetLeader();
+            var operater = GameData.GetGeneralById(attorney.OperatorId) ?? city.GetLeader();
             // Each pass tries at most one command, in fixed priority: cure, recruit, study,
             // development, then search. Comparing against oldCmd stops a later step once an
             // earlier one has spent a command.
             while (play.CommandCount > 0)
             {
                 var oldCmd = play.CommandCount;
-                if (attor.AutoCure)
+                if (attorney.AutoCure)
                 {
                     var general = generals.Where(g => g.CurrentStamina < g.Stamina).OrderByDescending(g => g.ForceScore).FirstOrDefault();
                     if (general != null)
                         if (general.Cure(true) > 0)
                             play.CommandCount--;
                 }
-                if (attor.AutoRecruit && oldCmd == play.CommandCount)
+                if (attorney.AutoRecruit && oldCmd == play.CommandCount)
                 {
                     var needArmy = city.City_NeedArmy();
                     if (needArmy > 0)
@@ -456,7 +456,7 @@ namespace Game.Logic
                         }
                     }
                 }
-                if (attor.AutoStudy && oldCmd == play.CommandCount)
+                if (attorney.AutoStudy && oldCmd == play.CommandCount)
                 {
                     var general = generals.Where(g => g.Intelligence < GameParams.GENERAL_CANSTUDY_INTELLIGENCE).OrderByDescending(g => g.Force).FirstOrDefault();
                     if (general != null)
@@ -475,12 +475,12 @@ namespace Game.Logic
                             play.CommandCount--;
                         farmCmd--;
                     }
-                    else if (comCmd > 0)
+                    else if (commerceCmd > 0)
                     {
                         var fee = operater.City_DevelopmentFee();
                         if (city.DevelopCommerce(operater, fee) > 0)
                             play.CommandCount--;
-                        comCmd--;
+                        commerceCmd--;
                     }
                     else if (devCmd > 0)
                     {
@@ -489,12 +489,12 @@ namespace Game.Logic
                             play.CommandCount--;
                         devCmd--;
                     }
-                    else if (ancCmd > 0)
+                    else if (antiDisasterCmd > 0)
                     {
                         var fee = operater.City_DevelopmentFee();
                         if (city.DevelopAntiDisaster(operater, fee) > 0)
                             play.CommandCount--;
-                        ancCmd--;
+                        antiDisasterCmd--;
                     }
                 }
                 // This is the fallback when nothing else spent a command. It always spends one, so
@@ -503,15 +503,15 @@ namespace Game.Logic
                 {
                     // The search is done by the general with the highest Morality plus
                     // Intelligence.
-                    var operateable = generals.OrderByDescending(g => g.Morality + g.Intelligence).First();
-                    var rsr = city.City_Search(operateable);
-                    if (rsr is GeneralResource)
+                    var searcher = generals.OrderByDescending(g => g.Morality + g.Intelligence).First();
+                    var found = city.City_Search(searcher);
+                    if (found is GeneralResource)
                     {
-                        var gr = rsr as GeneralResource;
-                        city.RecruitGeneral(gr.General, gr.RecruitmentFee);
+                        var generalResource = found as GeneralResource;
+                        city.RecruitGeneral(generalResource.General, generalResource.RecruitmentFee);
                     }
-                    else if (rsr is CityResource)
-                        city.AddResource(rsr as CityResource);
+                    else if (found is CityResource)
+                        city.AddResource(found as CityResource);
                     play.CommandCount--;
                 }
             }
@@ -558,7 +558,7 @@ namespace Game.Logic
             var shortOfSalary = new List<General>();
             var relatedCities = new List<City>();
             var corruptCities = new List<City>();
-            int army;
+            int armyLost;
             foreach (var city in GameData.CurrentPlay.PlayerKingdom.GetCities())//Only player kingdom.
             {
                 // Generals are paid in order of Score, so the highest scores are paid first when
@@ -584,21 +584,21 @@ namespace Game.Logic
                     }
 
                     //Calc food provision.
-                    var provision = CoreMethod.City_ArmyFoodProvision(general.Army, city.Food, out army);
+                    var provision = CoreMethod.City_ArmyFoodProvision(general.Army, city.Food, out armyLost);
                     city.Food -= provision;
-                    if (army > 0)
+                    if (armyLost > 0)
                     {
-                        general.Army -= army;
+                        general.Army -= armyLost;
                         if (!corruptCities.Contains(city))
                             corruptCities.Add(city);
                     }
                 }
                 //Calc redif food provision.
-                var cost = CoreMethod.City_ArmyFoodProvision(city.Redif, city.Food, out army);
+                var cost = CoreMethod.City_ArmyFoodProvision(city.Redif, city.Food, out armyLost);
                 city.Food -= cost;
-                if (army > 0)
+                if (armyLost > 0)
                 {
-                    city.Redif -= army;
+                    city.Redif -= armyLost;
                     if (!corruptCities.Contains(city))
                         corruptCities.Add(city);
                 }

@@ -238,12 +238,12 @@ namespace Game.Logic
                     }
                     break;
                 case 38://接收奇遇
-                    Adventure adv = Adventure.Current;
-                    if (adv == null)
+                    Adventure adventure = Adventure.Current;
+                    if (adventure == null)
                     {
                         throw new GameException("未发现任何奇遇!");
                     }
-                    command.TargetGeneral = adv.AdventureGeneral;
+                    command.TargetGeneral = adventure.AdventureGeneral;
                     command.Description = UIHelper.Success("眼前出现一个相貌独特的异族人 是否将他拦住？");
                     break;
                 case 39: //流放武将
@@ -530,11 +530,11 @@ namespace Game.Logic
 
                         if (result is GeneralResource)
                         {
-                            var r = result as GeneralResource;
+                            var generalResource = result as GeneralResource;
                             command.Description = string.Format("经过明察暗访,我发现了{0},是否要招募?", UIHelper.Success(command.Result));
-                            if (r.RecruitmentFee > 0)
+                            if (generalResource.RecruitmentFee > 0)
                             {
-                                command.Description += string.Format("(需要费用{0}两金)", UIHelper.Danger(r.RecruitmentFee));
+                                command.Description += string.Format("(需要费用{0}两金)", UIHelper.Danger(generalResource.RecruitmentFee));
                             }
                         }
                         // Setting Performed back to false lets the player confirm the recruitment
@@ -578,29 +578,29 @@ namespace Game.Logic
                     }
                     break;
                 case 8: //攻城略地
-                    var data = new BattleCorpsData(BattleSide.Attack, command.NeedFood, command.NeedGold, comGeneral.Id, command.TargetGenerals.Select(g => g.Id).ToArray());
+                    var corpsData = new BattleCorpsData(BattleSide.Attack, command.NeedFood, command.NeedGold, comGeneral.Id, command.TargetGenerals.Select(g => g.Id).ToArray());
                     // A target with KingdomId 0 is unowned, so the attack is resolved immediately
                     // as an attacker win without starting a real battle; per the inline note,
                     // neither the source city nor the generals are deducted in that case.
                     if (command.TargetCity.KingdomId == 0)
                     {
                         //目标为在野城市,则立即攻下(出征城市和武将都不会扣除)
-                        var battledata = new BattleData(BattleSide.Attack, data, null, command.TargetCity.Id);
-                        var b = new Battle(battledata, false);
-                        b.WinSide = BattleSide.Attack;
-                        command.Result = b;
+                        var battleData = new BattleData(BattleSide.Attack, corpsData, null, command.TargetCity.Id);
+                        var battle = new Battle(battleData, false);
+                        battle.WinSide = BattleSide.Attack;
+                        command.Result = battle;
                         command.ResultDescription = string.Format("{0}率领的军队成功占领了{1}!", UIHelper.Success(comGeneral.Name), UIHelper.Success(command.TargetCity.Name));
                     }
                     else
                     {
-                        BattleLogic.StartMyAttackBattle(data, command.TargetCity);
+                        BattleLogic.StartMyAttackBattle(corpsData, command.TargetCity);
                         command.ResultDescription = "我军开始进攻" + UIHelper.Success(command.TargetCity.Name);
                     }
                     break;
                 case 9: //募兵
-                    int total = CityLogic.RecruitArmy(comCity, command.NeedArmy);
+                    int fee = CityLogic.RecruitArmy(comCity, command.NeedArmy);
                     command.ResultDescription = command.NeedArmy > 0 ? string.Format("花费{0}两金招募{1}士兵,请分配预备兵!"
-                        , UIHelper.Success(total), UIHelper.Success(command.NeedArmy)) : "没有招募士兵,仅重新分配预备兵!";
+                        , UIHelper.Success(fee), UIHelper.Success(command.NeedArmy)) : "没有招募士兵,仅重新分配预备兵!";
                     break;
                 case 10: //侦查全国
                     command.ResultDescription = "开始对全国其他城市派出探子.";
@@ -618,37 +618,37 @@ namespace Game.Logic
                     break;
                 case 14: //物资运输
                     {
-                        var r = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold, Treasure = command.NeedTreasure };
-                        CityLogic.MoveResource(comCity, command.TargetCity, r);
+                        var resource = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold, Treasure = command.NeedTreasure };
+                        CityLogic.MoveResource(comCity, command.TargetCity, resource);
                         command.ResultDescription = string.Format("已经把物资成功运送到{0}!", UIHelper.Success(command.TargetCity.Name));
                     }
                     break;
                 case 16: //开仓济民
                     {
-                        var r = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold };
-                        var tal = CityLogic.GivePeople(comCity, r);
-                        command.ResultDescription = string.Format("{0}的统治上升{1}!", UIHelper.Success(comCity.Name), UIHelper.Success(tal));
+                        var resource = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold };
+                        var ruleGain = CityLogic.GivePeople(comCity, resource);
+                        command.ResultDescription = string.Format("{0}的统治上升{1}!", UIHelper.Success(comCity.Name), UIHelper.Success(ruleGain));
                     }
                     break;
                 case 18: //内政  进修
-                    var intel = GeneralLogic.Study(comGeneral, true);
-                    command.ResultDescription = string.Format("通过学习,{0}的智力上升{1}!", UIHelper.Success(comGeneral.Name), UIHelper.Success(intel));
+                    var intelligence = GeneralLogic.Study(comGeneral, true);
+                    command.ResultDescription = string.Format("通过学习,{0}的智力上升{1}!", UIHelper.Success(comGeneral.Name), UIHelper.Success(intelligence));
                     break;
                 case 19: //内政  医疗
-                    var str = GeneralLogic.Cure(comGeneral, true);
-                    command.ResultDescription = string.Format("通过治疗,{0}的体力恢复{1}!", UIHelper.Success(comGeneral.Name), UIHelper.Success(str));
+                    var stamina = GeneralLogic.Cure(comGeneral, true);
+                    command.ResultDescription = string.Format("通过治疗,{0}的体力恢复{1}!", UIHelper.Success(comGeneral.Name), UIHelper.Success(stamina));
                     break;
                 // Alliance talks are two-step as well: the first call asks the other kingdom and
                 // stores the demanded tribute in Result, the second call pays it and signs.
                 case 23: //谈判交涉
                     if (command.Result == null)
                     {
-                        CityResource req;
-                        bool userAccepted = comCity.GetKingdom().AskAlliance(command.TargetKingdom, command.CurrentGeneral, out req);
+                        CityResource requirement;
+                        bool userAccepted = comCity.GetKingdom().AskAlliance(command.TargetKingdom, command.CurrentGeneral, out requirement);
                         if (userAccepted)
                         {
-                            command.Result = req;
-                            command.Description = string.Format("{0}同意同盟,但需要我们给出{1}以示诚意!", UIHelper.Success(command.TargetKingdom.Name), UIHelper.Danger(req));
+                            command.Result = requirement;
+                            command.Description = string.Format("{0}同意同盟,但需要我们给出{1}以示诚意!", UIHelper.Success(command.TargetKingdom.Name), UIHelper.Danger(requirement));
                             // Reopening the command lets the player accept or decline the tribute
                             // demand with a second Perform.
                             command.Performed = false;
@@ -676,13 +676,13 @@ namespace Game.Logic
                     }
                     break;
                 case 24: //离间敌将
-                    var df = GeneralLogic.SowDiscord(comGeneral, command.TargetGeneral);
-                    command.ResultDescription = df > 0 ? string.Format("离间成功,降低{0}的忠诚度{1}!", UIHelper.Success(command.TargetGeneral.Name), UIHelper.Success(df))
+                    var loyalDrop = GeneralLogic.SowDiscord(comGeneral, command.TargetGeneral);
+                    command.ResultDescription = loyalDrop > 0 ? string.Format("离间成功,降低{0}的忠诚度{1}!", UIHelper.Success(command.TargetGeneral.Name), UIHelper.Success(loyalDrop))
                         : "非常遗憾,对方不为所动!";
                     break;
                 case 25: //笼络敌将
-                    var state = GeneralLogic.InstigateDefection(command.CurrentGeneral, command.TargetGeneral);
-                    command.ResultDescription = state ? string.Format("笼络成功,{0}已经加入我军!", UIHelper.Success(command.TargetGeneral.Name))
+                    var joined = GeneralLogic.InstigateDefection(command.CurrentGeneral, command.TargetGeneral);
+                    command.ResultDescription = joined ? string.Format("笼络成功,{0}已经加入我军!", UIHelper.Success(command.TargetGeneral.Name))
                         : "非常遗憾,对方不为所动!";
                     break;
                 case 26://记录君主
@@ -691,40 +691,40 @@ namespace Game.Logic
                 case 27: //赏金
                 case 28: //赏宝
                     {
-                        var r = new CityResource() { Gold = command.NeedGold, Treasure = command.NeedTreasure };
-                        int tal = CityLogic.RewardGeneral(comCity, comGeneral, r);
+                        var resource = new CityResource() { Gold = command.NeedGold, Treasure = command.NeedTreasure };
+                        int loyalGain = CityLogic.RewardGeneral(comCity, comGeneral, resource);
                         // A negative reward result means the general left; zero means no loyalty
                         // change, and a positive value is the loyalty gained.
-                        if (tal < 0)
+                        if (loyalGain < 0)
                         {
                             command.ResultDescription = string.Format("士可杀不可辱,{0}就此告别主公,另寻明主!", UIHelper.Danger(comGeneral.Name));
                         }
-                        else if (tal == 0)
+                        else if (loyalGain == 0)
                         {
                             command.ResultDescription = string.Format("{0}愿为主公赴汤蹈火在所不辞!", UIHelper.Success(comGeneral.Name));
                         }
                         else
                         {
-                            command.ResultDescription = string.Format("多谢主公赏赐(忠诚度提高了{0})!", UIHelper.Success(tal));
+                            command.ResultDescription = string.Format("多谢主公赏赐(忠诚度提高了{0})!", UIHelper.Success(loyalGain));
                         }
                     }
                     break;
                 case 29: //换金
                     {
-                        int tal = CityLogic.SellFood(comCity, command.NeedFood);
-                        command.ResultDescription = string.Format("通过卖出{0}石米换取了{1}两金!", UIHelper.Danger(command.NeedFood), UIHelper.Success(tal));
+                        int gold = CityLogic.SellFood(comCity, command.NeedFood);
+                        command.ResultDescription = string.Format("通过卖出{0}石米换取了{1}两金!", UIHelper.Danger(command.NeedFood), UIHelper.Success(gold));
                     }
                     break;
                 case 30: //换米
                     {
-                        int tal = CityLogic.BuyFood(comCity, command.NeedGold);
-                        command.ResultDescription = string.Format("通过支付{0}两金换取了{1}石米!", UIHelper.Danger(command.NeedGold), UIHelper.Success(tal));
+                        int food = CityLogic.BuyFood(comCity, command.NeedGold);
+                        command.ResultDescription = string.Format("通过支付{0}两金换取了{1}石米!", UIHelper.Danger(command.NeedGold), UIHelper.Success(food));
                     }
                     break;
                 case 31: //转宝
                     {
-                        int tal = CityLogic.SellTreasure(comCity, command.NeedTreasure);
-                        command.ResultDescription = string.Format("通过卖出{0}个宝换取了{1}两金!", UIHelper.Danger(command.NeedTreasure), UIHelper.Success(tal));
+                        int gold = CityLogic.SellTreasure(comCity, command.NeedTreasure);
+                        command.ResultDescription = string.Format("通过卖出{0}个宝换取了{1}两金!", UIHelper.Danger(command.NeedTreasure), UIHelper.Success(gold));
                     }
                     break;
                 case 32://购置鸿钧剑
