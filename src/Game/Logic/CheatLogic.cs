@@ -15,7 +15,7 @@ namespace Game.Logic
             GamePlay play = GameData.CurrentPlay;
 
             short id = 0;
-            short m = 0;
+            short value = 0;
 
             // getgeneral and getcity assume an active play; if CurrentPlay is null, these lines
             // throw.
@@ -30,41 +30,41 @@ namespace Game.Logic
             }
 
             // getlevel and getskill take a general id followed by a level or skill number.
-            if (words.Length == 3 && words[0] == "getlevel" && short.TryParse(words[1], out id) && short.TryParse(words[2], out m))
+            if (words.Length == 3 && words[0] == "getlevel" && short.TryParse(words[1], out id) && short.TryParse(words[2], out value))
             {
                 General general = GameData.GetGeneralById(id);
                 if (general != null)
                 {
-                    GeneralLogic.UpgradeTo(general, m);
+                    GeneralLogic.UpgradeTo(general, value);
                 }
             }
 
-            if (words.Length == 3 && words[0] == "getskill" && short.TryParse(words[1], out id) && short.TryParse(words[2], out m))
+            if (words.Length == 3 && words[0] == "getskill" && short.TryParse(words[1], out id) && short.TryParse(words[2], out value))
             {
                 General general = GameData.GetGeneralById(id);
                 if (general != null)
                 {
-                    general.AddSkill(m);
+                    general.AddSkill(value);
                 }
             }
 
             // The format is "getcareer <id> <stat> <amount>". The stat is a code matched exactly;
             // the amount is parsed from the fourth word.
-            if (words.Length == 4 && words[0] == "getcareer" && short.TryParse(words[1], out id) && short.TryParse(words[3], out m))
+            if (words.Length == 4 && words[0] == "getcareer" && short.TryParse(words[1], out id) && short.TryParse(words[3], out value))
             {
                 General general = GameData.GetGeneralById(id);
                 if (general != null)
                 {
                     if (words[2] == "SK")
-                        general.Career.ArmyKillByStategy += m;
+                        general.Career.ArmyKillByStategy += value;
                     if (words[2] == "SS")
-                        general.Career.StrategySuccess += (ushort)m;
+                        general.Career.StrategySuccess += (ushort)value;
                     if (words[2] == "BW")
-                        general.Career.BattleWin += (ushort)m;
+                        general.Career.BattleWin += (ushort)value;
                     if (words[2] == "AK")
-                        general.Career.ArmyKillByFight += m;
+                        general.Career.ArmyKillByFight += value;
                     if (words[2] == "DW")
-                        general.Career.DuelWin += (ushort)m;
+                        general.Career.DuelWin += (ushort)value;
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Game.Logic
                     events.Add(e);
                     // Each hit city records the event type, and harvests later on higher
                     // difficulty are divided by these counts.
-                    foreach (var c1 in cities) c1.CityEvents.Add(e.Type);
+                    foreach (var c in cities) c.CityEvents.Add(e.Type);
                 }
             }
             if (play.PassMonth > 6)
@@ -139,27 +139,27 @@ namespace Game.Logic
                 case GameEventType.Snow:
                     foreach (var c in e.RelatedCities)
                     {
-                        float a = CoreMethod.Event_DisasterLossRate(c);
-                        // Each stat loses rate a truncated toward zero; with a = 0.2, Commerce 155
-                        // loses 31.
-                        c.Commerce -= (int)(c.Commerce * a);
-                        c.Farm -= (int)(c.Farm * a);
-                        c.Population -= (int)(c.Population * a);
-                        c.Rule -= (int)(c.Rule * a);
+                        float lossRate = CoreMethod.Event_DisasterLossRate(c);
+                        // Each stat loses lossRate of itself, truncated toward zero; with lossRate =
+                        // 0.2, Commerce 155 loses 31.
+                        c.Commerce -= (int)(c.Commerce * lossRate);
+                        c.Farm -= (int)(c.Farm * lossRate);
+                        c.Population -= (int)(c.Population * lossRate);
+                        c.Rule -= (int)(c.Rule * lossRate);
                         // Disasters cost anti-disaster an extra 10%; riots place that extra 10% on
                         // Rule instead.
-                        c.AntiDisaster -= (int)(c.AntiDisaster * (0.1f + a));
+                        c.AntiDisaster -= (int)(c.AntiDisaster * (0.1f + lossRate));
                     }
                     break;
                 case GameEventType.Riot:
                     foreach (var c in e.RelatedCities)
                     {
-                        float a = CoreMethod.Event_RiotLossRate(c);
-                        c.Commerce -= (int)(c.Commerce * a);
-                        c.Farm -= (int)(c.Farm * a);
-                        c.Population -= (int)(c.Population * a);
-                        c.AntiDisaster -= (int)(c.AntiDisaster * a);
-                        c.Rule -= (int)(c.Rule * (0.1f + a));
+                        float lossRate = CoreMethod.Event_RiotLossRate(c);
+                        c.Commerce -= (int)(c.Commerce * lossRate);
+                        c.Farm -= (int)(c.Farm * lossRate);
+                        c.Population -= (int)(c.Population * lossRate);
+                        c.AntiDisaster -= (int)(c.AntiDisaster * lossRate);
+                        c.Rule -= (int)(c.Rule * (0.1f + lossRate));
                     }
                     break;
             }

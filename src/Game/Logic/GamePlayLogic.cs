@@ -273,12 +273,12 @@ namespace Game.Logic
                 play.AddGeneral(CustomKingdomLogic.CustomizedKing);
             }
             play.PlayerKingdom = Core.CoreMethod.Kingdom_Create(CustomKingdomLogic.CustomizedKing, CustomKingdomLogic.MainCity);
-            foreach (var guy in CustomKingdomLogic.AssitantGenerals)
+            foreach (var assistant in CustomKingdomLogic.AssitantGenerals)
             {
-                guy.Reset(12);
-                guy.Status = GeneralStatus.Employed;
-                guy.CityId = CustomKingdomLogic.MainCity.Id;
-                guy.Army = 1000;
+                assistant.Reset(12);
+                assistant.Status = GeneralStatus.Employed;
+                assistant.CityId = CustomKingdomLogic.MainCity.Id;
+                assistant.Army = 1000;
             }
         }
 
@@ -287,16 +287,16 @@ namespace Game.Logic
             //将相级别难度,在野城池资金,粮食清零
             if (GameDifficulty.HigherThanGeneral)
             {
-                foreach (var item in GameData.GetAllCities().Where(c => c.KingdomId == 0))
+                foreach (var city in GameData.GetAllCities().Where(c => c.KingdomId == 0))
                 {
-                    item.Gold = 0;
-                    item.Food = 0;
+                    city.Gold = 0;
+                    city.Food = 0;
                 }
-                foreach (var item in GameData.GetActiveGenerals().Where(c => c.IsSuper))
+                foreach (var general in GameData.GetActiveGenerals().Where(g => g.IsSuper))
                 {
-                    if (item.Loyal < 80)
+                    if (general.Loyal < 80)
                     {
-                        item.Loyal = GameMath.Rand(80, 90);
+                        general.Loyal = GameMath.Rand(80, 90);
                     }
                 }
             }

@@ -161,10 +161,10 @@ namespace Game.Logic
                     searchedArmy.Hide();
                     break;
                 case TaskType.FightGeneral:
-                    var department = GameData.GetGeneralById(task.RelatedGeneralId);
+                    var wantedGeneral = GameData.GetGeneralById(task.RelatedGeneralId);
                     // The wanted general joins the enemy side at full strength and visible, and
                     // cannot flee.
-                    var army = battle.AICorps.Join(department);
+                    var army = battle.AICorps.Join(wantedGeneral);
                     army.Hide();
                     army.CanFlee = false;
                     army.General.Full();

@@ -221,8 +221,8 @@ namespace Game.Logic
         {
             if (general.CityId == 0)
             {
-                var ids = GameData.GetAllCities().Where(c => c.Id != general.CityId);
-                general.CityId = ids.RandomItem().Id;
+                var cities = GameData.GetAllCities().Where(c => c.Id != general.CityId);
+                general.CityId = cities.RandomItem().Id;
             }
             else
             {
@@ -258,10 +258,10 @@ namespace Game.Logic
         /// Takes the leader's city and status, except that a dead leader leaves the follower
         /// dismissed.
         /// </summary>
-        public static void Follow(this General general, General fatherGeneral)
+        public static void Follow(this General general, General leader)
         {
-            general.Status = fatherGeneral.Status == GeneralStatus.Dead ? GeneralStatus.Dismissed : fatherGeneral.Status;
-            general.CityId = fatherGeneral.CityId;
+            general.Status = leader.Status == GeneralStatus.Dead ? GeneralStatus.Dismissed : leader.Status;
+            general.CityId = leader.CityId;
         }
 
         /// <summary>
@@ -351,8 +351,8 @@ namespace Game.Logic
         {
             if (level <= 12 && general.Level < level)
             {
-                var exps = CoreMethod.General_GetExperienceByLevel(level);
-                var need = exps - general.Experience;
+                var levelExperience = CoreMethod.General_GetExperienceByLevel(level);
+                var need = levelExperience - general.Experience;
                 CoreMethod.General_GetExperience(general, need);
             }
         }

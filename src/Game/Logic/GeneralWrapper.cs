@@ -168,10 +168,10 @@ namespace Game.Logic
 		{
 			// Keep buffs added since SaveBuffs survive the restore; the others are dropped. Except
 			// compares by reference unless GeneralBuff overrides equality.
-			var list = Buffs.Except( _prevBuffs ).Where( b => b.Keep ).ToArray();
+			var keptBuffs = Buffs.Except( _prevBuffs ).Where( b => b.Keep ).ToArray();
 			Buffs.Clear();
 			Buffs.AddRange( _prevBuffs );
-			Buffs.AddRange( list );
+			Buffs.AddRange( keptBuffs );
 		}
 
 		GeneralBuff GetBuff( BuffSource source, short sourceId )

@@ -132,8 +132,8 @@ namespace Game.Logic
                 }
             }
             // 解雇已登场且以加入本势力方式出场的武将
-            var waitForFire = GameData.GetActiveGenerals().Where(g => g.Status == GeneralStatus.Started && g.StartMothod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id);
-            foreach (General general in waitForFire)
+            var toDismiss = GameData.GetActiveGenerals().Where(g => g.Status == GeneralStatus.Started && g.StartMothod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id);
+            foreach (General general in toDismiss)
             {
                 general.Dismiss();
             }
