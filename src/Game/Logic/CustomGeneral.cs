@@ -98,7 +98,7 @@ namespace Game.Logic
 			Morality = GameMath.Clamp(GameMath.Rand(minValue, maxValue) + add, minValue, maxValue);
 			// Weapon and army are drawn between the enum members given as bounds, so reordering
 			// those enums changes the possible results.
-			WeaponType = (EquipmentType)(byte)GameMath.Rand((byte)EquipmentType.Sword, (byte)EquipmentType.Spear);
+			WeaponType = (EquipmentType)GameMath.Rand((byte)EquipmentType.Sword, (byte)EquipmentType.Spear);
 			ArmyType = (ArmyType)GameMath.Rand((int)ArmyType.Plain, (int)ArmyType.Navy);
 			// This runs after the rolls, so this avatar always ends with Force 1.
 			if (AvatarId == 1227)
