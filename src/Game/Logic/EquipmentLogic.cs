@@ -160,11 +160,9 @@ namespace Game.Logic
                     
                     if (generals.Length > 0) {
                         General general = GameMath.RandomItem(generals);
-                        Equipment reward = equipment;
-                        // Same object as the looped equipment; the general receives it directly.
-                        reward.ToGeneral(general);
-                        general.SetWeaponAdaption(reward.Type);
-                        string description = string.Format("传闻在经历了奇遇之后,{0}获取了传奇装备{1},声名大振!", UIHelper.Success(general.Name), UIHelper.Warning(reward.Name));
+                        equipment.ToGeneral(general);
+                        general.SetWeaponAdaption(equipment.Type);
+                        string description = string.Format("传闻在经历了奇遇之后,{0}获取了传奇装备{1},声名大振!", UIHelper.Success(general.Name), UIHelper.Warning(equipment.Name));
                         events.Add(new GameEvent(GameEventType.MysticalEquipment, "传奇装备") {
                                Reporter = general,
                                RelatedCities = new Game.Data.City[]{general.GetCity()},

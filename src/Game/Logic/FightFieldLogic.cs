@@ -179,8 +179,7 @@ namespace Game.Logic
                     result.Add(current - swap);
                 }
             }
-            var result2 = result.Where(p => p != current && IsValidFightFieldLocation(unit, p)).FirstOrDefault();
-            return result2;
+            return result.Where(p => p != current && IsValidFightFieldLocation(unit, p)).FirstOrDefault();
         }
         /// <summary>
         /// Looks along the four straight lines from current, up to AttackRange plus addRange cells,
@@ -189,7 +188,6 @@ namespace Game.Logic
         /// </summary>
         public static FightUnit FindBestTarget(FightUnit current,bool excludeGenetal=false,int addRange=0,bool attackSelf=false)
         {
-            FightUnit result = null;
             FightArmy enemyArmy = attackSelf? FightLogic.Current.GetArmyBySide(current.Army.Side):FightLogic.Current.GetArmyBySide(FightLogic.GetOpponentSide(current.Army.Side));
             var items = enemyArmy.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee);
             if (excludeGenetal)
@@ -206,15 +204,13 @@ namespace Game.Logic
             if (enemy != null) candidates.Add(enemy);
             // A general gets 999 added to its score so it is chosen over almost any other
             // candidate; ties otherwise go to the higher base damage.
-            result = candidates.OrderByDescending(u => (u.Type == FightUnitType.General?999:0)+CoreMethod.Fight_GetBaseDamage(u, current)).FirstOrDefault();
-            return result;
+            return candidates.OrderByDescending(u => (u.Type == FightUnitType.General?999:0)+CoreMethod.Fight_GetBaseDamage(u, current)).FirstOrDefault();
         }
         public static FightUnit[] FindAttackingEnemies(FightUnit current)
         {
             FightArmy enemyArmy = current.Army.Side == FightSide.Attacker ? FightLogic.Current.Defender : FightLogic.Current.Attacker;
             // Units sharing a row or column with current whose own AttackRange reaches it.
-            FightUnit[] result = enemyArmy.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee && (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();
-            return result;
+            return enemyArmy.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee && (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();
         }
         public static Vector2 GetFightFieldPosition(this Point fieldPoint)
         {

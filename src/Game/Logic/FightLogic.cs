@@ -253,10 +253,8 @@ namespace Game.Logic
         private static void SpecialHandleAfterFight(bool playerWin)
         {
             FightArmy playerArmy = Current.PlayerArmy;
-            FightUnit playerUnit = playerArmy.Leader;
             GeneralWrapper playerWrap = playerArmy.General;
             FightArmy aiArmy = Current.AIArmy;
-            FightUnit aiUnit = aiArmy.Leader;
             GeneralWrapper aiWrap = aiArmy.General;
 
             SpecialGeneralLogic.ApplyAfterFight(playerWrap.Data, aiWrap.Data, playerWin);

@@ -40,7 +40,7 @@ namespace Game.Logic
 
         public static GamePlay StartPlay(GameScenario scenario, Difficulty difficulty)
         {
-            GamePlay play = new GamePlay()
+            return new GamePlay()
             {
                 ScenarioId = scenario.Id,
                 ScenarioName = scenario.Name,
@@ -48,7 +48,6 @@ namespace Game.Logic
                 Year = scenario.StartYear,
                 Difficulty = difficulty,
             };
-            return play;
         }
 
         public static GameEvent[] StartMonth(this GamePlay play)

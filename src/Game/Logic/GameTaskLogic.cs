@@ -144,7 +144,6 @@ namespace Game.Logic
 
             // 添加目标武将。
             battle.BindTask(task);
-            var field = battle.BattleField;
             switch (task.Type)
             {
                 case TaskType.RescueGeneral:

@@ -422,8 +422,7 @@ namespace Game.Logic
         {
             int score = general.IsMilitary ? GameMath.Abs(general.Force - other.Force) : GameMath.Abs(general.Intelligence - other.Intelligence);
             int result = (int)(score * 0.3f + GameMath.Abs(general.Morality - other.Morality) * 0.7f);
-            result = GameMath.Clamp(result, 0, 100);
-            return result;
+            return GameMath.Clamp(result, 0, 100);
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace Game.Logic
             // adjust it.
             int cityCount = kingdom.GetCities().Length;
             int commandCount = CoreMethod.Kingdom_GetCommandCount(cityCount);
-            commandCount = SkillLogic.ApplyKingdomCommandCount(kingdom, commandCount);
-            return commandCount;
+            return SkillLogic.ApplyKingdomCommandCount(kingdom, commandCount);
         }
 
         /// <summary>
@@ -31,8 +30,7 @@ namespace Game.Logic
         /// </summary>
         public static bool AskAlliance(this Kingdom kingdom, Kingdom target, General operater, out CityResource requirement)
         {
-            bool success = CoreMethod.Kingdom_AskAlliance(kingdom, target, operater, out requirement);
-            return success;
+            return CoreMethod.Kingdom_AskAlliance(kingdom, target, operater, out requirement);
         }
 
         /// <summary>
