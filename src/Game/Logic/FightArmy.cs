@@ -76,7 +76,7 @@ namespace Game.Logic
             
             Queue<FightUnit> queue = new Queue<FightUnit>();
             int soldier = general.Army;
-            int unitAmount = 100;
+            int unitAmount = GameParams.GENERAL_UNIT_AMOUNT;
 
             // Only the defender counts as in the castle; castle counts are not changed by skills.
             bool inCastle = Side == FightSide.Defender && CurrentFight.InCastle;

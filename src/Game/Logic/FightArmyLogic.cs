@@ -54,14 +54,14 @@ namespace Game.Logic
                 case FightStrategy.Stop:
                     // Stop lands 70% of the time; Challenge depends on the duel check; the rest
                     // always succeed unless a skill changes them.
-                    success = GameMath.Percentage(0.7f);
+                    success = GameMath.Percentage(GameParams.FIGHT_STOP_POSSIBILITY);
                     break;
                 case FightStrategy.Challenge:
                     success = CoreMethod.Fight_JudgeDuelSuccess(army, targetArmy);
                     break;
             }
             // Stop lasts 3 turns and the rest 4, before skills adjust the number.
-            var turns = strategy == FightStrategy.Stop ? 3 : 4;
+            var turns = strategy == FightStrategy.Stop ? GameParams.FIGHT_STRATEGY_TURNS_LOW : GameParams.FIGHT_STRATEGY_TURNS_HIGH;
             SkillLogic.ApplyFightStrategyUse(army, strategy, ref success, ref turns);
 
             if (success)

@@ -28,8 +28,8 @@ namespace Game.Logic
         static bool IsInsideFightFieldLocation(Point fieldPoint)
         {
             // The field is 20 columns (X 0..19) by 9 rows (Y 0..8).
-            return fieldPoint.X >= 0 && fieldPoint.X < 20 &&
-                fieldPoint.Y >= 0 && fieldPoint.Y < 9;
+            return fieldPoint.X >= 0 && fieldPoint.X < GameParams.FIGHT_FIELD_WIDTH &&
+                fieldPoint.Y >= 0 && fieldPoint.Y < GameParams.FIGHT_FIELD_HEIGHT;
         }
         static bool IsValidFightFieldLocation(FightUnit unit, Point fieldPoint)
         {

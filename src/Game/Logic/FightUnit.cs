@@ -63,12 +63,12 @@ namespace Game.Logic
             {
                 // Archers start at range 4 and others at 1; LongBow adds 2 only when skills have
                 // left the range above 1.
-                int range = Type == FightUnitType.Archer ? 4 : 1;
+                int range = Type == FightUnitType.Archer ? GameParams.FIGHT_ARCHER_RANGE : 1;
 
                 SkillLogic.ApplyFightUnitAttackRange(this, ref range);
                 if (FightArmyLogic.HasStrategy(Army, FightStrategy.LongBow) && range > 1)
                 {
-                    range += 2;
+                    range += GameParams.FIGHT_ARCHER_LONGBOW_RANGE;
                 }
                 return range;
             }
@@ -80,7 +80,7 @@ namespace Game.Logic
             get
             {
                 // Generals and cavalry act twice per turn by default, before skill adjustments.
-                int count = (Type == FightUnitType.General || Type == FightUnitType.Cavary) ? 2 : 1;
+                int count = (Type == FightUnitType.General || Type == FightUnitType.Cavary) ? GameParams.FIGHT_CAVERY_ACTION_COUNT : 1;
 
                 SkillLogic.ApplyFightUnitActionCount(this, ref count);
 

@@ -156,7 +156,7 @@ namespace Game.Logic
             // Above General difficulty AI armies shoot without paying; others spend 1 gold per
             // volley and cannot shoot when gold is below 1.
             if (GameDifficulty.HigherThanGeneral && unit.Army.BattleArmy.Corps.IsAI) return true;
-            if (unit.Army.BattleArmy.Corps.Gold >= 1)
+            if (unit.Army.BattleArmy.Corps.Gold >= GameParams.FIGHT_ARROW_GOLD)
             {
                 unit.Army.BattleArmy.Corps.Gold--;
                 return true;
