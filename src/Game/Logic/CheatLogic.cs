@@ -74,7 +74,7 @@ namespace Game.Logic
             if (city != null)
             {
                 // Sets both gold and food to 9999.
-                city.Gold = city.Food = 9999;
+                city.Gold = city.Food = GameParams.CITY_MAX_RESOURCE;
             }
         }
 

@@ -51,7 +51,7 @@ namespace Game.Logic
                     if (kingdom.GetKing().Form == GeneralForm.Boss)
                         GeneralLogic.AlterToGhost(general);
                     else if (general.Form == GeneralForm.Ghost)
-                        general.Reset(12);
+                        general.Reset(GameParams.GENERAL_MAX_LEVEL);
                     GainGeneral(city, general);
                     city.Gold -= recruitFee;
                     if (GameDifficulty.HigherThanPawn && status == GeneralStatus.Dismissed && kingdom.IsAI())
@@ -262,7 +262,7 @@ namespace Game.Logic
             // A captured Ghost is also reset, the same as when one is recruited.
             GeneralLogic.DownLoyal(general);
             if (general.Form == GeneralForm.Ghost)
-                general.Reset(12);
+                general.Reset(GameParams.GENERAL_MAX_LEVEL);
         }
         public static void MoveResource(this City source, City target, CityResource resource)
         {
@@ -399,14 +399,14 @@ namespace Game.Logic
         public static void FullFill(this City city)
         {
             // Gold and food are both set to 9999, not added to.
-            city.Gold = city.Food = 9999;
+            city.Gold = city.Food = GameParams.CITY_MAX_RESOURCE;
         }
         public static void FullDevelop(this City city)
         {
             // All development stats are set to fixed high values.
             city.Rule = city.AntiDisaster = 99;
-            city.Farm = city.Commerce = 999;
-            city.Population = 99000;
+            city.Farm = city.Commerce = GameParams.CITY_MAX_DEVELOPMENT;
+            city.Population = GameParams.CITY_MAX_POPULATION;
         }
         public static void Attorney(this City city)
         {
@@ -444,9 +444,9 @@ namespace Game.Logic
                             // The new redif is handed out strongest first, and each general is
                             // topped up to 1000 army. Whatever no one can take stays in
                             // city.Redif.
-                            foreach (var g in generals.Where(g => g.Army < 1000).OrderByDescending(g => g.ForceScore))
+                            foreach (var g in generals.Where(g => g.Army < GameParams.GENERAL_MAX_ARMY).OrderByDescending(g => g.ForceScore))
                             {
-                                var hunger = GameMath.Min(1000 - g.Army, city.Redif);
+                                var hunger = GameMath.Min(GameParams.GENERAL_MAX_ARMY - g.Army, city.Redif);
                                 g.Army += hunger;
                                 city.Redif -= hunger;
                                 if (city.Redif <= 0)

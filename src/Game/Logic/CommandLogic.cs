@@ -68,22 +68,22 @@ namespace Game.Logic
                     // Orders 2, 3, 4 and 5 share this case label, so each cap check also tests the
                     // order id; only the matching resource is checked. Caps are 999 for farm and
                     // commerce, 99 for anti-disaster and 99000 for population.
-                    if (command.CurrentCity.Farm >= 999 && command.Order.Id == 2)
+                    if (command.CurrentCity.Farm >= GameParams.CITY_MAX_DEVELOPMENT && command.Order.Id == 2)
                     {
                         throw new GameException("该城市的农业已经无法发展");
                     }
 
-                    if (command.CurrentCity.Commerce >= 999 && command.Order.Id == 3)
+                    if (command.CurrentCity.Commerce >= GameParams.CITY_MAX_DEVELOPMENT && command.Order.Id == 3)
                     {
                         throw new GameException("该城市的商业已经无法发展");
                     }
 
-                    if (command.CurrentCity.AntiDisaster >= 99 && command.Order.Id == 5)
+                    if (command.CurrentCity.AntiDisaster >= GameParams.CITY_MAX_ANTIDISASTER && command.Order.Id == 5)
                     {
                         throw new GameException("该城市的防灾已经无法发展");
                     }
 
-                    if (command.CurrentCity.Population >= 99000 && command.Order.Id == 4)
+                    if (command.CurrentCity.Population >= GameParams.CITY_MAX_POPULATION && command.Order.Id == 4)
                     {
                         throw new GameException("该城市的人口已经无法增加");
                     }
@@ -130,7 +130,7 @@ namespace Game.Logic
                     command.NeedGeneralFilter = GeneralFilter.WithoutLeader;
                     break;
                 case 16: //开仓
-                    if (command.CurrentCity.Rule >= 99)
+                    if (command.CurrentCity.Rule >= GameParams.CITY_MAX_RULE)
                     {
                         throw new GameException("该城市民忠已经最高");
                     }

@@ -9,7 +9,7 @@ namespace Game.Logic
 		{
 			Name = string.Empty;
 			Sex = GeneralSex.Man;
-			AvatarId = 1100;
+			AvatarId = GameParams.GENERAL_CUSTOM_AVATAR_MAN_MIN;
 			ShuffleProperties();
 		}
 

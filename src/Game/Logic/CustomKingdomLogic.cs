@@ -45,7 +45,7 @@ namespace Game.Logic
 				// Custom ids continue after the highest existing custom general, so an id of 1004
 				// gives the next one 1005; with none yet, the first gets 1000.
 				var lastCustom = GameData.GetAllGenerals().Where(g => g.IsCustom).OrderByDescending(g => g.Id).FirstOrDefault();
-				var customId = lastCustom == null ? 1000 : lastCustom.Id + 1;
+				var customId = lastCustom == null ? GameParams.GENERAL_CUSTOM_ID_MIN : lastCustom.Id + 1;
 				CustomizedKing = new General((short)customId, CustomInfo.Name, CustomInfo.Sex, CustomInfo.Stamina, CustomInfo.Force, CustomInfo.Intelligence, CustomInfo.Morality, (short)CustomInfo.AvatarId, CustomInfo.WeaponType, CustomInfo.ArmyType);
 			}
 			else

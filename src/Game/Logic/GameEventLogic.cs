@@ -148,7 +148,7 @@ namespace Game.Logic
                         c.Rule -= (int)(c.Rule * lossRate);
                         // Disasters cost anti-disaster an extra 10%; riots place that extra 10% on
                         // Rule instead.
-                        c.AntiDisaster -= (int)(c.AntiDisaster * (0.1f + lossRate));
+                        c.AntiDisaster -= (int)(c.AntiDisaster * (GameParams.CITY_EXTRA_LOSSRATE + lossRate));
                     }
                     break;
                 case GameEventType.Riot:
@@ -159,7 +159,7 @@ namespace Game.Logic
                         c.Farm -= (int)(c.Farm * lossRate);
                         c.Population -= (int)(c.Population * lossRate);
                         c.AntiDisaster -= (int)(c.AntiDisaster * lossRate);
-                        c.Rule -= (int)(c.Rule * (0.1f + lossRate));
+                        c.Rule -= (int)(c.Rule * (GameParams.CITY_EXTRA_LOSSRATE + lossRate));
                     }
                     break;
             }

@@ -259,7 +259,7 @@ namespace Game.Logic
                 StartWithCustomKingdom(play);
             }
 
-            play.PlayerKingdom.Ambitious = 60;
+            play.PlayerKingdom.Ambitious = GameParams.KINGDOM_PLAYER_AMBITIOUS;
 
             //根据难度调整游戏数据
             AdjustGamePlayByDifficulty();
@@ -274,10 +274,10 @@ namespace Game.Logic
             play.PlayerKingdom = Core.CoreMethod.Kingdom_Create(CustomKingdomLogic.CustomizedKing, CustomKingdomLogic.MainCity);
             foreach (var assistant in CustomKingdomLogic.AssitantGenerals)
             {
-                assistant.Reset(12);
+                assistant.Reset(GameParams.GENERAL_MAX_LEVEL);
                 assistant.Status = GeneralStatus.Employed;
                 assistant.CityId = CustomKingdomLogic.MainCity.Id;
-                assistant.Army = 1000;
+                assistant.Army = GameParams.GENERAL_MAX_ARMY;
             }
         }
 

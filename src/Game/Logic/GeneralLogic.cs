@@ -69,7 +69,7 @@ namespace Game.Logic
                     break;
                 // Loyalty below 90 still counts as rewardable.
                 case GeneralFilter.LoyalCanReward:
-                    result = generals.Where(g => g.Loyal < 90).ToArray();
+                    result = generals.Where(g => g.Loyal < GameParams.GENERAL_CANREWARD_LOYAL).ToArray();
                     break;
                 case GeneralFilter.IntelligenceCanStudy:
                     result = generals.Where(g => g.Intelligence < GameParams.GENERAL_CANSTUDY_INTELLIGENCE).ToArray();
@@ -115,7 +115,7 @@ namespace Game.Logic
         /// </summary>
         public static int Cure(this General general, bool needCost)
         {
-            var mostStamina = GameDifficulty.HigherThanMarshal ? 40 : general.Stamina;
+            var mostStamina = GameDifficulty.HigherThanMarshal ? GameParams.GENERAL_MAX_CURE_HEALTH : general.Stamina;
             int increase = GameMath.Min(general.Stamina - general.CurrentStamina, mostStamina);
             general.CurrentStamina += increase;
             if (increase > 0 && needCost)
@@ -239,7 +239,7 @@ namespace Game.Logic
         {
             if (!general.IsAdvanced)
             {
-                general.Reset(GameDifficulty.LowerThanGeneral ? 12 : 1);
+                general.Reset(GameDifficulty.LowerThanGeneral ? GameParams.GENERAL_MAX_LEVEL : 1);
             }
             if (general.Status == GeneralStatus.Employed)
             {
@@ -349,7 +349,7 @@ namespace Game.Logic
         /// </summary>
         public static void UpgradeTo(this General general, int level)
         {
-            if (level <= 12 && general.Level < level)
+            if (level <= GameParams.GENERAL_MAX_LEVEL && general.Level < level)
             {
                 var levelExperience = CoreMethod.General_GetExperienceByLevel(level);
                 var need = levelExperience - general.Experience;
@@ -364,7 +364,7 @@ namespace Game.Logic
             var maxLimit = CoreMethod.General_GetPropertyLimitByForm(general.Form);
             general.Form = GeneralForm.Ghost;
             general.Status = GeneralStatus.Employed;
-            general.Army = 1000;
+            general.Army = GameParams.GENERAL_MAX_ARMY;
             general.Loyal = 99;
             if (general.Stamina < 90)
             {
@@ -397,8 +397,8 @@ namespace Game.Logic
         {
             general.Form = GeneralForm.Boss;
             general.Status = GeneralStatus.Employed;
-            general.Army = 1000;
-            general.UpgradeTo(12);
+            general.Army = GameParams.GENERAL_MAX_ARMY;
+            general.UpgradeTo(GameParams.GENERAL_MAX_LEVEL);
             // Set after UpgradeTo so these values override whatever levelling does to them.
             general.Force = general.Intelligence = 150;
             general.Morality = 1;

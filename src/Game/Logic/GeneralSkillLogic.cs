@@ -31,7 +31,7 @@ namespace Game.Logic
             {
                 // Order closes a tenth of the gap to 99. For example, 59 becomes 63, and any value
                 // above 89 stays unchanged.
-                city.Rule += (99 - city.Rule) / 10;
+                city.Rule += (GameParams.CITY_MAX_RULE - city.Rule) / 10;
             }
         }
     }

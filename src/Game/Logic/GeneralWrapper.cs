@@ -44,7 +44,7 @@ namespace Game.Logic
 
 		public int Level
 		{
-			get { return GameMath.Clamp( Data.Level + Buffs.Sum( b => b.Level ), 1, 12 ); }
+			get { return GameMath.Clamp( Data.Level + Buffs.Sum( b => b.Level ), 1, GameParams.GENERAL_MAX_LEVEL ); }
 		}
 
 		public int Force
@@ -98,7 +98,7 @@ namespace Game.Logic
 			get { return _army; }
 			set
 			{
-				_army = GameMath.Clamp( value, 0, 1000 );
+				_army = GameMath.Clamp( value, 0, GameParams.GENERAL_MAX_ARMY );
 				if ( !IsVisual )
 					Data.Army = _army;
 			}
@@ -136,7 +136,7 @@ namespace Game.Logic
 
 		public void Full()
 		{
-			Army = 1000;
+			Army = GameParams.GENERAL_MAX_ARMY;
 			CurrentStamina = Stamina;
 		}
 
