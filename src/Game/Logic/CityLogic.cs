@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Core;
 using Game.Data;
+using GameFramework;
 
 namespace Game.Logic
 {
@@ -196,7 +197,7 @@ namespace Game.Logic
             SkillLogic.AppleCityRecruitArmy(city, ref army, ref fee, ref cost);
             city.Redif += army;
             city.Gold -= fee;
-            if (GameDifficulty.HigherThanGeneral && city.KingdomId != 0 && !city.GetKingdom().IsAI())
+            if (GameDifficulty.HigherThanGeneral && city.KingdomId != KingdomId.Neutral && !city.GetKingdom().IsAI())
                 city.Population = GameMath.Clamp(city.Population - cost, 0, 99999);
             return fee;
         }
@@ -210,7 +211,7 @@ namespace Game.Logic
             if (source == target || generals.Length == 0)
                 return;
             //Update kingdom.
-            if (target.KingdomId == 0)
+            if (target.KingdomId == KingdomId.Neutral)
                 target.KingdomId = source.KingdomId;
             //Update generals.
             foreach (var g in generals)
@@ -236,7 +237,7 @@ namespace Game.Logic
             var generals = corps.Generals.Select(g => g.Data);
             //Update source
             if (source.GetGenerals().Length == 0)
-                source.KingdomId = 0;
+                source.KingdomId = KingdomId.Neutral;
             else if (generals.Contains(source.GetLeader()))
                 source.AutoAssignLeader();
         }
@@ -386,10 +387,10 @@ namespace Game.Logic
             // in it marked Dismissed.
             if (city.GetGenerals().Length == 0)
             {
-                city.KingdomId = 0;
+                city.KingdomId = KingdomId.Neutral;
                 city.LeaderId = 0;
             }
-            if (city.KingdomId == 0)//Captured as blank land will no kingdom.Should be none.
+            if (city.KingdomId == KingdomId.Neutral)//Captured as blank land will no kingdom.Should be none.
             {
                 city.LeaderId = 0;
                 foreach (var g in city.GetGenerals())

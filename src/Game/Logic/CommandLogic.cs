@@ -1,6 +1,7 @@
 using System.Linq;
 using Game.Core;
 using Game.Data;
+using GameFramework;
 
 namespace Game.Logic
 {
@@ -582,7 +583,7 @@ namespace Game.Logic
                     // A target with KingdomId 0 is unowned, so the attack is resolved immediately
                     // as an attacker win without starting a real battle; per the inline note,
                     // neither the source city nor the generals are deducted in that case.
-                    if (command.TargetCity.KingdomId == 0)
+                    if (command.TargetCity.KingdomId == KingdomId.Neutral)
                     {
                         //目标为在野城市,则立即攻下(出征城市和武将都不会扣除)
                         var battleData = new BattleData(BattleSide.Attack, corpsData, null, command.TargetCity.Id);

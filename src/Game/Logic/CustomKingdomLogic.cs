@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Data;
+using GameFramework;
 
 namespace Game.Logic
 {
@@ -67,7 +68,7 @@ namespace Game.Logic
 			if (CustomizedKing != null)
 				availableGenerals.Remove(CustomizedKing);
 			// Only cities with no kingdom (KingdomId 0) can become the capital.
-			var availableCities = GameData.GetAllCities().Where(c => c.KingdomId == 0);
+			var availableCities = GameData.GetAllCities().Where(c => c.KingdomId == KingdomId.Neutral);
 			MainCity = GameMath.RandomItem(availableCities);
 			AssitantGenerals = GameMath.RandomItems(availableGenerals, 2);
 		}

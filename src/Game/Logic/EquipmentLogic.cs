@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Data;
+using GameFramework;
 
 namespace Game.Logic
 {
@@ -176,7 +177,7 @@ namespace Game.Logic
                 //城市商店奇遇
                 if (equipment.GainMethod == EquipmentGainMethod.CityShop
                     && CheckEquipmentAvaiable(equipment)
-                    && equipment.CityId == 0) {
+                    && equipment.CityId == CityId.None) {
                     City[] cities = GameData.GetAllCities().Where(c => c.HasMarket(CityMarket.WeaponHouse)).ToArray();
                     City city = GameMath.RandomItem(cities);
                     // Assigning a CityId marks the item as placed, so later checks skip it until
@@ -211,7 +212,7 @@ namespace Game.Logic
                 //战场商店奇遇
                 if (equipment.GainMethod == EquipmentGainMethod.BattleShop
                     && CheckEquipmentAvaiable(equipment)
-                    && equipment.CityId == 0) {
+                    && equipment.CityId == CityId.None) {
                     // Only battlefields whose terrain contains 'W' can host the travelling
                     // caravan.
                     City[] cities = GameData.GetAllCities().Where(c => GameData.GetBattleFieldById(c.BattleFieldId).Terrain.Contains('W')).ToArray();

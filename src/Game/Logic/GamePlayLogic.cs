@@ -1,4 +1,5 @@
 using Game.Data;
+using GameFramework;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -193,7 +194,7 @@ namespace Game.Logic
                                     var task = new GameTask("寻觅" + sexComment + "!", TaskType.SearchGeneral, play.CurrentYearMonth)
                                     {
                                         EndTime = play.CurrentYearMonth + 3,
-                                        RelatedCityId = 0,
+                                        RelatedCityId = CityId.None,
                                         RelatedGeneralId = general.Id,
                                         Reward = TaskReward.GainGeneral,
                                         StartComment = startComment,
@@ -286,7 +287,7 @@ namespace Game.Logic
             //将相级别难度,在野城池资金,粮食清零
             if (GameDifficulty.HigherThanGeneral)
             {
-                foreach (var city in GameData.GetAllCities().Where(c => c.KingdomId == 0))
+                foreach (var city in GameData.GetAllCities().Where(c => c.KingdomId == KingdomId.Neutral))
                 {
                     city.Gold = 0;
                     city.Food = 0;

@@ -83,7 +83,7 @@ namespace Game.Logic
             // Ids above zero mean there is equipment. Closing the task releases it from its city.
             if (task.RelatedEquipmentId > 0)
             {
-                GameData.GetEquipmentById(task.RelatedEquipmentId).CityId = 0;
+                GameData.GetEquipmentById(task.RelatedEquipmentId).CityId = CityId.None;
             }
 
             if (task.Status != TaskStatus.Success)
@@ -119,7 +119,7 @@ namespace Game.Logic
         /// </summary>
         public static void CloseTaskByEquipment(GamePlay play, Equipment equipment)
         {
-            equipment.CityId = 0;
+            equipment.CityId = CityId.None;
             play.Tasks.RemoveAll(
                 t => t.Type == TaskType.PurchaseEquipment && t.RelatedEquipmentId == equipment.Id);
         }

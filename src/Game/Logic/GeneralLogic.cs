@@ -1,5 +1,6 @@
 using System.Linq;
 using Game.Data;
+using GameFramework;
 using Game.Core;
 
 namespace Game.Logic
@@ -219,7 +220,7 @@ namespace Game.Logic
         /// </summary>
         public static void RoamCity(this General general)
         {
-            if (general.CityId == 0)
+            if (general.CityId == CityId.None)
             {
                 var cities = GameData.GetAllCities().Where(c => c.Id != general.CityId);
                 general.CityId = cities.RandomItem().Id;
