@@ -27,17 +27,17 @@ namespace Game.Logic
             // against the general's intelligence.
             bool enableTrick = GameDifficulty.HigherThanGeneral && GameMath.Rate(myArmy.BattleArmy.General.Intelligence, 100);
             unit.Action = FightUnitAction.Idle;
-            bool swap;
-            // The skill hook runs before targeting; its swap output makes FindBestTarget search
-            // the unit's own army.
-            SkillLogic.ApplyFightPerformCommand(unit, out swap);
+            bool attackSelf;
+            // The skill hook runs before targeting; its attackSelf output makes FindBestTarget
+            // search the unit's own army.
+            SkillLogic.ApplyFightPerformCommand(unit, out attackSelf);
             if (unit.Command == FightCommand.Forward ||
                 unit.Command == FightCommand.Wait ||
                 unit.Command == FightCommand.Surround ||
                 unit.Command == FightCommand.Defence)
             {
                 // Surround excludes generals from the target search.
-                FightUnit target = FightFieldLogic.FindBestTarget(unit, unit.Command == FightCommand.Surround, 0, swap);
+                FightUnit target = FightFieldLogic.FindBestTarget(unit, unit.Command == FightCommand.Surround, 0, attackSelf);
                 if (target != null)
                 {
                     unit.Direction = FightFieldLogic.GetDirection(unit.Location, target.Location);

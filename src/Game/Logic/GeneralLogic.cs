@@ -291,30 +291,30 @@ namespace Game.Logic
             var armor1 = general1.GetArmor();
             var weapon2 = general2.GetWeapon();
             var armor2 = general2.GetArmor();
-            bool loyal1 = false, loyal2 = false;
+            bool unhappy1 = false, unhappy2 = false;
             if ((mode & EquipmentExchangeMode.Weapon) > 0)
             {
                 weapon2.ToGeneral(general1);
                 weapon1.ToGeneral(general2);
-                loyal1 |= weapon1.IsSpecial() && !weapon2.IsSpecial();
-                loyal2 |= weapon2.IsSpecial() && !weapon1.IsSpecial();
+                unhappy1 |= weapon1.IsSpecial() && !weapon2.IsSpecial();
+                unhappy2 |= weapon2.IsSpecial() && !weapon1.IsSpecial();
             }
             if ((mode & EquipmentExchangeMode.Armor) > 0)
             {
                 armor2.ToGeneral(general1);
                 armor1.ToGeneral(general2);
-                loyal1 |= armor1.IsSpecial() && !armor2.IsSpecial();
-                loyal2 |= armor2.IsSpecial() && !armor1.IsSpecial();
+                unhappy1 |= armor1.IsSpecial() && !armor2.IsSpecial();
+                unhappy2 |= armor2.IsSpecial() && !armor1.IsSpecial();
             }
-            if (loyal1)
+            if (unhappy1)
             {
                 general1.DownLoyal();
             }
-            if (loyal2)
+            if (unhappy2)
             {
                 general2.DownLoyal();
             }
-            return !loyal1 && !loyal2;
+            return !unhappy1 && !unhappy2;
         }
 
         /// <summary>
