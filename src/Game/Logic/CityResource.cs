@@ -19,11 +19,11 @@ namespace Game.Logic
         /// </summary>
         public override string ToString()
         {
-            var ss = new List<string>();
-            if (Food > 0) ss.Add(String.Format("{0}石米", Food));
-            if (Gold > 0) ss.Add(String.Format("{0}两金", Gold));
-            if (Treasure > 0) ss.Add(String.Format("{0}个宝", Treasure));
-            return string.Join(",", ss.ToArray());
+            var parts = new List<string>();
+            if (Food > 0) parts.Add(String.Format("{0}石米", Food));
+            if (Gold > 0) parts.Add(String.Format("{0}两金", Gold));
+            if (Treasure > 0) parts.Add(String.Format("{0}个宝", Treasure));
+            return string.Join(",", parts.ToArray());
         }
 
         /// <summary>

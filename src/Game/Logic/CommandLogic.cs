@@ -341,20 +341,20 @@ namespace Game.Logic
                     break;
                 case 14:
                     {
-                        var res = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold, Treasure = command.NeedTreasure };
-                        command.Description = string.Format("是否确认运送{0}到{1}", UIHelper.Success(res), UIHelper.Success(command.TargetCity.Name));
+                        var resource = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold, Treasure = command.NeedTreasure };
+                        command.Description = string.Format("是否确认运送{0}到{1}", UIHelper.Success(resource), UIHelper.Success(command.TargetCity.Name));
                     }
                     break;
                 case 16: //开仓
                     {
-                        var res = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold };
+                        var resource = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold };
                         // Opening the granary with zero food and zero gold selected is rejected
                         // here, because Init checks only that the city has some stock.
-                        if (res.IsNothing())
+                        if (resource.IsNothing())
                         {
                             throw new GameException("你没有选择任何资源!");
                         }
-                        command.Description = string.Format("是否确认以{0}分发给{1}的百姓?", UIHelper.Success(res), UIHelper.Success(command.CurrentCity.Name));
+                        command.Description = string.Format("是否确认以{0}分发给{1}的百姓?", UIHelper.Success(resource), UIHelper.Success(command.CurrentCity.Name));
                     }
                     break;
                 case 18: //内政 进修
