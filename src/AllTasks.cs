@@ -37,7 +37,7 @@ public class AllTasks : MonoBehaviour
         for (int i = 0; i < tasks.Length; i++)
         {
             GameTask task = tasks[i];
-            Transform taskItem = Transform.Instantiate(_tempalte, _content) as Transform;
+            Transform taskItem = Transform.Instantiate(_tempalte, _content);
             // Rows stack downward from the template by row height plus a 3-unit gap; with a height
             // of 80, row 2 sits 166 below the template.
             taskItem.localPosition = new Vector2(templatePos.x, templatePos.y - (templateSize.y + 3) * i);

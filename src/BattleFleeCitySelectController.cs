@@ -42,7 +42,7 @@ public class BattleFleeCitySelectController : MonoBehaviour
         if (cities.Length == 0)
         {
             // With no city to flee to, the callback gets null and the panel is never moved in.
-            this._callback((City)null);
+            this._callback(null);
             return;
         }
         var initPos = this._item.localPosition;
@@ -50,7 +50,7 @@ public class BattleFleeCitySelectController : MonoBehaviour
         for (var i = 0; i < cities.Length; i++)
         {
             var city = cities[i];
-            var citem = (Transform)UnityEngine.Object.Instantiate(this._item, this.transform);
+            var citem = UnityEngine.Object.Instantiate(this._item, this.transform);
             // Items form one row with a 3-unit gap, e.g. width 100 puts item 2 at initPos.x + 206.
             citem.localPosition = new Vector3(initPos.x + (itemSize.x + 3) * i, initPos.y);
             // Cities of the army's own kingdom are tinted lime; neutral ones keep plain text.

@@ -39,8 +39,8 @@ public class EquipmentSelectController : MonoBehaviour
             button.GetComponent<Button>().onClick.AddListener(this._selectEquipment);
             // Items the general already wears as weapon or armour cannot be bought again.
             button.GetComponent<Button>().interactable =
-                (Element)general.GetWeapon() != (Element)equipment
-                && (Element)general.GetArmor() != (Element)equipment;
+                general.GetWeapon() != equipment
+                && general.GetArmor() != equipment;
             this._equipmentButtoms[i] = button;
         }
     }
@@ -59,7 +59,7 @@ public class EquipmentSelectController : MonoBehaviour
             str = String.Format("<color=fuchsia>攻击: {0}</color>", equipment.Property);
             currEquip = general.GetWeapon();
         }
-        if ((Element)currEquip == (Element)equipment)
+        if (currEquip == equipment)
         {
             str += "<color=orange>(装备)</color>";
         }
