@@ -57,7 +57,7 @@ public class AdventureController : MonoBehaviour {
         _onChoice = OnChoice;
         ObneLix.GetChildComponent<Image>(transform, "General").sprite = ResourceHelper.GetGeneralImage(targetGeneral);
         ObneLix.GetChildComponent<Text>(transform, "General/Name").text = targetGeneral.Name;
-        UpgrateGeneral.interactable = sourceGeneral.Level < 12;
+        UpgrateGeneral.interactable = sourceGeneral.Level < GameParams.GENERAL_MAX_LEVEL;
         var recallFee = Adventure.GetRecallDeadGeneralFee();
         RecallDeadGeneral.interactable = DataExtension.GetCity(sourceGeneral).Gold >= recallFee;
         // The fee label shows the amount, or "free", set afresh each time the panel shows.

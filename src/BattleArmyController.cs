@@ -1,3 +1,4 @@
+using Game;
 using Game.Data;
 using Game.Logic;
 using System.Linq;
@@ -84,7 +85,7 @@ public class BattleArmyController : MonoBehaviour
         }
         _txtName.color = Army.IsLeader ? new Color(0.92f, 0.73f, 0f) : Color.white;
         transform.localPosition = BattleFieldLogic.GetBattleFieldPosition(Army.Location);
-        _txtArmy.text = (Army.General.Army/100).ToString();
+        _txtArmy.text = (Army.General.Army/GameParams.GENERAL_UNIT_AMOUNT).ToString();
         var showSkillRange = _showSkillRange > 0 && Army.Selected;
         _skillRange.gameObject.SetActive(showSkillRange);
         if (showSkillRange)

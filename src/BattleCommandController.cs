@@ -160,7 +160,7 @@ public class BattleCommandController : MonoBehaviour
                 break;
             case BattleCommand.Hospital:
                 message = string.Format("是否花{0}金让{1}接受治疗?",
-                UIHelper.Warning(50), UIHelper.Success(currentArmy.General.Data.Name));
+                UIHelper.Warning(GameParams.BATTLE_HOSPITAL_FEE), UIHelper.Success(currentArmy.General.Data.Name));
                 break;
             case BattleCommand.Search:
                 message = string.Format("发现了神秘的身影，是否前去拜访?");
@@ -232,7 +232,7 @@ public class BattleCommandController : MonoBehaviour
         var armyGeneral = BattleLogic.GetSelectedBattleArmy();
         // An attack needs at least 2 action points. When there are fewer, CurrentCommand is
         // already Attack but no confirm or back button is shown.
-        if (armyGeneral.ActionPoint < 2)
+        if (armyGeneral.ActionPoint < GameParams.BATTLE_ATTACK_COST)
         {
             BattleInstance.ShowOnlyMessage(UIHelper.Warning("没有足够的行动力进行攻击!"));
             return;
@@ -287,7 +287,7 @@ public class BattleCommandController : MonoBehaviour
         // The 50 gold price must match the deduction in _finalizeCommand and the amount shown in
         // the ShowConfirm message. The command is only set after the check, so a refusal leaves
         // the previous CurrentCommand in place.
-        if (armyGeneral.Corps.Gold < 50)
+        if (armyGeneral.Corps.Gold < GameParams.BATTLE_HOSPITAL_FEE)
         {
             BattleInstance.ShowOnlyMessage(UIHelper.Warning("没有足够的经费进行治疗!"));
             return;
@@ -478,13 +478,13 @@ public class BattleCommandController : MonoBehaviour
                 // The 50 gold is deducted unconditionally at this point. The only gold check is in
                 // _performHospitalCommand, and the stamina check is in _confirm, both of which run
                 // before the event result calls back here.
-                _currentArmy.Corps.Gold -= 50;
+                _currentArmy.Corps.Gold -= GameParams.BATTLE_HOSPITAL_FEE;
                 var stamina = _currentArmy.General.CurrentStamina;
                 // Above Marshal difficulty the heal adds a flat 40 stamina. Otherwise it adds full
                 // max Stamina. Either way the shown amount is read back after the add. With
                 // current 10, max 100 and a flat 40, the message shows 40. Any clamping is done by
                 // the CurrentStamina setter, not here.
-                _currentArmy.General.CurrentStamina += GameDifficulty.HigherThanMarshal ? 40 : _currentArmy.General.Stamina;
+                _currentArmy.General.CurrentStamina += GameDifficulty.HigherThanMarshal ? GameParams.GENERAL_MAX_CURE_HEALTH : _currentArmy.General.Stamina;
                 BattleInstance.ShowArmyMessage(_currentArmy, "我的体力回复了"
                     + UIHelper.Success(_currentArmy.General.CurrentStamina - stamina));
                 break;

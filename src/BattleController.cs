@@ -124,7 +124,7 @@ public class BattleController : MonoBehaviour
     var currentCorps = BattleLogic.Current.GetCorpsBySide(side);
 
     // the attacker retreats when the siege lasts more than 30 days
-    if (side == BattleSide.Attack && BattleLogic.Current.Date > 30)
+    if (side == BattleSide.Attack && BattleLogic.Current.Date > GameParams.BATTLE_MAX_DAY)
     {
       BattleInstance.ShowEventResult(BattleEvent.DayOut, "久攻不下,攻击方撤退", () => BattleLogic.Current.AttackCorps.Flee(null));
       return;
@@ -299,7 +299,7 @@ public class BattleController : MonoBehaviour
 
   public void ToNextAIArmy()
   {
-    ObneLix.Invoke(this, NextAIBattleArmy, 0.333f);
+    ObneLix.Invoke(this, NextAIBattleArmy, GameParams.AI_BATTLE_INTERNAL);
   }
 
   private void _showPlayerDelayStrategy()

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
+using Game;
 using Game.Data;
 using Game.Logic;
 
@@ -102,7 +103,7 @@ public class BattleFieldController : MonoBehaviour
         _movingCounter += Time.deltaTime;
         // The army steps one tile every 0.1 seconds; castle capture and trigger strategies are
         // checked on each step.
-        if (_movingCounter > 0.1f)
+        if (_movingCounter > GameParams.BATTLE_MAP_MOVE_INTERVAL)
         {
           _currentMoveArmy.Location = _movingPath.Pop();
           _movingCounter = 0;
@@ -121,7 +122,7 @@ public class BattleFieldController : MonoBehaviour
     {
       // Moves up to 400 units per second; snaps to the target once within 0.1 units, then runs the
       // callback.
-      transform.localPosition = Vector2.MoveTowards(transform.localPosition, _center, 20 * 20 * Time.deltaTime);
+      transform.localPosition = Vector2.MoveTowards(transform.localPosition, _center, GameParams.BATTLE_MAP_MOVE_SPEED * Time.deltaTime);
       if (Vector2.Distance(transform.localPosition, _center) < 0.1f)
       {
         transform.localPosition = _center;

@@ -174,7 +174,7 @@ internal static class BattleInstance
         }
 
         // A duel costs the attacking army 2 action points, whichever side started it.
-        attack.SpendActionPoint(2);
+        attack.SpendActionPoint(GameParams.BATTLE_ATTACK_COST);
 
         // Enemy outcomes are checked before our own, so only one message appears even when both
         // generals fall. Our losses wait longer (1.5 s against 1 s) and then return the view to

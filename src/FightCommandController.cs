@@ -88,7 +88,7 @@ public class FightCommandController : MonoBehaviour
         var generalRetreat = armyControl.Find("General/Back").GetComponent<Button>();
         // Uses &= so the button stays disabled when the General has no units, and is also disabled
         // before turn 5.
-        generalRetreat.interactable &= FightLogic.Current.Turn >= 5;
+        generalRetreat.interactable &= FightLogic.Current.Turn >= GameParams.FIGHT_FLEE_TURNS;
 
 
         //战术点
@@ -219,7 +219,7 @@ public class FightCommandController : MonoBehaviour
             if (isLeft)
             {
                 //爆炎标签
-                _strategy.Find("Skill" + (int)FightStrategy.Bomb).gameObject.SetActive(army.General.Intelligence >= 93);
+                _strategy.Find("Skill" + (int)FightStrategy.Bomb).gameObject.SetActive(army.General.Intelligence >= GameParams.FIGHT_BOMB_INTERLLIGENCE);
             }
         }
     }

@@ -132,7 +132,7 @@ public class FightUnitController : MonoBehaviour
                     Vector2 targetPos = FightFieldLogic.GetFightFieldPosition(CurrentFightUnit.TargetLocation);
                     // The unit moves at 120 local units per second, plus 50 % for each FightSpeed
                     // step. It snaps to the target once it is within 1 unit.
-                    transform.localPosition = Vector2.MoveTowards(transform.localPosition, targetPos, 120.0f * (1 + GameInstance.FightSpeed * 0.5f) * Time.deltaTime);
+                    transform.localPosition = Vector2.MoveTowards(transform.localPosition, targetPos, GameParams.FIGHT_UNIT_MOVE_SPEED * (1 + GameInstance.FightSpeed * 0.5f) * Time.deltaTime);
                     if (Vector2.Distance(transform.localPosition, targetPos) < 1.0f)
                     {
                         transform.localPosition = targetPos;
@@ -227,7 +227,7 @@ public class FightUnitController : MonoBehaviour
             {
                 // AI turns advance after 0.1 s. Player turns wait 0.5 s minus 0.2 s for each
                 // FightSpeed step, so FightSpeed 1 gives 0.3 s.
-                var time = nowait || CurrentFightUnit.Army.BattleArmy.Corps.IsAI ? 0.1f : 0.5f - GameInstance.FightSpeed * 2 * 0.1f;
+                var time = nowait || CurrentFightUnit.Army.BattleArmy.Corps.IsAI ? GameParams.FIGHT_UNIT_GAP_TIME_AI : GameParams.FIGHT_UNIT_GAP_TIME_PLAYER - GameInstance.FightSpeed * 2 * 0.1f;
                 // The wait runs on the fight, not on this unit: a unit that falls to its own blow's
                 // recoil is hidden next frame, which would stop its coroutine and the turn chain.
                 ObneLix.Invoke(FightScene.FightCtrl, _next, time);
