@@ -167,7 +167,7 @@ public class DominationController : MonoBehaviour
             // Stepping back onto a step whose enum value is 90 or more is undone by
             // re-incrementing, so such steps (confirmation, processing, result and the like) can
             // never be re-entered by backing up; the panel simply stays where it is.
-            if ((short)TargetCommand.CurrentStep >= 90)
+            if (TargetCommand.CurrentStep >= CommandStep.Confirmation)
             {
                 TargetCommand.CurrentStepIndex++;
             }
