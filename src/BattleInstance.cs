@@ -515,7 +515,6 @@ internal static class BattleInstance
     public static void ProcessTaskEachTurn(Action callback)
     {
         var battle = BattleLogic.Current;
-        var battleField = battle.BattleField;
         var task = battle.BattleTask;
         var army = battle.TaskArmy;
         if (task == null || army == null)
@@ -523,8 +522,6 @@ internal static class BattleInstance
             callback.Invoke();
             return;
         }
-        var attackLocation = battle.PlayerCorps.Leader.Location;
-        var castleLocation = battle.AICorps.Leader.Location;
 
         // Rescue progress is checked only on attack turns.
         if (battle.Stage == BattleStage.AttackTurn)
@@ -569,7 +566,6 @@ internal static class BattleInstance
     public static void ProcessTaskAfterFight(Fight fight, Action callback)
     {
         var battle = BattleLogic.Current;
-        var battleField = battle.BattleField;
         var task = battle.BattleTask;
         var taskArmy = battle.TaskArmy;
         if (task == null || taskArmy == null)

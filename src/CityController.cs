@@ -81,7 +81,6 @@ public class CityController : MonoBehaviour
 		if (kingdom != null)
 		{
 			bool isCurrentKingdom = (_gamePlay.CurrentKingdom == kingdom);
-			bool isPlayerKingdom = (_gamePlay.PlayerKingdom == kingdom);
 
 			_flagAnimation += _flagAnimationSpeed * Time.deltaTime;
 			// The counter runs from 0 up to just over 4; the modulo below keeps the index within 0
@@ -104,7 +103,6 @@ public class CityController : MonoBehaviour
 		{
 			if (kingdom != null)
 			{
-				bool isCurrentKingdom = (_gamePlay.CurrentKingdom == kingdom);
 				bool isPlayerKingdom = (_gamePlay.PlayerKingdom == kingdom);
 				_imgMask.gameObject.SetActive(isPlayerKingdom);
 				_title.gameObject.SetActive(true);

@@ -191,7 +191,6 @@ public class FightCommandController : MonoBehaviour
         // The left panel always shows the player and the right always shows the AI, whichever side
         // attacks.
         FightArmy army = isLeft ? FightLogic.Current.PlayerArmy : FightLogic.Current.AIArmy;
-        GeneralWrapper general = army.BattleArmy.General;
 
         genenalInfo.Find("Force").GetComponent<Text>().text = "武 " + army.General.Force;
         genenalInfo.Find("Intelligence").GetComponent<Text>().text = "智 " + army.General.Intelligence;
