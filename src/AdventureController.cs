@@ -82,9 +82,6 @@ public class AdventureController : MonoBehaviour {
         // The forget-skill options only appear for the player's own custom king.
         bool isMyKing = sourceGeneral.IsCustom && sourceGeneral.IsKing;
 
-        // These locals shadow the fields with the same names and look up the same child buttons
-        // again.
-        var ForgetSkill4 = ObneLix.GetChildComponent<Button>(transform, "ForgetSkill4");
         // Only the first normal, advanced and super skill is offered for forgetting.
         Skill skill4 = sourceGeneral.Skills.FirstOrDefault(s => s.IsNormal);
         if (isMyKing && skill4 != null)
@@ -97,7 +94,6 @@ public class AdventureController : MonoBehaviour {
             ForgetSkill4.gameObject.SetActive(false);
         }
 
-        var ForgetSkill8 = ObneLix.GetChildComponent<Button>(transform, "ForgetSkill8");
         Skill skill8 = sourceGeneral.Skills.FirstOrDefault(s => s.IsAdvanced);
         if (isMyKing && skill8 != null)
         {
@@ -109,7 +105,6 @@ public class AdventureController : MonoBehaviour {
             ForgetSkill8.gameObject.SetActive(false);
         }
 
-        var ForgetSkill12 = ObneLix.GetChildComponent<Button>(transform, "ForgetSkill12");
         Skill skill12 = sourceGeneral.Skills.FirstOrDefault(s => s.IsSuper);
         if (isMyKing && skill12 != null)
         {

@@ -175,11 +175,9 @@ public class AllGenerals : MonoBehaviour
 
 	private void _clearAllButtons()
 	{
-		var trans = _list;
-
 		// Destroy is deferred to end of frame, so iterating the children while destroying them
 		// does not change the collection mid-loop.
-		foreach (Transform child in trans)
+		foreach (Transform child in _list)
 		{
 			if (child.gameObject.activeSelf)
 				Destroy(child.gameObject);

@@ -209,8 +209,7 @@ public class CitiesController : MonoBehaviour
                     && city.KingdomId != _gamePlay.PlayerKingdom.Id
                     && connectedCities.Contains(city);
             }
-            bool selectable = cityCtl.IsSelectable;
-            btn.GetComponent<Button>().interactable = selectable;
+            btn.GetComponent<Button>().interactable = cityCtl.IsSelectable;
         }
         if (command.Order.Id == 10)
         {
