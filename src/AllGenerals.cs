@@ -98,38 +98,38 @@ public class AllGenerals : MonoBehaviour
 			var general = displayGenerals[i];
 			var city = general.GetCity();
 			var kingdom = general.GetKingdom();
-			var go = Instantiate(_template, _list);
+			var row = Instantiate(_template, _list);
 			// Rows are stacked downward from the template position, one row height apart.
-			go.localPosition = new Vector2(_topPoint.x, _topPoint.y - _itemSize.y * i);
-			go.gameObject.SetActive(true);
-			go.Find("Face").GetComponent<Image>().sprite = ResourceHelper.GetGeneralImage(general);
-			go.Find("Name").GetComponent<Text>().text = "<color=lime>" + general.Name + "</color>";
+			row.localPosition = new Vector2(_topPoint.x, _topPoint.y - _itemSize.y * i);
+			row.gameObject.SetActive(true);
+			row.Find("Face").GetComponent<Image>().sprite = ResourceHelper.GetGeneralImage(general);
+			row.Find("Name").GetComponent<Text>().text = "<color=lime>" + general.Name + "</color>";
 			// Only the first character of the form description is shown; an empty description
 			// would throw here.
-			go.Find("Form/Text").GetComponent<Text>().text = general.Form.GetDescription().Substring(0, 1);
-			go.Find("Level").GetComponent<Text>().text = general.Level.ToString();
-			go.Find("Stamina").GetComponent<Text>().text = UIHelper.FormatProperty(general.Stamina);
-			go.Find("Force").GetComponent<Text>().text = UIHelper.FormatProperty(general.Force);
-			go.Find("Intelligence").GetComponent<Text>().text = UIHelper.FormatProperty(general.Intelligence);
-			go.Find("Morality").GetComponent<Text>().text = UIHelper.FormatProperty(general.Morality);
+			row.Find("Form/Text").GetComponent<Text>().text = general.Form.GetDescription().Substring(0, 1);
+			row.Find("Level").GetComponent<Text>().text = general.Level.ToString();
+			row.Find("Stamina").GetComponent<Text>().text = UIHelper.FormatProperty(general.Stamina);
+			row.Find("Force").GetComponent<Text>().text = UIHelper.FormatProperty(general.Force);
+			row.Find("Intelligence").GetComponent<Text>().text = UIHelper.FormatProperty(general.Intelligence);
+			row.Find("Morality").GetComponent<Text>().text = UIHelper.FormatProperty(general.Morality);
 			// A loyalty of exactly 100 is shown as "--".
-			go.Find("Loyal").GetComponent<Text>().text = general.Loyal == 100 ? "--" : UIHelper.FormatProperty(general.Loyal);
-			go.Find("Activity").GetComponent<Text>().text = general.Activity.ToString();
-			go.Find("ArmyType").GetComponent<Text>().text = general.ArmyType.GetDescription();
-			go.Find("Weapon").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetWeapon());
-			go.Find("Armor").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetArmor());
-			go.Find("Status").GetComponent<Text>().text = general.Status.GetDescription();
+			row.Find("Loyal").GetComponent<Text>().text = general.Loyal == 100 ? "--" : UIHelper.FormatProperty(general.Loyal);
+			row.Find("Activity").GetComponent<Text>().text = general.Activity.ToString();
+			row.Find("ArmyType").GetComponent<Text>().text = general.ArmyType.GetDescription();
+			row.Find("Weapon").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetWeapon());
+			row.Find("Armor").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetArmor());
+			row.Find("Status").GetComponent<Text>().text = general.Status.GetDescription();
 			// Dead or dismissed commanders show no city even if one is still set.
-			go.Find("City").GetComponent<Text>().text = general.Status != GeneralStatus.Dead && general.Status != GeneralStatus.Dismissed && city != null ? city.Name : "--";
-			go.Find("Kingdom").GetComponent<Text>().text = general.StartYear + "/" + (general.Status == GeneralStatus.Employed && kingdom != null ? kingdom.Name : "--");
+			row.Find("City").GetComponent<Text>().text = general.Status != GeneralStatus.Dead && general.Status != GeneralStatus.Dismissed && city != null ? city.Name : "--";
+			row.Find("Kingdom").GetComponent<Text>().text = general.StartYear + "/" + (general.Status == GeneralStatus.Employed && kingdom != null ? kingdom.Name : "--");
 			var skills = general.Skills;
 
 			for (var j = 0; j < 2; j++)
 			{
-				go.Find("Skill" + j + "/Text").GetComponent<Text>().text = skills.Length > j ? skills[j].Name : string.Empty;
+				row.Find("Skill" + j + "/Text").GetComponent<Text>().text = skills.Length > j ? skills[j].Name : string.Empty;
 			}
 
-			go.GetComponent<Button>().onClick.AddListener(() =>
+			row.GetComponent<Button>().onClick.AddListener(() =>
 			{
 				UIHelper.ShowGeneralPanel(new[] { general });
 			});

@@ -149,10 +149,10 @@ public class BattleCommandController : MonoBehaviour
             case BattleCommand.Shop:
                 // Only the equipment name is used by the format string. The currently equipped
                 // item's name is passed as an extra argument and does not appear.
-                var weapon = _equipment.isArmor
+                var equipped = _equipment.isArmor
                    ? currentArmy.General.Data.GetArmor() : currentArmy.General.Data.GetWeapon();
                 message = string.Format("是否确认购买装备{0}?",
-                    UIHelper.Success(_equipment.Name), UIHelper.Warning(weapon.Name));
+                    UIHelper.Success(_equipment.Name), UIHelper.Warning(equipped.Name));
                 break;
             case BattleCommand.School:
                 message = string.Format("是否让{0}在这里寻求名师的指点?",

@@ -305,18 +305,18 @@ public class BattleFieldController : MonoBehaviour
   {
     var ap = battleArmy.ActionPoint;
 
-    var loc = BattleFieldLogic.FindPathForRange(battleArmy, true, BattleFieldLogic.FindPathOption.NeverIgnoreArmy);
+    var pathSpots = BattleFieldLogic.FindPathForRange(battleArmy, true, BattleFieldLogic.FindPathOption.NeverIgnoreArmy);
 
-    var tiles = new BattleFieldTile[loc.Length];
-    for (int i = 0; i < loc.Length; i++)
-      tiles[i] = new BattleFieldTile { Location = loc[i].SpotPoint, Text = (ap - loc[i].Cost).ToString() };
+    var tiles = new BattleFieldTile[pathSpots.Length];
+    for (int i = 0; i < pathSpots.Length; i++)
+      tiles[i] = new BattleFieldTile { Location = pathSpots[i].SpotPoint, Text = (ap - pathSpots[i].Cost).ToString() };
 
     _placeBattleTileButton(tiles);
 
     _currentPathSpots.Clear();
-    _currentPathSpots.AddRange(loc);
+    _currentPathSpots.AddRange(pathSpots);
 
-    return loc.Length > 0;
+    return pathSpots.Length > 0;
   }
 
   internal void StartMoveArmy(PathSpot startSpot, Action callback)

@@ -27,7 +27,7 @@ internal static class BattleInstance
     private static BattleCommandController _battleCommandController;
     private static BattleMessageController _battleMessageController;
     private static BattleEventController _battleEventController;
-    private static BattleFleeCitySelectController _battleItemSelectController;
+    private static BattleFleeCitySelectController _fleeCitySelectController;
     private static EquipmentSelectController _equipmentSelectController;
     private static BattleResultController _battleResultController;
     private static GeneralSelectController _generalSelectController;
@@ -70,7 +70,7 @@ internal static class BattleInstance
         _battleCommandController = _battleCommand.GetComponent<BattleCommandController>();
         _battleEventController = _battleEvent.GetComponent<BattleEventController>();
         _battleMessageController = _battleMessage.GetComponent<BattleMessageController>();
-        _battleItemSelectController = _battle.Find("BattleFleeCitySelect").GetComponent<BattleFleeCitySelectController>();
+        _fleeCitySelectController = _battle.Find("BattleFleeCitySelect").GetComponent<BattleFleeCitySelectController>();
         _equipmentSelectController = _equipmentSelect.GetComponent<EquipmentSelectController>();
         _battleResultController = _battleResult.GetComponent<BattleResultController>();
         _generalSelectController = _generalSelect.GetComponent<GeneralSelectController>();
@@ -259,12 +259,11 @@ internal static class BattleInstance
                     _battleCommandController.HideAllCommands();
 
                     var debuff = battleArmy.GetDelayStrategy(BattleDelayStrategyType.Debuff);
-                    // Despite the name, this flag is true when a debuff stops the army. It is
-                    // passed on so the command panel can restrict the turn, and the "cannot act"
-                    // message is shown.
-                    var canProcessTurn = debuff != null && debuff.Stop;
-                    if (canProcessTurn) ShowArmyMessage(battleArmy, string.Format("{0}无法行动", UIHelper.Danger(battleArmy.General.Data.Name)));
-                    _battleCommandController.ShowForGeneral(battleArmy, canProcessTurn);
+                    // This flag is true when a debuff stops the army. It is passed on so the
+                    // command panel can restrict the turn, and the "cannot act" message is shown.
+                    var isStopped = debuff != null && debuff.Stop;
+                    if (isStopped) ShowArmyMessage(battleArmy, string.Format("{0}无法行动", UIHelper.Danger(battleArmy.General.Data.Name)));
+                    _battleCommandController.ShowForGeneral(battleArmy, isStopped);
                     break;
             }
         }
@@ -363,12 +362,12 @@ internal static class BattleInstance
 
     public static void ShowFleeCitySelect(BattleArmy army, Action<City> callback)
     {
-        _battleItemSelectController.Show(army, callback);
+        _fleeCitySelectController.Show(army, callback);
     }
 
     public static void HideFleeCitySelect()
     {
-        _battleItemSelectController.Hide();
+        _fleeCitySelectController.Hide();
     }
 
     public static void ToggleBattleStrategy(bool show)

@@ -241,10 +241,10 @@ public class DominationController : MonoBehaviour
                 break;
             // 选择部队的元帅
             case CommandStep.SelectSelfLeaderForArmy:
-                // need is true when the leader can be chosen automatically: the only general, or
-                // the king if he is in the group. In that case the step is skipped via NextStep;
-                // otherwise the player picks the leader from the chosen generals.
-                var need = true;
+                // leaderChosen is true when the leader can be chosen automatically: the only
+                // general, or the king if he is in the group. In that case the step is skipped via
+                // NextStep; otherwise the player picks the leader from the chosen generals.
+                var leaderChosen = true;
                 if (TargetCommand.TargetGenerals.Length == 1)
                 {
                     TargetCommand.CurrentGeneral = TargetCommand.TargetGenerals[0];
@@ -255,9 +255,9 @@ public class DominationController : MonoBehaviour
                 }
                 else
                 {
-                    need = false;
+                    leaderChosen = false;
                 }
-                if (!need)
+                if (!leaderChosen)
                 {
                     _cityData.Hide();
                     _resourceSelect.Hide();

@@ -107,22 +107,22 @@ public class DuelGeneralController : MonoBehaviour
                 ObneLix.PlaySound(this.gameObject, "Sound/Soar");
 
                 string motion = "attack01";
-                // callBack is the delay before the hit lands and callBefore the delay before
+                // hitDelay is the delay before the hit lands and backDelay the delay before
                 // walking back. The hit always comes first: 1.3 < 2 and 1.5 < 2.5.
-                float callBefore = 2;
-                float callBack = 1.3f;
+                float backDelay = 2;
+                float hitDelay = 1.3f;
 
                 if (_command == DuelCommand.Heavy) 
                 {
                     motion = "attack03";
-                    callBefore = 2.5f;
-                    callBack = 1.5f;
+                    backDelay = 2.5f;
+                    hitDelay = 1.5f;
                 }
                 if (_command == DuelCommand.Ctritical) 
                 {
                     motion = "attack02";
-                    callBefore = 2.5f;
-                    callBack = 1.5f;
+                    backDelay = 2.5f;
+                    hitDelay = 1.5f;
                     CriticalEffect.SetActive(true);
                 }
 
@@ -132,8 +132,8 @@ public class DuelGeneralController : MonoBehaviour
                 
                 // Invoke resolves by method name, so renaming _attack or _endAttack breaks these
                 // calls without a compile error.
-                Invoke("_attack", callBack);
-                Invoke("_endAttack", callBefore);
+                Invoke("_attack", hitDelay);
+                Invoke("_endAttack", backDelay);
 
                 break;
             case DuelAction.Back:

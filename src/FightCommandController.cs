@@ -72,7 +72,7 @@ public class FightCommandController : MonoBehaviour
         Transform armyControl = transform.Find("ArmyControl");
         for (var type = FightUnitType.General; type <= FightUnitType.Infantry; type += 1)
         {
-            int BattleArmyNum = FightArmyLogic.GetUnitAmountByType(FightLogic.Current.PlayerArmy, type, false);
+            int unitAmount = FightArmyLogic.GetUnitAmountByType(FightLogic.Current.PlayerArmy, type, false);
 
             for (var command = FightCommand.Wait; command <= FightCommand.Flee; command += 1)
             {
@@ -81,7 +81,7 @@ public class FightCommandController : MonoBehaviour
                 var button = armyControl.GetChild((int)type - 1).GetChild((int)command - 1).GetComponent<Button>();
                 // A type with no units left gets every order button disabled and, through the next
                 // line, no border.
-                button.interactable = BattleArmyNum > 0;
+                button.interactable = unitAmount > 0;
                 button.transform.Find("Border").gameObject.SetActive(button.interactable && _currentCommands[type] == command);
             }
         }
@@ -320,8 +320,8 @@ public class FightCommandController : MonoBehaviour
     private void _talk(FightSide side, string message)
     {
         // The player's commander always talks on the left panel, whether attacking or defending.
-        var wrapper = FightLogic.Current.PlayerSide == side ? _generalLeft : _generalRight;
-        var trans = wrapper.Find("Talk");
+        var generalInfo = FightLogic.Current.PlayerSide == side ? _generalLeft : _generalRight;
+        var trans = generalInfo.Find("Talk");
 
         trans.gameObject.SetActive(true);
         // The scale is reset to one before ScaleFrom, so a repeated line pops in from zero again.
