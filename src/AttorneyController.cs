@@ -126,10 +126,10 @@ public class AttorneyController : MonoBehaviour
         _domination.GeneralSelect.ShowForSelect(generals, SelectGeneral, GeneralSelectMode.Single, 10, 1);
     }
 
-    private void SelectGeneral(General[] obj)
+    private void SelectGeneral(General[] generals)
     {
         // Single mode with a limit of 1 is expected to return exactly one general.
-        var g = obj[0];
+        var g = generals[0];
         _attorney.OperatorId = g.Id;
         ShowOperator(g);
     }

@@ -685,13 +685,13 @@ internal static class BattleInstance
         {
             _stragtegyDamages = BattleStrategyLogic.CalStrategyDamages(_currentStrategyArmy, _currentStrategyArmy.TargetArmy, strategy); //result of damage on each related army
             BattleStrategyLogic.CastStrategy(_currentStrategyArmy, _stragtegyDamages, _currentStrategy);
-            foreach (var de in _stragtegyDamages)
+            foreach (var damage in _stragtegyDamages)
             {
-                var effectPoint = BattleFieldLogic.GetBattleFieldPosition(de.Reciever.Location);
+                var effectPoint = BattleFieldLogic.GetBattleFieldPosition(damage.Reciever.Location);
                 var effect = ResourceHelper.GetBattleStrategyEffect(strategy, BattleField, effectPoint);
                 // Every affected army gets its own effect, but only the main target's effect
                 // triggers finalization, so the summary message appears once.
-                if(de.IsMainTarget) effect.GetComponent<EffectController>().CallBack = _finalizeStrategyEffect;
+                if(damage.IsMainTarget) effect.GetComponent<EffectController>().CallBack = _finalizeStrategyEffect;
             }
         }
         else

@@ -74,11 +74,11 @@ public class DuelGeneralController : MonoBehaviour
 
         CriticalEffect.SetActive(false);
 
-        var side2 = Duel.GetOpponentSide(this.Side);
+        var opSide = Duel.GetOpponentSide(this.Side);
         _myGeneral = Duel.Current.GetGeneralBySide(this.Side);
-        _opGeneral = Duel.Current.GetGeneralBySide(side2);
-        _opGeneralCtrl = DuelScene.GetGeneralControllerBySide(side2);
-        _opGeneralUICtrl = DuelScene.GetGeneralUIControllerBySide(side2);
+        _opGeneral = Duel.Current.GetGeneralBySide(opSide);
+        _opGeneralCtrl = DuelScene.GetGeneralControllerBySide(opSide);
+        _opGeneralUICtrl = DuelScene.GetGeneralUIControllerBySide(opSide);
         _myGeneralUICtrl = DuelScene.GetGeneralUIControllerBySide(this.Side);
     }
 

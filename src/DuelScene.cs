@@ -52,10 +52,10 @@ public static class DuelScene
         // Init must run before any DuelGeneralController.Start, because Start reads the
         // controllers and UI controllers stored here. The objects are found by name, so renaming
         // "Generals", "UI/Duel" or their children breaks the lookups.
-        var gen = GameObject.Find("Generals").transform;
-        LeftGeneral = gen.Find("LeftGeneral");
+        var generals = GameObject.Find("Generals").transform;
+        LeftGeneral = generals.Find("LeftGeneral");
         LeftGeneralCtrl = LeftGeneral.GetComponent<DuelGeneralController>();
-        RightGeneral = gen.Find("RightGeneral");
+        RightGeneral = generals.Find("RightGeneral");
         RightGeneralCtrl = RightGeneral.GetComponent<DuelGeneralController>();
 
         DuelUI = GameObject.Find("UI/Duel").transform;

@@ -321,13 +321,13 @@ public class FightCommandController : MonoBehaviour
     {
         // The player's commander always talks on the left panel, whether attacking or defending.
         var generalInfo = FightLogic.Current.PlayerSide == side ? _generalLeft : _generalRight;
-        var trans = generalInfo.Find("Talk");
+        var talk = generalInfo.Find("Talk");
 
-        trans.gameObject.SetActive(true);
+        talk.gameObject.SetActive(true);
         // The scale is reset to one before ScaleFrom, so a repeated line pops in from zero again.
-        trans.localScale = Vector3.one;
-        iTweenHelper.ScaleFrom(trans.gameObject, Vector3.zero, 0.2f);
-        trans.GetComponentInChildren<MessageController>().ShowMessage(message);
+        talk.localScale = Vector3.one;
+        iTweenHelper.ScaleFrom(talk.gameObject, Vector3.zero, 0.2f);
+        talk.GetComponentInChildren<MessageController>().ShowMessage(message);
     }
 
     #region 主将们
