@@ -166,8 +166,8 @@ public class GeneralSelectController : MonoBehaviour
                 var sliderInt = btn.transform.Find("sliderInt").GetComponent<SliderBar>();
                 // Sliders move in steps of 100 between 0 and 1000; the current army is set before
                 // the callback so setting it does not draw on reserves.
-                sliderInt.Step = 100;
-                sliderInt.MaxValue = 1000;
+                sliderInt.Step = GameParams.GENERAL_UNIT_AMOUNT;
+                sliderInt.MaxValue = GameParams.GENERAL_MAX_ARMY;
                 sliderInt.CurrentValue = general.Army;
                 sliderInt.MinValue = 0;
                 sliderInt.ValueChange = _changeGeneralArmy;

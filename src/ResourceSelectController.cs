@@ -74,7 +74,7 @@ public class ResourceSelectController : MonoBehaviour
         // One slot, since recruitment uses only the troop slider at index 0.
         _scrollerBars = new GameObject[1];
         //兵
-        _addResourceSlider(new Vector3(0, 0), 0, "招兵", command.NeedArmy, 100);
+        _addResourceSlider(new Vector3(0, 0), 0, "招兵", command.NeedArmy, GameParams.GENERAL_UNIT_AMOUNT);
 
         UIHelper.MoveIn(gameObject, ShowPosition, Vector2.left);
     }
@@ -108,7 +108,7 @@ public class ResourceSelectController : MonoBehaviour
             _scrollerBars = new GameObject[1];
 
             // When the order Id is 27, gold is capped at 1000 even if the city holds more.
-            int maxValue = command.Order.Id == 27 ? GameMath.Min(command.CurrentCity.Gold, 1000) : command.CurrentCity.Gold;
+            int maxValue = command.Order.Id == 27 ? GameMath.Min(command.CurrentCity.Gold, GameParams.GENERAL_AWARD_MAX_GOLD) : command.CurrentCity.Gold;
             _addResourceSlider(new Vector3(0, 0), 0, "金", maxValue, 10);
         }
 
@@ -118,7 +118,7 @@ public class ResourceSelectController : MonoBehaviour
             _scrollerBars = new GameObject[1];
 
             // When the order Id is 28, treasure is capped at 10.
-            int maxValue = command.Order.Id == 28 ? GameMath.Min(command.CurrentCity.Treasure, 10) : command.CurrentCity.Treasure;
+            int maxValue = command.Order.Id == 28 ? GameMath.Min(command.CurrentCity.Treasure, GameParams.GENERAL_AWARD_MAX_TREASURE) : command.CurrentCity.Treasure;
             _addResourceSlider(new Vector3(0, 0), 0, "宝", maxValue, 1);
         }
 

@@ -105,7 +105,7 @@ public class SaveSelectController : MonoBehaviour
 			}
 
 			//最后一个UI特殊显示
-			bool universalStorageBox = (index == 8);
+			bool universalStorageBox = (index == GameData.AUTO_SAVE_INDEX);
 			if (universalStorageBox)
 			{
 				saveBtn.GetComponent<Image>().color = ObneLix.HtmlColor("#DAB5B5D8");
