@@ -86,10 +86,10 @@ public class GeneralPanel : MonoBehaviour
 		// The polygon has five vertices for four stats; vertex 4 repeats vertex 0 (stamina) so the
 		// outline closes. Each distance is stat / max, e.g. 50 of 100 gives 0.5 of the full
 		// radius.
-		matrix.VerticesDistances[0] = matrix.VerticesDistances[4] = (float)general.CurrentStamina / (float)GameParams.GENERAL_MAX_PROPERTY_HIGH1;
-		matrix.VerticesDistances[1] = (float)general.Morality / (float)GameParams.GENERAL_MAX_PROPERTY_HIGH1;
-		matrix.VerticesDistances[2] = (float)general.Intelligence / (float)GameParams.GENERAL_MAX_PROPERTY_HIGH1;
-		matrix.VerticesDistances[3] = (float)general.Force / (float)GameParams.GENERAL_MAX_PROPERTY_HIGH1;
+		matrix.VerticesDistances[0] = matrix.VerticesDistances[4] = (float)general.CurrentStamina / GameParams.GENERAL_MAX_PROPERTY_HIGH1;
+		matrix.VerticesDistances[1] = (float)general.Morality / GameParams.GENERAL_MAX_PROPERTY_HIGH1;
+		matrix.VerticesDistances[2] = (float)general.Intelligence / GameParams.GENERAL_MAX_PROPERTY_HIGH1;
+		matrix.VerticesDistances[3] = (float)general.Force / GameParams.GENERAL_MAX_PROPERTY_HIGH1;
 		matrix.SetVerticesDirty();
 		var modal = transform.Find("Modal");
 		modal.Find("Level/Amount").GetComponent<Text>().text = general.Level.ToString();

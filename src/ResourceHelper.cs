@@ -267,16 +267,14 @@ public static class ResourceHelper
     /// </summary>
     public static GameObject GetBattleStrategyEffect(BattleStrategy strategy, Transform parent, Vector2 position)
     {
-        // The strategy is cast to byte before int, so the number in the resource path is the byte
-        // value of the enum.
-        return ObneLix.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)(byte)strategy, parent, position, true, true);
+        return ObneLix.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)strategy, parent, position, true, true);
     }
     /// <summary>
     /// 获取战略图片
     /// </summary>
     public static Sprite GetBattleStrategyImage(BattleStrategy strategy)
     {
-        return BattleSprites.GetSprite("battlestrategy" + (int)(byte)strategy);
+        return BattleSprites.GetSprite("battlestrategy" + (int)strategy);
     }
     /// <summary>
     /// 获取战斗背景
