@@ -106,8 +106,7 @@ public class GeneralDetailsController : MonoBehaviour
                 TOP_POSITION + new Vector2(0,-i*HEIGHT), true, true);       //位置
 
             //以下是获取按钮上面的文本，并且赋值
-            var localI = i;
-            var localGeneral = generals[localI];
+            var localGeneral = generals[i];
             general.transform.Find("imgFace").GetComponent<Image>().sprite = ResourceHelper.GetGeneralImage(localGeneral);//显示将领图像
             general.transform.Find("txtName").GetComponent<Text>().text = "<color=orange>" + localGeneral.Name + "</color>";
             general.transform.Find("txtStamina").GetComponent<Text>().text = "<color=lightblue>体</color> "

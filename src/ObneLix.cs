@@ -183,8 +183,7 @@ public static class ObneLix
 	public static T GetChildComponent<T>(this Transform transform,string childName) where T : Object
 	{
 		Transform child = transform.Find(childName);
-		T childComponent = child.GetComponent<T>();
-		return childComponent;
+		return child.GetComponent<T>();
 	}
 
 	public static void ToggleActive(this GameObject obj)

@@ -207,12 +207,11 @@ public static class ResourceHelper
     {
         const string DefaultSound = "Sound/MainEvent/sound";
         // Event types without their own sound fall back to sound3.
-        AudioClip sound = ObneLix.LoadAny<AudioClip>(true, new string[]
+        return ObneLix.LoadAny<AudioClip>(true, new string[]
         {
             DefaultSound + ((int)eve).ToString(),                       //根据事件类型
             DefaultSound + "3"                                          //回退至默认声音
         });
-        return sound;
     }
     /// <summary>
     /// 获取主事件结果声音
@@ -222,12 +221,11 @@ public static class ResourceHelper
         const string DefaultSound = "Sound/MainResult/sound";
         // If no sound exists for the order id, the parent order's sound is tried, and there is no
         // further fallback.
-        AudioClip sound = ObneLix.LoadAny<AudioClip>(true, new string[]
+        return ObneLix.LoadAny<AudioClip>(true, new string[]
         {
             DefaultSound + order.Id.ToString(),                 //根据指令id
             DefaultSound + order.ParentID.ToString(),           //根据指令大类ID
         });
-        return sound;
     }
     /// <summary>
     /// 获取战斗场景图

@@ -57,7 +57,6 @@ public class ResourceSelectController : MonoBehaviour
             return;
 
         _currentCommand = command;
-        var generals = _currentCommand.CurrentCity.GetGenerals();
         // How many troops the city still needs to reach full strength; zero or less means it is
         // already full.
         var gap = CoreMethod.City_NeedArmy(command.CurrentCity);

@@ -147,16 +147,14 @@ public class ResultController : MonoBehaviour
         }
         _eventCities.AddRange(eve.RelatedCities);
 
-        Sprite reportImage = reporter != null ? ResourceHelper.GetGeneralImage(reporter) : ResourceHelper.GetPeopleImage();
-        _imgMessage.Find("imgGeneralFace").GetComponent<Image>().sprite = reportImage;
+        _imgMessage.Find("imgGeneralFace").GetComponent<Image>().sprite = reporter != null ? ResourceHelper.GetGeneralImage(reporter) : ResourceHelper.GetPeopleImage();
         _imgMessage.Find("txtGeneralName").GetComponent<Text>().text = eve.Name;
         _show();
         _startShowMessage(eve.Description);
         UIHelper.ScaleIn(_imgResult.gameObject);
         if (eve.ShowImage)
         {
-            Sprite image = ResourceHelper.GetEventImage(eve.Type);
-            _imgResult.GetComponent<Image>().sprite = image;
+            _imgResult.GetComponent<Image>().sprite = ResourceHelper.GetEventImage(eve.Type);
         }
 
         float time = eve.WaitTime;
@@ -221,8 +219,7 @@ public class ResultController : MonoBehaviour
         _show();
         _main.ToggleMusic(false);
         UIHelper.ScaleIn(_imgResult.gameObject);
-        Sprite image = ResourceHelper.GetOrderResultImage(command.Order);
-        _imgResult.GetComponent<Image>().sprite = image;
+        _imgResult.GetComponent<Image>().sprite = ResourceHelper.GetOrderResultImage(command.Order);
         _sound = ResourceHelper.GetOrderResultSound(command.Order);
         ObneLix.PlaySound(gameObject, _sound, 0.6f);
         _waitTime = _sound.length;
