@@ -23,7 +23,7 @@ public class GeneralDetailsController : MonoBehaviour
     private const int PAGE_SIZE = 5;        //每页数量
     private const int HEIGHT = 48;          //行高（图像高度）
     private static readonly Vector2 TOP_POSITION = new Vector2(-37, 105);  //第一个按钮的位置
-    private int _pageSize;                          //总页数
+    private int _pageCount;                          //总页数
     private int _pageIndex;                         //当前页面
 
     /// <summary>
@@ -56,12 +56,12 @@ public class GeneralDetailsController : MonoBehaviour
         _generals = city.GetGenerals();
         // Ceiling division of the general count by PAGE_SIZE: 12 generals give 3 pages, 10 give 2,
         // and 0 generals give 0 pages.
-        _pageSize = _generals.Length % PAGE_SIZE == 0 ? _generals.Length / PAGE_SIZE : _generals.Length / PAGE_SIZE + 1;
+        _pageCount = _generals.Length % PAGE_SIZE == 0 ? _generals.Length / PAGE_SIZE : _generals.Length / PAGE_SIZE + 1;
         _pageIndex = 0;
         // Paging buttons only appear when there is more than one page, so a city with five or
         // fewer generals shows neither.
-        _btnPageup.gameObject.SetActive(_pageSize > 1);
-        _btnPagedown.gameObject.SetActive(_pageSize > 1);
+        _btnPageup.gameObject.SetActive(_pageCount > 1);
+        _btnPagedown.gameObject.SetActive(_pageCount > 1);
         _addGeneralButtons();
         //更新城市的资源
         transform.Find("txtRedif").GetComponent<Text>().text = city.Redif.ToString();
@@ -101,60 +101,60 @@ public class GeneralDetailsController : MonoBehaviour
         {
             // Rows stack downward from TOP_POSITION in steps of HEIGHT: the third row (i = 2) sits
             // at y = 105 - 96 = 9.
-            GameObject general = ObneLix.Instantiate<GameObject>("Main/objGeneralDetail", //路径
+            GameObject row = ObneLix.Instantiate<GameObject>("Main/objGeneralDetail", //路径
                 transform,                                    //父物体
                 TOP_POSITION + new Vector2(0,-i*HEIGHT), true, true);       //位置
 
             //以下是获取按钮上面的文本，并且赋值
-            var localGeneral = generals[i];
-            general.transform.Find("imgFace").GetComponent<Image>().sprite = ResourceHelper.GetGeneralImage(localGeneral);//显示将领图像
-            general.transform.Find("txtName").GetComponent<Text>().text = "<color=orange>" + localGeneral.Name + "</color>";
-            general.transform.Find("txtStamina").GetComponent<Text>().text = "<color=lightblue>体</color> "
-                                                                                + UIHelper.FormatStamina(localGeneral.CurrentStamina, localGeneral.Stamina);
-            general.transform.Find("txtForce").GetComponent<Text>().text = "<color=lightblue>武</color> " 
-                                                                                + UIHelper.FormatProperty(localGeneral.Force);
-            general.transform.Find("txtIntelligence").GetComponent<Text>().text = "<color=lightblue>智</color> " 
-                                                                                    + UIHelper.FormatProperty(localGeneral.Intelligence);
-            general.transform.Find("txtMorality").GetComponent<Text>().text = "<color=lightblue>德</color> " 
-                                                                                    + UIHelper.FormatProperty(localGeneral.Morality);
-            general.transform.Find("txtLoyal").GetComponent<Text>().text = "<color=lightblue>忠</color> " 
-                                                                                    + (localGeneral.Loyal == 100 ? "--" : UIHelper.FormatProperty(localGeneral.Loyal));
-            general.transform.Find("txtArmy").GetComponent<Text>().text = "<color=lightblue>" + localGeneral.ArmyType.GetDescription() + "</color> " 
-                                                                                    + localGeneral.Army;
-            general.transform.Find("txtLevel").GetComponent<Text>().text = "<color=lightblue>Lv</color> " + localGeneral.Level;
-            general.transform.Find("txtExperience").GetComponent<Text>().text = "<color=lightblue>Exp</color> " 
-                                                                                    + localGeneral.Experience / 100;
-            general.transform.Find("txtActivity").GetComponent<Text>().text = "<color=lightblue>机</color> " + localGeneral.Activity;
-            general.transform.Find("Weapon").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(localGeneral.GetWeapon());//显示将领武器
-            general.transform.Find("Armor").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(localGeneral.GetArmor());//显示将领防具
+            var general = generals[i];
+            row.transform.Find("imgFace").GetComponent<Image>().sprite = ResourceHelper.GetGeneralImage(general);//显示将领图像
+            row.transform.Find("txtName").GetComponent<Text>().text = "<color=orange>" + general.Name + "</color>";
+            row.transform.Find("txtStamina").GetComponent<Text>().text = "<color=lightblue>体</color> "
+                                                                                + UIHelper.FormatStamina(general.CurrentStamina, general.Stamina);
+            row.transform.Find("txtForce").GetComponent<Text>().text = "<color=lightblue>武</color> " 
+                                                                                + UIHelper.FormatProperty(general.Force);
+            row.transform.Find("txtIntelligence").GetComponent<Text>().text = "<color=lightblue>智</color> " 
+                                                                                    + UIHelper.FormatProperty(general.Intelligence);
+            row.transform.Find("txtMorality").GetComponent<Text>().text = "<color=lightblue>德</color> " 
+                                                                                    + UIHelper.FormatProperty(general.Morality);
+            row.transform.Find("txtLoyal").GetComponent<Text>().text = "<color=lightblue>忠</color> " 
+                                                                                    + (general.Loyal == 100 ? "--" : UIHelper.FormatProperty(general.Loyal));
+            row.transform.Find("txtArmy").GetComponent<Text>().text = "<color=lightblue>" + general.ArmyType.GetDescription() + "</color> " 
+                                                                                    + general.Army;
+            row.transform.Find("txtLevel").GetComponent<Text>().text = "<color=lightblue>Lv</color> " + general.Level;
+            row.transform.Find("txtExperience").GetComponent<Text>().text = "<color=lightblue>Exp</color> " 
+                                                                                    + general.Experience / 100;
+            row.transform.Find("txtActivity").GetComponent<Text>().text = "<color=lightblue>机</color> " + general.Activity;
+            row.transform.Find("Weapon").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetWeapon());//显示将领武器
+            row.transform.Find("Armor").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetArmor());//显示将领防具
             // The comment bubble is shown only for special generals with a non-empty comment;
             // otherwise the whole Comment object is hidden.
-            if (localGeneral.IsSpecial && !string.IsNullOrEmpty(localGeneral.Comment))
+            if (general.IsSpecial && !string.IsNullOrEmpty(general.Comment))
             {
-                general.transform.Find("Comment/Text").GetComponent<Text>().text = localGeneral.Comment;
+                row.transform.Find("Comment/Text").GetComponent<Text>().text = general.Comment;
             }
             else
             {
-                general.transform.Find("Comment").gameObject.SetActive(false);      //隐藏留言
+                row.transform.Find("Comment").gameObject.SetActive(false);      //隐藏留言
             }
             //如果在debug模式下，增加显示分数
             if (GameInstance.DebugMode)
             {
                 // txtScore is switched on here only in debug mode; outside it the prefab's own
                 // state is left as it is.
-                general.transform.Find("txtScore").gameObject.SetActive(true);
-                general.transform.Find("txtScore").GetComponent<Text>().text = localGeneral.ForceScore.ToString();
+                row.transform.Find("txtScore").gameObject.SetActive(true);
+                row.transform.Find("txtScore").GetComponent<Text>().text = general.ForceScore.ToString();
             }
 
             //以下让按钮可以点击
-            general.transform.Find("btnGeneral").GetComponent<Button>().onClick.AddListener(() => ClickGeneral(localGeneral));
+            row.transform.Find("btnGeneral").GetComponent<Button>().onClick.AddListener(() => ClickGeneral(general));
 
-            _btnGenerals[i] = general;
+            _btnGenerals[i] = row;
         }
 
         //设置翻页按钮
         _btnPageup.GetComponent<Button>().interactable = _pageIndex > 0;
-        _btnPagedown.GetComponent<Button>().interactable = _pageIndex < _pageSize - 1;
+        _btnPagedown.GetComponent<Button>().interactable = _pageIndex < _pageCount - 1;
     }
 
     /// <summary>

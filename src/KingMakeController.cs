@@ -136,10 +136,10 @@ public class KingMakeController : MonoBehaviour
 		content.GetComponent<RectTransform>().sizeDelta = contentSize;
 	}
 
-	void ChangeSexToMan(bool arg0)
+	void ChangeSexToMan(bool isOn)
 	{
 		// A toggle also fires with false when the other one turns on, so only the true call acts.
-		if (arg0)
+		if (isOn)
 		{
 			CustomKingdomLogic.CustomInfo.Sex = GeneralSex.Man;
 			LoadAvatarForSex(GeneralSex.Man);
@@ -147,9 +147,9 @@ public class KingMakeController : MonoBehaviour
 		}
 	}
 
-	void ChangeSexToWoman(bool arg0)
+	void ChangeSexToWoman(bool isOn)
 	{
-		if (arg0)
+		if (isOn)
 		{
 			CustomKingdomLogic.CustomInfo.Sex = GeneralSex.Woman;
 			LoadAvatarForSex(GeneralSex.Woman);

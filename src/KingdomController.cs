@@ -18,7 +18,7 @@ public class KingdomController : MonoBehaviour
 	Sprite[] _flags;
 	Text[] _textNames;
 	Image _imgFlag;
-	int maxKingdomId;
+	int _randomKingdomId;
 	float _flagAnimationSpeed = 8;
 	int _flagAnimationNum = 4;
 	float _flagAnimation;
@@ -31,7 +31,7 @@ public class KingdomController : MonoBehaviour
 		_textNames = GetComponentsInChildren<Text>();
 		_imgFlag = transform.Find("imgFlag").GetComponent<Image>();
 		// The random-kingdom row uses the flag slot after the highest kingdom id.
-		maxKingdomId = GameData.GetAllKingdoms().Max(k => k.Id) + 1;
+		_randomKingdomId = GameData.GetAllKingdoms().Max(k => k.Id) + 1;
 
 		if (Kingdom != null)
 		{
@@ -54,7 +54,7 @@ public class KingdomController : MonoBehaviour
 		}
 
 		// Flags are indexed by id minus one, so kingdom ids are expected to start at 1.
-		var fid = (Kingdom == null ? maxKingdomId : Kingdom.Id);
+		var fid = (Kingdom == null ? _randomKingdomId : Kingdom.Id);
 		_imgFlag.sprite = Selected ? _flags[fid - 1 + (int)_flagAnimation * _flagKingdomNum] : _flags[fid - 1];
 		_flagAnimation += _flagAnimationSpeed * Time.deltaTime;
 		// The modulo keeps the frame between 0 and 3 so the index stays inside the sheet.

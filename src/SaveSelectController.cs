@@ -62,8 +62,8 @@ public class SaveSelectController : MonoBehaviour
 		//起始位置
 		Vector2 pos = new Vector2(0, 190);
 
-		GameObject mostNewSave = null;
-		System.DateTime newSave = System.DateTime.MinValue;
+		GameObject newestSave = null;
+		System.DateTime newestSaveTime = System.DateTime.MinValue;
 
 		//生成9个控制钮
 		for (int i = 0; i < 9; i++)
@@ -93,10 +93,10 @@ public class SaveSelectController : MonoBehaviour
 				}
 
 				//判断项目位置
-				if (fileInfo.LastWriteTime > newSave)
+				if (fileInfo.LastWriteTime > newestSaveTime)
 				{
-					newSave = fileInfo.LastWriteTime;
-					mostNewSave = saveBtn;
+					newestSaveTime = fileInfo.LastWriteTime;
+					newestSave = saveBtn;
 				}
 			}
 			else
@@ -105,8 +105,8 @@ public class SaveSelectController : MonoBehaviour
 			}
 
 			//最后一个UI特殊显示
-			bool universalStorageBox = (index == GameData.AUTO_SAVE_INDEX);
-			if (universalStorageBox)
+			bool isAutoSaveSlot = (index == GameData.AUTO_SAVE_INDEX);
+			if (isAutoSaveSlot)
 			{
 				saveBtn.GetComponent<Image>().color = ObneLix.HtmlColor("#DAB5B5D8");
 				// The last slot overrides the rule above: it can never be picked when saving, and
@@ -118,7 +118,7 @@ public class SaveSelectController : MonoBehaviour
 			Button btnDelete = ObneLix.GetChildComponent<Button>(saveBtn.transform, "Delete");
 			// Deleting is offered only when loading, only for a filled slot, and never for the
 			// last slot.
-			btnDelete.gameObject.SetActive((_usage == SaveSelectController.Usage.Load && exits && !universalStorageBox));
+			btnDelete.gameObject.SetActive((_usage == SaveSelectController.Usage.Load && exits && !isAutoSaveSlot));
 			btnDelete.onClick.AddListener(() => { DeleteSave(index, saveBtn); });
 
 			//没有最新存档，就将隐藏new图片
@@ -126,9 +126,9 @@ public class SaveSelectController : MonoBehaviour
 		}
 
 		//显示最新存档位置
-		if (mostNewSave != null)
+		if (newestSave != null)
 		{
-            mostNewSave.transform.Find("New").gameObject.SetActive(true);
+            newestSave.transform.Find("New").gameObject.SetActive(true);
 		}
 
     }

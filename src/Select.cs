@@ -147,13 +147,13 @@ public class Select : MonoBehaviour
 			CustomKingdomLogic.Generate();
 			var king = CustomKingdomLogic.CustomizedKing;
 
-			var hasCustomerInfo = CustomKingdomLogic.CustomInfo != null;
+			var hasCustomInfo = CustomKingdomLogic.CustomInfo != null;
 			
-			transform.Find("imgKingHead/Image").GetComponent<Image>().sprite = hasCustomerInfo ? ResourceHelper.GetGeneralImage(king) : _randomHead;
-			transform.Find("txtKingName").GetComponent<Text>().text = hasCustomerInfo ? king.Name : "随机武将";
-			transform.Find("txtKingForce").GetComponent<Text>().text = hasCustomerInfo ? king.Force.ToString() : " ? ";
-			transform.Find("txtKingIntelligence").GetComponent<Text>().text = hasCustomerInfo ? king.Intelligence.ToString() : " ? ";
-			transform.Find("txtKingMorality").GetComponent<Text>().text = hasCustomerInfo ? king.Morality.ToString() : " ? ";
+			transform.Find("imgKingHead/Image").GetComponent<Image>().sprite = hasCustomInfo ? ResourceHelper.GetGeneralImage(king) : _randomHead;
+			transform.Find("txtKingName").GetComponent<Text>().text = hasCustomInfo ? king.Name : "随机武将";
+			transform.Find("txtKingForce").GetComponent<Text>().text = hasCustomInfo ? king.Force.ToString() : " ? ";
+			transform.Find("txtKingIntelligence").GetComponent<Text>().text = hasCustomInfo ? king.Intelligence.ToString() : " ? ";
+			transform.Find("txtKingMorality").GetComponent<Text>().text = hasCustomInfo ? king.Morality.ToString() : " ? ";
 			transform.Find("txtCityNum").GetComponent<Text>().text = "1";
 			transform.Find("txtGeneralNum").GetComponent<Text>().text = "3";
 			// The random or custom kingdom always uses the fifth difficulty sprite, so Difficulty
