@@ -213,10 +213,10 @@ public class GeneralSelectController : MonoBehaviour
         this.Hide();
         // Ids are turned back into officers from global data, so the result is in selection order,
         // not display order.
-        var array = _selectGeneralIds.Select(id => GameData.GetGeneralById(id)).ToArray();
+        var selectedGenerals = _selectGeneralIds.Select(id => GameData.GetGeneralById(id)).ToArray();
         if (_onSelect != null)
         {
-            _onSelect(array);
+            _onSelect(selectedGenerals);
         }
     }
 

@@ -50,17 +50,17 @@ public static class ObneLix
 		// The cache key is the lower-cased name and the asset type, so names differing only in
 		// case share one entry, and one name loaded as two types keeps two; a hit returns the
 		// cached value even when userCache is false.
-		string lowerName = name.ToLower() + "|" + typeof(T).FullName;
-		if (_objectCache.ContainsKey(lowerName))
+		string cacheKey = name.ToLower() + "|" + typeof(T).FullName;
+		if (_objectCache.ContainsKey(cacheKey))
 		{
-			return _objectCache[lowerName] as T[];
+			return _objectCache[cacheKey] as T[];
 		}
 
 		T[] result = Resources.LoadAll<T>(name);
 		if (userCache)
 		{
 			// Dictionary.Add throws if the key already exists.
-			_objectCache.Add(lowerName, result);
+			_objectCache.Add(cacheKey, result);
 		}
 		return result;
 	}

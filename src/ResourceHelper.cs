@@ -205,12 +205,12 @@ public static class ResourceHelper
     /// </summary>
     public static AudioClip GetMainEventSound(GameEventType eve)
     {
-        const string DefaultSound = "Sound/MainEvent/sound";
+        const string SoundPath = "Sound/MainEvent/sound";
         // Event types without their own sound fall back to sound3.
         return ObneLix.LoadAny<AudioClip>(true, new string[]
         {
-            DefaultSound + ((int)eve).ToString(),                       //根据事件类型
-            DefaultSound + "3"                                          //回退至默认声音
+            SoundPath + ((int)eve).ToString(),                          //根据事件类型
+            SoundPath + "3"                                             //回退至默认声音
         });
     }
     /// <summary>
@@ -218,13 +218,13 @@ public static class ResourceHelper
     /// </summary>
     public static AudioClip GetOrderResultSound(GameOrder order)
     {
-        const string DefaultSound = "Sound/MainResult/sound";
+        const string SoundPath = "Sound/MainResult/sound";
         // If no sound exists for the order id, the parent order's sound is tried, and there is no
         // further fallback.
         return ObneLix.LoadAny<AudioClip>(true, new string[]
         {
-            DefaultSound + order.Id.ToString(),                 //根据指令id
-            DefaultSound + order.ParentID.ToString(),           //根据指令大类ID
+            SoundPath + order.Id.ToString(),                    //根据指令id
+            SoundPath + order.ParentID.ToString(),              //根据指令大类ID
         });
     }
     /// <summary>

@@ -56,9 +56,9 @@ public class SkillSelect: MonoBehaviour
 	{
 		// Show passes false and a reroll passes true; the result decides whether another reroll is
 		// allowed.
-		var can = _makeCost(useCost);
+		var canRefresh = _makeCost(useCost);
 		_refreshAmount.text = _cost.ToString();
-		_refresh.interactable=can;
+		_refresh.interactable=canRefresh;
 		// Only active rows are destroyed, so the inactive template at child 0 survives and can be
 		// cloned again on every reroll.
 		foreach(Transform t in _list)

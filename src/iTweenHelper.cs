@@ -197,8 +197,8 @@ public static class iTweenHelper
     {
         // The lob peak lies above the midpoint of the start and the target; from (0,0,0) to
         // (4,0,0) with height 2, the peak is (2,2,0).
-        Vector3 offsetV = (go.transform.position + targetPosition) / 2 + Vector3.up * lobHeight;
-        Hashtable upArgs = iTween.Hash("position", offsetV, "time", lobTime / 2, "easetype", iTween.EaseType.easeOutQuad);
+        Vector3 peakPosition = (go.transform.position + targetPosition) / 2 + Vector3.up * lobHeight;
+        Hashtable upArgs = iTween.Hash("position", peakPosition, "time", lobTime / 2, "easetype", iTween.EaseType.easeOutQuad);
         // Only the rising half gets the start event and only the falling half gets the complete
         // event, so each fires once for the whole lob.
         _attachStartEvent(go, upArgs);
