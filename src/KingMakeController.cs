@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Game;
 using Game.Data;
 using Game.Logic;
 
@@ -107,8 +108,8 @@ public class KingMakeController : MonoBehaviour
 		}
 
 		// Man faces use ids 1100 to 1139 (40 of them) and woman faces 1200 to 1229 (30).
-		int idStart = sex == GeneralSex.Man ? 1100 : 1200;
-		int idEnd = sex == GeneralSex.Man ? 1139 : 1229;
+		int idStart = sex == GeneralSex.Man ? GameParams.GENERAL_CUSTOM_AVATAR_MAN_MIN : GameParams.GENERAL_CUSTOM_AVATAR_WOMAN_MIN;
+		int idEnd = sex == GeneralSex.Man ? GameParams.GENERAL_CUSTOM_AVATAR_MAN_MAX : GameParams.GENERAL_CUSTOM_AVATAR_WOMAN_MAX;
 
 		var pos = firstItem.localPosition;
 		int j = 0;
@@ -143,7 +144,7 @@ public class KingMakeController : MonoBehaviour
 		{
 			CustomKingdomLogic.CustomInfo.Sex = GeneralSex.Man;
 			LoadAvatarForSex(GeneralSex.Man);
-			SelectAvatar(1100);
+			SelectAvatar(GameParams.GENERAL_CUSTOM_AVATAR_MAN_MIN);
 		}
 	}
 
@@ -153,7 +154,7 @@ public class KingMakeController : MonoBehaviour
 		{
 			CustomKingdomLogic.CustomInfo.Sex = GeneralSex.Woman;
 			LoadAvatarForSex(GeneralSex.Woman);
-			SelectAvatar(1200);
+			SelectAvatar(GameParams.GENERAL_CUSTOM_AVATAR_WOMAN_MIN);
 		}
 	}
 
