@@ -239,7 +239,7 @@ public class GeneralSelectController : MonoBehaviour
     {
         GameObject btn = EventSystem.current.currentSelectedGameObject;
         // The button's name carries the officer id after the "general" prefix, so renaming buttons
-        // in line 134 or the prefab breaks this parse.
+        // in _addGeneralButtons or the prefab breaks this parse.
         short generlId = short.Parse(btn.name.Substring(GENERAL_PREFIX.Length));
         if (_selectMode == GeneralSelectMode.Multiple)
         {
