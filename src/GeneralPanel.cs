@@ -120,30 +120,30 @@ public class GeneralPanel : MonoBehaviour
 		var equipments = transform.Find("Equipment");
 		equipments.Find("Weapon").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetWeapon());
 		equipments.Find("Armor").GetComponent<Image>().sprite = ResourceHelper.GetEquipmentImage(general.GetArmor());
-		var skill = transform.Find("Skill");
+		var skillGroup = transform.Find("Skill");
 		var skills = general.Skills;
 
 		// The skill slots are fixed children; slots past the commander's skill count are hidden,
 		// and skills past the slot count are not shown.
-		for (var i = 0; i < skill.childCount; i++)
+		for (var i = 0; i < skillGroup.childCount; i++)
 		{
-			var skillBtn = skill.GetChild(i);
+			var skillBtn = skillGroup.GetChild(i);
 			skillBtn.gameObject.SetActive(i < skills.Length);
 
 			if (i < skills.Length)
 			{
-				var s = skills[i];
-				skillBtn.GetComponent<Button>().interactable = SkillLogic.CanUseByGeneral(s, general);
-				skillBtn.Find("Text").GetComponent<Text>().text = s.Name;
+				var skill = skills[i];
+				skillBtn.GetComponent<Button>().interactable = SkillLogic.CanUseByGeneral(skill, general);
+				skillBtn.Find("Text").GetComponent<Text>().text = skill.Name;
 				// Same precedence pattern as the rank text: special beats super beats advanced.
 				var color = Color.white;
-				if (s.IsAdvanced) color = Color.cyan;
-				if (s.IsSuper) color = Color.yellow;
-				if (s.IsSpecial) color = Color.magenta;
+				if (skill.IsAdvanced) color = Color.cyan;
+				if (skill.IsSuper) color = Color.yellow;
+				if (skill.IsSpecial) color = Color.magenta;
 				skillBtn.Find("Text").GetComponent<Text>().color = color;
 				// The note is placed relative to the Skill group plus the button, nudged left and
 				// up so it does not cover the button.
-				ObneLix.AddEventTrigger(skillBtn.gameObject, () => UIHelper.ShowComments((Vector2)(skill.localPosition + skillBtn.localPosition + Vector3.left * 10 + Vector3.up * 20), SkillLogic.GetFullDescription(s)), EventTriggerType.PointerDown, true);
+				ObneLix.AddEventTrigger(skillBtn.gameObject, () => UIHelper.ShowComments((Vector2)(skillGroup.localPosition + skillBtn.localPosition + Vector3.left * 10 + Vector3.up * 20), SkillLogic.GetFullDescription(skill)), EventTriggerType.PointerDown, true);
 			}
 		}
 		var career = transform.Find("Career");
