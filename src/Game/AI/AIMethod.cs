@@ -465,7 +465,7 @@ namespace Game.AI {
                     }
                     
                     if (army.AICommand == BattleAICommand.Forward || army.AICommand == BattleAICommand.Wait) {
-                        BattleArmy[] enemies = BattleFieldLogic.GetDistanceEnemyAmies(army, 32);
+                        BattleArmy[] enemies = BattleFieldLogic.GetDistanceEnemyAmies(army, GameParams.AI_BATTLE_DEFENCE_CHECK_RANGE);
                         // Enemy leaders rank first (+9999). The rest rank by Priority plus
                         // ForceScore.
                         foreach (BattleArmy enemy in enemies.OrderByDescending(e => (e.IsLeader ? 9999 : 0) + e.Priority + e.General.Data.ForceScore)) {
@@ -485,7 +485,7 @@ namespace Game.AI {
                 }
 
                 // Any enemy within 12 of the leader triggers the fallback rule below.
-                BattleArmy[] fleeArmies = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 12);
+                BattleArmy[] fleeArmies = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, GameParams.AI_BATTLE_DEFENCE_BACK_RANGE);
                 if (fleeArmies.Length > 0) {
                     int forbidForceScore = fleeArmies.Sum(a => a.General.Data.ForceScore);
                     // The general with the lowest military score falls back
@@ -525,7 +525,7 @@ namespace Game.AI {
                     if (Point.Distance(army.Location, b.BattleField.CastleLocation) <= 10) {
                         continue;
                     }
-                    BattleArmy[] enemies = BattleFieldLogic.GetDistanceEnemyAmies(army, 16);
+                    BattleArmy[] enemies = BattleFieldLogic.GetDistanceEnemyAmies(army, GameParams.AI_BATTLE_ATTACK_CHECK_RANGE);
                     // Same ranking as in defence, but the leader weight is 99999 and the cap
                     // ignores Priority.
                     foreach (BattleArmy enemy in enemies.OrderByDescending(e => (e.IsLeader ? 99999 : 0) + e.Priority + e.General.Data.ForceScore)) {
@@ -537,7 +537,7 @@ namespace Game.AI {
                 }
                 // A player army within 10 of the AI leader overrides all other targets. Every
                 // non-leader goes for the enemy nearest the leader.
-                BattleArmy[] playerArmies = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 10);
+                BattleArmy[] playerArmies = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, GameParams.AI_BATTLE_ATTACK_BACK_RANGE);
                 if (playerArmies.Length > 0) {
                     foreach (BattleArmy army in armies)
                     {
@@ -631,7 +631,7 @@ namespace Game.AI {
                         continue;
                     }
 
-                    if (strategy == BattleStrategy.FireArrow && target.Corps.Food> 500)
+                    if (strategy == BattleStrategy.FireArrow && target.Corps.Food> GameParams.AI_BATTLE_FIREARROW_MIN_FOOD)
                     {
                         continue;
                     }
@@ -741,7 +741,7 @@ namespace Game.AI {
                 // && binds tighter than ||. TurnKill is considered when much weaker in Force (gap
                 // < -20), when slightly weaker with a rate of at least 30, or when the rate meets
                 // the general minimum.
-                if (forceDeviation < -20 || forceDeviation <= 0 && forceDeviation >= -20 && fireSuccessRate >= 30 ||
+                if (forceDeviation < -GameParams.AI_GENERAL_PROPERTY_BIG_GAP || forceDeviation <= 0 && forceDeviation >= -GameParams.AI_GENERAL_PROPERTY_BIG_GAP && fireSuccessRate >= 30 ||
                     fireSuccessRate >= CalculateMinStrategyRate(attaker, defender, false)) {
                     if (fireSuccessRate > 0)
                     {
@@ -762,7 +762,7 @@ namespace Game.AI {
                 
             }
             //执行攻城
-            if (actonPoint >= 2)
+            if (actonPoint >= GameParams.BATTLE_ATTACK_COST)
             {
                 attaker.AIStatus = BattleAIStatus.Attack;
                 attaker.TargetArmy = defender;
@@ -811,8 +811,8 @@ namespace Game.AI {
                             // the enemy is weak, and the Force gap is under 20.
                             if (CoreMethod.Battle_GetStrategiesByGeneral(enemy.General).Contains(BattleStrategy.TurnKill) &&
                                 CoreMethod.Battle_StrategySuccessRate(enemy, army, BattleStrategy.TurnKill) >= 30 &&
-                                army.General.Force - enemy.General.Force >= 20 ||
-                                army.General.Force - enemy.General.Force < 20 && !army.General.IsWeak() && enemy.General.IsWeak()) {
+                                army.General.Force - enemy.General.Force >= GameParams.AI_GENERAL_PROPERTY_BIG_GAP ||
+                                army.General.Force - enemy.General.Force < GameParams.AI_GENERAL_PROPERTY_BIG_GAP && !army.General.IsWeak() && enemy.General.IsWeak()) {
                                 army.AIStatus = BattleAIStatus.Attack;
                                 army.TargetArmy = enemy;
                                 return army;
@@ -868,7 +868,7 @@ namespace Game.AI {
                         BattleArmy target = (from e in enemies
                                              orderby (e.IsLeader ? -9999 : 0) - e.Priority + e.General.Data.ForceScore ascending
                                              select e).First();
-                        if (JudgeAttackEnemyMethod(army, target) && army.ActionPoint >= 2) {
+                        if (JudgeAttackEnemyMethod(army, target) && army.ActionPoint >= GameParams.BATTLE_ATTACK_COST) {
                             //攻击
                             army.AIStatus = BattleAIStatus.Attack;
                             army.TargetArmy = target;
@@ -884,7 +884,7 @@ namespace Game.AI {
                         foreach (PathSpot spot in spots) {
                             // Skips spots that would leave under 2 points to attack, or when the
                             // corps is almost out of points.
-                            if (army.ActionPoint - spot.Cost < 2 || army.Corps.ActionPoint <= 2) {
+                            if (army.ActionPoint - spot.Cost < GameParams.BATTLE_ATTACK_COST || army.Corps.ActionPoint <= 2) {
 
                                 continue;
                             }
@@ -981,7 +981,7 @@ namespace Game.AI {
         {
             // Smarter casters accept slightly lower odds. Intelligence 80 subtracts 0 to 8.
             int rate = GameMath.Rand(0, caster.General.Intelligence) / 10;
-            int minRate = caster.General.Data.IsMilitary ? 50 : 30;
+            int minRate = caster.General.Data.IsMilitary ? GameParams.AI_BATTLE_STRATEGY_SUCCESS_RATE_HIGH : GameParams.AI_BATTLE_STRATEGY_SUCCESS_RATE_LOW;
 
             if (receiver != null && considerForceGap)
             {
@@ -989,15 +989,15 @@ namespace Game.AI {
                 // A large Force gap makes the AI prefer strategy even at poor odds. For example, a
                 // gap of 25 with a comparable army sets the minimum to 20 before the intelligence
                 // discount.
-                if (forceGap >= 40)
+                if (forceGap >= GameParams.AI_GENERAL_PROPERTY_HUGE_GAP)
                 {
                     minRate = 10;
                 }
-                else if (forceGap >= 20 && caster.General.Army <= receiver.General.Army + 400)
+                else if (forceGap >= GameParams.AI_GENERAL_PROPERTY_BIG_GAP && caster.General.Army <= receiver.General.Army + 400)
                 {
                     minRate = 20;
                 }
-                else if (forceGap > 0 && forceGap < 20)
+                else if (forceGap > 0 && forceGap < GameParams.AI_GENERAL_PROPERTY_BIG_GAP)
                 {
                     minRate -= forceGap;
                 }
@@ -1013,7 +1013,7 @@ namespace Game.AI {
             int offset = 1;
             // For example, RateSmallToBig 2 gives a maximum of 12. Intelligence 90 or more
             // replaces this with the strategy cast range.
-            int maxRange = (GameDifficulty.RateSmallToBig - 1) * 3 + 9;
+            int maxRange = (GameDifficulty.RateSmallToBig - 1) * 3 + GameParams.AI_BATTLE_MAX_ATTACK_RANGE;
             if (army.General.Intelligence >= 90) {
                 offset = 3;
                 maxRange = CoreMethod.Battle_GetStrategyCastRange(army);
@@ -1021,7 +1021,7 @@ namespace Game.AI {
             else if (army.General.Intelligence >= 80) {
                 offset = 2;
             }
-            int minRange = 6;
+            int minRange = GameParams.AI_BATTLE_MIN_ATTACK_RANGE;
             if (army.AICommand == BattleAICommand.Back) {
                 minRange += 3;
             }
@@ -1187,8 +1187,8 @@ namespace Game.AI {
             bool canAttack = true;
             int forceDiff = target.General.Force - army.General.Force;
             //攻击时候优先采用计略
-            if (forceDiff >= 40 ||
-                (target.General.Data.ForceScore > army.General.Data.ForceScore && forceDiff >= 20)) {                
+            if (forceDiff >= GameParams.AI_GENERAL_PROPERTY_HUGE_GAP ||
+                (target.General.Data.ForceScore > army.General.Data.ForceScore && forceDiff >= GameParams.AI_GENERAL_PROPERTY_BIG_GAP)) {                
                 int strategyRate = JudgeStrategySuccessRate(army, true);
                 if (strategyRate > 0) {
                     army.AIStatus = BattleAIStatus.Cast;
@@ -1680,7 +1680,7 @@ namespace Game.AI {
 
             if (_AI_Fight_Leader_Dying || _AI_Fight_InDanger) {
                 // Flight for danger or a dying leader is allowed only after turn 5.
-                if (fight.Turn > 5 && aiLeader.Status != FightUnitStatus.Capture && aiLeader.Status != FightUnitStatus.Dead && superFullLogic) {
+                if (fight.Turn > GameParams.FIGHT_FLEE_TURNS && aiLeader.Status != FightUnitStatus.Capture && aiLeader.Status != FightUnitStatus.Dead && superFullLogic) {
                     if (aiFounts > 0 && _AI_Fight_Leader_Dying || !aiForce && _AI_Fight_InDanger) {
                         aiLeader.Command = FightCommand.Flee;
                     }
@@ -1806,7 +1806,7 @@ namespace Game.AI {
 
             // Bomb needs Intelligence 93 or more. It hits the square two tiles ahead and only if
             // no AI unit is inside.
-            if (ai.StrategyPoint >= bombPoint && ai.General.Intelligence >= 93) {
+            if (ai.StrategyPoint >= bombPoint && ai.General.Intelligence >= GameParams.FIGHT_BOMB_INTERLLIGENCE) {
                 FightUnitDirection dir = FightArmyLogic.GetForwardDirection(ai);
                 Point target = aiLeader.Location + (dir == FightUnitDirection.Left ? Point.Left : Point.Right) * 2;
                 Point[] aroundPoints = FightFieldLogic.GetSquarePoints(target);
