@@ -3,6 +3,7 @@ using System.Linq;
 using Game.Core;
 using Game.Data;
 using Game.Logic;
+using GameFramework;
 using Debug = UnityEngine.Debug;
 
 namespace Game.AI {
@@ -117,7 +118,7 @@ namespace Game.AI {
                 foreach (Data.General general in generals) {
                     // Caps each general at 1000. For example, total 2500 over three generals gives
                     // 1000, 1000, 500, and generals after the pool runs out get 0.
-                    int army = GameMath.Min(1000, total);
+                    int army = GameMath.Min(GameParams.GENERAL_MAX_ARMY, total);
                     general.Army = army;
                     total -= army;
                 }
@@ -222,7 +223,7 @@ namespace Game.AI {
                 if (city.Treasure > 0) {
                     // Limits the sale by the gold headroom below 9999 in steps of 100. For
                     // example, gold 9500 allows at most 4 treasures.
-                    int sellNumber = GameMath.Min((9999 - city.Gold) / 100, city.Treasure);
+                    int sellNumber = GameMath.Min((GameParams.CITY_MAX_RESOURCE - city.Gold) / 100, city.Treasure);
                     CityLogic.SellTreasure(city, sellNumber);
                 }
             }
@@ -1291,27 +1292,27 @@ namespace Game.AI {
             
             foreach (Data.City city in cities) {
                 //取出忠诚度小于90的将领
-                Data.General[] generals = (from g in city.GetGenerals() where g.Loyal < 90 orderby g.Score descending select g).ToArray();
+                Data.General[] generals = (from g in city.GetGenerals() where g.Loyal < GameParams.GENERAL_CANREWARD_LOYAL orderby g.Score descending select g).ToArray();
                 foreach (Data.General general in generals) {
                     // Add More Money for good officer
                     CityResource resource = new CityResource();
                     if (general.IsSuper){
                         // && binds tighter than ||. A super general is paid with 200 gold if his
                         // loyalty is below 60, or with 500 gold otherwise.
-                        if (city.Gold >= 200 && general.Loyal < 60 || city.Gold >= 500) {
+                        if (city.Gold >= 200 && general.Loyal < GameParams.GENERAL_VERYDANGER_LOYAL || city.Gold >= 500) {
                             // Pays between 10 and 50. For example, gold 520 pays 20.
-                            resource.Gold = GameMath.Clamp(city.Gold - 500, 10, 50);
+                            resource.Gold = GameMath.Clamp(city.Gold - 500, GameParams.AI_CITY_GENERAL_REWARD_LOW, GameParams.AI_CITY_GENERAL_REWARD_HIGH);
                         }
                     }else{
                         if (city.Gold >= 500) {
-                        resource.Gold = 10;
+                        resource.Gold = GameParams.AI_CITY_GENERAL_REWARD_LOW;
                         }
                     }
                     if (!resource.IsNothing() && CoreMethod.AI_Kingdom_Posible(kingdom, GameDifficulty.RateSmallToBig)) {
                         int result = CityLogic.RewardGeneral(city, general, resource);
                         
                        
-                        if (general.Loyal < 90 && GameDifficulty.HigherThanPawn)
+                        if (general.Loyal < GameParams.GENERAL_CANREWARD_LOYAL && GameDifficulty.HigherThanPawn)
                         {
                              
                             // On higher difficulties loyalty rises by at least 1 and at most 10 on
@@ -1326,7 +1327,7 @@ namespace Game.AI {
         }
 
         internal static void City_DevelopCity(Data.Kingdom kingdom, Data.GamePlay play) {
-            int limit = 999;
+            int limit = GameParams.CITY_MAX_DEVELOPMENT;
             // Months 4 to 10 favour farming and the others commerce. Once one side is maxed, the
             // other is developed all year.
             bool farming = play.Month >= 4 && play.Month <= 10;
@@ -1341,16 +1342,16 @@ namespace Game.AI {
                 // First develop farm or commerce
                 if (farming || developDone2) {
                     if (!developDone1) {
-                        int level = 200;
+                        int level = GameParams.AI_CITY_DEVELOPMENT_LEVEL;
 
                         // Works up in bands of 200 (0–200, 200–400 and so on), least threatened
                         // city first, so low values are raised before high ones.
                         while (level < limit) {
                             int tmpPrevCount = play.CommandCount;
-                            Data.City city = (from c in kingdom.GetCities() where c.Farm <= level && c.Farm > level - 200 orderby c.EnemyForceScore ascending select c).FirstOrDefault();
+                            Data.City city = (from c in kingdom.GetCities() where c.Farm <= level && c.Farm > level - GameParams.AI_CITY_DEVELOPMENT_LEVEL orderby c.EnemyForceScore ascending select c).FirstOrDefault();
                             
                             if (city == null) {
-                                level += 200;
+                                level += GameParams.AI_CITY_DEVELOPMENT_LEVEL;
                                 continue;
                             }
 
@@ -1359,7 +1360,7 @@ namespace Game.AI {
                                 // kingdom.AiIndex cycles 0, 1, 2. Steps 0 and 1 develop and step 2
                                 // adds population, giving two developments per population action.
                                 // Cities under 10000 population also get one.
-                                if (kingdom.AiIndex == 2 || city.Population < 10000) {
+                                if (kingdom.AiIndex == 2 || city.Population < GameParams.CITY_DANGER_POPULATION) {
                                     int value = CoreMethod.City_DevelopmentFee(leader);
                                     if (CityLogic.AddPopulation(city, leader, value) > 0) {
                                         play.CommandCount--;
@@ -1386,19 +1387,19 @@ namespace Game.AI {
                 } 
                 if (commerce || developDone1) {
                     if (!developDone2) {
-                        int level = 200;
+                        int level = GameParams.AI_CITY_DEVELOPMENT_LEVEL;
 
                         while (level < limit) {
                             int tmpPrevCount = play.CommandCount;
-                            Data.City city = (from c in kingdom.GetCities() where c.Commerce <= level && c.Commerce > level - 200 orderby c.EnemyForceScore ascending select c).FirstOrDefault();
+                            Data.City city = (from c in kingdom.GetCities() where c.Commerce <= level && c.Commerce > level - GameParams.AI_CITY_DEVELOPMENT_LEVEL orderby c.EnemyForceScore ascending select c).FirstOrDefault();
                             if (city == null) {
-                                level += 200;
+                                level += GameParams.AI_CITY_DEVELOPMENT_LEVEL;
                                 continue;
                             }
                             Data.General leader = (from g in city.GetGenerals() orderby g.Morality descending select g).FirstOrDefault();
 
                             if (play.CommandCount > 0) {
-                                if (kingdom.AiIndex == 2 || city.Population < 10000) {
+                                if (kingdom.AiIndex == 2 || city.Population < GameParams.CITY_DANGER_POPULATION) {
                                     int value = CoreMethod.City_DevelopmentFee(leader);
                                     if (CityLogic.AddPopulation(city, leader, value) > 0) {
                                         play.CommandCount--;
@@ -1994,7 +1995,7 @@ namespace Game.AI {
             Data.General firstMan = (from g in kingdom.GetGenerals() orderby g.Intelligence descending select g).First();
             // The loyalty cut-off rises with ambition. For example, Ambitious 50 gives 26 for
             // defection and 86 for sowing.
-            int betrayLoyal = GameMath.Int(30 - 10 * (1 - ambitiousRate) + 1);
+            int betrayLoyal = GameMath.Int(GameParams.GENERAL_BETRAY_LOYAL - 10 * (1 - ambitiousRate) + 1);
             Data.General recuriter = (from g in GameData.GetActiveGenerals() where kingdomConnectedCityIds.Contains(g.CityId) && g.Status == GeneralStatus.Employed && g.GetCity().KingdomId != kingdom.Id && g.Loyal < betrayLoyal orderby g.Loyal ascending select g).FirstOrDefault();
             if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.5f * GameDifficulty.RateSmallToBig) && recuriter != null) {
                 Data.Kingdom enemyKingdom = recuriter.GetKingdom();
@@ -2007,7 +2008,7 @@ namespace Game.AI {
                 }
             }
             else {
-                int dangerLoyal = GameMath.Int(90 - 10 * (1 - ambitiousRate) + 1);
+                int dangerLoyal = GameMath.Int(GameParams.GENERAL_DANGER_LOYAL - 10 * (1 - ambitiousRate) + 1);
                 Data.General sower = (from g in GameData.GetActiveGenerals() where kingdomConnectedCityIds.Contains(g.CityId) && g.Status == GeneralStatus.Employed && g.GetCity().KingdomId != kingdom.Id && g.Loyal < dangerLoyal orderby g.Loyal ascending select g).FirstOrDefault();
                 if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.5f * GameDifficulty.RateSmallToBig) && sower != null && GeneralLogic.SowDiscord(firstMan, sower) > 0) {
                     // 离间非AI势力 制作事件报告
@@ -2027,7 +2028,7 @@ namespace Game.AI {
             foreach (Data.City city in kingdom.GetCities()) {
                 cityIds.AddRange(city.ConnectedCityIds);
             }
-            Data.City[] cities = (from c in cityIds.Distinct().Select(GameData.GetCityById) where c.KingdomId == 0 orderby c.DevelopmentScore descending select c).ToArray();
+            Data.City[] cities = (from c in cityIds.Distinct().Select(GameData.GetCityById) where c.KingdomId == KingdomId.Neutral orderby c.DevelopmentScore descending select c).ToArray();
             Data.City targetCity = null;
             // Among neighbouring unowned cities, picks the one whose strongest nearby enemy is
             // weakest. Scores of 9999 or more are never chosen.
@@ -2075,7 +2076,7 @@ namespace Game.AI {
                 int forceScore = possibleGenerals.Sum(g => g.ForceScore);
                 if (possibleGenerals.Count > 0 && forceScore * forceRate > minCityForceScore * bravenessRate) {
                     UnityEngine.Debug.Log($"{kingdom.Name} 考虑对空城 {targetCity.Name} 发起攻击!");
-                    float baseRate = 0.2f + GameDifficulty.RateSmallToBig * 0.1f + GameData.CurrentPlay.PassYear * 0.01f;
+                    float baseRate = GameParams.AI_KINGDOM_ATTACKEMPTYCITY_DESIRE + GameDifficulty.RateSmallToBig * 0.1f + GameData.CurrentPlay.PassYear * 0.01f;
                     if (CoreMethod.AI_Kingdom_Posible(kingdom, baseRate)) {
                         Data.General leader = possibleGenerals.OrderByDescending(g => g.MilitaryScore).First();
                         Data.BattleCorpsData sourceData = new Data.BattleCorpsData(BattleSide.Attack, 0, 0, leader.Id, possibleGenerals.Select(g => g.Id).ToArray());
@@ -2092,7 +2093,7 @@ namespace Game.AI {
             Data.GamePlay play = GameData.CurrentPlay;
             Battle battle = null;
             // No wars in the first three months.
-            if (play.PassMonth <= 3) {
+            if (play.PassMonth <= GameParams.AI_BATTLE_SAFE_MONTHS) {
                 return null;
             }
             List<short> cityIds = new List<short>();
@@ -2110,7 +2111,7 @@ namespace Game.AI {
             // 城市裁剪
             IEnumerable<Data.City> cities =
                 from c in cityIds.Distinct().Select(GameData.GetCityById)
-                where c.KingdomId != 0 && c.KingdomId != kingdom.Id &&
+                where c.KingdomId != KingdomId.Neutral && c.KingdomId != kingdom.Id &&
                 !KingdomLogic.IsAlliance(kingdom, c.GetKingdom(), 1)
                 select c;
             
@@ -2141,7 +2142,7 @@ namespace Game.AI {
                     foreach (Data.General general in generals) {
                         // A general can join only if his city stays stronger than the strongest
                         // adjacent player city and he commands over 500 troops.
-                        if (cityForceScore - general.ForceScore > maxCityForceScore * reduceRate && cityForceScore - general.ForceScore > 0 && general.Army > 500) {
+                        if (cityForceScore - general.ForceScore > maxCityForceScore * reduceRate && cityForceScore - general.ForceScore > 0 && general.Army > GameParams.AI_CITY_ARRACK_MIN_ARMY) {
                             possibleGenerals.Add(general);
                             cityForceScore -= general.ForceScore;
                         }else {
@@ -2204,7 +2205,7 @@ namespace Game.AI {
                 UnityEngine.Debug.LogWarning($"{kingdom.Name} 准备对 {targetCity.Name} 发起攻击, 当前粮食{sourceCity.Food} 最低军粮{favorableFoodNeed}!");
                 if (sourceCity.Food >= favorableFoodNeed) {
                     UnityEngine.Debug.LogWarning($"{kingdom.Name} 考虑对 {targetCity.Name} 发起攻击!");
-                    float baseRate = KingdomLogic.IsAI(targetCity.GetKingdom()) ? 0.1f + GameDifficulty.RateSmallToBig * 0.1f + play.PassYear * 0.01f : 0.1f + GameDifficulty.RateSmallToBig * 0.05f + play.PassYear * (GameDifficulty.HigherThanMarshal ? 0.01f : 0.005f);
+                    float baseRate = KingdomLogic.IsAI(targetCity.GetKingdom()) ? GameParams.AI_KINGDOM_ATTACKOTHERCITY_DESIRE + GameDifficulty.RateSmallToBig * 0.1f + play.PassYear * 0.01f : GameParams.AI_KINGDOM_ATTACKPLAYERCITY_DESIRE + GameDifficulty.RateSmallToBig * 0.05f + play.PassYear * (GameDifficulty.HigherThanMarshal ? 0.01f : 0.005f);
                     if (CoreMethod.AI_Kingdom_Posible(kingdom, baseRate)) {
                         // Carries a month's food if affordable. Otherwise it takes the larger of
                         // the favourable need and the stock minus 200.
