@@ -51,7 +51,7 @@ namespace Game.Logic
                     case AdventureChoice.UpgradeGeneral:
                         // Level 12 is the cap here; a general already at 12 gains nothing but the
                         // adventure still counts.
-                        if (currentGeneral.Level < 12)
+                        if (currentGeneral.Level < GameParams.GENERAL_MAX_LEVEL)
                         {
                             GeneralLogic.UpgradeTo(currentGeneral, currentGeneral.Level + 1);
                         }
