@@ -37,10 +37,10 @@ namespace Game.Logic {
 		public static Point[] GetAllPoints() {
 			// The grid is 32 columns by 20 rows, stored row-major, so point (x, y) sits at index x
 			// + y * 32; for example (3, 2) is at index 67.
-			var result = new Point[20 * 32];
-			for (int y = 0; y < 20; y++) {
-				for (int x = 0; x < 32; x++) {
-					result[x + y * 32] = new Point(x, y);
+			var result = new Point[BattleField.HEIGHT * BattleField.WIDTH];
+			for (int y = 0; y < BattleField.HEIGHT; y++) {
+				for (int x = 0; x < BattleField.WIDTH; x++) {
+					result[x + y * BattleField.WIDTH] = new Point(x, y);
 				}
 			}
 			return result;
@@ -164,7 +164,7 @@ namespace Game.Logic {
 					// The square loop is trimmed by Point.Distance, so the shape of the result
 					// follows that metric. Cells off the grid and the centre itself are never
 					// included.
-					if (x >= 0 && x < 32 && y >= 0 && y < 20 && Point.Distance(point, newPoint) <= range) {
+					if (x >= 0 && x < BattleField.WIDTH && y >= 0 && y < BattleField.HEIGHT && Point.Distance(point, newPoint) <= range) {
 						points.Add(newPoint);
 					}
 				}
@@ -394,8 +394,8 @@ namespace Game.Logic {
 			// This reverses GetBattleFieldPosition. For example, (-620, 380) gives (20/40, 20/40),
 			// which truncates to (0, 0) provided GameMath.Int truncates.
 			return new Point(
-				GameMath.Int((fieldPoint.x + 640f) / 40f),
-				GameMath.Int((400f - fieldPoint.y) / 40f)
+				GameMath.Int((fieldPoint.x + 640f) / BATTLEFIELD_TITLE_LENGTH),
+				GameMath.Int((400f - fieldPoint.y) / BATTLEFIELD_TITLE_LENGTH)
 				);
 		}
 
