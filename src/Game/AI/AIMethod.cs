@@ -660,7 +660,7 @@ namespace Game.AI {
                         strategyRate += GameMath.Rand(1, 5);
                     }
                     if (strategy == BattleStrategy.Hit) {
-                        strategyRate += GameMath.Clamp((int)army.General.Force - 70, -10, 10);
+                        strategyRate += GameMath.Clamp(army.General.Force - 70, -10, 10);
                     }
                     SkillLogic.AI_ApplyBattleStrategyWeight(army, strategy, ref strategyRate);
 
@@ -1028,7 +1028,7 @@ namespace Game.AI {
             }
             // Force / 10 plus a small jitter, kept between minRange and maxRange. For example,
             // Force 75 gives 6 to 7, or 6 to 10 for a high-intelligence army.
-            return GameMath.Clamp((int)army.General.Force / 10 + GameMath.Rand(-1, offset), minRange, maxRange);
+            return GameMath.Clamp(army.General.Force / 10 + GameMath.Rand(-1, offset), minRange, maxRange);
         }
         static BattleAIStatus CalculateMove(BattleArmy army, Point target) {
             BattleArmy[] armies = army.Corps.ActiveArmies;
@@ -1791,7 +1791,7 @@ namespace Game.AI {
 
             int attackArchor = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, true, 1, false) != null);
             if (archers >= 200 && ai.StrategyPoint >= fireArchorPoint && attackArchor > 2) {
-                if (ai.StrategyPoint < raisePoint && !aiForceMuch || SkillLogic.AdaptSkill(playerGen.Data, (short)108)) {
+                if (ai.StrategyPoint < raisePoint && !aiForceMuch || SkillLogic.AdaptSkill(playerGen.Data, 108)) {
                     FightArmyLogic.UseStrategy(ai, FightStrategy.FireArrow);
                 }
             }
