@@ -437,7 +437,6 @@ namespace Game.AI {
     public static void Battle_CalculateAICommand() {
             Battle b = BattleLogic.Current;
             BattleCorps aiCorps = b.AICorps;
-            BattleCorps playerCorps = b.PlayerCorps;
 
             BattleArmy[] armies = aiCorps.ActiveArmies;
             bool hasForwardArmy = false;
@@ -711,8 +710,6 @@ namespace Game.AI {
             if (GameDifficulty.HigherThanGeneral && army.IsLeader && army.AICommand != BattleAICommand.Flee)
             {
                 int myTotalArmies = army.Corps.TotalActiveArmy;
-                int enemyTotalArmies = army.Corps.OppenontCorps.TotalActiveArmy;
-                int deviation = enemyTotalArmies - myTotalArmies;
                 bool isLessForce = army.Corps.LeftForce < army.Corps.OppenontCorps.LeftForce;
                 if (myTotalArmies < 300 + GameMath.Rand(-100, 100) &&  isLessForce)
                 {
@@ -927,7 +924,6 @@ namespace Game.AI {
                     // Destination and move mode are chosen first. A Charge that finds an
                     // affordable path returns without dequeuing, so the army acts again.
                     if (GetArmyDestinatioin(army, out destination)) {
-                        int distance = Point.Distance(army.Location, destination);
                         army.AIStatus = CalculateMove(army, destination);
                         Debug.LogFormat("Army = {0} Locatioin {1} Destination {2} Status {3}",
                             army.General.Data.Name, army.Location, destination, army.AIStatus);
@@ -1621,7 +1617,6 @@ namespace Game.AI {
             bool superFullLogic = (GameDifficulty.HigherThanPawn || aiLeader.Amount > 10);
 
             int aiFounts = FightFieldLogic.FindAttackingEnemies(aiLeader).Length;
-            int playerFounts = FightFieldLogic.FindAttackingEnemies(leader).Length;
 
             int simple = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
 
@@ -1755,7 +1750,6 @@ namespace Game.AI {
             float rate = (float)aiGen.Force / playerGen.Force;
             bool aiForceMuch = (aiAmount + aiLeader.Amount) * rate > (playerAmount + leader.Amount) * 2;
             
-            int aiFounts = FightFieldLogic.FindAttackingEnemies(aiLeader).Length;
             int playerFounts = FightFieldLogic.FindAttackingEnemies(leader).Length;
 
             int simple = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);

@@ -278,7 +278,6 @@ namespace Game.Logic {
 				}
 			}
 			//开始寻找位置，我们一个个的寻找，如果发现一个方向不可去，那么要做一个记号
-			BattleField field = BattleLogic.Current.BattleField;
             // When the army's own points are not used, a fixed budget of 15 is applied.
             int totalActionPoint = useArmyActionPoint ? battleArmy.ActionPoint : 15;
 			if (totalActionPoint == 0) {
