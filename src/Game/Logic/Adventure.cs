@@ -113,8 +113,7 @@ namespace Game.Logic
                 }
 
                 // Counted for every applied choice, including ones that ended up doing nothing.
-                GamePlay gameInfo = GameData.CurrentPlay;
-                gameInfo.AdventureCount++;
+                GameData.CurrentPlay.AdventureCount++;
             }
 
             Current = null;

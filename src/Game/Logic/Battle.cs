@@ -21,8 +21,7 @@ namespace Game.Logic
             SourceKingdom = AttackCorps.Kingdom;
             if (!Loaded)
             {
-                var costResource = new CityResource { Gold = AttackCorps.Gold, Food = AttackCorps.Food };
-                CityLogic.RemoveResource(SourceCity, costResource);
+                CityLogic.RemoveResource(SourceCity, new CityResource { Gold = AttackCorps.Gold, Food = AttackCorps.Food });
             }
             // With no defender, DefendCorps and TargetKingdom stay null.
             if (data.Defender != null) {
@@ -30,8 +29,7 @@ namespace Game.Logic
                 TargetKingdom = DefendCorps.Kingdom;
                 if (!Loaded)
                 {
-                    var costResource = new CityResource { Gold = DefendCorps.Gold, Food = DefendCorps.Food };
-                    CityLogic.RemoveResource(TargetCity, costResource);
+                    CityLogic.RemoveResource(TargetCity, new CityResource { Gold = DefendCorps.Gold, Food = DefendCorps.Food });
                 }
             }
             if (!Loaded)

@@ -31,8 +31,7 @@ namespace Game.Logic
             foreach (BattleArmyData generalData in Data.Armies)
             {
                 generalData.KeepDataSafe();
-                BattleArmy battleArmy = new BattleArmy(this, generalData);
-                _battleArmies.Add(battleArmy);
+                _battleArmies.Add(new BattleArmy(this, generalData));
             }
         }
 
@@ -164,8 +163,7 @@ namespace Game.Logic
                 army.Flee(city);
             }
 
-            BattleSide sideWin = Side == BattleSide.Attack ? BattleSide.Defence : BattleSide.Attack;
-            Battle.WinSide = sideWin;
+            Battle.WinSide = Side == BattleSide.Attack ? BattleSide.Defence : BattleSide.Attack;
             Battle.Stage = BattleStage.Finalize;
         }
 
@@ -235,8 +233,7 @@ namespace Game.Logic
             List<BattleDelayStrategy> damages = new List<BattleDelayStrategy>();
             foreach (BattleArmy army in ActiveArmies)
             {
-                BattleDelayStrategy[] delayStrategies = army.GetDelayStrategies(type);
-                damages.AddRange(delayStrategies);
+                damages.AddRange(army.GetDelayStrategies(type));
             }
             return damages.ToArray();
         }

@@ -325,8 +325,7 @@ namespace Game.Logic
                         generalId.Data.AddRelationshipWithKingdom(battle.TargetKingdom, -1);
                     }
 
-                    var resource = new CityResource { Gold = battle.DefendCorps.Gold, Food = battle.DefendCorps.Food };
-                    battle.TargetCity.AddResource(resource);
+                    battle.TargetCity.AddResource(new CityResource { Gold = battle.DefendCorps.Gold, Food = battle.DefendCorps.Food });
 
                     // 逃跑武将。
                     var fledArmies = from a in battle.DefendCorps.AllArmies where a.Status == BattleArmyStatus.Flee select a;

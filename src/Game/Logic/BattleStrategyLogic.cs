@@ -58,8 +58,7 @@ namespace Game.Logic
                 case BattleStrategy.Flame: usage = (terrainForest || targetTerrain == TerrainType.Forest) && cityTogetherCount > 0; break;
             }
             //技能修正使用条件
-            usage = SkillLogic.ApplyBattleStrategyUsable(caster, target, strategy, targetFriends, usage);
-            return usage;
+            return SkillLogic.ApplyBattleStrategyUsable(caster, target, strategy, targetFriends, usage);
         }
         //检查是否使用成功
         public static bool CheckStrategySuccess(BattleArmy caster, BattleArmy target, BattleStrategy strategy)
