@@ -1,6 +1,5 @@
 using System.Linq;
 using Game.Data;
-using Game.Logic;
 
 namespace Game.Logic
 {
