@@ -283,8 +283,8 @@ namespace Game.Logic
                     // remains is the attacking corps.
                     battle.SourceCity.CaptureCity(battle.TargetCity, battle.AttackCorps);
 
-                    var barrieredArmies = from a in battle.AttackCorps.AllArmies where a.Status == BattleArmyStatus.Flee select a;
-                    foreach (var army in barrieredArmies)
+                    var fledAttackers = from a in battle.AttackCorps.AllArmies where a.Status == BattleArmyStatus.Flee select a;
+                    foreach (var army in fledAttackers)
                     {
                         if (army.FleeCity != null)
                         {
@@ -320,9 +320,9 @@ namespace Game.Logic
                 {
                     // Every attacking general loses one point of relationship with the defending
                     // kingdom.
-                    foreach (var generalId in battle.AttackCorps.Generals)
+                    foreach (var general in battle.AttackCorps.Generals)
                     {
-                        generalId.Data.AddRelationshipWithKingdom(battle.TargetKingdom, -1);
+                        general.Data.AddRelationshipWithKingdom(battle.TargetKingdom, -1);
                     }
 
                     battle.TargetCity.AddResource(new CityResource { Gold = battle.DefendCorps.Gold, Food = battle.DefendCorps.Food });
@@ -338,8 +338,8 @@ namespace Game.Logic
                     }
 
                     // 攻击方逃跑武将撤退至本国或中立城市。
-                    var barrieredArmies = from a in battle.AttackCorps.AllArmies where a.Status == BattleArmyStatus.Flee select a;
-                    foreach (var army in barrieredArmies)
+                    var fledAttackers = from a in battle.AttackCorps.AllArmies where a.Status == BattleArmyStatus.Flee select a;
+                    foreach (var army in fledAttackers)
                     {
                         // Fleeing to the city the corps came from needs no move.
                         if (army.FleeCity != null && army.FleeCity != army.Corps.FromCity)
@@ -377,8 +377,8 @@ namespace Game.Logic
                     }
 
                     // 防守方武将被俘虏。
-                    var traps2 = from a in battle.DefendCorps.AllArmies where a.Status == BattleArmyStatus.Captured select a.General;
-                    foreach (var general in traps2)
+                    var capturedDefenders = from a in battle.DefendCorps.AllArmies where a.Status == BattleArmyStatus.Captured select a.General;
+                    foreach (var general in capturedDefenders)
                     {
                         // Defenders captured in a defence the attacker lost are held by the
                         // attackers' retreat city.
