@@ -26,36 +26,34 @@ namespace Game.Logic
             bool usage = true;
             TerrainType targetTerrain = target.Terrain;
             BattleArmy[] targetFriends = BattleFieldLogic.GetAroundFriendAmies(target);
-            // Despite the name, this counts the surrounding friendly armies that are not in a
-            // castle.
-            int cityTogetherCount = targetFriends.Count(a => a.Terrain != TerrainType.Castle);
+            // The surrounding friendly armies that are not in a castle.
+            int friendsOutsideCastle = targetFriends.Count(a => a.Terrain != TerrainType.Castle);
             TerrainType casterTerrain = caster.Terrain;
             // Adjacent means range 1 on the same row or column.
             bool distanceOne = Point.Range(caster.Location, target.Location) == 1 && (caster.Location.X == target.Location.X || caster.Location.Y == target.Location.Y);
             // A group of open terrains that is treated as burnable.
-            bool terrainForest = targetTerrain == TerrainType.Plain || targetTerrain == TerrainType.Hopital || targetTerrain == TerrainType.School || targetTerrain == TerrainType.Weapon;
-            // These flags mean the target still has soldiers or stamina, not that it is wounded.
-            bool armyWounded = target.General.Army > 0;
-            bool staminaWounded = target.General.CurrentStamina > 0;
+            bool terrainOpen = targetTerrain == TerrainType.Plain || targetTerrain == TerrainType.Hopital || targetTerrain == TerrainType.School || targetTerrain == TerrainType.Weapon;
+            bool targetHasArmy = target.General.Army > 0;
+            bool targetHasStamina = target.General.CurrentStamina > 0;
             //通用条件-智略范围,友方相连数量
             switch (strategy)
             {
                 case BattleStrategy.Befriend: usage = !target.IsLeader && targetTerrain != TerrainType.Castle; break;
-                case BattleStrategy.Fire: usage = (terrainForest || targetTerrain == TerrainType.Forest) && armyWounded; break;
-                case BattleStrategy.Voodoo: usage = (terrainForest || targetTerrain == TerrainType.Forest || targetTerrain == TerrainType.Mounain) && armyWounded; break;
-                case BattleStrategy.Trap: usage = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && staminaWounded; break;
+                case BattleStrategy.Fire: usage = (terrainOpen || targetTerrain == TerrainType.Forest) && targetHasArmy; break;
+                case BattleStrategy.Voodoo: usage = (terrainOpen || targetTerrain == TerrainType.Forest || targetTerrain == TerrainType.Mounain) && targetHasArmy; break;
+                case BattleStrategy.Trap: usage = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && targetHasStamina; break;
                 case BattleStrategy.Hit:
-                case BattleStrategy.False: usage = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && armyWounded; break;
-                case BattleStrategy.Water: usage = targetTerrain == TerrainType.River && armyWounded; break;
+                case BattleStrategy.False: usage = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && targetHasArmy; break;
+                case BattleStrategy.Water: usage = targetTerrain == TerrainType.River && targetHasArmy; break;
                 case BattleStrategy.FireArrow: usage = target.IsLeader && targetTerrain != TerrainType.Castle && target.Corps.Food > 0; break;//队长且非城里
-                case BattleStrategy.TurnKill: usage = targetTerrain == TerrainType.Castle && distanceOne && armyWounded; break;
-                case BattleStrategy.Together: usage = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && cityTogetherCount > 0; break;
-                case BattleStrategy.Rock: usage = (casterTerrain == TerrainType.Castle || casterTerrain == TerrainType.Mounain) && distanceOne && armyWounded && staminaWounded; break;//目标体力>0，兵力>0，主城或山地，与目标相邻
+                case BattleStrategy.TurnKill: usage = targetTerrain == TerrainType.Castle && distanceOne && targetHasArmy; break;
+                case BattleStrategy.Together: usage = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && friendsOutsideCastle > 0; break;
+                case BattleStrategy.Rock: usage = (casterTerrain == TerrainType.Castle || casterTerrain == TerrainType.Mounain) && distanceOne && targetHasArmy && targetHasStamina; break;//目标体力>0，兵力>0，主城或山地，与目标相邻
                 case BattleStrategy.Chain: int waterAroundCount = targetFriends.Count(a => a.Terrain == TerrainType.River); usage = targetTerrain == TerrainType.River && waterAroundCount > 0; break;//距离河1个距离
                 case BattleStrategy.Flood: usage = targetTerrain == TerrainType.River; break;
                 case BattleStrategy.Ambush: usage = casterTerrain == TerrainType.Forest && caster.General.Army >= 100; break;//自身兵力>=100，森林
-                case BattleStrategy.CrossBow: usage = casterTerrain == TerrainType.Castle && distanceOne && armyWounded; break;//目标兵力>0，主城，与目标相邻
-                case BattleStrategy.Flame: usage = (terrainForest || targetTerrain == TerrainType.Forest) && cityTogetherCount > 0; break;
+                case BattleStrategy.CrossBow: usage = casterTerrain == TerrainType.Castle && distanceOne && targetHasArmy; break;//目标兵力>0，主城，与目标相邻
+                case BattleStrategy.Flame: usage = (terrainOpen || targetTerrain == TerrainType.Forest) && friendsOutsideCastle > 0; break;
             }
             //技能修正使用条件
             return SkillLogic.ApplyBattleStrategyUsable(caster, target, strategy, targetFriends, usage);
@@ -110,34 +108,34 @@ namespace Game.Logic
                 #region 各战法计算公式规则
                 //兵力降低部分用智力代入公式，减少差距，扩大智力功用
                 //兵力受到降低部分的公式
-                int army = 0;
+                int armyDamage = 0;
                 if (strategy == BattleStrategy.Fire || strategy == BattleStrategy.Together || strategy == BattleStrategy.TurnKill)
                 {
                     // Example: Intelligence 80, roll 10, Level 5 gives 80*10/10 + 4 + 30 = 114
                     // raw, before the army-share scaling.
-                    army = caster.General.Intelligence * GameMath.Rand(9, 13) / 10 + (caster.General.Level - 1) + 30;
+                    armyDamage = caster.General.Intelligence * GameMath.Rand(9, 13) / 10 + (caster.General.Level - 1) + 30;
                 }
                 if (strategy == BattleStrategy.Water || strategy == BattleStrategy.Flood)
                 {
-                    army = caster.General.Intelligence * GameMath.Rand(20, 26) / 10 + (caster.General.Level - 1) + 7;
+                    armyDamage = caster.General.Intelligence * GameMath.Rand(20, 26) / 10 + (caster.General.Level - 1) + 7;
                 }
                 if (strategy == BattleStrategy.Hit || strategy == BattleStrategy.Rock)
                 {
-                    army = caster.General.Force * GameMath.Rand(14, 20) / 10;
+                    armyDamage = caster.General.Force * GameMath.Rand(14, 20) / 10;
                 }
                 if (strategy == BattleStrategy.Flame)
                 {
-                    army = caster.General.Intelligence * GameMath.Rand(30, 35) / 10;
+                    armyDamage = caster.General.Intelligence * GameMath.Rand(30, 35) / 10;
                     if (GameDifficulty.HigherThanGeneral)
                     {
                         // On harder difficulty damage is divided by distance + 1, clamped to
                         // 1..10, so the main target takes full damage.
-                        army /= GameMath.Clamp(Point.Distance(target.Location, damage.Reciever.Location) + 1, 1, 10);
+                        armyDamage /= GameMath.Clamp(Point.Distance(target.Location, damage.Reciever.Location) + 1, 1, 10);
                     }
                 }
                 if (strategy == BattleStrategy.CrossBow)
                 {
-                    army = GameMath.Rand(150, 349) + (caster.General.Intelligence + caster.General.Force) / 2;
+                    armyDamage = GameMath.Rand(150, 349) + (caster.General.Intelligence + caster.General.Force) / 2;
                 }
                 if (strategy == BattleStrategy.Ambush)
                 {
@@ -151,12 +149,12 @@ namespace Game.Logic
                 }
                 if (strategy == BattleStrategy.Voodoo)
                 {
-                    army = GameMath.Rand(50, 150) * (caster.General.Intelligence >= 99 ? 2 : 1);
+                    armyDamage = GameMath.Rand(50, 150) * (caster.General.Intelligence >= 99 ? 2 : 1);
                 }
                 // Cut presumably bounds the loss by the receiver's current army, with a floor of
                 // 0.
-                if (army > 0)
-                    damage.ArmyReduce = GameMath.Cut(damage.Reciever.General.Army, army, 0);
+                if (armyDamage > 0)
+                    damage.ArmyReduce = GameMath.Cut(damage.Reciever.General.Army, armyDamage, 0);
 
                 //体力伤害部分
                 if (strategy == BattleStrategy.Trap || strategy == BattleStrategy.Rock)
@@ -333,14 +331,14 @@ namespace Game.Logic
             {
                 // Each tick of lingering Voodoo damage is re-rolled, so it is independent of the
                 // initial hit.
-                int random = GameMath.Rand(80, 150);
-                delayDamage.Damage = GameMath.Cut(target.General.Army, random, 0);
+                int damage = GameMath.Rand(80, 150);
+                delayDamage.Damage = GameMath.Cut(target.General.Army, damage, 0);
             }
             if (delayDamage.Strategy == BattleStrategy.Ambush)
             {
                 // The damage uses the caster's current intelligence at the time it triggers.
-                int random = GameMath.Rand(30, 40) * delayDamage.CastGeneral.Intelligence / 10;
-                delayDamage.Damage = GameMath.Cut(target.General.Army, random, 0);
+                int damage = GameMath.Rand(30, 40) * delayDamage.CastGeneral.Intelligence / 10;
+                delayDamage.Damage = GameMath.Cut(target.General.Army, damage, 0);
             }
             if (delayDamage.Strategy == BattleStrategy.Thunder)
             {
