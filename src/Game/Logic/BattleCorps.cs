@@ -28,10 +28,10 @@ namespace Game.Logic
         public void RegenerateArmy()
         {
             _battleArmies.Clear();
-            foreach (BattleArmyData generalData in Data.Armies)
+            foreach (BattleArmyData armyData in Data.Armies)
             {
-                generalData.KeepDataSafe();
-                _battleArmies.Add(new BattleArmy(this, generalData));
+                armyData.KeepDataSafe();
+                _battleArmies.Add(new BattleArmy(this, armyData));
             }
         }
 
@@ -230,12 +230,12 @@ namespace Game.Logic
         /// </summary>
         public BattleDelayStrategy[] GetDelayStrateges(BattleDelayStrategyType type)
         {
-            List<BattleDelayStrategy> damages = new List<BattleDelayStrategy>();
+            List<BattleDelayStrategy> strategies = new List<BattleDelayStrategy>();
             foreach (BattleArmy army in ActiveArmies)
             {
-                damages.AddRange(army.GetDelayStrategies(type));
+                strategies.AddRange(army.GetDelayStrategies(type));
             }
-            return damages.ToArray();
+            return strategies.ToArray();
         }
 
         /// <summary>
