@@ -40,40 +40,40 @@ namespace Game.Logic
         /// </summary>
         public static void Close()
         {
-            General currentGeneral = Current.MeetGeneral;
+            General meetGeneral = Current.MeetGeneral;
             AdventureChoice choice = Current.FinalChoice;
             // An unchosen adventure or a missing met general applies nothing and does not count
             // toward AdventureCount.
-            if (choice != AdventureChoice.None && currentGeneral != null)
+            if (choice != AdventureChoice.None && meetGeneral != null)
             {
                 switch (choice)
                 {
                     case AdventureChoice.UpgradeGeneral:
                         // Level 12 is the cap here; a general already at 12 gains nothing but the
                         // adventure still counts.
-                        if (currentGeneral.Level < GameParams.GENERAL_MAX_LEVEL)
+                        if (meetGeneral.Level < GameParams.GENERAL_MAX_LEVEL)
                         {
-                            GeneralLogic.UpgradeTo(currentGeneral, currentGeneral.Level + 1);
+                            GeneralLogic.UpgradeTo(meetGeneral, meetGeneral.Level + 1);
                         }
                         break;
                     case AdventureChoice.RollArmyType:
                         // Excludes None and the current type so the roll always changes the army
                         // type, provided at least one other type exists.
-                        ArmyType[] armyTypes = Enum.GetValues(typeof(ArmyType)).OfType<ArmyType>().Where(a => a != ArmyType.None && a != currentGeneral.ArmyType).ToArray();
-                        currentGeneral.ArmyType = GameMath.RandomItem(armyTypes);
+                        ArmyType[] armyTypes = Enum.GetValues(typeof(ArmyType)).OfType<ArmyType>().Where(a => a != ArmyType.None && a != meetGeneral.ArmyType).ToArray();
+                        meetGeneral.ArmyType = GameMath.RandomItem(armyTypes);
                         break;
                     case AdventureChoice.RecallDeadGeneral:
                         {
                             int fee = GetRecallDeadGeneralFee();
                             // The fee is checked and paid from the met general's own city; if the
                             // recalled general id is not found, no gold is taken.
-                            if (currentGeneral.GetCity().Gold >= fee)
+                            if (meetGeneral.GetCity().Gold >= fee)
                             {
                                 General general = GameData.GetGeneralById(Current.RelateId);
                                 if (general != null)
                                 {
-                                    currentGeneral.GetCity().Gold -= fee;
-                                    CityLogic.GainGeneral(currentGeneral.GetCity(), general);
+                                    meetGeneral.GetCity().Gold -= fee;
+                                    CityLogic.GainGeneral(meetGeneral.GetCity(), general);
                                 }
                             }
                         }
@@ -82,33 +82,33 @@ namespace Game.Logic
                         {
                             // Removes only the first matching skill in list order; a general with
                             // none of that tier loses nothing.
-                            Skill skill = currentGeneral.Skills.FirstOrDefault(s => s.IsNormal);
+                            Skill skill = meetGeneral.Skills.FirstOrDefault(s => s.IsNormal);
                             if (skill != null)
                             {
-                                currentGeneral.RemoveSkill(skill.Id);
+                                meetGeneral.RemoveSkill(skill.Id);
                             }
                         }
                         break;
                     case AdventureChoice.ForgetSkill8:
                         {
-                            Skill skill = currentGeneral.Skills.FirstOrDefault(s => s.IsAdvanced);
+                            Skill skill = meetGeneral.Skills.FirstOrDefault(s => s.IsAdvanced);
                             if (skill != null)
                             {
-                                currentGeneral.RemoveSkill(skill.Id);
+                                meetGeneral.RemoveSkill(skill.Id);
                             }
                         }
                         break;
                     case AdventureChoice.ForgetSkill12:
                         {
-                            Skill skill = currentGeneral.Skills.FirstOrDefault(s => s.IsSuper);
+                            Skill skill = meetGeneral.Skills.FirstOrDefault(s => s.IsSuper);
                             if (skill != null)
                             {
-                                currentGeneral.RemoveSkill(skill.Id);
+                                meetGeneral.RemoveSkill(skill.Id);
                             }
                         }
                         break;
                     case AdventureChoice.GetFood:
-                        CityLogic.AddResource(currentGeneral.GetCity(), new CityResource { Food = 500 });
+                        CityLogic.AddResource(meetGeneral.GetCity(), new CityResource { Food = 500 });
                         break;
                 }
 
