@@ -259,16 +259,16 @@ namespace Game.AI {
             int totalGeneral = frontCities.Sum(c => c.GetGenerals().Length);
             foreach (Data.City city in frontCities)
             {
-                int g = city.GetGenerals().Length;
+                int generalCount = city.GetGenerals().Length;
                 // Shares go by the city's general count out of all front generals. For example,
                 // gold pool 900 with 2 of 6 generals gives 300.
-                city.Gold += totalExtra.Gold * g / totalGeneral;
-                city.Food += totalExtra.Food * g / totalGeneral;
+                city.Gold += totalExtra.Gold * generalCount / totalGeneral;
+                city.Food += totalExtra.Food * generalCount / totalGeneral;
                 // Treasure handed out is subtracted from the pool, so the integer-division
                 // remainder stays behind for the main city.
-                int spre = totalExtra.Treasure * g / totalGeneral;
-                city.Treasure += spre;
-                totalExtra.Treasure -= spre;
+                int treasureShare = totalExtra.Treasure * generalCount / totalGeneral;
+                city.Treasure += treasureShare;
+                totalExtra.Treasure -= treasureShare;
             }
 
             // The leftover treasure goes to the main city. When there are no front cities this is
@@ -397,9 +397,9 @@ namespace Game.AI {
         {
             // Opening orders for a defending AI: the leader holds and the others advance on the
             // player's leader. A couple of the weakest non-leaders are then pulled back.
-            Battle b = BattleLogic.Current;
-            BattleCorps aiCorps = b.AICorps;
-            BattleCorps playerCorps = b.PlayerCorps;
+            Battle battle = BattleLogic.Current;
+            BattleCorps aiCorps = battle.AICorps;
+            BattleCorps playerCorps = battle.PlayerCorps;
             if (aiCorps.Side==BattleSide.Defence)
             {
                 foreach (BattleArmy army in aiCorps.ActiveArmies)
@@ -435,8 +435,8 @@ namespace Game.AI {
     /// applies flee checks, and builds the turn queue.
     /// </summary>
     public static void Battle_CalculateAICommand() {
-            Battle b = BattleLogic.Current;
-            BattleCorps aiCorps = b.AICorps;
+            Battle battle = BattleLogic.Current;
+            BattleCorps aiCorps = battle.AICorps;
 
             BattleArmy[] armies = aiCorps.ActiveArmies;
             bool hasForwardArmy = false;
@@ -522,7 +522,7 @@ namespace Game.AI {
                     }
                     // Non-leaders already within 10 of the castle keep no target and head for the
                     // castle.
-                    if (Point.Distance(army.Location, b.BattleField.CastleLocation) <= 10) {
+                    if (Point.Distance(army.Location, battle.BattleField.CastleLocation) <= 10) {
                         continue;
                     }
                     BattleArmy[] enemies = BattleFieldLogic.GetDistanceEnemyAmies(army, GameParams.AI_BATTLE_ATTACK_CHECK_RANGE);
@@ -551,7 +551,7 @@ namespace Game.AI {
             }
             
             BattleArmy strategyArmy = null;
-            int StrategyRate = 0;
+            int bestStrategyRate = 0;
             // When no army is marked Forward, JudgeStrategySuccessRate runs with force = true, so
             // its minimum success threshold drops to 0.
             bool allFar = armies.Count(a => a.AICommand == BattleAICommand.Forward) == 0;
@@ -559,9 +559,9 @@ namespace Game.AI {
             // switched to Strategy.
             foreach (BattleArmy army in armies.Where(a => !IsArmyStop(a))) {               
                 int rate = JudgeStrategySuccessRate(army, allFar);
-                if (rate > StrategyRate) {
+                if (rate > bestStrategyRate) {
                     strategyArmy = army;
-                    StrategyRate = rate;
+                    bestStrategyRate = rate;
                 }
             }
             if (strategyArmy != null) {
@@ -727,21 +727,21 @@ namespace Game.AI {
             
             //军略固定消耗
             int costPoint = CoreMethod.Battle_GetStrategyCost(attaker, BattleStrategy.TurnKill);
-            bool fireEble = CoreMethod.Battle_GetStrategiesByGeneral(attaker.General).Contains(BattleStrategy.TurnKill);
+            bool canTurnKill = CoreMethod.Battle_GetStrategiesByGeneral(attaker.General).Contains(BattleStrategy.TurnKill);
             //判断是否成功
-            int fireSuccessRate = CoreMethod.Battle_StrategySuccessRate(attaker, defender, BattleStrategy.TurnKill);
+            int turnKillSuccessRate = CoreMethod.Battle_StrategySuccessRate(attaker, defender, BattleStrategy.TurnKill);
 
             int forceDeviation = attaker.General.Force - defender.General.Force;
             //可用行动点数
             short actonPoint = attaker.ActionPoint;
-            if (fireEble && !defender.General.IsWeak())
+            if (canTurnKill && !defender.General.IsWeak())
             {
                 // && binds tighter than ||. TurnKill is considered when much weaker in Force (gap
                 // < -20), when slightly weaker with a rate of at least 30, or when the rate meets
                 // the general minimum.
-                if (forceDeviation < -GameParams.AI_GENERAL_PROPERTY_BIG_GAP || forceDeviation <= 0 && forceDeviation >= -GameParams.AI_GENERAL_PROPERTY_BIG_GAP && fireSuccessRate >= 30 ||
-                    fireSuccessRate >= CalculateMinStrategyRate(attaker, defender, false)) {
-                    if (fireSuccessRate > 0)
+                if (forceDeviation < -GameParams.AI_GENERAL_PROPERTY_BIG_GAP || forceDeviation <= 0 && forceDeviation >= -GameParams.AI_GENERAL_PROPERTY_BIG_GAP && turnKillSuccessRate >= 30 ||
+                    turnKillSuccessRate >= CalculateMinStrategyRate(attaker, defender, false)) {
+                    if (turnKillSuccessRate > 0)
                     {
                         if (actonPoint >= costPoint)
                         {
@@ -751,7 +751,7 @@ namespace Game.AI {
                             // The army stays queued for another try only if the odds exceed 30.
                             // Even when there are too few action points to cast, this branch
                             // returns without falling back to a normal attack.
-                            isSufficient = fireSuccessRate > 30;
+                            isSufficient = turnKillSuccessRate > 30;
                         }
                         //不能执行军略停止当次执行，退出
                         return isSufficient;
@@ -1076,10 +1076,10 @@ namespace Game.AI {
             Point checkLocation = army.Location;
             Point target;
             Point castle = army.Corps.Battle.BattleField.CastleLocation;
-            bool IsAttackType = army.Corps.Side == BattleSide.Attack;
+            bool isAttacker = army.Corps.Side == BattleSide.Attack;
             // An attacker heads for the castle unless it has a target nearer than the castle and
             // the castle is occupied.
-            if (IsAttackType)
+            if (isAttacker)
                 target = army.TargetArmy == null
                         || Point.Distance(army.TargetArmy.Location, army.Location) > Point.Distance(castle, army.Location)
                         || BattleFieldLogic.GetArmyByPoint(castle) == null
@@ -1095,8 +1095,8 @@ namespace Game.AI {
                 target = army.Corps.Side == BattleSide.Attack
                     ? army.Corps.Leader.Location
                     : army.Corps.Battle.BattleField.CastleLocation;
-                BattleArmy army_Get_NearestEnemyArmy = BattleFieldLogic.GetNearestEnemyArmy(army);
-                checkLocation = army_Get_NearestEnemyArmy != null ? army_Get_NearestEnemyArmy.Location : target;
+                BattleArmy nearestEnemy = BattleFieldLogic.GetNearestEnemyArmy(army);
+                checkLocation = nearestEnemy != null ? nearestEnemy.Location : target;
             }
 
             if (army.Location == target) {
@@ -1111,11 +1111,11 @@ namespace Game.AI {
             else {                            
                 // Picks a free tile beside an occupied target that is closer to checkLocation than
                 // the army is now, the nearest first.
-                IOrderedEnumerable<Point> points = from I in BattleFieldLogic.GetAroundPoints(target)
-                                                   where BattleFieldLogic.GetArmyByPoint(I) == null &&
-                                                   Point.Distance(I, checkLocation) < Point.Distance(army.Location, checkLocation)
-                                                   orderby Point.Distance(I, checkLocation) ascending
-                                                   select I;
+                IOrderedEnumerable<Point> points = from p in BattleFieldLogic.GetAroundPoints(target)
+                                                   where BattleFieldLogic.GetArmyByPoint(p) == null &&
+                                                   Point.Distance(p, checkLocation) < Point.Distance(army.Location, checkLocation)
+                                                   orderby Point.Distance(p, checkLocation) ascending
+                                                   select p;
                 bool result = true;
                 if(points.Count() > 0) {
                     destination = points.First();
@@ -1235,12 +1235,12 @@ namespace Game.AI {
                 for (int i = 0; i < GameDifficulty.RateSmallToBig; ++i) {
                     Resource resource = CoreMethod.City_Search(city, leader);
                     if (resource is GeneralResource) {
-                        GeneralResource gr = resource as GeneralResource;
-                        bool result = CityLogic.RecruitGeneral(city, gr.General, 0);
-                        if (result && gr.General.IsSuper) {
+                        GeneralResource generalResource = resource as GeneralResource;
+                        bool result = CityLogic.RecruitGeneral(city, generalResource.General, 0);
+                        if (result && generalResource.General.IsSuper) {
                             events.Add(new Data.GameEvent(GameEventType.Employment, "武将出仕") {
                                 RelatedCities = new Data.City[] { city },
-                                Description = $"{UIHelper.Success(gr.General.Name)}感念{UIHelper.Warning(kingdom.GetKing().Name)}三顾之恩，已经加入{UIHelper.Warning(kingdom.Name)}！"
+                                Description = $"{UIHelper.Success(generalResource.General.Name)}感念{UIHelper.Warning(kingdom.GetKing().Name)}三顾之恩，已经加入{UIHelper.Warning(kingdom.Name)}！"
                             });
                         }
                     }
@@ -1329,15 +1329,15 @@ namespace Game.AI {
             bool farming = play.Month >= 4 && play.Month <= 10;
             bool commerce = !farming;
 
-            bool developDone1 = kingdom.GetCities().Where(c => c.Farm < limit).Count() == 0;
-            bool developDone2 = kingdom.GetCities().Where(c => c.Commerce < limit).Count() == 0;
+            bool farmDone = kingdom.GetCities().Where(c => c.Farm < limit).Count() == 0;
+            bool commerceDone = kingdom.GetCities().Where(c => c.Commerce < limit).Count() == 0;
 
             while (play.CommandCount > 0) {
                 int prevCount = play.CommandCount;
                 
                 // First develop farm or commerce
-                if (farming || developDone2) {
-                    if (!developDone1) {
+                if (farming || commerceDone) {
+                    if (!farmDone) {
                         int level = GameParams.AI_CITY_DEVELOPMENT_LEVEL;
 
                         // Works up in bands of 200 (0–200, 200–400 and so on), least threatened
@@ -1381,8 +1381,8 @@ namespace Game.AI {
 
                     }
                 } 
-                if (commerce || developDone1) {
-                    if (!developDone2) {
+                if (commerce || farmDone) {
+                    if (!commerceDone) {
                         int level = GameParams.AI_CITY_DEVELOPMENT_LEVEL;
 
                         while (level < limit) {
@@ -1422,7 +1422,7 @@ namespace Game.AI {
                  
                 // Add people
                 // 当遍历了以往所有的都没有才进入这个判断
-                if (developDone1 && developDone2 && play.CommandCount > 0) {
+                if (farmDone && commerceDone && play.CommandCount > 0) {
                     Data.City city = (from c in kingdom.GetCities() orderby c.EnemyForceScore ascending select c).FirstOrDefault();
                     Data.General leader = (from g in city.GetGenerals() orderby g.Morality descending select g).FirstOrDefault();
                     
@@ -1501,11 +1501,11 @@ namespace Game.AI {
         }
 
         public static DuelCommand Duel_Command(DuelGeneral ai, DuelGeneral player) {
-            GeneralWrapper aig = ai.General;
-            GeneralWrapper playerg = player.General;
+            GeneralWrapper aiGeneral = ai.General;
+            GeneralWrapper playerGeneral = player.General;
 
-            int forceGap = aig.Force - playerg.Force;
-            int staminaGap = aig.CurrentStamina - playerg.CurrentStamina;
+            int forceGap = aiGeneral.Force - playerGeneral.Force;
+            int staminaGap = aiGeneral.CurrentStamina - playerGeneral.CurrentStamina;
             int defaultValue = 50;
             // Base 50, moved by Force and stamina gaps. For example, forceGap 10 and staminaGap 20
             // give 63 ± 10, then clamped to 0–100.
@@ -1516,11 +1516,11 @@ namespace Game.AI {
             int stopRate = 0;
             int changeRate = 0;
 
-            if (aig.CurrentStamina < aig.Stamina / 2 && aig.CurrentStamina >= aig.Stamina / 3) {
+            if (aiGeneral.CurrentStamina < aiGeneral.Stamina / 2 && aiGeneral.CurrentStamina >= aiGeneral.Stamina / 3) {
                 attackRate -= 10;
                 defenseRate -= 10;
                 shootRate = 20;
-            }else if (aig.CurrentStamina < aig.Stamina / 3) {
+            }else if (aiGeneral.CurrentStamina < aiGeneral.Stamina / 3) {
                 attackRate -= 20;
                 defenseRate -= 10;
                 shootRate = 30;
@@ -1548,26 +1548,26 @@ namespace Game.AI {
                 shootRate = 0;
             }
             
-            if (aig.CurrentStamina <= aig.Stamina / 3 && playerg.CurrentStamina >= playerg.Stamina / 2) {
+            if (aiGeneral.CurrentStamina <= aiGeneral.Stamina / 3 && playerGeneral.CurrentStamina >= playerGeneral.Stamina / 2) {
                 stopRate = 20;
                 attackRate -= 10;
                 defenseRate -= 10;
             }
 
-            if (aig.CurrentStamina < 10) {
+            if (aiGeneral.CurrentStamina < 10) {
                 // Below 10 stamina, the stop chance becomes the tap chance.
                 tapRate = stopRate;
                 stopRate = 0;
             }
 
             // 遇到非实体不能处斩
-            if (aig.Data.Form == GeneralForm.Ghost || aig.Data.Form == GeneralForm.Boss) {
+            if (aiGeneral.Data.Form == GeneralForm.Ghost || aiGeneral.Data.Form == GeneralForm.Boss) {
                 shootRate += tapRate;
                 tapRate = 0;
             }
             
             // 遇到不是有实体不能怀柔
-            if (aig.Data.Status != GeneralStatus.Employed)
+            if (aiGeneral.Data.Status != GeneralStatus.Employed)
             {
                 stopRate += tapRate;
                 shootRate += changeRate;
@@ -1605,20 +1605,20 @@ namespace Game.AI {
             bool aiForceMuch = (aiAmount + aiLeader.Amount) * forceRate > (playerAmount + leader.Amount) * 2;
             bool aiForce = (aiAmount + aiLeader.Amount) * forceRate > (playerAmount + leader.Amount);
 
-            int aiLevel = aiGen.Intelligence - playerGen.Intelligence;
-            int aiLevelForce = aiGen.Force - playerGen.Force;
+            int intelligenceGap = aiGen.Intelligence - playerGen.Intelligence;
+            int forceGap = aiGen.Force - playerGen.Force;
             int dice = GameMath.Rand(-10, 10);
             
             // Leans aggressive when the Force advantage exceeds the Intelligence advantage, with a
             // ±10 die.
-            bool masterAlert = (aiLevelForce - aiLevel + dice) > 0;
+            bool masterAlert = (forceGap - intelligenceGap + dice) > 0;
             bool soWeakAlert = aiAmount > playerAmount && playerAmount <= 200 && aiGen.Force > playerGen.Force;
 
             bool superFullLogic = (GameDifficulty.HigherThanPawn || aiLeader.Amount > 10);
 
             int aiFounts = FightFieldLogic.FindAttackingEnemies(aiLeader).Length;
 
-            int simple = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
+            int troopContacts = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
 
             FightUnit[] enemiesInRage = FightFieldLogic.GetEnemyByRange(aiLeader, 3);
 
@@ -1636,7 +1636,7 @@ namespace Game.AI {
                 // && binds tighter than ||. Outside a castle, when strong, Force-minded, or
                 // already engaged, troops advance. Any enemy within 3 of the leader forces it
                 // anywhere.
-                if ((aiForceMuch || masterAlert || simple > 0) && !fight.InCastle || enemiesInRage.Length > 0) {
+                if ((aiForceMuch || masterAlert || troopContacts > 0) && !fight.InCastle || enemiesInRage.Length > 0) {
                     if (au.Type != FightUnitType.General) {
                         au.Command = FightCommand.Forward;
                     }
@@ -1728,10 +1728,10 @@ namespace Game.AI {
                 }
             }
 
-            FightUnit simpleFightUnit = ai.Units.FirstOrDefault(u => u.Type != FightUnitType.General);
+            FightUnit firstTroop = ai.Units.FirstOrDefault(u => u.Type != FightUnitType.General);
             // Flight overrides. Otherwise the first troop unit's command represents the army, or
             // the leader's if there are no troops.
-            return aiLeader.Command == FightCommand.Flee ? FightCommand.Flee : simpleFightUnit == null ? aiLeader.Command : simpleFightUnit.Command;
+            return aiLeader.Command == FightCommand.Flee ? FightCommand.Flee : firstTroop == null ? aiLeader.Command : firstTroop.Command;
         }
 
         private static void Fight_AI_ThinkStrategy() {
@@ -1752,7 +1752,7 @@ namespace Game.AI {
             
             int playerFounts = FightFieldLogic.FindAttackingEnemies(leader).Length;
 
-            int simple = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
+            int troopContacts = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
             
             
             int stopPoint = SkillLogic.ApplyFightStrategyCost(ai, FightStrategy.Stop);
@@ -1770,21 +1770,21 @@ namespace Game.AI {
             }
             
             int archers = FightArmyLogic.GetUnitAmountByType(ai, FightUnitType.Archer, false);
-            int attackArchors = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, false, 2, false) != null);
+            int longBowArchers = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, false, 2, false) != null);
 
             // On low difficulty, or outside a castle, long bows are used with at least 200 archers
             // and two archers in range.
             if (GameDifficulty.LowerThanGeneral || !fight.InCastle) {
                 // 当玩家在城墙下时，不使用长弓。只使用飞箭！
-                if (archers >= 200 && ai.StrategyPoint >= longBowPoint && attackArchors > 1) {
+                if (archers >= 200 && ai.StrategyPoint >= longBowPoint && longBowArchers > 1) {
                     if (FightArmyLogic.HasStrategy(player, FightStrategy.LongBow) || ai.StrategyPoint < fireArchorPoint && !aiForceMuch) {
                         FightArmyLogic.UseStrategy(ai, FightStrategy.LongBow);
                     }
                 }
             }
 
-            int attackArchor = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, true, 1, false) != null);
-            if (archers >= 200 && ai.StrategyPoint >= fireArchorPoint && attackArchor > 2) {
+            int fireArrowArchers = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, true, 1, false) != null);
+            if (archers >= 200 && ai.StrategyPoint >= fireArchorPoint && fireArrowArchers > 2) {
                 if (ai.StrategyPoint < raisePoint && !aiForceMuch || SkillLogic.AdaptSkill(playerGen.Data, 108)) {
                     FightArmyLogic.UseStrategy(ai, FightStrategy.FireArrow);
                 }
@@ -1792,7 +1792,7 @@ namespace Game.AI {
             
             if (ai.StrategyPoint >= raisePoint) {
                 if (ai.StrategyPoint < bombPoint || aiAmount >= 300) {
-                    if (simple > 0 && !aiForceMuch) {
+                    if (troopContacts > 0 && !aiForceMuch) {
                         FightArmyLogic.UseStrategy(ai, FightStrategy.Raise);
                     }
                 }
@@ -1806,8 +1806,8 @@ namespace Game.AI {
                 Point target = aiLeader.Location + (dir == FightUnitDirection.Left ? Point.Left : Point.Right) * 2;
                 Point[] aroundPoints = FightFieldLogic.GetSquarePoints(target);
                 int amount = player.Units.Where(u => aroundPoints.Contains(u.Location)).Sum(u => u.Amount);
-                int simpleAmount = ai.Units.Where(u => aroundPoints.Contains(u.Location)).Sum(u => u.Amount);
-                if (amount > 1 && simpleAmount == 0) {
+                int ownAmount = ai.Units.Where(u => aroundPoints.Contains(u.Location)).Sum(u => u.Amount);
+                if (amount > 1 && ownAmount == 0) {
                     FightArmyLogic.UseStrategy(ai, FightStrategy.Bomb);
                 }
             }
@@ -2126,11 +2126,11 @@ namespace Game.AI {
                 foreach (Data.City city in sourceCities) {
 
                     int cityForceScore = city.ForceScore;
-                    IEnumerable<Data.City> sp = from c in city.GetConnectedCities()
+                    IEnumerable<Data.City> playerNeighbours = from c in city.GetConnectedCities()
                                                 where c.KingdomId != kingdom.Id && c.Id != targetCity.Id &&
                                                 c.KingdomId == play.PlayerKingdom.Id
                                                 select c;
-                    int maxCityForceScore = sp.Count() == 0 ? 0 : sp.Max(c => c.ForceScore);
+                    int maxCityForceScore = playerNeighbours.Count() == 0 ? 0 : playerNeighbours.Max(c => c.ForceScore);
 
                     IOrderedEnumerable<Data.General> generals = from g in city.GetGenerals() where g.Id != city.LeaderId orderby g.ForceScore descending select g;
                     foreach (Data.General general in generals) {
@@ -2172,10 +2172,10 @@ namespace Game.AI {
 
 
             // 进攻他方，最多考虑3个目标
-            AttackCityPlan[] tempPlans = targetPlans.OrderByDescending(p => p.DifferentForce).Take(3).ToArray();
-            for (int i = 0; i < tempPlans.Length; ++i) {
-                Data.City targetCity = tempPlans[i].TargetCity;
-                List<Data.General> possibleGenerals = tempPlans[i].PossibleGenerals.ToList();
+            AttackCityPlan[] bestPlans = targetPlans.OrderByDescending(p => p.DifferentForce).Take(3).ToArray();
+            for (int i = 0; i < bestPlans.Length; ++i) {
+                Data.City targetCity = bestPlans[i].TargetCity;
+                List<Data.General> possibleGenerals = bestPlans[i].PossibleGenerals.ToList();
                 float targetForce = targetCity.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(kingdom, 1f);
                 int maxCorps = CoreMethod.Battle_CorpsMaxGenerals(true);
                 List<Data.General> generals = new List<Data.General>();
@@ -2245,14 +2245,14 @@ namespace Game.AI {
 
 
 
-            foreach (GeneralWrapper gw in battle.AttackCorps.Generals)
+            foreach (GeneralWrapper general in battle.AttackCorps.Generals)
             {
                 // Survivors: the winner keeps 11 to 50 percent and the loser 0 to 10 percent.
-                gw.Army = gw.Army * (battle.WinSide == BattleSide.Attack ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
+                general.Army = general.Army * (battle.WinSide == BattleSide.Attack ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
             }
-            foreach (GeneralWrapper gw in battle.DefendCorps.Generals)
+            foreach (GeneralWrapper general in battle.DefendCorps.Generals)
             {
-                gw.Army = gw.Army * (battle.WinSide == BattleSide.Defence ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
+                general.Army = general.Army * (battle.WinSide == BattleSide.Defence ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
             }
 
             float expRate = 1 + GameData.CurrentPlay.PassYear / (10f * GameDifficulty.RateBigToSmall);
@@ -2313,9 +2313,9 @@ namespace Game.AI {
                 // Attacker Flee to its own city
                 battle.AttackCorps.Flee(battle.SourceCity);
             }else {
-                City targetCity = CoreMethod.Battle_GetBestRetreatCity(battle.TargetCity);
-                if (targetCity != null) {
-                    battle.DefendCorps.Flee(targetCity);
+                City retreatCity = CoreMethod.Battle_GetBestRetreatCity(battle.TargetCity);
+                if (retreatCity != null) {
+                    battle.DefendCorps.Flee(retreatCity);
                 }else {
                     battle.DefendCorps.Dismiss();
                 }
