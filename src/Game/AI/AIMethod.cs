@@ -1770,7 +1770,7 @@ namespace Game.AI {
             }
             
             int archers = FightArmyLogic.GetUnitAmountByType(ai, FightUnitType.Archer, false);
-            int longBowArchers = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, false, 2, false) != null);
+            int longBowArchers = ai.Units.Count(u => u.Type == FightUnitType.Archer && FightFieldLogic.FindBestTarget(u, false, GameParams.FIGHT_ARCHER_LONGBOW_RANGE, false) != null);
 
             // On low difficulty, or outside a castle, long bows are used with at least 200 archers
             // and two archers in range.
