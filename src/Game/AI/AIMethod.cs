@@ -230,14 +230,14 @@ namespace Game.AI {
 
             // Collect Resource From Back City
 
-            int FrontCityMinimum = GameMath.Rand(100, 200);
+            int backCityMinimum = GameMath.Rand(100, 200);
 
             foreach (Data.City city in backCities)
             {
                 // Those Cities Should not come up to Zero
                 CityResource extra = new CityResource()
                 {
-                    Gold = (city.Gold > FrontCityMinimum) ? GameMath.Min(city.Gold - FrontCityMinimum, city.Gold / 2) :0,
+                    Gold = (city.Gold > backCityMinimum) ? GameMath.Min(city.Gold - backCityMinimum, city.Gold / 2) :0,
                     Food = city.Food
                 };
                 CityLogic.RemoveResource(city, extra);
@@ -1589,7 +1589,7 @@ namespace Game.AI {
         internal static FightCommand FIght_AICommand() {
             Fight fight = FightLogic.Current;
             FightArmy player = fight.PlayerArmy;
-            FightUnit leader = player.Leader;
+            FightUnit playerLeader = player.Leader;
             GeneralWrapper playerGen = player.BattleArmy.General;
             
             FightArmy ai = fight.AIArmy;
@@ -1602,8 +1602,8 @@ namespace Game.AI {
             // Troop counts are weighted by the Force ratio. aiForceMuch means more than double the
             // player's weighted strength.
             float forceRate = (float)aiGen.Force / playerGen.Force;
-            bool aiForceMuch = (aiAmount + aiLeader.Amount) * forceRate > (playerAmount + leader.Amount) * 2;
-            bool aiForce = (aiAmount + aiLeader.Amount) * forceRate > (playerAmount + leader.Amount);
+            bool aiForceMuch = (aiAmount + aiLeader.Amount) * forceRate > (playerAmount + playerLeader.Amount) * 2;
+            bool aiForce = (aiAmount + aiLeader.Amount) * forceRate > (playerAmount + playerLeader.Amount);
 
             int intelligenceGap = aiGen.Intelligence - playerGen.Intelligence;
             int forceGap = aiGen.Force - playerGen.Force;
@@ -1737,7 +1737,7 @@ namespace Game.AI {
         private static void Fight_AI_ThinkStrategy() {
             Fight fight = FightLogic.Current;
             FightArmy player = fight.PlayerArmy;
-            FightUnit leader = player.Leader;
+            FightUnit playerLeader = player.Leader;
             GeneralWrapper playerGen = player.BattleArmy.General;
 
             FightArmy ai = fight.AIArmy;
@@ -1748,9 +1748,9 @@ namespace Game.AI {
             int playerAmount = FightArmyLogic.GetArmyAmount(player, false);
             
             float rate = (float)aiGen.Force / playerGen.Force;
-            bool aiForceMuch = (aiAmount + aiLeader.Amount) * rate > (playerAmount + leader.Amount) * 2;
+            bool aiForceMuch = (aiAmount + aiLeader.Amount) * rate > (playerAmount + playerLeader.Amount) * 2;
             
-            int playerFounts = FightFieldLogic.FindAttackingEnemies(leader).Length;
+            int playerFounts = FightFieldLogic.FindAttackingEnemies(playerLeader).Length;
 
             int troopContacts = ai.Units.Where(u => u.Type != FightUnitType.General).Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
             
@@ -1763,7 +1763,7 @@ namespace Game.AI {
 
             // Stop is used when the player's leader is engaged or fleeing weak, and only if the
             // player has no Stop active.
-            if (playerFounts > 0 || (playerGen.IsWeak() && leader.Command == FightCommand.Flee)) {
+            if (playerFounts > 0 || (playerGen.IsWeak() && playerLeader.Command == FightCommand.Flee)) {
                 if (ai.StrategyPoint >= stopPoint && !FightArmyLogic.HasStrategy(player, FightStrategy.Stop)) {
                     FightArmyLogic.UseStrategy(ai, FightStrategy.Stop);
                 }
