@@ -1,10 +1,10 @@
 namespace Game.Data
 {
+    /// <summary>
+    /// Stored as a byte and starting at 1, so 0 is not a valid status.
+    /// </summary>
     public enum BattleArmyStatus : byte
     {
-        /// <summary>
-        /// Stored as a byte and starting at 1, so 0 is not a valid status.
-        /// </summary>
         Active = 1,
         Flee = 2,
         Captured = 3,

@@ -2,11 +2,11 @@ using Game.Logic;
 
 namespace Game.Data
 {
+    /// <summary>
+    /// Stages are numbered in the order a battle moves through them.
+    /// </summary>
     public enum BattleStage:byte
     {
-        /// <summary>
-        /// Stages are numbered in the order a battle moves through them.
-        /// </summary>
         Deployment = 0,//准备阶段
         Starting = 1,//战斗开始
         AttackTurn=2,//进攻方回合

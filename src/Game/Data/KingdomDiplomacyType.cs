@@ -1,10 +1,10 @@
 namespace Game.Data
 {
+    /// <summary>
+    /// Only alliance is defined so far.
+    /// </summary>
     public enum KingdomDiplomacyType
     {
-        /// <summary>
-        /// Only alliance is defined so far.
-        /// </summary>
         Alliance = 1,//同盟
     }
 }

@@ -1,10 +1,10 @@
 namespace Game.Data
 {
+    /// <summary>
+    /// Stored as a byte. None (0) means no task, and the descriptions are display names.
+    /// </summary>
     public enum TaskType : byte
     {
-        /// <summary>
-        /// Stored as a byte. None (0) means no task, and the descriptions are display names.
-        /// </summary>
         None = 0,
         [System.ComponentModel.Description("救援武将")] RescueGeneral = 1,
         [System.ComponentModel.Description("寻找武将")] SearchGeneral = 2,

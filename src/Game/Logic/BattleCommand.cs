@@ -1,11 +1,11 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// Values 1 to 5 are the basic unit orders. Values 11 to 14 are facility actions at shops,
+    /// hospitals, schools and search spots. Keep the two groups apart.
+    /// </summary>
     public enum BattleCommand
     {
-        /// <summary>
-        /// Values 1 to 5 are the basic unit orders. Values 11 to 14 are facility actions at shops,
-        /// hospitals, schools and search spots. Keep the two groups apart.
-        /// </summary>
         [System.ComponentModel.Description("移动")] Move = 1,
         [System.ComponentModel.Description("攻击")] Attack = 2,
         [System.ComponentModel.Description("策略")] Strategy = 3,

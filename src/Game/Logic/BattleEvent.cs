@@ -3,9 +3,6 @@ namespace Game.Logic
     //外部事件,不是冲突产生的事件
     public enum BattleEvent
     {
-        /// <summary>
-        /// Win is 99, set apart from the numbered events so more events can be added below it.
-        /// </summary>
         ArmyFlee=1,//军队逃跑
         ArmyAttack=2,//军队可以行动
         DayOut = 3,//持续天数不足
@@ -15,6 +12,9 @@ namespace Game.Logic
         Cure=7,//治疗士
         Search=8,
 
+        /// <summary>
+        /// Win is 99, set apart from the numbered events so more events can be added below it.
+        /// </summary>
         Win=99,
     }
 }

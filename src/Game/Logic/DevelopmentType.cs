@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// Starts at 0, unlike most enums here.
+    /// </summary>
     public enum DevelopmentType
     {
-        /// <summary>
-        /// Starts at 0, unlike most enums here.
-        /// </summary>
         Farm = 0,
         Commerial = 1,
         Population = 2,

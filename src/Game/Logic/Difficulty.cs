@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// None (0) is not selectable. Pawn (1) to God (5) rise in difficulty.
+    /// </summary>
     public enum Difficulty
     {
-        /// <summary>
-        /// None (0) is not selectable. Pawn (1) to God (5) rise in difficulty.
-        /// </summary>
         None = 0,
         [System.ComponentModel.Description("士兵")] Pawn = 1,
         [System.ComponentModel.Description("将军")] General = 2,

@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// Starts at 1.
+    /// </summary>
     public enum FightFormat
     {
-        /// <summary>
-        /// Starts at 1.
-        /// </summary>
         Snake=1,//长蛇阵
         Goose=2,//鹤翼阵
         Taper=3,

@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// None (0) means no strategy. The descriptions are display names.
+    /// </summary>
     public enum FightStrategy
     {
-        /// <summary>
-        /// None (0) means no strategy. The descriptions are display names.
-        /// </summary>
         [System.ComponentModel.Description("无")]None = 0,
         [System.ComponentModel.Description("束缚")]Stop = 1,
         [System.ComponentModel.Description("单挑")]Challenge = 2,

@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// FightUnitType starts at 1.
+    /// </summary>
     public enum FightUnitType
     {
-        /// <summary>
-        /// FightUnitType starts at 1.
-        /// </summary>
         General=1,
         Cavary=2,
         Archer=3,
@@ -30,11 +30,11 @@ namespace Game.Logic
         Attack=3,
     }
 
+    /// <summary>
+    /// Status values jump from 1 to 5.
+    /// </summary>
     public enum FightUnitStatus
     {
-        /// <summary>
-        /// Status values jump from 1 to 5.
-        /// </summary>
         Active=1,//主动
         Flee=5,//逃脱
         Dead=6,//死亡

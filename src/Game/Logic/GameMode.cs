@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// The int values are fixed and may be saved with a game.
+    /// </summary>
     public enum GameMode : int
     {
-        /// <summary>
-        /// The int values are fixed and may be saved with a game.
-        /// </summary>
         Classic = 0,
         Fantics = 1,
         Dream = 2,

@@ -2,11 +2,11 @@ using Game.Data;
 
 namespace Game.Logic
 {
+    /// <summary>
+    /// Starts at 1.
+    /// </summary>
     public enum GamePlayStatus
     {
-        /// <summary>
-        /// Starts at 1.
-        /// </summary>
         Running=1,
         LoadingGame = 2,
         BattleToMain = 3,

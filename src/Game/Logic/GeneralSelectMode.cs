@@ -2,10 +2,10 @@ namespace Game.Logic
 {
     public enum GeneralSelectMode
     {
+        Single=0,
         /// <summary>
         /// Multiple allows picking several generals at once.
         /// </summary>
-        Single=0,
         Multiple=1,
         ArmyAdjust=2,
     }

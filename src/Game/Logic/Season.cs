@@ -1,10 +1,10 @@
 namespace Game.Logic
 {
+    /// <summary>
+    /// Numbered 1 to 4 in calendar order.
+    /// </summary>
     public enum Season
     {
-        /// <summary>
-        /// Numbered 1 to 4 in calendar order.
-        /// </summary>
         Spring = 1,
         Summer = 2,
         Fall = 3,
